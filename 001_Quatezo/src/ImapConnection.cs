@@ -1,0 +1,462 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Quatezo.Net;
+using Quatezo.Net.Mail;
+
+class ImapConnection
+{
+    #region Private fields
+
+    private const int BufferSize = 32768;
+    private bool _disposed = false;
+
+    private Quatezo_Y _socket;
+    private byte[] _buffer = new byte[BufferSize];
+    private EndPoint _remoteEndPoint;
+
+    private Quatezo_JI _debugLevel = Quatezo_JI.Quatezo_CTA;
+    private Quatezo_KI _debugHandler;
+
+    private int _bufferedCount;
+
+    private ImapClient _client;
+    private Quatezo_UJ _secureSocket;
+    private Quatezo_KI _secureDebugHandler;
+    private Quatezo_LK _compressor;
+    private Quatezo_OK _decompressor;
+    private byte[] _compressedBuffer;
+    private byte[] _compressOutputBuffer;
+    #endregion
+
+    #region Internal properties
+
+    public Quatezo_Y Socket
+    {
+        get { return _socket; }
+    }
+
+    public EndPoint LocalEndPoint
+    {
+        get { return _socket.Quatezo_XOC; }
+    }
+
+    public EndPoint RemoteEndPoint
+    {
+        get { return _remoteEndPoint; }
+    }
+
+    public Quatezo_UJ SecureSocket
+    {
+        get { return _secureSocket; }
+    }
+    #endregion
+
+    #region Constructors
+
+    public ImapConnection(ImapClient client, Quatezo_X proxy, string host, int port)
+    {
+        if (proxy == null)
+        {
+            proxy = new Quatezo.Net.WebProxyEx();
+        }
+
+        _client = client;
+        // The proxy builds the socket; with no proxy given a default WebProxyEx is used.
+        Quatezo_Y connection = proxy.Quatezo_RNC();
+
+        var result = connection.Quatezo_ZNC(host, port, null, null);
+
+        try
+        {
+            // Busy-waits on the async connect so Quatezo_X9E keeps running; on failure the socket
+            // is closed before rethrowing.
+            WaitForCompletion(result);
+            connection.Quatezo_AOC(result);
+            _remoteEndPoint = connection.Quatezo_YOC;
+            _socket = connection;
+        }
+        catch
+        {
+            connection.Quatezo_CMC();
+            throw;
+        }
+
+        _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection succeeded.");
+    }
+    #endregion
+
+    #region Internal methods
+
+    public void Close()
+    {
+        if (_disposed)
+        {
+            return;
+        }
+
+        // Closing the secure socket stands in for closing the plain one it wraps; _disposed makes
+        // repeated calls do nothing.
+        if (_secureSocket != null)
+        {
+            _secureSocket.Quatezo_CMC();
+
+            _disposed = true;
+            GC.SuppressFinalize(this);
+        }
+        else
+        {
+            _socket.Quatezo_CMC();
+
+            _disposed = true;
+            GC.SuppressFinalize(this);
+        }
+    }
+
+    public void SetDebug(Quatezo_JI level, Quatezo_KI handler)
+    {
+        _debugHandler = handler;
+        _debugLevel = level;
+
+        // Settings are stored even without a secure socket so UpgradeToSecure can apply them
+        // later.
+        if (_secureSocket == null)
+        {
+            return;
+        }
+
+        // The handler subscribes at most once; a null handler unsubscribes and sets level
+        // Quatezo_ATA.
+        if (_secureDebugHandler == null)
+        {
+            if (handler == null)
+            {
+                return;
+            }
+
+            _secureDebugHandler = OnSecureSocketDebug;
+            _secureSocket.Quatezo_HYE = level;
+            _secureSocket.Debug += _secureDebugHandler;
+        }
+        else
+        {
+            if (handler != null)
+            {
+                _secureSocket.Quatezo_HYE = level;
+            }
+            else
+            {
+                _secureSocket.Quatezo_HYE = Quatezo_JI.Quatezo_ATA;
+                _secureSocket.Debug -= _secureDebugHandler;
+                _secureDebugHandler = null;
+            }
+        }
+    }
+
+    private void OnSecureSocketDebug(object sender, Quatezo_FI e)
+    {
+        // Read once into a local so a concurrent SetDebug(…, null) cannot null it between check
+        // and call.
+        Quatezo_KI debugEvent = _debugHandler;
+
+        if (debugEvent == null)
+        {
+            return;
+        }
+
+        debugEvent(_client, e);
+    }
+
+    public void UpgradeToSecure(Quatezo_SJ parameters)
+    {
+        _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Upgrading connection to TLS/SSL.");
+
+        // Debug settings are applied before the handshake so its traffic is traced too.
+        _secureSocket = new Quatezo_UJ(_socket);
+        SetDebug(_debugLevel, _debugHandler);
+        _secureSocket.Quatezo_IPD = parameters;
+        _secureSocket.Quatezo_UOC = _client.Timeout;
+
+        try
+        {
+            _secureSocket.Quatezo_TSE();
+        }
+        catch
+        {
+            // On a failed handshake _secureSocket is reset to null, so Poll and the read and write
+            // paths fall back to the plain socket.
+            _secureSocket.Quatezo_CMC();
+            _secureSocket = null;
+            throw;
+        }
+
+        _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection upgraded to TLS/SSL.");
+    }
+    #endregion
+
+    #region Private methods
+
+    private void WaitForCompletion(IAsyncResult asyncResult)
+    {
+        while (!asyncResult.IsCompleted)
+        {
+            _client.Quatezo_X9E();
+
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    internal bool Poll(int microSeconds)
+    {
+        Quatezo_Y connection = _socket;
+
+        // Once upgraded, all I/O must go through the secure socket, not the wrapped plain one.
+        if (_secureSocket != null)
+        {
+            connection = _secureSocket;
+        }
+
+        return connection.Quatezo_TNC(microSeconds, Quatezo_W.Quatezo_D4B);
+    }
+    #endregion
+
+    public string ReadLine(out int bytesReceived)
+    {
+        bytesReceived = 0;
+        // Search from the start each time because the CRLF may straddle the old end and the newly
+        // received bytes; FindLineEnd needs the preceding '\r'.
+        var index = FindLineEnd(_buffer, 0, _bufferedCount);
+
+        while (index < 0)
+        {
+            var length = ReceiveCore(_buffer, _bufferedCount, _buffer.Length - _bufferedCount);
+            _bufferedCount += length;
+            bytesReceived = bytesReceived + length;
+
+            index = FindLineEnd(_buffer, 0, _bufferedCount);
+
+            if (index >= 0)
+            {
+                break;
+            }
+
+            // A full buffer with no line end would make ReceiveCore ask for zero bytes, so the
+            // buffer doubles, e.g. 32768 to 65536; it never shrinks.
+            if (_bufferedCount >= _buffer.Length)
+            {
+                // Buffer too small.
+                var newBuffer = new byte[_buffer.Length * 2];
+                _buffer.CopyTo(newBuffer, 0);
+                _buffer = newBuffer;
+            }
+        }
+
+        // index points just past "\r\n", so index - 2 drops the line terminator; for "A1 OK\r\n"
+        // index is 7 and 5 bytes are decoded.
+        var Result = _client.Encoding.GetString(_buffer, 0, index - 2);
+        // Bytes after the line stay buffered and are shifted to the front, so the next ReadLine or
+        // Read sees them first.
+        _bufferedCount -= index;
+        Array.Copy(_buffer, index, _buffer, 0, _bufferedCount);
+
+        return Result;
+    }
+
+    public int Read(byte[] buffer, int offset, int count)
+    {
+        // Bytes already buffered by ReadLine must be handed out before reading the socket, or data
+        // following a line would be lost or reordered.
+        int bytesReceived = Math.Min(count, _bufferedCount);
+
+        if (bytesReceived > 0)
+        {
+            Array.Copy(_buffer, 0, buffer, offset, bytesReceived);
+            _bufferedCount -= bytesReceived;
+            Array.Copy(_buffer, bytesReceived, _buffer, 0, _bufferedCount);
+            return bytesReceived;
+        }
+
+        // Only reached when nothing is buffered, so a single call never mixes buffered and freshly
+        // received bytes.
+        return ReceiveCore(buffer, offset, count);
+    }
+
+    public void EnableCompression()
+    {
+        _compressor = new Quatezo_LK();
+        _decompressor = new Quatezo_OK();
+
+        // Compressed input buffer is 1.5 times BufferSize, 49152 bytes.
+        _compressedBuffer = new byte[BufferSize + BufferSize / 2];
+        _compressOutputBuffer = new byte[BufferSize / 8];
+    }
+
+    private int ReceiveCore(byte[] buffer, int offset, int count)
+    {
+        int receivedBytes;
+
+        while (true)
+        {
+            #region Ensure there is data to read
+
+            // Wait until data is available unless decompressed data is already pending.
+            if (_decompressor == null || _decompressor.Quatezo_MB != Quatezo_TK.B)
+            {
+                while (true)
+                {
+                    // One-second polls keep looping, and Quatezo_X9E runs between them while no
+                    // data arrives.
+                    bool dataAvailable = Poll(1000000);
+
+                    if (dataAvailable)
+                    {
+                        break;
+                    }
+                    _client.Quatezo_X9E();
+                }
+            }
+            #endregion
+
+            #region Read IMAP response or decompress message body
+
+            if (_decompressor == null)
+            {
+                if (_secureSocket != null)
+                {
+                    receivedBytes = _secureSocket.Quatezo_OOC(buffer, offset, count, SocketFlags.None);
+                }
+                else
+                {
+                    receivedBytes = _socket.Quatezo_OOC(buffer, offset, count, SocketFlags.None);
+                }
+
+                if (receivedBytes > 0)
+                {
+                    _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Received data: ", buffer, offset, receivedBytes);
+                }
+                break;
+            }
+
+            // Compressed input is fed until the decompressor has output or the socket returns zero
+            // bytes.
+            if (_decompressor.Quatezo_MB == Quatezo_TK.A)
+            {
+                while (true)
+                {
+                    if (_secureSocket != null)
+                    {
+                        receivedBytes = _secureSocket.Quatezo_OOC(_compressedBuffer, 0, _compressedBuffer.Length, SocketFlags.None);
+                    }
+                    else
+                    {
+                        receivedBytes = _socket.Quatezo_OOC(_compressedBuffer, 0, _compressedBuffer.Length, SocketFlags.None);
+                    }
+
+                    if (receivedBytes == 0)
+                    {
+                        break;
+                    }
+
+                    _decompressor.Quatezo_E1E(_compressedBuffer, 0, receivedBytes, Quatezo_SK.A);
+
+                    if (_decompressor.Quatezo_MB != Quatezo_TK.A)
+                    {
+                        break;
+                    }
+
+                    _client.Quatezo_X9E();
+                }
+            }
+
+            switch (_decompressor.Quatezo_MB)
+            {
+                case Quatezo_TK.B:
+                    receivedBytes = _decompressor.Quatezo_JSE(buffer, offset, count);
+                    break;
+                case Quatezo_TK.A:
+                    receivedBytes = 0;
+                    break;
+                // Any other state ends compression for reading; the loop restarts and later reads
+                // go straight to the socket.
+                default:
+                    _decompressor.Quatezo_U2B();
+                    _decompressor = null;
+                    continue;
+            }
+            #endregion
+
+            break;
+        }
+
+        // Zero bytes from any path is treated as the server closing the connection, so callers
+        // never get a zero return.
+        if (receivedBytes == 0)
+        {
+            _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+            throw new ImapException(ImapStrings.ConnectionClosed, MailClientExceptionStatus.ConnectionClosed);
+        }
+
+        return receivedBytes;
+    }
+
+    public void Write(byte[] buffer, int offset, int count)
+    {
+        if (_compressor == null)
+        {
+            SendCore(buffer, offset, count);
+            return;
+        }
+
+        _compressor.Quatezo_E1E(buffer, offset, count, Quatezo_SK.B);
+
+        // Output is drained in chunks of BufferSize / 8 (4096 bytes) until the compressor stops
+        // reporting pending data.
+        while (_compressor.Quatezo_MB == Quatezo_TK.B)
+        {
+            int length = _compressor.Quatezo_JSE(_compressOutputBuffer, 0, _compressOutputBuffer.Length);
+            SendCore(_compressOutputBuffer, 0, length);
+        }
+    }
+
+    private void SendCore(byte[] buffer, int offset, int count)
+    {
+        // A send may accept fewer bytes than asked, so the rest is resent until count reaches
+        // zero.
+        while (count > 0)
+        {
+            int sentBytes;
+
+            if (_secureSocket != null)
+            {
+                sentBytes = _secureSocket.Quatezo_JOC(buffer, offset, count, SocketFlags.None);
+            }
+            else
+            {
+                sentBytes = _socket.Quatezo_JOC(buffer, offset, count, SocketFlags.None);
+            }
+
+            _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Sent data: ", buffer, offset, sentBytes);
+
+            offset += sentBytes;
+            count -= sentBytes;
+        }
+    }
+
+    private static int FindLineEnd(byte[] buffer, int offset, int count)
+    {
+        int end = offset + count;
+
+        // Starts at offset + 1 so buffer[i - 1] stays in range; returns the index just past '\n',
+        // or -1 when no CRLF exists.
+        for (int i = offset + 1; i < end; ++i)
+        {
+            if (buffer[i] == '\n' && buffer[i - 1] == '\r')
+            {
+                return i + 1;
+            }
+        }
+
+        return -1;
+    }
+}

@@ -1,0 +1,387 @@
+using System;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using Quatezo.Net;
+using Quatezo.Net.Mail;
+
+#region Class Quatezo_NQ
+
+/// <summary>
+/// Secure Sockets Layer or Transport Layer Security client and connection functionality.
+/// </summary>
+internal class Quatezo_NQ
+{
+    /// <summary>
+    /// Count of unconsumed bytes at the start of inputBuffer. The line reader leaves them there,
+    /// and the next line or data read uses them before it receives anything new.
+    /// </summary>
+    int bufferedCount;
+
+    /// <summary>
+    /// A single response line, CRLF included, must fit in these 4 KiB, or the line reader throws
+    /// "response is too long".
+    /// </summary>
+    readonly byte[] inputBuffer = new byte[BufferSize];
+
+    private bool closed;
+
+    const int BufferSize = 4 * 1024;
+    readonly Quatezo_Y socket;
+    readonly System.Net.EndPoint remoteEndPoint;
+
+    /// <summary>
+    /// Gets the underlying socket.
+    /// </summary>
+    public Quatezo_Y Quatezo_YPC
+    {
+        get { return socket; }
+    }
+
+    /// <summary>
+    /// Gets the local endpoint to which the client is bound.
+    /// </summary>
+    public System.Net.EndPoint Quatezo_XOC
+    {
+        get { return socket.Quatezo_XOC; }
+    }
+
+    /// <summary>
+    /// Gets the remote endpoint of the server.
+    /// </summary>
+    public System.Net.EndPoint Quatezo_YOC
+    {
+        get { return remoteEndPoint; }
+    }
+
+    /// <summary>
+    /// Gets the TLS socket.
+    /// </summary>
+    public Quatezo_UJ Quatezo_LQF
+    {
+        get { return tlsSocket; }
+    }
+
+    readonly Quatezo.Net.Mail.Pop3Client client;
+
+    Quatezo_JI traceLevel = Quatezo_JI.Verbose;
+    Quatezo_UJ tlsSocket;
+    Quatezo_KI debugCallback;
+    Quatezo_KI tlsDebugHandler;
+
+    public Quatezo_NQ(Quatezo.Net.Mail.Pop3Client pop3Client, Quatezo_X proxy, string host, int port)
+    {
+        client = pop3Client;
+
+        // A null proxy means a default WebProxyEx, which still supplies the socket.
+        if (proxy == null)
+            proxy = new Quatezo.Net.WebProxyEx();
+
+        Quatezo_Y connectingSocket = proxy.Quatezo_RNC();
+        System.IAsyncResult asyncResult = connectingSocket.Quatezo_ZNC(host, port, null, null);
+        try {
+            // The connect is started asynchronously and waited on here, so Quatezo_X9E runs about
+            // every millisecond while it is pending.
+            WaitForCompletion(asyncResult);
+            connectingSocket.Quatezo_AOC(asyncResult);
+            remoteEndPoint = connectingSocket.Quatezo_YOC;
+            // The field is assigned only after the connect has finished. On failure the half-open
+            // socket is closed and the original exception is rethrown.
+            socket = connectingSocket;
+        }
+        catch {
+            connectingSocket.Quatezo_CMC();
+            throw;
+        }
+
+        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection succeeded.");
+    }
+
+    public void Quatezo_W9E()
+    {
+        // The closed flag lets repeated calls return at once, so the transport is closed only
+        // once.
+        if (closed)
+            return;
+
+        // When TLS is active only the TLS layer is closed. The raw socket is closed directly only
+        // if no upgrade happened.
+        if (tlsSocket != null) {
+            // Close TLS/SSL layer.
+            tlsSocket.Quatezo_CMC();
+            closed = true;
+            GC.SuppressFinalize(this);
+        }
+        else {
+            // Close raw socket.
+            socket.Quatezo_CMC();
+            closed = true;
+            GC.SuppressFinalize(this);
+        }
+    }
+
+    public void Quatezo_BCF(Quatezo_JI level, Quatezo_KI callback)
+    {
+        // The callback and level are stored even before the TLS upgrade, because Quatezo_CCF calls
+        // this method again to apply them to the new TLS socket.
+        debugCallback = callback;       // Set log callback.
+        traceLevel = level;  // Set protocol trace detail level.
+
+        if (tlsSocket == null)
+            return;
+
+        // The handler is subscribed at most once. A non-null callback afterwards only changes the
+        // level, and a null callback unsubscribes it and turns TLS tracing off.
+        if (tlsDebugHandler == null) {
+            if (callback == null)
+                return;
+
+            tlsDebugHandler = OnTlsDebug;
+
+            // Set internal TLS callback for local tracing.
+            tlsSocket.Quatezo_HYE = level;
+            tlsSocket.Debug += tlsDebugHandler;
+        }
+        else {
+            if (callback != null) {
+                tlsSocket.Quatezo_HYE = level; // Set trace detail level.
+                return;
+            }
+
+            tlsSocket.Debug -= tlsDebugHandler;
+            tlsDebugHandler =  null;
+            tlsSocket.Quatezo_HYE = Quatezo_JI.None;     // Disable local tracing.
+        }
+    }
+
+    void OnTlsDebug(object sender, Quatezo_FI e)
+    {
+        // The callback is read into a local so that clearing it at the same moment cannot cause a
+        // null call.
+        var debug = debugCallback;
+        if (debug == null) {
+            return;
+        }
+        
+        debug(this.client, e);
+    }
+
+    public void Quatezo_CCF(Quatezo_SJ clientCertificate)
+    {
+        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Upgrading connection to TLS/SSL.");
+        
+        // The TLS layer wraps the socket that is already connected. From here on Poll, Receive and
+        // Quatezo_G7G use tlsSocket instead of the raw socket.
+        tlsSocket = new Quatezo_UJ(socket);
+        Quatezo_BCF(traceLevel, debugCallback); // Apply trace details.
+
+        // Configure client certificate.
+        tlsSocket.Quatezo_IPD = clientCertificate;
+        
+        // Propagate timeout.
+        tlsSocket.Quatezo_UOC = client.Timeout;
+
+        try {
+            tlsSocket.Quatezo_TSE();
+        }
+        catch {
+            tlsSocket.Quatezo_CMC();
+            // After a failed handshake tlsSocket is reset to null, so the object reports no TLS
+            // layer.
+            tlsSocket = null;
+            throw;
+        }
+
+        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection upgraded to TLS/SSL.");
+    }
+
+    void WaitForCompletion(System.IAsyncResult asyncResult)
+    {
+        while (!asyncResult.IsCompleted) {
+            client.Quatezo_X9E();
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    bool Poll(int microSeconds)
+    {
+        Quatezo_Y target = socket;
+        
+        if (tlsSocket != null)
+            target = tlsSocket;
+
+        // The readability check goes to whichever layer currently carries the traffic.
+        return target.Quatezo_TNC(microSeconds, Quatezo_W.Read);
+    }
+
+    /// <summary>
+    /// Reads data from the underlying transport layer.
+    /// </summary>
+    /// <returns>Number of bytes received.</returns>
+    public int Quatezo_XRE(Quatezo_IQ output, bool allowTrailingData)
+    {
+        // Take over unconsumed head of input buffer.
+        int count;
+        // Bytes left over from an earlier line read are passed on first, and no new receive
+        // happens in that call.
+        if (bufferedCount > 0) {
+            count = bufferedCount;
+            bufferedCount = 0;
+        }
+        else {
+            count = Receive(inputBuffer, 0, inputBuffer.Length);
+        }
+
+        long streamBytesWritten = output.Quatezo_Z5G;
+        output.Write(inputBuffer, 0, count);
+        // The returned count is the number of bytes the output accepted, measured by the change in
+        // Quatezo_Z5G, not the number of bytes written to it.
+        count = (int)(output.Quatezo_Z5G - streamBytesWritten);
+
+        if (output.Quatezo_A6G) {
+            // The argument is in microseconds: 10 * 1000 is a 10 ms check for data arriving after
+            // the end of data.
+            bool dataAvailable = Poll(10 * 1000);
+            if (dataAvailable) {
+                // Check for connection closure.
+                if (socket.Quatezo_VOC == 0) {
+                    client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+                    throw new Quatezo.Net.Mail.Pop3Exception("The server has closed the connection.",
+                        MailClientExceptionStatus.ConnectionClosed);
+                }
+
+                if (!allowTrailingData) {
+                    throw new Quatezo.Net.Mail.Pop3Exception("Unexpected data following end of data.",
+                        MailClientExceptionStatus.InvalidResponse);
+                }
+
+                output.Quatezo_C6G();
+            }
+        }
+        else {
+            if (allowTrailingData) {
+                bool moreData = Poll(10 * 1000);
+                if (output.Quatezo_B6G && !moreData) {
+                    output.Quatezo_C6G();
+                }
+            }
+        }
+
+        return count;
+    }
+
+    public string Quatezo_YBF(out int bytesRead)
+    {
+        string response;
+        // bytesRead counts only bytes received in this call. Bytes already in the buffer are not
+        // counted.
+        bytesRead = 0;
+
+        // Data left inside the input buffer?
+        int lineLength = FindLineEnd(inputBuffer, 0, bufferedCount);
+        // The loop receives into the free tail of the buffer until a CRLF appears. A full
+        // 4096-byte buffer with no CRLF is rejected.
+        while (lineLength < 0) {
+            int received = Receive(inputBuffer, bufferedCount, inputBuffer.Length - bufferedCount);
+            bufferedCount += received;
+            bytesRead += received;
+
+            lineLength = FindLineEnd(inputBuffer, 0, bufferedCount);
+            if (lineLength < 0) {
+                if (bufferedCount >= inputBuffer.Length) {
+                    throw new Quatezo.Net.Mail.Pop3Exception("POP3 response is too long.", MailClientExceptionStatus.InvalidResponse);
+                }
+
+                continue;
+            }
+
+            break;
+        }
+
+        // lineLength includes the CRLF, so 2 bytes are cut off. Example: a buffer holding
+        // "+OK\r\nXY" gives lineLength 5 and the text "+OK". The 2 bytes "XY" then move to index 0
+        // and bufferedCount becomes 2.
+        response = client.Encoding.GetString(inputBuffer, 0, lineLength - 2);
+        bufferedCount -= lineLength;
+        System.Array.Copy(inputBuffer, lineLength, inputBuffer, 0, bufferedCount);
+        
+        return response;
+    }
+
+    int Receive(byte[] buffer, int offset, int count)
+    {
+        while (true) {
+            if (client.Quatezo_A7G) {
+                client.Quatezo_X9E();
+            }
+
+            // Each wait lasts at most 1 s (1,000,000 µs), and Quatezo_X9E runs between waits, so a
+            // silent server does not block without end.
+            bool readable = Poll(1 * 1000 * 1000);
+            if (readable)
+                break;
+
+            client.Quatezo_X9E();
+        }
+
+        int received;
+        if (tlsSocket != null)
+            received = tlsSocket.Quatezo_OOC(buffer, offset, count, 
+                System.Net.Sockets.SocketFlags.None);
+        else
+            received = socket.Quatezo_OOC(buffer, offset, count, 
+                System.Net.Sockets.SocketFlags.None);
+
+        // A zero-byte receive after the socket was reported readable means the peer closed the
+        // connection.
+        if (received == 0) {
+            client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+            throw new Quatezo.Net.Mail.Pop3Exception("The server has closed the connection.",
+                MailClientExceptionStatus.ConnectionClosed);
+        }
+
+        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Transfer, Quatezo_OM.Info, "Received data: ", buffer, offset,
+            received);
+
+        return received;
+    }
+    /// <summary>
+    /// Writes data to the underlying transport layer.
+    /// </summary>
+    public void Quatezo_G7G(byte[] data)
+    {
+        int offset = 0, remaining = data.Length;
+        // The send may take only part of the data, so the loop continues from the new offset until
+        // every byte is sent. Empty data sends nothing.
+        while (remaining > 0) {
+            int sent;
+            if (tlsSocket != null) {
+                sent = tlsSocket.Quatezo_JOC(data, offset, remaining,
+                    System.Net.Sockets.SocketFlags.None);
+            }
+            else {
+                sent = socket.Quatezo_JOC(data, offset, remaining,
+                    System.Net.Sockets.SocketFlags.None);
+            }
+
+            client.Quatezo_JRE(System.Diagnostics.TraceEventType.Transfer, Quatezo_OM.Info, "Sent data: ", data, offset,
+                sent);
+
+            offset += sent;
+            remaining -= sent;
+        }
+    }
+
+    static int FindLineEnd(byte[] buffer, int offset, int count)
+    {
+        int end = offset + count;
+        // The search starts at offset + 1 so that buffer[i - 1] is always valid. It returns the
+        // index just after the LF, or -1 if there is no CRLF. A count of 0 or 1 always gives -1.
+        for (int i = offset + 1; i < end; i++) {
+            if (buffer[i] == '\n' && buffer[i - 1] == '\r') {
+                return i + 1;
+            }
+        }
+        return -1;
+    }
+}
+#endregion

@@ -1,0 +1,337 @@
+#pragma warning disable 1591
+
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Quatezo.Net.Mail;
+using SmtpClient = Quatezo.Net.Mail.SmtpClient;
+
+
+static class SmtpResponseHelper
+{
+	public static string GetResponseText(SmtpResponse response)
+	{
+		if (response.RawResponse == null)
+			return null;
+
+		// Strips the "code-" or "code " prefix from each line and any trailing spaces, tabs or CR.
+		// For example, "250-first\r\n250 last" becomes "first\nlast".
+		string pattern = string.Format(CultureInfo.InvariantCulture, @"(?:^{0}(?:-{1}| )|[ \t\r]*$)", response.Code, "");
+		var regex = new Regex(pattern, RegexOptions.Multiline);
+		string text = regex.Replace(response.RawResponse, "");
+		return text;
+	}
+}
+
+class SmtpConnection
+{
+	/// <summary>
+	/// Applies to the undecoded text buffered in pending. It is checked after each chunk is added.
+	/// </summary>
+	const int MaxResponseLength = 65536; // response must be less than 64 kB
+	const int BufferSize = 4096;
+
+	readonly byte[] receiveBuffer = new byte[BufferSize]; // enough for line and stream chunk
+	string pending = "";
+
+	readonly Quatezo_Y socket;
+	readonly EndPoint remoteEndPoint;
+	/// <summary>
+	/// The same object is returned by every ReadResponse call and is reset when the next response
+	/// starts. Callers must read it before reading again.
+	/// </summary>
+	readonly SmtpResponse response = new SmtpResponse();
+
+	bool disposed;
+	string responseText;
+	int firstLineEnd;
+	readonly SmtpClient client;
+	Quatezo_UJ secureSocket;
+	string lastLinePrefix;
+	int readState;
+	Quatezo_JI debugLevel = Quatezo_JI.Quatezo_NU;
+	Quatezo_KI debugHandler;
+	Quatezo_KI secureDebugHandler;
+
+	public Quatezo_Y Socket
+	{
+		get { return socket; }
+	}
+
+	public EndPoint LocalEndPoint
+	{
+		get { return socket.Quatezo_XOC; }
+	}
+
+	public EndPoint RemoteEndPoint
+	{
+		get { return remoteEndPoint; }
+	}
+
+	public Quatezo_UJ SecureSocket
+	{
+		get { return secureSocket; }
+	}
+
+	public SmtpConnection(SmtpClient owner, Quatezo_X proxy, string host, int port)
+	{
+		// A null proxy is replaced with a new WebProxyEx.
+		if (proxy == null)
+			proxy = new Quatezo.Net.WebProxyEx();
+		client = owner;
+
+		Quatezo_Y s = proxy.Quatezo_RNC();
+
+		// Connects asynchronously and waits in WaitForCompletion, which calls into the client
+		// every millisecond. The socket field is assigned only after a successful connect. On
+		// failure the socket is closed and the exception is rethrown.
+		IAsyncResult r = s.Quatezo_ZNC(host, port, null, null);
+		try {
+			WaitForCompletion(r);
+			s.Quatezo_AOC(r);
+			remoteEndPoint = s.Quatezo_YOC;
+			socket = s;
+		}
+		catch {
+			s.Quatezo_CMC();
+			throw;
+		}
+
+		client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection succeeded.");
+	}
+
+	public void Close()
+	{
+		if (disposed)
+			return;
+
+		// After an upgrade only the secure socket is closed. Further calls do nothing once
+		// disposed is set.
+		if (secureSocket != null) {
+			secureSocket.Quatezo_CMC();
+			disposed = true;
+			GC.SuppressFinalize(this);
+			return;
+		}
+
+		socket.Quatezo_CMC();
+		disposed = true;
+		GC.SuppressFinalize(this);
+	}
+
+	/// <summary>
+	/// The level and handler are stored even when no secure socket exists yet, so UpgradeToSecure
+	/// can apply them later. A null handler sets the secure level to 0 and detaches the handler.
+	/// </summary>
+	public void SetDebug(Quatezo_JI level, Quatezo_KI handler)
+	{
+		debugHandler = handler;
+		debugLevel = level;
+
+		if (secureSocket == null)
+			return;
+
+		if (secureDebugHandler == null) {
+			if (handler == null)
+				return;
+
+			secureDebugHandler = OnSecureSocketDebug;
+			secureSocket.Quatezo_HYE = level;
+			secureSocket.Debug += secureDebugHandler;
+		}
+		else {
+			if (handler != null) {
+				secureSocket.Quatezo_HYE = level;
+			}
+			else {
+				secureSocket.Quatezo_HYE = 0;
+				secureSocket.Debug -= secureDebugHandler;
+				secureDebugHandler = null;
+			}
+		}
+	}
+
+	void OnSecureSocketDebug(object sender, Quatezo_FI e)
+	{
+		// Copied to a local so the null check and the call both use the same delegate.
+		Quatezo_KI handler = debugHandler;
+		if (handler == null)
+			return;
+
+		handler(client, e);
+	}
+
+	public void UpgradeToSecure(Quatezo_SJ parameters)
+	{
+		client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Upgrading connection to TLS/SSL.");
+
+		secureSocket = new Quatezo_UJ(socket);
+		// Runs after secureSocket is assigned and before the handshake, so the handshake's debug
+		// output reaches the handler.
+		SetDebug(debugLevel, debugHandler);
+		secureSocket.Quatezo_IPD = parameters;
+		secureSocket.Quatezo_UOC = client.Timeout;
+
+		try {
+			secureSocket.Quatezo_TSE();
+		}
+		catch {
+			secureSocket.Quatezo_CMC();
+			// Reset so that Send, Receive and Close fall back to the plain socket after a failed
+			// handshake.
+			secureSocket = null;
+			throw;
+		}
+
+		client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection upgraded to TLS/SSL.");
+	}
+
+	void WaitForCompletion(IAsyncResult asyncResult)
+	{
+		while (!asyncResult.IsCompleted) {
+			client.Quatezo_X9E();
+			Thread.Sleep(1);
+		}
+	}
+
+	public void Send(byte[] buffer, int offset, int count)
+	{
+		byte[] buf = buffer;
+		// A single send call may accept fewer bytes than asked, so the loop repeats until count
+		// reaches 0.
+		while (count > 0) {
+			int sent;
+			if (secureSocket != null)
+				sent = secureSocket.Quatezo_JOC(buf, offset, count, SocketFlags.None);
+			else
+				sent = socket.Quatezo_JOC(buf, offset, count, SocketFlags.None);
+
+			client.Quatezo_JRE(TraceEventType.Transfer, Quatezo_OM.Info, "Sent data: ", buf, offset, count);
+
+			offset += sent;
+			count -= sent;
+		}
+	}
+
+	int Receive()
+	{
+		int received;
+		if (secureSocket != null)
+			received = secureSocket.Quatezo_OOC(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None);
+		else
+			received = socket.Quatezo_OOC(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None);
+
+		// Zero bytes means the peer closed the connection.
+		if (received == 0) {
+			client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+			throw new SmtpException("The server has closed the connection.", MailClientExceptionStatus.ConnectionClosed);
+		}
+
+		client.Quatezo_JRE(TraceEventType.Transfer, Quatezo_OM.Info, "Received data: ", receiveBuffer, 0, received);
+
+		return received;
+	}
+
+	bool Poll()
+	{
+		Quatezo_Y activeSocket = socket;
+		if (secureSocket != null)
+			activeSocket = secureSocket;
+
+		return activeSocket.Quatezo_TNC(1000, default(Quatezo_W));
+	}
+
+	/// <summary>
+	/// Appends one complete line, with its CRLF, to text and keeps the rest in pending for the next
+	/// call. Returns false when Poll reports no data. Moves readState from 0 to 1 when a new
+	/// response starts.
+	/// </summary>
+	bool ReadLine(ref string text)
+	{
+		do {
+			if (pending.Length > 0) {
+				int lineEnd = pending.IndexOf("\r\n");
+				if (lineEnd >= 0) {
+					string line = pending.Substring(0, lineEnd);
+					client.Quatezo_WBF(line);
+					text += line + "\r\n";
+					pending = pending.Substring(lineEnd + 2);
+
+					if (readState == 0)
+						readState = 1;
+					return true;
+				}
+			}
+
+			if (!Poll())
+				return false;
+
+			int n = Receive();
+
+			pending += client.Encoding.GetString(receiveBuffer, 0, n);
+		} while (pending.Length <= MaxResponseLength);
+
+		throw new SmtpException("SMTP response is too long.", MailClientExceptionStatus.InvalidResponse);
+	}
+
+	/// <summary>
+	/// A resumable reader with three states. State 0 starts a new response, 1 means the first line
+	/// has been read, and 2 means it is waiting for the final "code " line. Returns null when no
+	/// data is ready, keeping the partial text for the next call.
+	/// </summary>
+	public SmtpResponse ReadResponse()
+	{
+		if (readState == 0) {
+			responseText = "";
+			firstLineEnd = 0;
+			lastLinePrefix = null;
+			response.Quatezo_XAG();
+		}
+
+		for (; ; ) {
+			if (!ReadLine(ref responseText))
+				return null;
+
+			if (readState == 1) {
+				firstLineEnd = responseText.IndexOf("\r\n");
+				// The line needs a three-digit code plus a separator before its CRLF. For example,
+				// "250 OK" has its CRLF at index 6.
+				if (firstLineEnd >= 4) {
+					response.Quatezo_IDH(responseText, firstLineEnd);
+
+					switch (responseText[3]) {
+						case ' ':
+							readState = 0;
+							return response;
+						case '-':
+							// For example "\r\n250 ". The leading CRLF makes the match start at
+							// the beginning of a line.
+							lastLinePrefix = "\r\n" + response.Code + " ";
+							readState = 2;
+							break;
+						default:
+							throw new SmtpException("Invalid SMTP response.", MailClientExceptionStatus.InvalidResponse);
+					}
+				}
+				else
+					throw new SmtpException("Invalid SMTP response.", MailClientExceptionStatus.InvalidResponse);
+			}
+
+			if (readState == 2) {
+				// The search starts at the first line's CRLF, so that CRLF can begin the match.
+				int lastLineStart = responseText.IndexOf(lastLinePrefix, firstLineEnd);
+				if (lastLineStart >= 0) {
+					readState = 0;
+					// Adding 2 skips the CRLF, so the index points at the start of the final line.
+					response.Quatezo_LDH(responseText, lastLineStart + 2);
+					return response;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Security.Cryptography;
+using Quatezo.IO.Encoding;
+
+namespace Quatezo.Saml
+{
+    /// <summary>
+    /// Identifier generator signing the output of a cryptographic random number generator.
+    /// </summary>
+    public class SecureIdentifierGenerator : ISamlIdentifierGenerator
+    {
+        /// <summary>
+        /// RSA algorithm used to sign the random bytes.
+        /// </summary>
+        private readonly RSAPKCS1SignatureFormatter _rsaCryptoServiceProvider;
+
+        /// <summary>
+        /// Random number generator.
+        /// </summary>
+        static readonly RandomNumberGenerator RandomGenerator = RandomNumberGenerator.Create();
+
+        /// <summary>
+        /// Instantiates a new instance.
+        /// </summary>
+        /// <param name="algorithm">Hash algorithm.</param>
+        public SecureIdentifierGenerator(string algorithm)
+        {
+            _rsaCryptoServiceProvider = new RSAPKCS1SignatureFormatter(new RSACryptoServiceProvider());
+            _rsaCryptoServiceProvider.SetHashAlgorithm(algorithm);
+        }
+
+        /// <summary>
+        /// Instantiates a new instance.
+        /// </summary>
+        /// <remarks>
+        /// 'Random PRNG algorithm'.
+        /// </remarks>
+        public SecureIdentifierGenerator()
+            : this("SHA1PRNG")
+        {
+        }
+
+        /// <summary>
+        /// Generates an identifier.
+        /// </summary>
+        /// <returns>Identifier.</returns>
+        public string Generate()
+        {
+            return Generate(16);
+        }
+
+        /// <summary>
+        /// Generates an identifier.
+        /// </summary>
+        /// <param name="size">The size of the identifier (in bytes).</param>
+        /// <returns>Identifier.</returns>
+        public string Generate(int size)
+        {
+            byte[] bytes = new byte[size];
+            RandomGenerator.GetBytes(bytes);
+
+            bytes = _rsaCryptoServiceProvider.CreateSignature(bytes);
+            return "_" + Hex.ToString(bytes);
+        }
+    }
+}

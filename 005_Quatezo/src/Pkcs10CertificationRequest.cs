@@ -1,0 +1,281 @@
+using System;
+using System.Security.Cryptography;
+using Quatezo.Security;
+using Quatezo.Security.Certificates;
+
+internal class Pkcs10CertificationRequest : Quatezo_GB
+{
+    private Quatezo_DB certificationRequestInfoSeq;
+    private Quatezo_SE signatureAlgorithm;
+    private Quatezo_UB signature;
+    private Quatezo_KF reqInfo;
+    private Quatezo_OE algorithm;
+    public Pkcs10CertificationRequest(byte[] request)
+    {
+        if (request == null)
+        {
+            throw new ArgumentNullException("request");
+        }
+        if (request.Length == 0)
+        {
+            throw new ArgumentException("No data.", "request");
+        }
+        if (request[0] != 48)
+        {
+            request = ReadBase64Request(request);
+        }
+        Quatezo_JB.Quatezo_A2C(this, request);
+    }
+    private static byte[] ReadBase64Request(byte[] data)
+    {
+        // Base-64 encoded PKCS #10 requests are of the form
+        // -----BEGIN NEW CERTIFICATE REQUEST-----
+        // [certificate request BER]
+        // -----END NEW CERTIFICATE REQUEST-----
+        // Base-64 encoded PKCS #10 requests are of the form
+        // -----BEGIN CERTIFICATE REQUEST-----
+        // [certificate request BER]
+        // -----END CERTIFICATE REQUEST-----
+
+        for (int i = 0; i < data.Length; i++)
+        {
+            if (data[i] >= 127)
+            {
+                throw new CryptographicException("Invalid certification request format.");
+            }
+        }
+        string str = System.Text.Encoding.ASCII.GetString(data, 0, data.Length);
+        str = str.Trim();
+        str = str.Replace("NEW CERTIFICATE REQUEST", "CERTIFICATE REQUEST");
+        string header = "-----BEGIN CERTIFICATE REQUEST-----";
+        string footer = "-----END CERTIFICATE REQUEST-----";
+        if (!str.StartsWith(header, StringComparison.Ordinal))
+        {
+            throw new CryptographicException("Invalid certification request format.");
+        }
+        if (!str.EndsWith(footer, StringComparison.Ordinal))
+        {
+            throw new CryptographicException("Invalid certification request format.");
+        }
+        str = str.Substring(header.Length, str.Length - header.Length - footer.Length);
+        try
+        {
+            return Convert.FromBase64String(str);
+        }
+        catch (FormatException exception)
+        {
+            throw new CryptographicException("Invalid Base-64 encoding of a certification request.", exception);
+        }
+    }
+    public bool Verify(Quatezo_OE expected)
+    {
+        System.Security.Cryptography.HashAlgorithm hash;
+        switch (signatureAlgorithm.Quatezo_ACD())
+        {
+            case HashAlgorithmType.MD5:
+                hash = MD5.Create();
+                break;
+
+            case HashAlgorithmType.SHA1:
+                hash = SHA1.Create();
+                break;
+
+            case HashAlgorithmType.SHA256:
+                hash = (HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA256", true);
+                break;
+
+            case HashAlgorithmType.SHA384:
+                hash = (HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA384", true);
+                break;
+
+            case HashAlgorithmType.SHA512:
+                hash = (HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA512", true);
+                break;
+
+            default:
+                throw new CryptographicException("Unsupported hash algorithm.");
+        }
+
+        switch (signatureAlgorithm.Quatezo_YBD())
+        {
+            case Quatezo_ZB.B:
+                RSAParameters rsaParameters = reqInfo.Quatezo_C4D.Quatezo_P4C();
+                if (!SecuritySettings.FipsAlgorithmsOnly)
+                {
+                    Quatezo_KE rsa = new Quatezo_KE();
+                    rsa.ImportParameters(rsaParameters);
+                    if (!rsa.Quatezo_TVD(certificationRequestInfoSeq.Quatezo_J1C, hash, signature.Quatezo_J1C))
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+                    rsa.ImportParameters(rsaParameters);
+                    if (!rsa.VerifyData(certificationRequestInfoSeq.Quatezo_J1C, hash, signature.Quatezo_J1C))
+                    {
+                        return false;
+                    }
+                }
+                break;
+
+            case Quatezo_ZB.C:
+                DSAParameters dsaParameters = reqInfo.Quatezo_C4D.Quatezo_S4C();
+                if (!SecuritySettings.FipsAlgorithmsOnly)
+                {
+                    Quatezo_WD dsa = new Quatezo_WD();
+                    dsa.ImportParameters(dsaParameters);
+                    if (!dsa.Quatezo_TVD(certificationRequestInfoSeq.Quatezo_J1C, hash, signature.Quatezo_J1C))
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    DSACryptoServiceProvider dsa = new DSACryptoServiceProvider();
+                    dsa.ImportParameters(dsaParameters);
+                    if (!dsa.VerifyData(certificationRequestInfoSeq.Quatezo_J1C, signature.Quatezo_J1C))
+                    {
+                        return false;
+                    }
+                }
+                break;
+
+            default:
+                throw new CryptographicException("Unsupported signature algorithm.");
+        }
+
+        if (reqInfo.Quatezo_A4D.ToString() != expected.ToString())
+        {
+            return false;
+        }
+        return true;
+    }
+
+    public Quatezo_JG PublicKey
+    {
+        get
+        {
+            return reqInfo.Quatezo_C4D;
+        }
+    }
+
+    public Quatezo_OE Algorithm
+    {
+        get
+        {
+            return algorithm;
+        }
+    }
+
+    public string[] GetSubjectAltNames()
+    {
+        Quatezo_HC extension = null;
+
+        foreach (Quatezo_WE extAttr in reqInfo.Quatezo_C6D)
+        {
+            if (extAttr.Quatezo_U4C.Quatezo_J1C == "1.2.840.113549.1.9.14" &&
+                extAttr.Quatezo_J3D.Count > 0)
+            {
+                byte[] bytes = extAttr.Quatezo_J3D[0];
+                Quatezo_GC extensions = new Quatezo_GC(bytes);
+
+                for (int i = 0; i < extensions.Count; i++)
+                {
+                    if (extensions[i].Quatezo_U4C == "2.5.29.17")
+                    {
+                        extension = extensions[i];
+                        break;
+                    }
+                }
+
+                if (extension != null)
+                {
+                    break;
+                }
+            }
+        }
+
+        if (extension == null)
+        {
+            return null;
+        }
+
+        Quatezo_JH altNames = new Quatezo_JH();
+        Quatezo_JB.Quatezo_A2C(altNames, extension.Quatezo_J1C);
+        System.Collections.ArrayList namesList = new System.Collections.ArrayList();
+        foreach (string str in altNames.Quatezo_H6C(Quatezo_KH.B))
+        {
+            namesList.Add(str);
+        }
+        if (namesList.Count == 0)
+        {
+            return null;
+        }
+        return (string[])namesList.ToArray(typeof(string));
+    }
+
+    public Quatezo_XE Attributes
+    {
+        get
+        {
+            return reqInfo.Quatezo_C6D;
+        }
+    }
+    void Quatezo_GB.Quatezo_CTC(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Decode
+    {
+        Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, antecedent, explicitTagging);
+    }
+    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Create child Element
+    {
+        switch (tagNumber)
+        {
+            case 0:
+                certificationRequestInfoSeq = new Quatezo_DB();
+                return certificationRequestInfoSeq;
+
+            case 1:
+                signatureAlgorithm = new Quatezo_SE();
+                return signatureAlgorithm;
+
+            case 2:
+                signature = new Quatezo_UB();
+                return signature;
+
+            default:
+                return null;
+        }
+    }
+    void Quatezo_GB.Quatezo_D1C(byte[] buffer, int valueOff, int length)
+    {
+    }
+    void Quatezo_GB.Quatezo_I2B()
+    {
+        if (certificationRequestInfoSeq == null)
+        {
+            throw new CryptographicException("Certificate request info not found in certification request.");
+        }
+
+        if (signatureAlgorithm == null)
+        {
+            throw new CryptographicException("Signature algorithm not found in certification request.");
+        }
+
+        if (signature == null)
+        {
+            throw new CryptographicException("Signature not found in certification request.");
+        }
+
+        // Parse the certification request info
+        reqInfo = new Quatezo_KF();
+        Quatezo_JB.Quatezo_A2C(reqInfo, certificationRequestInfoSeq.Quatezo_J1C);
+
+        algorithm = reqInfo.Quatezo_A4D.Quatezo_E2D();
+    }
+
+    void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+    {
+        writer.Quatezo_P2C(certificationRequestInfoSeq, signatureAlgorithm, signature);
+    }
+}

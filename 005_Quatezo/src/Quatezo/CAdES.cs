@@ -1,0 +1,735 @@
+using System;
+
+namespace Quatezo
+{
+    /// <summary>
+    /// Decoded with one of two layouts. In the plain layout an algorithm sits under tag 0 and the
+    /// hash value under tag 1. In the tagged layout the nested structure sits under tag 65536 and
+    /// is followed by the hash value under tag 0.
+    /// </summary>
+    internal class Quatezo_YG : Quatezo_GB
+    {
+        Quatezo_MH algorithm;
+
+        TaggedHash taggedHash;
+
+        Quatezo_RB hashValue;
+
+        public Quatezo_MH Quatezo_Y7D
+        {
+            get { return algorithm; }
+        }
+
+        public byte[] Quatezo_A8D
+        {
+            get { return hashValue.Quatezo_J1C; }
+        }
+
+        void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+        {
+            Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+        }
+
+        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+        {
+            switch (tag)
+            {
+                case 0:
+                    // Tag 0 means the algorithm only if no tagged structure came first. Otherwise
+                    // it is the hash value.
+                    if (taggedHash == null)
+                    {
+                        algorithm = new Quatezo_MH(Quatezo_QH.B);
+                        return algorithm.Quatezo_EEE();
+                    }
+                    else
+                    {
+                        hashValue = new Quatezo_RB();
+                        return hashValue;
+                    }
+                case 65536:
+                    taggedHash = new TaggedHash();
+                    return new Quatezo_BB(taggedHash, 0, Quatezo_FB.M);
+                case 1:
+                    if (taggedHash == null)
+                    {
+                        hashValue = new Quatezo_RB();
+                        return hashValue;
+                    }
+                    break;
+                default:
+                    break;
+            }
+            return null;
+        }
+
+        void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+        {
+        }
+
+        void Quatezo_GB.Quatezo_I2B()
+        {
+            // In the tagged layout the algorithm is derived after decoding, from the value inside
+            // the nested structure.
+            if (taggedHash != null)
+                algorithm = taggedHash.ToAlgorithm();
+        }
+
+        void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+        {
+            Quatezo_GB[] elements;
+            // Encoding mirrors decoding, so a value read in the tagged layout is written back in
+            // the tagged layout.
+            if (taggedHash == null)
+                elements = new Quatezo_GB[] { algorithm.Quatezo_EEE(), hashValue };
+            else
+                elements = new Quatezo_GB[] { new Quatezo_BB(taggedHash, 0, Quatezo_FB.M), hashValue };
+
+            writer.Quatezo_P2C(elements);
+        }
+
+        class TaggedHash : Quatezo_GB
+        {
+            readonly Quatezo_RB value = new Quatezo_RB();
+
+            Quatezo_OB optionalElement;
+
+            Quatezo_DB trailingElement;
+
+            public Quatezo_MH ToAlgorithm()
+            {
+                return new Quatezo_MH(value);
+            }
+
+            void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+            {
+                Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+            }
+
+            Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+            {
+                switch (tag)
+                {
+                    case 0:
+                        return value;
+                    case 1:
+                        // Tag 1 is the optional element when its class is R and the trailing
+                        // element when its class is M.
+                        if (tagClass == Quatezo_FB.R)
+                        {
+                            optionalElement = new Quatezo_OB();
+                            return optionalElement;
+                        }
+                        else if (tagClass == Quatezo_FB.M)
+                        {
+                            trailingElement = new Quatezo_DB();
+                            return trailingElement;
+                        }
+                        break;
+                    case 2:
+                        // Tag 2 is accepted as the trailing element only after the optional
+                        // element has been read.
+                        if (optionalElement != null && tagClass == Quatezo_FB.M)
+                        {
+                            trailingElement = new Quatezo_DB();
+                            return trailingElement;
+                        }
+                        break;
+                    default:
+                        break;
+                }
+                return null;
+            }
+
+            void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+            {
+            }
+
+            void Quatezo_GB.Quatezo_I2B()
+            {
+            }
+
+            void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+            {
+                System.Collections.ArrayList elements = new System.Collections.ArrayList();
+
+                // The value always comes first, followed by whichever optional parts are present,
+                // in their decoding order.
+                elements.Add(value);
+
+                if (optionalElement != null)
+                    elements.Add(optionalElement);
+
+                if (trailingElement != null)
+                    elements.Add(trailingElement);
+
+                writer.Quatezo_R2C(Quatezo_FB.M, elements);
+            }
+        }
+    }
+
+    [Serializable()]
+    internal class Quatezo_AH : Quatezo_GB, System.Runtime.Serialization.ISerializable
+    {
+        Quatezo_NB version;
+        Quatezo_TE digestAlgorithms;
+        System.Collections.ArrayList digests;
+        Quatezo_NF encapsulatedContent;
+        Quatezo_EC certificates;
+
+        Quatezo_BH includeOption;
+
+        Quatezo_LC crls;
+
+        Quatezo.Security.Cryptography.Pkcs.Quatezo_DH signerInfos;
+
+        Quatezo_LF content;
+
+        bool isDetached;
+
+        Quatezo_SG outerContentInfo;
+
+        Quatezo_AG verifier;
+
+        bool silent;
+
+        internal Quatezo_GE Quatezo_M6D
+        {
+            get { return encapsulatedContent.Quatezo_M6D.Quatezo_U4C; }
+        }
+
+        public Quatezo_BH Quatezo_AFE
+        {
+            get { return includeOption; }
+            set
+            {
+                includeOption = value;
+            }
+        }
+
+        public Quatezo_AG Quatezo_M7D
+        {
+            // Assigning the same verifier again does nothing. A new one is pushed to every
+            // existing signer together with a store built from the current certificates.
+            get { return verifier; }
+            set
+            {
+                if (verifier != value)
+                {
+                    verifier = value;
+
+                    // update every individual signer
+                    using (Quatezo_OC certificateStore = new Quatezo_OC(certificates))
+                    {
+                        foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+                            signer.Quatezo_N7D(certificateStore, verifier);
+                    }
+                }
+            }
+        }
+
+        public bool Quatezo_O7D
+        {
+            get { return silent; }
+            set { silent = value; }
+        }
+
+        public Quatezo_EC Quatezo_HAD
+        {
+            get { return certificates; }
+        }
+
+        public Quatezo_LC Quatezo_I7D
+        {
+            get { return crls; }
+        }
+
+        public Quatezo.Security.Cryptography.Pkcs.Quatezo_DH Quatezo_BFE
+        {
+            get { return signerInfos; }
+        }
+
+        public Quatezo_LF Quatezo_LF
+        {
+            get { return content; }
+            // Content cannot be replaced once any signer holds a signature, because that signature
+            // covers the old content.
+            set
+            {
+                for (int i = 0; i < signerInfos.Count; i++)
+                {
+                    if (signerInfos[i].Quatezo_CFE)
+                        throw new System.Security.Cryptography.CryptographicException("Cannot change content of a message that was already signed.");
+                }
+
+                encapsulatedContent = new Quatezo_NF(value, isDetached);
+
+                content = value;
+
+                // Cached digests belong to the previous content, so both lists are cleared
+                // together to stay aligned.
+                digestAlgorithms.Quatezo_V6D.Clear();
+                digests.Clear();
+            }
+        }
+
+        public bool Quatezo_DFE
+        {
+            get { return isDetached; }
+            set { isDetached = value; }
+        }
+
+        internal byte[] Quatezo_EFE(Quatezo_SE digestAlgorithm)
+        {
+            int i;
+            for (i = 0; i < digestAlgorithms.Count; i++)
+            {
+                // Algorithms are matched by identifier string. A repeated request for the same
+                // algorithm reuses the cached digest instead of hashing the content again.
+                if (digestAlgorithm.Quatezo_U4C.Quatezo_J1C == digestAlgorithms[i].Quatezo_U4C.Quatezo_J1C)
+                    return (byte[])digests[i];
+            }
+
+            // A fresh algorithm object is built from the identifier alone, so any parameters on
+            // the caller's instance are not stored in the message.
+            digestAlgorithm = new Quatezo_SE(digestAlgorithm.Quatezo_U4C);
+
+            System.Security.Cryptography.HashAlgorithm hashAlgorithm = digestAlgorithm.Quatezo_R2D();
+
+            byte[] digest = (hashAlgorithm == null) ? null : hashAlgorithm.ComputeHash(content.Quatezo_L6D, 0, content.Quatezo_L6D.Length);
+
+            // The algorithm and its digest are appended together to keep the two lists
+            // index-aligned.
+            digestAlgorithms.Quatezo_L5C(digestAlgorithm);
+            digests.Add(digest);
+
+            return digest;
+        }
+
+        public void Quatezo_SBD()
+        {
+            Quatezo_SBD(Quatezo.Security.Cryptography.Pkcs.Quatezo_HH.A);
+        }
+
+        public void Quatezo_SBD(Quatezo.Security.Cryptography.Pkcs.Quatezo_HH options)
+        {
+            for (int i = 0; i < signerInfos.Count; i++)
+            {
+                if (signerInfos[i].Quatezo_CFE)
+                    continue;
+
+                signerInfos[i].Quatezo_SBD(options);
+            }
+        }
+
+        public Quatezo.Security.Cryptography.Pkcs.Quatezo_GH Quatezo_Q9C()
+        {
+            return Quatezo_Q9C(false, Quatezo.Security.Certificates.Quatezo_MK.A);
+        }
+
+        public Quatezo.Security.Cryptography.Pkcs.Quatezo_GH Quatezo_Q9C(bool verifySignatureOnly, Quatezo.Security.Certificates.Quatezo_MK options)
+        {
+            // An unsigned message has nothing to verify, so it is an error rather than a success.
+            if (signerInfos.Count == 0)
+                throw new System.Security.Cryptography.CryptographicException("The message is not signed by any signers.");
+
+            // if there are several signers, we may need to combine their reports into a single report
+            // otherwise, verification status for some signers will spoil the status for others
+
+            Quatezo.Security.Cryptography.Pkcs.Quatezo_GH combinedResult = new Quatezo.Security.Cryptography.Pkcs.Quatezo_GH();
+
+            foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+            {
+                Quatezo.Security.Cryptography.Pkcs.Quatezo_GH result = signer.Quatezo_Q9C(verifySignatureOnly, options);
+                combinedResult.Quatezo_HFE(result);
+            }
+
+            return combinedResult;
+        }
+
+        void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+        {
+            Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+        }
+
+        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+        {
+            switch (tag)
+            {
+                case 0:		return version;
+                case 1:		return digestAlgorithms;
+                case 2:		encapsulatedContent = new Quatezo_NF(); return encapsulatedContent;
+                case 65536:	return new Quatezo_BB(certificates, 0, Quatezo_FB.L);
+                case 65537:
+                    crls = new Quatezo_LC();
+                    return new Quatezo_BB(crls, 1, Quatezo_FB.L);
+                case 3:		return signerInfos;
+                default:	break;
+            }
+            return null;
+        }
+
+        void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+        {
+        }
+
+        void Quatezo_GB.Quatezo_I2B()
+        {
+            // Inline content is absent after decoding, so the message is treated as detached. The
+            // caller must already have supplied matching content, otherwise an empty payload is
+            // used and the digests below are over zero bytes.
+            if (encapsulatedContent.Quatezo_L6D == null)
+            {
+                if (content == null)
+                    content = new Quatezo_LF(new byte[] { });
+
+                // detached
+                if (content.Quatezo_M6D.Quatezo_J1C != encapsulatedContent.Quatezo_M6D.Quatezo_U4C.Quatezo_J1C)
+                    throw new System.Security.Cryptography.CryptographicException("Detached content type does not correspond to encapsulated content type.");
+
+                isDetached = true;
+            }
+            else
+            {
+                isDetached = false;
+                content = new Quatezo_LF(encapsulatedContent.Quatezo_M6D.Quatezo_U4C, encapsulatedContent.Quatezo_L6D);
+            }
+
+            // One digest is added per declared algorithm, in the same order, so digests[i] always
+            // pairs with digestAlgorithms[i]. A null entry stands for an algorithm that could not
+            // be instantiated.
+            for (int i = 0; i < digestAlgorithms.Count; i++)
+            {
+                System.Security.Cryptography.HashAlgorithm hashAlgorithm = digestAlgorithms[i].Quatezo_R2D();
+
+                byte[] digest = (hashAlgorithm == null) ? null : hashAlgorithm.ComputeHash(content.Quatezo_L6D, 0, content.Quatezo_L6D.Length);
+
+                digests.Add(digest);
+            }
+
+            // Signers are bound to this message before they receive the certificate store and
+            // verifier. Each signer resolves its certificate from the certificates decoded in this
+            // message.
+            using (Quatezo_OC certificateStore = new Quatezo_OC(certificates))
+            {
+                foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+                {
+                    signer.Quatezo_D8D(this);
+
+                    signer.Quatezo_N7D(certificateStore, verifier);
+                }
+            }
+        }
+
+        void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+        {
+            int versionNumber;
+
+            // Any encapsulated content type other than plain data (1.2.840.113549.1.7.1) forces
+            // version 3. With plain data the version is 1 unless some signer reports version 3.
+            if (encapsulatedContent.Quatezo_M6D.Quatezo_U4C.Quatezo_J1C != "1.2.840.113549.1.7.1")
+                versionNumber = 3;
+            else
+            {
+                versionNumber = 1;
+
+                foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+                {
+                    if (signer.Quatezo_G8D == 3)
+                    {
+                        versionNumber = 3;
+                        break;
+                    }
+                }
+            }
+
+            version = new Quatezo_NB(versionNumber);
+
+            // A detached message, or one with no content, is written with an empty encapsulated
+            // content field, so the payload never goes out inline.
+            if (isDetached || content == null)
+                encapsulatedContent.Quatezo_L6D = null;
+            else
+                encapsulatedContent.Quatezo_L6D = content.Quatezo_L6D;
+
+            System.Collections.ArrayList elements = new System.Collections.ArrayList();
+            elements.Add(version);
+            elements.Add(digestAlgorithms);
+            elements.Add(encapsulatedContent);
+
+            if (certificates != null && certificates.Count > 0)
+                elements.Add(new Quatezo_BB(certificates, 0, Quatezo_FB.L));
+
+            if (crls != null && crls.Count > 0)
+                elements.Add(new Quatezo_BB(crls, 1, Quatezo_FB.L));
+
+            elements.Add(signerInfos);
+
+            writer.Quatezo_R2C(Quatezo_FB.M, elements);
+        }
+
+        System.IO.Stream CreateDecodingStream()
+        {
+            // Decoding always starts from empty collections, so nothing from a previous message
+            // survives.
+            Reset();
+            return new Quatezo_JB(outerContentInfo);
+        }
+
+        public void Quatezo_A2C(byte[] encodedMessage)
+        {
+            if (encodedMessage == null)
+                throw new System.ArgumentNullException("encodedMessage");
+
+            System.IO.Stream decoder = CreateDecodingStream();
+
+            decoder.Write(encodedMessage, 0, encodedMessage.Length);
+
+            decoder.Close();
+        }
+
+        public byte[] Quatezo_U2C()
+        {
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            Quatezo_E1C(stream);
+            return stream.ToArray();
+        }
+
+        public static bool Quatezo_IFE(byte[] data, int offset, int count)
+        {
+            Quatezo_SG contentInfo = new Quatezo_SG();
+            Quatezo_JB.Quatezo_A2C(contentInfo, data, offset, count);
+
+            // Returns true only when the outer content type is signed data (1.2.840.113549.1.7.2).
+            return contentInfo.Quatezo_M6D.Quatezo_J1C == "1.2.840.113549.1.7.2";
+        }
+
+        public void Quatezo_K4C(System.IO.Stream input)
+        {
+            if (input == null)
+                throw new System.ArgumentNullException("input");
+
+            // CreateDecodingStream resets again, so this reset unbinds signers once more but has
+            // no other effect.
+            Reset();
+
+            byte[] buffer = new byte[1024];
+            System.IO.Stream decoder = CreateDecodingStream();
+
+            while (true)
+            {
+                int read = input.Read(buffer, 0, buffer.Length);
+                if (read == 0)
+                    break;
+
+                decoder.Write(buffer, 0, read);
+            }
+
+            // The input is read in blocks of at most 1024 bytes. Closing the decoder completes the
+            // decode, and the caller's input stream is closed as well.
+            decoder.Close();
+            input.Close();
+        }
+
+        public void Quatezo_E1C(System.IO.Stream output)
+        {
+            if (output == null)
+                throw new System.ArgumentNullException("output");
+
+            // Encoding is refused while any signer still lacks a signature.
+            for (int i = 0; i < signerInfos.Count; i++)
+            {
+                if (!signerInfos[i].Quatezo_CFE)
+                    throw new System.Security.Cryptography.CryptographicException("Some of the signers don't have a signature. Please call the Sign method prior to encoding the data.");
+            }
+
+            // With option A the certificate collection is left untouched. Any other option first
+            // calls Quatezo_UAD on the collection. Option B goes no further, while every other
+            // option then has each signer add its own certificates and CRLs.
+            if (includeOption != Quatezo_BH.A && signerInfos.Count > 0)
+            {
+                certificates.Quatezo_UAD();
+
+                if (includeOption != Quatezo_BH.B)
+                {
+                    // include the certificates and CRLs of each signer
+
+                    for (int i = 0; i < signerInfos.Count; i++)
+                        signerInfos[i].Quatezo_JFE(certificates, includeOption);
+                }
+            }
+
+            // remove hashes for non-included signers
+
+            for (int i = 0; i < digestAlgorithms.Count; i++)
+            {
+                Quatezo_SE digestAlgorithm = digestAlgorithms[i];
+
+                bool used = false;
+
+                for (int j = 0; j < signerInfos.Count; j++)
+                {
+                    if (signerInfos[j].Quatezo_MFE(digestAlgorithm))
+                    {
+                        used = true;
+                        break;
+                    }
+                }
+
+                if (!used)
+                {
+                    digestAlgorithms.Quatezo_E3D(i);
+                    i--;
+                }
+            }
+
+            Quatezo_LB writer = new Quatezo_LB(output);
+
+            // The whole message is written wrapped in the outer content info of type
+            // 1.2.840.113549.1.7.2.
+            writer.Quatezo_WKC(outerContentInfo);
+            writer.Quatezo_QKC();
+        }
+
+        Quatezo_AH(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : this(null, false)
+        {
+            silent = info.GetBoolean("silent");
+
+            includeOption = (Quatezo_BH)info.GetValue("includeOption", typeof(Quatezo_BH));
+
+            isDetached = info.GetBoolean("detached");
+
+            string oid;
+            byte[] contentBytes;
+
+            if (isDetached)
+            {
+                oid = info.GetString("oid");
+                contentBytes = (byte[])info.GetValue("content", typeof(byte[]));
+
+                content = new Quatezo_LF(new Quatezo_GE(oid), contentBytes);
+
+                encapsulatedContent = new Quatezo_NF(content, isDetached);
+            }
+
+            byte[] data = (byte[])info.GetValue("data", typeof(byte[]));
+
+            Quatezo_A2C(data);
+        }
+
+        [System.Security.SecurityCritical]
+        void System.Runtime.Serialization.ISerializable.GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            info.AddValue("silent", silent);
+
+            info.AddValue("includeOption", includeOption);
+
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            Quatezo_LB writer = new Quatezo_LB(stream);
+            writer.Quatezo_WKC(outerContentInfo);
+            writer.Quatezo_QKC();
+
+            byte[] data = stream.ToArray();
+
+            info.AddValue("data", data);
+            info.AddValue("detached", isDetached);
+            // Detached content is not part of the encoded bytes, so its type and bytes are stored
+            // separately for deserialization.
+            if (isDetached)
+            {
+                info.AddValue("oid", content.Quatezo_M6D.Quatezo_J1C);
+                info.AddValue("content", content.Quatezo_L6D);
+            }
+        }
+
+        /// <summary>
+        /// Existing signers are detached from this message before the collections are replaced, so
+        /// stale signers no longer point back here.
+        /// </summary>
+        void Reset()
+        {
+            if (signerInfos != null)
+            {
+                for (int i = 0; i < signerInfos.Count; i++)
+                    signerInfos[i].Quatezo_D8D(null);
+            }
+
+            version = new Quatezo_NB(0);
+
+            signerInfos = new Quatezo.Security.Cryptography.Pkcs.Quatezo_DH(this);
+
+            digestAlgorithms = new Quatezo_TE();
+            digests = new System.Collections.ArrayList();
+
+            crls = new Quatezo_LC();
+            certificates = new Quatezo_EC();
+
+            outerContentInfo = new Quatezo_SG(this, new Quatezo_GE("1.2.840.113549.1.7.2"));
+        }
+
+        public Quatezo_AH Quatezo_K1C()
+        {
+            Quatezo_AH copy = new Quatezo_AH();
+
+            foreach (Quatezo.Security.Certificates.Quatezo_XB certificate in certificates)
+                copy.certificates.Quatezo_L5C(certificate);
+
+            copy.includeOption = includeOption;
+            copy.crls = crls.Quatezo_K1C();
+
+            copy.encapsulatedContent = encapsulatedContent.Quatezo_K1C();
+
+            if (content != null)
+            {
+                // For inline content, the copy's content shares the byte array of the copied
+                // encapsulated content. Detached bytes are cloned instead.
+                if (encapsulatedContent.Quatezo_L6D != null)
+                    copy.content = new Quatezo_LF(content.Quatezo_M6D, copy.encapsulatedContent.Quatezo_L6D);
+                else
+                    copy.content = new Quatezo_LF(content.Quatezo_M6D, (byte[])content.Quatezo_L6D.Clone());
+            }
+
+            foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+                copy.signerInfos.Quatezo_V6D.Add(signer.Quatezo_K1C(copy));
+
+            copy.isDetached = isDetached;
+
+            copy.verifier = verifier;
+            copy.silent = silent;
+
+            foreach (Quatezo_SE digestAlgorithm in digestAlgorithms)
+                copy.digestAlgorithms.Quatezo_L5C(digestAlgorithm);
+
+            foreach (byte[] digest in digests)
+                copy.digests.Add(digest);
+
+            return copy;
+        }
+
+        public Quatezo_AH()
+            : this(null, false)
+        {
+        }
+
+        public Quatezo_AH(Quatezo_LF contentInfo)
+            : this(contentInfo, false)
+        {
+        }
+
+        /// <summary>
+        /// The default include option is E. The verifier default is taken from Quatezo_XF.
+        /// </summary>
+        public Quatezo_AH(Quatezo_LF contentInfo, bool detached)
+        {
+            includeOption = Quatezo_BH.E;
+            verifier = Quatezo_XF.Quatezo_K7D;
+
+            Reset();
+
+            content = contentInfo;
+            encapsulatedContent = new Quatezo_NF(content, detached);
+            isDetached = detached;
+        }
+    }
+}

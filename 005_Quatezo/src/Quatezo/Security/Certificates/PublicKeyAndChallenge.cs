@@ -1,0 +1,87 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// Represents public key with the challenge for SPKAC including public key info and challenge fields.
+	/// </summary>
+	internal class PublicKeyAndChallenge : Quatezo_GB
+	{
+		private Quatezo_JG publicKeyInfo;
+		private Quatezo_PB challenge;
+
+		internal PublicKeyAndChallenge()
+		{
+		}
+
+		public string Challenge
+		{
+			get
+			{
+				return challenge.ToString();
+			}
+		}
+
+		public System.Security.Cryptography.RSAParameters GetRsaParameters()
+		{
+			return publicKeyInfo.Quatezo_P4C();
+		}
+
+		public Quatezo_JG PublicKeyInfo
+		{
+			get
+			{
+				return publicKeyInfo;
+			}
+		}
+
+		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+		{
+			// The tag number is not checked here; only the tag class and constructed flag are
+			// passed on for validation.
+			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+		}
+
+		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+		{
+			int selector = tag;
+			// Tag 0 creates the public key info and tag 1 the challenge. Any other tag returns
+			// null.
+			switch (selector)
+			{
+				case 0:
+					publicKeyInfo = new Quatezo_JG();
+					return publicKeyInfo;
+
+				case 1:
+					challenge = new Quatezo_PB();
+					return challenge;
+
+				default:
+					return null;
+			}
+		}
+
+		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		{
+		}
+
+		void Quatezo_GB.Quatezo_I2B()
+		{
+			// Both parts are required. Throwing here keeps Challenge and GetRsaParameters from
+			// reaching a null field.
+			if (publicKeyInfo == null)
+			{
+				throw new System.Security.Cryptography.CryptographicException("Public key info not found in public key and challenge.");
+			}
+			if (challenge == null)
+			{
+				throw new System.Security.Cryptography.CryptographicException("Challenge not found in public key and challenge.");
+			}
+		}
+
+		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		{
+			writer.Quatezo_P2C(publicKeyInfo, challenge);
+		}
+
+	}
+}

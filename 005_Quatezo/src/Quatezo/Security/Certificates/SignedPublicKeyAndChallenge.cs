@@ -1,0 +1,215 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// Represents Signed Public Key And Challenge.
+	/// </summary>
+	internal class SignedPublicKeyAndChallenge : Quatezo_GB
+	{
+		private Quatezo_DB publicKeyAndChallengeData;
+		private Quatezo_SE signatureAlgorithm;
+		private Quatezo_UB signature;
+
+		private PublicKeyAndChallenge publicKeyAndChallenge;
+
+		/// <summary>
+		/// Initializes a new SPKAC with the specified DER encoding.
+		/// </summary>
+		/// <param name="encoded">DER-encoded SPKAC.</param>
+		public SignedPublicKeyAndChallenge(byte[] encoded)
+		{
+			// Decoding runs in the constructor, so a missing part throws CryptographicException
+			// before the instance exists.
+			Quatezo_JB.Quatezo_A2C(this, encoded);
+		}
+
+		/// <summary>
+		/// Verifies the SPKAC signature.
+		/// </summary>
+		/// <param name="challenge">Challenge</param>
+		/// <returns>
+		/// <b>true</b> if the signature is valid, <b>false</b> if it's not.
+		/// </returns>
+		public bool Verify(string challenge)
+		{
+			// Get hash algorithm.
+			System.Security.Cryptography.HashAlgorithm hashAlgorithm;
+
+			// The hash is chosen before the key type is examined. An unsupported hash therefore
+			// throws even when the key type is supported, while a bad signature only returns
+			// false.
+			switch (signatureAlgorithm.Quatezo_ACD())
+			{
+				case HashAlgorithmType.MD5:
+					hashAlgorithm = System.Security.Cryptography.MD5.Create();
+					break;
+				case HashAlgorithmType.SHA1:
+					hashAlgorithm = System.Security.Cryptography.SHA1.Create();
+					break;
+				case HashAlgorithmType.SHA256:
+					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA256", true);
+					break;
+				case HashAlgorithmType.SHA384:
+					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA384", true);
+					break;
+				case HashAlgorithmType.SHA512:
+					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA512", true);
+					break;
+				default:
+					throw new System.Security.Cryptography.CryptographicException("Unsupported hash algorithm.");
+			}
+
+			// Verify signature.
+			switch (signatureAlgorithm.Quatezo_YBD())
+			{
+				case Quatezo_ZB.B:
+					// RSA
+					System.Security.Cryptography.RSAParameters rsaParameters;
+					rsaParameters = publicKeyAndChallenge.PublicKeyInfo.Quatezo_P4C();
+
+					// FipsAlgorithmsOnly switches to the framework's CryptoServiceProvider
+					// classes; otherwise Quatezo_KE performs the check.
+					if (!Quatezo.Security.SecuritySettings.FipsAlgorithmsOnly)
+					{
+						// Not FIPS
+						Quatezo_KE rsa;
+						rsa = new Quatezo_KE();
+						rsa.ImportParameters(rsaParameters);
+
+						// These are the same bytes that are decoded into publicKeyAndChallenge, so
+						// the signature covers exactly what the public key and challenge were read
+						// from.
+						if (!rsa.Quatezo_TVD(publicKeyAndChallengeData.Quatezo_J1C, hashAlgorithm, signature.Quatezo_J1C))
+						{
+							return false;
+						}
+					}
+					else
+					{
+						// FIPS
+						System.Security.Cryptography.RSACryptoServiceProvider rsaProvider;
+						rsaProvider = new System.Security.Cryptography.RSACryptoServiceProvider();
+						rsaProvider.ImportParameters(rsaParameters);
+
+						if (!rsaProvider.VerifyData(publicKeyAndChallengeData.Quatezo_J1C, hashAlgorithm, signature.Quatezo_J1C))
+						{
+							return false;
+						}
+					}
+					break;
+				case Quatezo_ZB.C:
+					{
+						// DSA
+						System.Security.Cryptography.DSAParameters dsaParameters;
+						dsaParameters = publicKeyAndChallenge.PublicKeyInfo.Quatezo_S4C();
+
+						if (!Quatezo.Security.SecuritySettings.FipsAlgorithmsOnly)
+						{
+							// Not FIPS
+							Quatezo_WD dsa;
+							dsa = new Quatezo_WD();
+							dsa.ImportParameters(dsaParameters);
+
+							if (!dsa.Quatezo_TVD(publicKeyAndChallengeData.Quatezo_J1C, hashAlgorithm, signature.Quatezo_J1C))
+							{
+								return false;
+							}
+						}
+						else
+						{
+							// FIPS
+							System.Security.Cryptography.DSACryptoServiceProvider dsaProvider;
+							dsaProvider = new System.Security.Cryptography.DSACryptoServiceProvider();
+							dsaProvider.ImportParameters(dsaParameters);
+
+							if (!dsaProvider.VerifyData(publicKeyAndChallengeData.Quatezo_J1C, signature.Quatezo_J1C))
+							{
+								return false;
+							}
+						}
+						break;
+					}
+				default:
+					throw new System.Security.Cryptography.CryptographicException("Unsupported signature algorithm.");
+			}
+
+			// Compare challenge.
+			if (publicKeyAndChallenge.Challenge != challenge)
+			{
+				return false;
+			}
+
+			return true;
+		}
+
+		public Quatezo_JG PublicKeyInfo
+		{
+			get
+			{
+				// This reads from the inner structure, which is decoded only once all three outer
+				// parts are present.
+				return publicKeyAndChallenge.PublicKeyInfo;
+			}
+		}
+
+		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+		{
+			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+		}
+
+		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+		{
+			int selector = tag;
+			// Tag 0 is the signed data, tag 1 the signature algorithm and tag 2 the signature. Any
+			// other tag returns null.
+			switch (selector)
+			{
+				case 0:
+					publicKeyAndChallengeData = new Quatezo_DB();
+					return publicKeyAndChallengeData;
+
+				case 1:
+					signatureAlgorithm = new Quatezo_SE();
+					return signatureAlgorithm;
+
+				case 2:
+					signature = new Quatezo_UB();
+					return signature;
+
+				default:
+					return null;
+			}
+		}
+
+		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		{
+		}
+
+		void Quatezo_GB.Quatezo_I2B()
+		{
+			if (publicKeyAndChallengeData == null)
+			{
+				throw new System.Security.Cryptography.CryptographicException("Public key and challenge not found in SPKAC.");
+			}
+			if (signatureAlgorithm == null)
+			{
+				throw new System.Security.Cryptography.CryptographicException("Signature algorithm not found in SPKAC.");
+			}
+			if (signature == null)
+			{
+				throw new System.Security.Cryptography.CryptographicException("Signature not found in SPKAC.");
+			}
+
+			// The inner structure is decoded only after the outer checks pass, so Verify and
+			// PublicKeyInfo can rely on publicKeyAndChallenge being set.
+			publicKeyAndChallenge = new PublicKeyAndChallenge();
+			Quatezo_JB.Quatezo_A2C(publicKeyAndChallenge, publicKeyAndChallengeData.Quatezo_J1C);
+		}
+
+		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		{
+			// Writes the stored data element rather than re-encoding publicKeyAndChallenge, so the
+			// signed bytes are kept as held.
+			writer.Quatezo_P2C(publicKeyAndChallengeData, signatureAlgorithm, signature);
+		}
+	}
+}

@@ -1,0 +1,44 @@
+namespace Quatezo.Security.Cryptography.Pkcs {
+	using System.Security;
+	using Quatezo.Security.Certificates;
+
+	internal class Quatezo_BG {
+		/// <summary>
+		/// Keys of types B and D pass through unchanged. Type C is decoded as a sequence and
+		/// flattened.
+		/// </summary>
+		public static byte[] Quatezo_X8D(byte[] encoded, Quatezo_ZB algorithm) {
+			Quatezo.Security.Cryptography.Pkcs.Quatezo_EH sequence;
+			Quatezo.Security.Certificates.Quatezo_ZB keyType = algorithm;
+			switch (keyType) {
+				case Quatezo_ZB.B:
+				case Quatezo_ZB.D:
+					return encoded;
+				case Quatezo_ZB.C:
+					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH();
+					Quatezo_JB.Quatezo_A2C(sequence, encoded);
+					return sequence.Quatezo_DCD();
+				default:
+					throw new System.Security.Cryptography.CryptographicException("Unsupported signature algorithm.");
+			}
+		}
+
+		/// <summary>
+		/// The inverse of Quatezo_X8D: type C raw bytes are wrapped back into an encoded sequence.
+		/// </summary>
+		public static byte[] Quatezo_TBD(byte[] raw, Quatezo_ZB algorithm) {
+			Quatezo.Security.Cryptography.Pkcs.Quatezo_EH sequence;
+			Quatezo.Security.Certificates.Quatezo_ZB keyType = algorithm;
+			switch (keyType) {
+				case Quatezo_ZB.B:
+				case Quatezo_ZB.D:
+					return raw;
+				case Quatezo_ZB.C:
+					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH(raw);
+					return Quatezo_LB.Quatezo_U2C(sequence);
+				default:
+					throw new System.Security.Cryptography.CryptographicException("Unsupported signature algorithm.");
+			}
+		}
+	}
+}
