@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using Quatezo.IO.Encoding;
 
 namespace Quatezo.Saml
 {

@@ -581,7 +581,7 @@ namespace Quatezo.Saml
         /// <returns>The X.509 certificate element or null if not found.</returns>
         public static XmlElement GetX509CertificateElement(XmlElement xmlRoot)
         {
-            return (XmlElement) xmlRoot.SelectSingleNode("//*[local-name(.) = 'X509Certificate' and namespace-uri(.) = 'http://www.w3.org/2001/04/xmlenc#']");
+            return (XmlElement) xmlRoot.SelectSingleNode("//*[local-name(.) = 'X509Certificate' and namespace-uri(.) = 'http://www.w3.org/2000/09/xmldsig#']");
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Security;
 using System.Security.Cryptography;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
+using Quatezo.Licensing.Ftp;
 
 namespace Quatezo.Licensing.Saml
 {
