@@ -115,9 +115,7 @@ namespace Quatezo.Saml2 {
                 xmlElement.SetAttribute("SessionNotOnOrAfter",
                     ConversionUtil.ToDateTimeUtc(_sessionNotOnOrAfter));
             }
-            xmlElement.SetAttribute("AuthnInstant",
-                ConversionUtil.ToDateTimeUtc(_authnInstant));
-            
+
             // SubjectLocality is appended before AuthnContext to follow the schema sequence.
             if (_subjectLocality != null) {
                 xmlElement.AppendChild(_subjectLocality.GetXml(xmlDocument));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using Quatezo.Saml;
 
 namespace Quatezo.Saml2
 {

@@ -3,6 +3,7 @@ using System.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
+using Quatezo.Saml;
 
 namespace Quatezo.Saml2
 {
