@@ -5,46 +5,6 @@ using System.Collections.Generic;
 namespace Quatezo.IO
 {
 	/// <summary>
-	/// Fixes the types of files that a search condition can match.
-	/// </summary>
-	public enum SearchConditionFileTypes
-	{
-		/// <summary>
-		/// The search condition can not match any file. This value is used by compound 
-		/// search condition classes to store a default result value, and has no other use.
-		/// </summary>
-		None      = 0,
-
-		/// <summary>
-		/// The search condition can match any file.
-		/// </summary>
-		Any       = 7,
-
-		/// <summary>
-		/// The search condition can only match file system items that represent the real
-		/// files (i.e. <see cref="IFileInfo.IsFile"/> returns <b>true</b>).
-		/// </summary>
-		File      = 1,
-
-		/// <summary>
-		/// The search condition can only match file system items that represent the real
-		/// directories (i.e. <see cref="IFileInfo.IsDirectory"/> returns <b>true</b>).
-		/// </summary>
-		Directory = 2,
-
-		/// <summary>
-		/// The search condition can only match file system items that represent the disk
-		/// symbolic links (i.e. <see cref="IFileInfo.IsSymlink"/> returns <b>true</b>).
-		/// </summary>
-		/// <remarks>
-		/// Disk symbolic links (the symlinks kept in disk folders as directory entries) should
-		/// be distinguished from so called volume symlinks that are the volume root items that
-		/// are links to other resources.
-		/// </remarks>
-		Symlink   = 4
-	}
-
-	/// <summary>
 	/// Defines the abstract file system search condition.
 	/// </summary>
 	/// <remarks>
@@ -53,8 +13,8 @@ namespace Quatezo.IO
 	public abstract class SearchCondition
 	{
 		/// <summary>
-		/// Bit mask over SearchConditionFileTypes. Any is 7, the union of File (1), Directory (2)
-		/// and Symlink (4). None (0) puts the condition out of scope for every request.
+		/// Bit mask over SearchConditionFileTypes. Any (255) covers File (1), Directory (2) and
+		/// Symlink (4). None (0) puts the condition out of scope for every request.
 		/// </summary>
 		SearchConditionFileTypes fileTypes;
 
@@ -80,9 +40,8 @@ namespace Quatezo.IO
 		/// <returns>A <see cref="String" /> that represents the current <see cref="Object" />.</returns>
 		public override string ToString()
 		{
-			// SearchConditionFileTypes has no Flags attribute, so a named value prints as its
-			// name, such as Any, while a combination such as File | Directory prints as the number
-			// 3.
+			// SearchConditionFileTypes is a Flags enum, so a combination such as File | Directory
+			// prints as its name, FileOrDirectory.
 			return "SearchCondition, FileType: " + this.fileTypes;
 		}
 
@@ -153,6 +112,8 @@ namespace Quatezo.IO
 
 			return result.ToArray();
 		}
+
+		internal static SearchCondition[] ConversionParametersToConditions(params object[] conditions) => ToSearchConditions(conditions);
 		/// <summary>
 		/// Determines whether the search condition matches the specified file.
 		/// </summary>

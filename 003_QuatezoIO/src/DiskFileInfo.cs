@@ -773,5 +773,10 @@ namespace Quatezo.IO
 		}
 		private static Cmp cmp;
 
+		/// <summary>The name the FTP client uses for <see cref="Cmp"/>.</summary>
+		internal class FileInfoComparer : Cmp
+		{
+		}
+
 	}
 }

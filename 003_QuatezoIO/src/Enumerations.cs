@@ -138,6 +138,12 @@ public enum FileOperationExceptionStatus
 
     /// <summary>File or directory not found.</summary>
     FileOrDirectoryNotFound = 15,
+
+    /// <summary>Same as <see cref="OperationCancelled"/>.</summary>
+    Canceled = OperationCancelled,
+
+    /// <summary>An aborted transfer did not end in time.</summary>
+    AbortTimeout = 16,
 }
 
 /// <summary>FileSystemFlags enumeration describes the accessibility and features of the implemented FileSystem object.</summary>
@@ -187,6 +193,9 @@ public enum FileTransferType
     /// <summary>Text file mode.</summary>
     /// <remarks>Should be set to this value uploading ANSI charset encoded text.</remarks>
     Ascii,
+
+    /// <summary>Same as <see cref="Ascii"/>.</summary>
+    ASCII = Ascii,
 }
 
 /// <summary>Specifies whether data streams can be acquired for a transfer.</summary>

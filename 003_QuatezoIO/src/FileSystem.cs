@@ -172,6 +172,10 @@ namespace Quatezo.IO {
 
 			return result;
 		}
+
+		internal IAsyncResult BeginInvokeMethod(AsyncCallback callback, object asyncState, MethodInfo method, params object[] callParams) => InvokeAsync(callback, asyncState, method, callParams);
+
+		internal IAsyncResult BeginAsyncMethodCore(AsyncCallback callback, object asyncState, MethodInfo method, params object[] callParams) => InvokeAsync(callback, asyncState, method, callParams);
 		
 		/// <summary>
 		/// Finishes an async call. A foreign or mismatched IAsyncResult is rejected. An exception
@@ -205,6 +209,10 @@ namespace Quatezo.IO {
 				throw new FileOperationException("Asynchronous call exception.", ex, FileOperationExceptionStatus.AsyncCallError);
 			}
 		}
+
+		internal object EndInvokeMethod(IAsyncResult asyncResult, MethodBase method) => EndInvoke(asyncResult, method);
+
+		internal object EndAsyncMethodCore(IAsyncResult asyncResult, MethodBase method) => EndInvoke(asyncResult, method);
 
 		#region Public Synchronous/Asynchronous Methods
 
@@ -462,7 +470,10 @@ namespace Quatezo.IO {
 		/// </summary>
 		/// <param name="asyncResult">An <see cref="System.IAsyncResult"/> that references the pending asynchronous request.</param>
 		public void EndDeleteDirectory(IAsyncResult asyncResult) {
-			EndInvoke(asyncResult, MethodInfoStore.DeleteDirectoryWithOptions);
+			// BeginDeleteDirectory(remotePath, ...) starts the single-directory delete; the others
+			// start the delete with options, so the method Begin used is the one checked.
+			AsyncResult result = asyncResult as AsyncResult;
+			EndInvoke(asyncResult, (result != null && result.Method == MethodInfoStore.DeleteDirectory) ? MethodInfoStore.DeleteDirectory : MethodInfoStore.DeleteDirectoryWithOptions);
 		}
 
 		#endregion
@@ -497,6 +508,8 @@ namespace Quatezo.IO {
 		internal bool IsInLoop() {
 			return _loopDepth > 0;
 		}
+
+		internal bool IsBulking() => IsInLoop();
 
 		/// <summary>
 		/// Creates each missing prefix of path in turn. For example, "a/b/c" checks and creates
@@ -1123,6 +1136,13 @@ namespace Quatezo.IO {
 			if (_loopState == LoopState.Running) {
 				_loopState = LoopState.Cancelling;
 			}
+			Quatezo_KDI();
+		}
+
+		/// <summary>
+		/// Called by Cancel; a file system that can abort a running data transfer overrides it.
+		/// </summary>
+		internal virtual void Quatezo_KDI() {
 		}
 
 		/// <summary>
@@ -1209,6 +1229,12 @@ namespace Quatezo.IO {
 			bytesTransferred = _progressBytes;
 			lastBytesTransferred = _progressLastBytes;
 		}
+
+		// The progress arguments keep their speed sample here: the tick, the bytes per second and
+		// the bytes transferred, in the three slots above.
+		internal void BytesPerSecondInfo(object userObject, out int tickCount, out long bytesPerSecond, out long bytesTransferred) => GetTransferProgress(userObject, out tickCount, out bytesPerSecond, out bytesTransferred);
+
+		internal void UpdateBytesPerSecondInfo(object userObject, int tickCount, long bytesPerSecond, long bytesTransferred) => SetTransferProgress(userObject, tickCount, bytesPerSecond, bytesTransferred);
 
 		public static int BytesPerSecondUpdateInterval {
 			get { return _bytesPerSecondUpdateInterval; }

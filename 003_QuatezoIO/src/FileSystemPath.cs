@@ -2,6 +2,7 @@ namespace Quatezo.IO
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Text.RegularExpressions;
 
     public static class FileSystemPath
@@ -10,6 +11,18 @@ namespace Quatezo.IO
         internal static readonly char[] DirectorySeparatorChars = new char[] { '/', '\\' };
         internal static char[] s_invalidPathChars = Path.GetInvalidPathChars();
         internal static readonly char[] s_wildcardRemotePathInvalidChars = new char[] { '\0', '\b', '\x0010', '\x0011', '\x0012', '\x0014', '\x0015', '\x0016', '\x0017', '\x0018', '\x0019' };
+        /// <summary>
+        /// Characters a file mask may not hold: the directory separators and the characters
+        /// invalid in file names, except the wildcards.
+        /// </summary>
+        internal static readonly char[] invalidSearchPatternChars = Array.FindAll(Path.GetInvalidFileNameChars(), c => Array.IndexOf(MaskChars, c) < 0 && Array.IndexOf(DirectorySeparatorChars, c) < 0).Concat(DirectorySeparatorChars).ToArray();
+
+        // The names the FTP client uses for the arrays above.
+        internal static char[] WildcardChars => MaskChars;
+        internal static char[] InvalidMaskChars => invalidSearchPatternChars;
+        internal static char[] Quatezo_BDI => s_wildcardRemotePathInvalidChars;
+        internal static char[] Quatezo_HNI => s_invalidPathChars;
+        internal static char[] Quatezo_GNI => DirectorySeparatorChars;
 
         /// <summary>
         /// Turns a '*'/'?' mask into an anchored regex, e.g. "a?.t*" becomes "^a.\.t.*$". "*.*" is

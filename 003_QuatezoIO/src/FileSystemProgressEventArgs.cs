@@ -62,8 +62,8 @@ namespace Quatezo.IO
 											  IFileInfo destinationFileInfo,
 											  Stream sourceStream,
 											  long sourceOffset,
-											  long length, 
 											  long destinationOffset,
+											  long length, 
 											  Stream outputStream,
 											  bool forceGeTransfers )
 		{

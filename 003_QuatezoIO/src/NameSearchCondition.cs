@@ -127,5 +127,7 @@ namespace Quatezo.IO
         /// </summary>
         internal bool IsMatchedToAllFileNames() => 
             ((this._masks.Length == 1) && ((this._masks[0] == "*") || (this._masks[0] == "*.*")));
+
+        internal bool IsMatchAll() => IsMatchedToAllFileNames();
     }
 }

@@ -43,6 +43,17 @@ namespace Quatezo.IO
         /// <summary>
         /// Disposed.
         /// </summary>
-        Disposed = 7
+        Disposed = 7,
+
+        // The names the FTP client uses for the states above, and two of its own.
+        Ready = 3,
+
+        ReceivingReply = 5,
+
+        Transferring = 6,
+
+        Authenticating = 8,
+
+        Closing = 9
     }
 }

@@ -33,6 +33,14 @@ namespace Quatezo.IO
                 this._syncFileDateTime = value;
         }
 
+        internal bool SetFileDateTime
+        {
+            get => 
+                this._syncFileDateTime;
+            set => 
+                this._syncFileDateTime = value;
+        }
+
         public bool SyncFileAttributes
         {
             get => 

@@ -31,6 +31,12 @@ namespace Quatezo.IO
         public object[] DestAuthenticationParameters;
         public bool MoveFiles;
         public bool SearchConditionCombinedWithMasksInSourcePath;
+        /// <summary>Set by Synchronize: the transfer raises the sync events.</summary>
+        internal bool SyncMode;
+        /// <summary>Set by TransferFiles: a move within one file system, done by renaming.</summary>
+        internal bool SameFileSystemMove;
+        /// <summary>Set by TransferFiles: a same-file-system move of everything, directories renamed whole.</summary>
+        internal bool MoveWithoutListing;
 
         /// <summary>
         /// Every other constructor ends here. The move, date-error and connection-parameter fields
@@ -80,7 +86,7 @@ namespace Quatezo.IO
         /// A null condition is passed through unchanged, so consumers must treat a null
         /// SearchCondition as "no filter".
         /// </summary>
-        public TransferOptions() : this(true, RecursionMode.ScanAllSubDirectories, true, null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, null, false)
+        public TransferOptions() : this(true, RecursionMode.ScanAllSubDirectories, true, (SearchCondition)null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, null, false)
         {
         }
     }

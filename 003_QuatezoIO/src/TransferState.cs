@@ -83,7 +83,28 @@ namespace Quatezo.IO
 
         ItemMoved = 16,
 
-        CreatingDirectory = 17
-        
+        CreatingDirectory = 17,
+
+        // The names the FTP client uses for the states above.
+        Loading = 3,
+
+        Writing = 4,
+
+        LoadComplete = 5,
+
+        StartReading = 6,
+
+        Option = 6,
+
+        Reading = 7,
+
+        ReadComplete = 8,
+
+        FileTransferred = 8,
+
+        WriteComplete = 12,
+
+        /// <summary>A data transfer was aborted.</summary>
+        Aborted = 18
     }
 }
