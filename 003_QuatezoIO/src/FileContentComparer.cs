@@ -37,7 +37,7 @@ namespace Quatezo.IO
                 // of the source ends the loop as Resumable.
                 while ((count = ReadBlock(destination, destinationBuffer)) > 0)
                 {
-                    if (ReadBlock(source, sourceBuffer) != count)
+                    if (ReadBlock(source, sourceBuffer) < count)
                     {
                         return FileComparisonResult.NotEqual;
                     }

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Quatezo.Tests
 {
-	// The file-system engine's jobs, run between two DiskFileSystem instances on folders made under the temp folder.
-	public class FileSystemTests : IDisposable
+	// A folder under the temp folder and two DiskFileSystem instances, for the file-system tests.
+	public abstract class FileSystemFolder : IDisposable
 	{
 		protected readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fs-" + Guid.NewGuid().ToString("N"))).FullName;
 		protected readonly DiskFileSystem Src = new DiskFileSystem(), Dst = new DiskFileSystem();
@@ -39,7 +39,11 @@ namespace Quatezo.Tests
 		}
 
 		protected static string[] Tree(string dir) => Directory.GetFileSystemEntries(dir, "*", SearchOption.AllDirectories).Select(f => f.Substring(dir.Length)).OrderBy(f => f).ToArray();
+	}
 
+	// The file-system engine's jobs, run between two DiskFileSystem instances on folders made under the temp folder.
+	public class FileSystemTests : FileSystemFolder
+	{
 		[Fact]
 		public void ReadmeExampleCopiesTransfersAndSynchronizes()
 		{
