@@ -918,13 +918,13 @@ namespace Quatezo.Saml
         }
 
         /// <summary>
-        /// Encodes the value to be used in HTML.
+        /// Encodes the value to be used in a URL.
         /// </summary>
         /// <param name="value">Value to be encoded.</param>
         /// <returns>Encoded value.</returns>
         public static string EncodeUrl(string value)
         {
-            return HttpUtility.HtmlEncode(value);
+            return HttpUtility.UrlEncode(value);
         }
 
         /// <summary>

@@ -14,6 +14,11 @@ namespace Quatezo.Saml
         private readonly RSAPKCS1SignatureFormatter _rsaCryptoServiceProvider;
 
         /// <summary>
+        /// Hash of the random bytes, which is what gets signed.
+        /// </summary>
+        private readonly HashAlgorithm _hashAlgorithm;
+
+        /// <summary>
         /// Random number generator.
         /// </summary>
         static readonly RandomNumberGenerator RandomGenerator = RandomNumberGenerator.Create();
@@ -26,16 +31,17 @@ namespace Quatezo.Saml
         {
             _rsaCryptoServiceProvider = new RSAPKCS1SignatureFormatter(new RSACryptoServiceProvider());
             _rsaCryptoServiceProvider.SetHashAlgorithm(algorithm);
+            _hashAlgorithm = HashAlgorithm.Create(algorithm);
         }
 
         /// <summary>
         /// Instantiates a new instance.
         /// </summary>
         /// <remarks>
-        /// 'Random PRNG algorithm'.
+        /// SHA-1.
         /// </remarks>
         public SecureIdentifierGenerator()
-            : this("SHA1PRNG")
+            : this("SHA1")
         {
         }
 
@@ -58,7 +64,7 @@ namespace Quatezo.Saml
             byte[] bytes = new byte[size];
             RandomGenerator.GetBytes(bytes);
 
-            bytes = _rsaCryptoServiceProvider.CreateSignature(bytes);
+            bytes = _rsaCryptoServiceProvider.CreateSignature(_hashAlgorithm.ComputeHash(bytes));
             return "_" + Hex.ToString(bytes);
         }
     }

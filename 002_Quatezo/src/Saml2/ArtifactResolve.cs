@@ -31,7 +31,7 @@ namespace Quatezo.Saml2
                 XmlElement element = GetXml();
                 _document = element.OwnerDocument;
             }
-            return new SignedXmlWithIdResolvingSupport(_document);
+            return new SignedXmlWithAgnosticId(_document);
         }
 
         #region Static Methods

@@ -8,6 +8,7 @@ using System.Xml;
 using Quatezo.Diagnostics;
 using Quatezo.Saml;
 using Quatezo.Saml.Binding;
+using HttpPostFormData = Quatezo.Saml.Binding.HtmlPost;
 
 namespace Quatezo.Saml2 {
     /// <summary>

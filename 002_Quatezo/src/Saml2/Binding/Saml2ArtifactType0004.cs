@@ -92,7 +92,7 @@ namespace Quatezo.Saml2.Binding
 
             // Always 0x0004 for this binding
             var typecode = new byte[] { artifact[0], artifact[1] };
-            if (BitComparer.Compare(typecode, artifactTypeCode))
+            if (!BitComparer.Compare(typecode, artifactTypeCode))
             {
                 throw new ArgumentException("Illegal artifact type code");
             }
