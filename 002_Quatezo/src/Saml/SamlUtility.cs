@@ -581,7 +581,7 @@ namespace Quatezo.Saml
         /// <returns>The X.509 certificate element or null if not found.</returns>
         public static XmlElement GetX509CertificateElement(XmlElement xmlRoot)
         {
-            return (XmlElement) xmlRoot.SelectSingleNode("//*[local-name(.) = 'X509Certificate' and namespace-uri(.) = 'http://www.w3.org/2001/04/xmlenc#']");
+            return (XmlElement) xmlRoot.SelectSingleNode("//*[local-name(.) = 'X509Certificate' and namespace-uri(.) = 'http://www.w3.org/2000/09/xmldsig#']");
         }
 
         /// <summary>
@@ -918,13 +918,13 @@ namespace Quatezo.Saml
         }
 
         /// <summary>
-        /// Encodes the value to be used in HTML.
+        /// Encodes the value to be used in a URL.
         /// </summary>
         /// <param name="value">Value to be encoded.</param>
         /// <returns>Encoded value.</returns>
         public static string EncodeUrl(string value)
         {
-            return HttpUtility.HtmlEncode(value);
+            return HttpUtility.UrlEncode(value);
         }
 
         /// <summary>
