@@ -4,12 +4,11 @@ using Quatezo.Saml;
 namespace Quatezo.Saml2.Metadata
 {
     /// <summary>
-    /// The md:EntitiesDescriptor element, kept as read (the metadata model is not parsed yet).
+    /// The md:EntitiesDescriptor element: its entity descriptors and nested entities descriptors are read into
+    /// their classes; its signature and extensions are kept as XML.
     /// </summary>
-    public class EntitiesDescriptor : SamlObject
+    public class EntitiesDescriptor : MetadataElement
     {
-        private readonly XmlElement _element;
-
         public EntitiesDescriptor(XmlElement xmlElement)
             : base(xmlElement)
         {
@@ -17,7 +16,7 @@ namespace Quatezo.Saml2.Metadata
             {
                 throw new SamlException("The XML is not an EntitiesDescriptor.");
             }
-            _element = xmlElement;
+            Read(xmlElement);
         }
 
         public static bool IsValid(XmlElement xmlElement)
@@ -25,9 +24,17 @@ namespace Quatezo.Saml2.Metadata
             return xmlElement.LocalName.Equals("EntitiesDescriptor") && xmlElement.NamespaceURI.Equals("urn:oasis:names:tc:SAML:2.0:metadata");
         }
 
-        public override XmlElement GetXml(XmlDocument xmlDocument)
+        protected override SamlObject ReadChild(XmlElement childElement)
         {
-            return (XmlElement)xmlDocument.ImportNode(_element, true);
+            if (EntityDescriptor.IsValid(childElement))
+            {
+                return new EntityDescriptor(childElement);
+            }
+            if (IsValid(childElement))
+            {
+                return new EntitiesDescriptor(childElement);
+            }
+            return null;
         }
     }
 }

@@ -4,12 +4,12 @@ using Quatezo.Saml;
 namespace Quatezo.Saml2.Metadata
 {
     /// <summary>
-    /// The md:EntityDescriptor element, kept as read (the metadata model is not parsed yet).
+    /// The md:EntityDescriptor element: its role descriptors are read into <see cref="RoleDescriptor"/>; its
+    /// signature, extensions, affiliation descriptor, organization, contact persons and additional metadata
+    /// locations are kept as XML.
     /// </summary>
-    public class EntityDescriptor : SamlObject
+    public class EntityDescriptor : MetadataElement
     {
-        private readonly XmlElement _element;
-
         public EntityDescriptor(XmlElement xmlElement)
             : base(xmlElement)
         {
@@ -17,7 +17,7 @@ namespace Quatezo.Saml2.Metadata
             {
                 throw new SamlException("The XML is not an EntityDescriptor.");
             }
-            _element = xmlElement;
+            Read(xmlElement);
         }
 
         public static bool IsValid(XmlElement xmlElement)
@@ -25,9 +25,9 @@ namespace Quatezo.Saml2.Metadata
             return xmlElement.LocalName.Equals("EntityDescriptor") && xmlElement.NamespaceURI.Equals("urn:oasis:names:tc:SAML:2.0:metadata");
         }
 
-        public override XmlElement GetXml(XmlDocument xmlDocument)
+        protected override SamlObject ReadChild(XmlElement childElement)
         {
-            return (XmlElement)xmlDocument.ImportNode(_element, true);
+            return RoleDescriptor.IsValid(childElement) ? new RoleDescriptor(childElement) : null;
         }
     }
 }
