@@ -54,6 +54,12 @@ namespace Quatezo.Saml
         {
             try
             {
+                // A signature the element already has would be signed with it and then replaced by ExportSignature,
+                // so that the new one never checks: it leaves the element first.
+                if (_signatureElement != null && _signatureElement.ParentNode != null)
+                {
+                    _signatureElement.ParentNode.RemoveChild(_signatureElement);
+                }
                 AsymmetricAlgorithm key = certificate.PrivateKey;
                 SignedXml signedXml = CreateSignedXml();
                 signedXml.SigningKey = key;
