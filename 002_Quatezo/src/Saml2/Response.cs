@@ -28,7 +28,9 @@ namespace Quatezo.Saml2
                 XmlElement childElement = childNode as XmlElement;
                 if (childElement != null && Assertion.IsValid(childElement))
                 {
-                    _assertions.Add(new Assertion(childElement));
+                    // Read from a copy in a document of its own, so its signature verifies apart from the
+                    // response's (Mono's enveloped-signature transform fails on a signature nested after another).
+                    _assertions.Add(new Assertion(Tools.MakeXmlElement(childElement)));
                 }
                 else if (childElement != null && EncryptedAssertion.IsValid(childElement))
                 {
