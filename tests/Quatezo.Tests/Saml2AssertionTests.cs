@@ -84,9 +84,12 @@ namespace Quatezo.Tests
 		}
 
 		[Fact]
-		public void ParsedAssertionKeepsItsPartsAndWritesAuthnInstantOnlyWhenSet()
+		public void ParsedAssertionKeepsItsPartsAdviceIncludedAndWritesAuthnInstantOnlyWhenSet()
 		{
-			var assertion = new Assertion(SignedAssertion().GetXml());
+			XmlElement xml = SignedAssertion().GetXml();
+			xml.AppendChild(xml.OwnerDocument.CreateElement("saml", "Advice", "urn:oasis:names:tc:SAML:2.0:assertion"));
+			var assertion = new Assertion(xml);
+			Assert.NotNull(assertion.GetXml()["Advice", "urn:oasis:names:tc:SAML:2.0:assertion"]);
 			Assert.True(assertion.Conditions.IsWithinTimePeriod());
 			Assert.Equal("http://idp.example.org", assertion.Issuer.NameIdentifier);
 			Assert.Equal("xs:string", assertion.GetAttributes("FirstName")[0].Values[0].XsiType);

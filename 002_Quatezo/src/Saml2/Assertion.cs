@@ -288,13 +288,14 @@ namespace Quatezo.Saml2
                 assertionElement.AppendChild(xmlDocument.ImportNode(SignatureElement, true));
             }
 
-            // Advice is parsed but never written here, so it is lost when the assertion is written
-            // back out.
             if (_subject != null)
                 assertionElement.AppendChild(_subject.GetXml(xmlDocument));
 
             if (_conditions != null)
                 assertionElement.AppendChild(_conditions.GetXml(xmlDocument));
+
+            if (_advice != null)
+                assertionElement.AppendChild(_advice.GetXml(xmlDocument));
 
             // This throws if Statements has been set to null, even though the getters above allow
             // for a null list.
@@ -489,7 +490,7 @@ namespace Quatezo.Saml2
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             // The assertion is stored as its XML string, so only what GetXml writes survives a
-            // serialisation round trip (Advice does not).
+            // serialisation round trip.
             info.AddValue("Assertion", ToString());
         }
 
