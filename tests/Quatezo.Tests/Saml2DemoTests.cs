@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using System.Xml;
@@ -14,53 +12,20 @@ namespace Quatezo.Tests
 	// private settings store (XDG_CONFIG_HOME).
 	public class Saml2DemoTests : IDisposable
 	{
-		private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-		private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "s2-" + Guid.NewGuid().ToString("N"))).FullName;
-		private Form _form;
+		private static readonly string Bin = Saml2DemoForm.Bin;
+		private readonly Saml2DemoForm _demo = new Saml2DemoForm();
 
-		public Saml2DemoTests()
-		{
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "config"));
-			_form = NewForm();
-		}
+		private T Get<T>(string field) => _demo.Get<T>(field);
 
-		// A new start: the settings are read from the store again.
-		private static Form NewForm()
-		{
-			typeof(Saml2Demo.Saml2Demo).Assembly.GetType("Util").GetField("_properties", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			var form = new Saml2Demo.Saml2Demo();
-			form.Show();
-			return form;
-		}
-
-		private T Get<T>(string field) => (T)typeof(Saml2Demo.Saml2Demo).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form);
-
-		// Calls the handler; an error box it opens is closed and fails the test with its text.
+		// Calls the handler; an error box it opens fails the test with its text.
 		private string Run(string handler)
 		{
-			var errors = new List<string>();
-			var timer = new Timer { Interval = 500 };
-			timer.Tick += (s, e) =>
-			{
-				var open = new List<Form>();
-				foreach (Form f in Application.OpenForms)
-					open.Add(f);
-				foreach (Form f in open)
-					if (f != _form) { errors.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); }
-			};
-			timer.Start();
-			typeof(Saml2Demo.Saml2Demo).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { null, EventArgs.Empty });
-			timer.Stop();
-			Assert.Empty(errors);
-			return Get<RichTextBox>("txtOutput").Text;
+			string output = _demo.Run(handler);
+			Assert.Empty(_demo.Errors);
+			return output;
 		}
 
-		private static XmlElement Load(string file)
-		{
-			var document = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
-			document.Load(file);
-			return document.DocumentElement;
-		}
+		private static XmlElement Load(string file) => Saml2DemoForm.Load(file);
 
 		private static int Count(string text, string part) => text.Split(new[] { part }, StringSplitOptions.None).Length - 1;
 
@@ -84,7 +49,7 @@ namespace Quatezo.Tests
 			string source = Load(Path.Combine(Bin, "Data/Saml2Encrypt/SignedSamlResponse.xml")).OuterXml;
 			for (int i = 0; i < methods.Length; i++)
 			{
-				string file = Path.Combine(_dir, "enc" + i + ".xml");
+				string file = Path.Combine(_demo.Dir, "enc" + i + ".xml");
 				Get<ComboBox>("cbxEncryptType").SelectedIndex = i;
 				Get<TextBox>("txtEncryptOutput").Text = file;
 				Run("btnEncrypt_Click");
@@ -102,7 +67,7 @@ namespace Quatezo.Tests
 		{
 			foreach (int type in new[] { 0, 7 })
 			{
-				string file = Path.Combine(_dir, "dec" + type + ".xml");
+				string file = Path.Combine(_demo.Dir, "dec" + type + ".xml");
 				Get<ComboBox>("cbxDecryptType").SelectedIndex = type;
 				Get<TextBox>("txtDecryptFileOut").Text = file;
 				Run("btnDecrypt_Click");
@@ -119,18 +84,13 @@ namespace Quatezo.Tests
 			Get<ComboBox>("cbxEncryptType").SelectedIndex = 5;
 			Get<TextBox>("txtDecryptPassword").Text = "secret";
 			Get<ComboBox>("cbxDecryptType").SelectedIndex = 3;
-			_form.Close();
-			_form = NewForm();
+			_demo.Restart();
 			Assert.Equal("/data/out.xml", Get<TextBox>("txtEncryptOutput").Text);
 			Assert.Equal(5, Get<ComboBox>("cbxEncryptType").SelectedIndex);
 			Assert.Equal("secret", Get<TextBox>("txtDecryptPassword").Text);
 			Assert.Equal(3, Get<ComboBox>("cbxDecryptType").SelectedIndex);
 		}
 
-		public void Dispose()
-		{
-			_form.Dispose();
-			Directory.Delete(_dir, true);
-		}
+		public void Dispose() => _demo.Dispose();
 	}
 }

@@ -8,69 +8,8 @@ using Quatezo.Saml;
 using Quatezo.Saml2.Metadata;
 using Xunit;
 
-// Mono's Windows Forms crashes the test host when two test classes show forms on two threads at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Quatezo.Tests
 {
-	// The Saml2Demo form shown under Xvfb with its shipped Data folder, a private settings store (XDG_CONFIG_HOME)
-	// and a temporary folder; its click handlers are called as a click would call them.
-	internal sealed class Saml2DemoForm : IDisposable
-	{
-		public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-		public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "s2m-" + Guid.NewGuid().ToString("N"))).FullName;
-		public readonly List<string> Errors = new List<string>();
-		private readonly Form _form;
-
-		public Saml2DemoForm()
-		{
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));
-			typeof(Saml2Demo.Saml2Demo).Assembly.GetType("Util").GetField("_properties", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			_form = new Saml2Demo.Saml2Demo();
-			_form.Show();
-		}
-
-		public void Set(string textBox, string text) => ((TextBox)typeof(Saml2Demo.Saml2Demo).GetField(textBox, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form)).Text = text;
-
-		// Calls the handler and returns the output box; the text of each error box it opens goes to Errors.
-		public string Run(string handler)
-		{
-			var timer = new Timer { Interval = 300 };
-			timer.Tick += (s, e) =>
-			{
-				var open = new List<Form>();
-				foreach (Form f in Application.OpenForms)
-					open.Add(f);
-				foreach (Form f in open)
-					if (f != _form) { Errors.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); }
-			};
-			timer.Start();
-			typeof(Saml2Demo.Saml2Demo).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { null, EventArgs.Empty });
-			timer.Stop();
-			return ((RichTextBox)typeof(Saml2Demo.Saml2Demo).GetField("txtOutput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form)).Text;
-		}
-
-		public string Write(string name, string xml)
-		{
-			string file = Path.Combine(Dir, name);
-			File.WriteAllText(file, xml);
-			return file;
-		}
-
-		public static XmlElement Load(string file, bool preserveWhitespace = true)
-		{
-			var document = new XmlDocument { PreserveWhitespace = preserveWhitespace, XmlResolver = null };
-			document.Load(file);
-			return document.DocumentElement;
-		}
-
-		public void Dispose()
-		{
-			_form.Dispose();
-			Directory.Delete(Dir, true);
-		}
-	}
-
 	public class Saml2MetadataTests : IDisposable
 	{
 		private const string Md = "xmlns:md=\"urn:oasis:names:tc:SAML:2.0:metadata\"";
