@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using Quatezo.Saml;
@@ -13,6 +15,7 @@ namespace Quatezo.Saml1
     public abstract class SignableSaml1Object : SignableSamlObject
     {
         private readonly string _idAttributeName;
+        private readonly XmlElement _element;
         private string _id;
         private string _majorVersion;
         private string _minorVersion;
@@ -26,6 +29,7 @@ namespace Quatezo.Saml1
             : base(element)
         {
             _idAttributeName = idAttributeName;
+            _element = element;
             if (element == null)
             {
                 _id = SamlSettings.IdentifierGenerator.Generate();
@@ -68,15 +72,44 @@ namespace Quatezo.Saml1
             get { return "#default saml samlp ds xsd xsi"; }
         }
 
+        /// <summary>
+        /// A SignedXml over a private copy of the element (the one read, or for a new object its XML), whitespace and
+        /// the namespaces in scope included: the enveloped signature of an element inside a signed document, such as
+        /// an assertion in a response, checks only in a document of its own. A signature read from the element is
+        /// taken from the copy; any other signature of the element (an old one when signing, or the one Sign made and
+        /// ExportSignature put there) is left out of it.
+        /// </summary>
         protected override SignedXml CreateSignedXml()
         {
-            // A parsed object is signed and verified in the document it was read from, whitespace included.
-            if (_document == null)
+            XmlElement element = _element ?? GetXml();
+            XmlDocument document = SamlUtility.CreateSafeXmlDocument();
+            XmlElement copy = (XmlElement)document.AppendChild(document.ImportNode(element, true));
+            for (XmlNode parent = element.ParentNode; parent is XmlElement; parent = parent.ParentNode)
             {
-                XmlElement element = GetXml();
-                _document = element.OwnerDocument;
+                foreach (XmlAttribute attribute in parent.Attributes)
+                {
+                    if ((attribute.Prefix == "xmlns" || attribute.Name == "xmlns") && !copy.HasAttribute(attribute.Name))
+                    {
+                        copy.SetAttributeNode((XmlAttribute)document.ImportNode(attribute, true));
+                    }
+                }
             }
-            return new SignedXmlWithAgnosticId(_document);
+            bool signatureRead = _signatureElement != null && _signatureElement.ParentNode == element;
+            foreach (XmlNode childNode in new List<XmlNode>(copy.ChildNodes.Cast<XmlNode>()))
+            {
+                if (childNode is XmlElement && IsSignatureElement((XmlElement)childNode))
+                {
+                    if (signatureRead)
+                    {
+                        _signatureElement = (XmlElement)childNode;
+                    }
+                    else
+                    {
+                        copy.RemoveChild(childNode);
+                    }
+                }
+            }
+            return new SignedXmlWithAgnosticId(document);
         }
     }
 }
