@@ -690,7 +690,7 @@ namespace Saml1Demo
 			string _assertionCertFileName = AssertionDataDir + "\\Pkey.pfx";
 			if (!File.Exists(_assertionCertFileName))
 			{
-				throw new ArgumentException("The certificate file test.pfx doesn't exist.");
+				throw new ArgumentException("The certificate file Pkey.pfx doesn't exist.");
 			}
 			
 			// Loads the certificate with its private key using the fixed CertPassword. Signing in
