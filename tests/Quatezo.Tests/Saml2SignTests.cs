@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -116,11 +115,9 @@ namespace Quatezo.Tests
 		[Fact]
 		public void ValidateUsesTheKeyInfoWithoutACertificateFailsForAnotherKeyAndRefusesAnUnsignedMessage()
 		{
-			string other = Path.Combine(_demo.Dir, "other.cer");
-			Process.Start("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout " + other + ".key -outform DER -out " + other + " -subj /CN=other -days 1").WaitForExit();
 			XmlElement signed = Saml2DemoForm.Load(Data("Saml2Verify/SignedSamlResponse.xml"));
 			Assert.True(new ProtocolMessage(signed).Validate((X509Certificate2)null));
-			Assert.False(new ProtocolMessage(signed).Validate(new X509Certificate2(other)));
+			Assert.False(new ProtocolMessage(signed).Validate(TestCertificate.Public));
 			Assert.Throws<SamlException>(() => new MetadataMessage(Saml2DemoForm.Load(Data("Saml2Metadata/Metadata.xml"))).Validate(Cert));
 		}
 

@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace Quatezo.Saml2.Binding
 {
     /// <summary>
@@ -10,18 +12,7 @@ namespace Quatezo.Saml2.Binding
         /// </summary>
         public static bool Compare(byte[] first, byte[] second)
         {
-            if (first.Length != second.Length)
-            {
-                return false;
-            }
-            for (int i = 0; i < first.Length; i++)
-            {
-                if (first[i] != second[i])
-                {
-                    return false;
-                }
-            }
-            return true;
+            return first.SequenceEqual(second);
         }
     }
 }
