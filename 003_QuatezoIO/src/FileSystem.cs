@@ -892,8 +892,9 @@ namespace Quatezo.IO {
 		}
 
 		/// <summary>
-		/// Copies one file between two file systems, preferring a direct stream. The destination's
-		/// write stream is tried first, then this source's read stream. A TargetFirst capability is
+		/// Copies one file between two file systems, preferring a direct stream. This source's read
+		/// stream is tried first, then the destination's write stream, so a source that cannot be
+		/// read fails before the destination file is opened. A TargetFirst capability is
 		/// accepted only on the second pass. If neither fits, the whole file is buffered in memory.
 		/// It returns the bytes copied, or -1 when a progress handler skipped the file.
 		/// </summary>
@@ -930,18 +931,6 @@ namespace Quatezo.IO {
 			do {
 				// The first pass, with attempt 0, accepts only streams that are available right
 				// away. The second pass, with attempt 1, also accepts TargetFirst ones.
-				if (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.Yes || (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.TargetFirst && attempt == 1)) {
-					Stream destinationStream = destinationFileSystem.GetWriteStream(destinationFile.FullName, destinationOffset);
-					try {
-						copiedBytes = TransferDataFromFileToStream(sourceFile, destinationFileSystem, destinationFile, destinationStream, false, sourceOffset);
-					}
-					finally {
-						destinationStream.Close();
-					}
-					transferred = true;
-					break;
-				}
-
 				if (CanGetReadStream == CanGetStreamResult.Yes || (CanGetReadStream == CanGetStreamResult.TargetFirst && attempt == 1)) {
 					// When both sides allow it and no offsets are used, the destination reads the
 					// disk file itself, and no stream is passed.
@@ -958,6 +947,18 @@ namespace Quatezo.IO {
 						finally {
 							sourceStream.Close();
 						}
+					}
+					transferred = true;
+					break;
+				}
+
+				if (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.Yes || (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.TargetFirst && attempt == 1)) {
+					Stream destinationStream = destinationFileSystem.GetWriteStream(destinationFile.FullName, destinationOffset);
+					try {
+						copiedBytes = TransferDataFromFileToStream(sourceFile, destinationFileSystem, destinationFile, destinationStream, false, sourceOffset);
+					}
+					finally {
+						destinationStream.Close();
 					}
 					transferred = true;
 					break;
@@ -4601,7 +4602,10 @@ namespace Quatezo.IO {
 			ctx.Options = options;
 
 			sourceFileSystem.BeginLoop(BeginLoopType.Copy);
-			destinationFileSystem.BeginLoop(BeginLoopType.Store);
+			// One instance on both sides enters one loop, as the end of the transfer ends one.
+			if (destinationFileSystem != sourceFileSystem) {
+				destinationFileSystem.BeginLoop(BeginLoopType.Store);
+			}
 
 			bool hasCreatedThreads = false;
 
@@ -4693,9 +4697,9 @@ namespace Quatezo.IO {
 					sourceFileSystem.SetCurrentDirectory(sourceDirectoryPath);
 				}
 
-				// The destination root is created up front when it is on a different file system,
-				// because top-level items only create the directories below it.
-				if ((destinationFileSystem != sourceFileSystem) && (destinationDirectoryPath.Length > 0) && (!destinationFileSystem.DirectoryExists(destinationDirectoryPath))) {
+				// The destination root is created up front, on the same file system too, because
+				// only top-level items given by the caller create the directories above them.
+				if ((destinationDirectoryPath.Length > 0) && (!destinationFileSystem.DirectoryExists(destinationDirectoryPath))) {
 					FileSystemProgressEventArgs args = new FileSystemProgressEventArgs(destinationFileSystem._asyncState, TransferState.CreatingDirectory, 0, 0, sourceFileSystem, sourceDirectoryPath, null, destinationFileSystem, destinationDirectoryPath, null, null, 0, 0, 0, null, false);
 					destinationFileSystem.OnProgress(args);
 					if (!args.Skip) {

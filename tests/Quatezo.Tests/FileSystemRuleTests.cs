@@ -89,6 +89,17 @@ namespace Quatezo.Tests
 			Assert.Equal(result == existing ? 1 : 0, Src.LastTransferStatistics.FilesSkipped);
 		}
 
+		// A missing source fails before the destination is opened: an existing file keeps its content, a new one is not made.
+		[Fact]
+		public void CopyToWithAMissingSourceLeavesTheDestinationAlone()
+		{
+			string old = Write("dst/old.txt", "old");
+			Assert.Throws<FileNotFoundException>(() => Src.CopyTo(P("missing.txt"), Dst, old));
+			Assert.Equal("old", Read("dst/old.txt"));
+			Assert.Throws<FileNotFoundException>(() => Src.CopyTo(P("missing.txt"), Dst, P("dst", "new.txt")));
+			Assert.False(File.Exists(P("dst", "new.txt")));
+		}
+
 		[Fact]
 		public void ConfirmWithoutAnswerCancelsAndAsyncErrorsSurfaceAtEnd()
 		{

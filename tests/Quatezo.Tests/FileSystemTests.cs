@@ -79,14 +79,15 @@ namespace Quatezo.Tests
 
 			Assert.Equal(200000, Src.CopyTo(source, Dst, P("to.bin")));
 			Assert.Equal(File.ReadAllText(source), Read("to.bin"));
-			Assert.Equal(TransferState.StartDownloadFile, srcEvents.First().State);
-			Assert.Equal(TransferState.FileDownloaded, srcEvents.Last().State);
-			var blocks = srcEvents.Where(e => e.State == TransferState.Downloading).ToList();
+			// The source is read first and the destination writes it, so the blocks are reported there.
+			Assert.Equal(new[] { TransferState.StartDownloadFile, TransferState.FileDownloaded }, srcEvents.Select(e => e.State).ToArray());
+			Assert.Equal(TransferState.StartUploadFile, dstEvents.First().State);
+			Assert.Equal(TransferState.FileUploaded, dstEvents.Last().State);
+			var blocks = dstEvents.Where(e => e.State == TransferState.Uploading).ToList();
 			Assert.True(blocks.Count > 1);
 			Assert.All(blocks, e => Assert.Equal(200000, e.Length));
 			Assert.Equal(200000, blocks.Last().BytesTransferred);
 			Assert.True(blocks[0].Percentage < 100);
-			Assert.Equal(new[] { TransferState.StartUploadFile, TransferState.FileUploaded }, dstEvents.Select(e => e.State).ToArray());
 
 			dstEvents.Clear();
 			Assert.Equal(200000, Dst.CopyFrom(Src, source, P("from.bin")));
@@ -126,14 +127,33 @@ namespace Quatezo.Tests
 			Assert.Equal(new[] { "/a.txt", "/b.bin", "/empty", "/sub", "/sub/c.txt", "/sub/deep", "/sub/deep/d.txt" }, Tree(P("dst")));
 			Assert.Empty(Directory.GetFiles(P("src"), "*", SearchOption.AllDirectories));
 
-			// Within one file system a move is a rename (into an existing folder: only another file system gets its root made).
-			Directory.CreateDirectory(P("moved"));
+			// Within one file system a move is a rename.
 			var renamed = new List<string>();
 			Dst.Progress += (s, e) => { if (e.State == TransferState.ItemMoved) renamed.Add(Path.GetFileName(e.SourcePath)); };
 			FileSystem.TransferFiles(Dst, P("dst"), (IFileInfo[]) null, Dst, P("moved"), new TransferOptions { MoveFiles = true });
 			Assert.Equal("delta", Read("moved/sub/deep/d.txt"));
 			Assert.False(File.Exists(P("dst", "a.txt")));
 			Assert.Contains("sub", renamed);
+		}
+
+		// One instance on both sides: the destination folder is made, and the instance leaves its loop, so an idle
+		// Cancel is ignored afterwards and a cancelled synchronization leaves it idle.
+		[Fact]
+		public void OneInstanceOnBothSidesTransfersSynchronizesAndLeavesItsLoop()
+		{
+			MakeTree();
+			FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Src, P("copy"), new TransferOptions());
+			Assert.Equal(Tree(P("src")), Tree(P("copy")));
+			Write("src/more/m.txt", "more");
+			Src.Synchronize(Src, P("src"), P("copy"), true, new SyncOptions());
+			Assert.Equal("more", Read("copy/more/m.txt"));
+
+			Src.Cancel();
+			Assert.Equal(5, Src.CopyTo(P("src", "a.txt"), Src, P("a-copy.txt")));
+			Write("src/last/l.txt", "last");
+			Src.Progress += (s, e) => { if (e.State == TransferState.StartDownloadFile) Src.Cancel(); };
+			Assert.Throws<FileOperationException>(() => Src.Synchronize(Src, P("src"), P("copy"), true, new SyncOptions()));
+			Assert.False(Src.IsCancelling());
 		}
 
 		[Fact]
@@ -284,7 +304,7 @@ namespace Quatezo.Tests
 			Assert.False(Directory.Exists(P("gone")) || Directory.Exists(P("sync")));
 
 			// Cancel from a progress handler, in the middle of the big file.
-			Src.Progress += (s, e) => { if (e.State == TransferState.Downloading && e.SourcePath.EndsWith("b.bin")) Src.Cancel(); };
+			Dst.Progress += (s, e) => { if (e.State == TransferState.Uploading && e.SourcePath.EndsWith("b.bin")) Src.Cancel(); };
 			var ex = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Dst, P("dst"), new TransferOptions()));
 			Assert.Equal(FileOperationExceptionStatus.OperationCancelled, ex.Status);
 			Assert.True(new FileInfo(P("dst", "b.bin")).Length < 300000);
