@@ -67,7 +67,7 @@ class FtpUploadStream : Quatezo_XV
 
                 // Data arriving on the upload channel is unexpected, so readable bytes abort the
                 // upload.
-                if (Quatezo_KSC.Quatezo_HNC(1, Quatezo_W.Read) && Quatezo_PPF.Quatezo_JOC > 0)
+                if (Quatezo_KSC.Quatezo_HNC(1, Quatezo_W.Read) && Quatezo_PPF.Quatezo_VOC > 0)
                     throw new FtpException("Incoming data detected during upload.", FtpExceptionStatus.SocketError);
             }
             else

@@ -1080,7 +1080,7 @@ namespace Quatezo.Net
 
 						// When the poll succeeds but reports no data, the server has closed the
 						// control connection.
-						if (controlConnection.Quatezo_JOC == 0)
+						if (controlConnection.Quatezo_VOC == 0)
 						{
 							throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 						}
@@ -1103,7 +1103,7 @@ namespace Quatezo.Net
 						// For example, 5 becomes 5000.
 						if (!controlConnection.Quatezo_HNC(timeLimit * 1000, Quatezo_W.Quatezo_B0D))
 						{
-							if (controlConnection.Quatezo_JOC == 0)
+							if (controlConnection.Quatezo_VOC == 0)
 							{
 								throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 							}

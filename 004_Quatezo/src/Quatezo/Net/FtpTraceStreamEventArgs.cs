@@ -1,5 +1,6 @@
 using System;
 using Quatezo.NetworkSecure;
+using NetworkTraceStreamEventArgs = global::Quatezo_FI;
 
 #pragma warning disable 1591
 

@@ -1,0 +1,11 @@
+namespace Quatezo.NetworkSecure
+{
+	/// <summary>
+	/// Which FTP connection a TLS trace event comes from: A the control connection, B a data connection.
+	/// </summary>
+	internal enum NetworkSecureTunnelMode
+	{
+		A = 0,
+		B = 1
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+
+/// <summary>
+/// One Debug event of a TLS socket: what happened, at which level, in which direction, and the bytes it concerns.
+/// </summary>
+[Serializable]
+internal class Quatezo_FI : EventArgs
+{
+	readonly string tunnelType;
+	readonly Quatezo_JI traceFormat;
+	readonly int traceDirection;
+	readonly byte[] data;
+	readonly int offset;
+	readonly int count;
+
+	public Quatezo_FI(string tunnelType, Quatezo_JI traceFormat, int traceDirection)
+		: this(tunnelType, traceFormat, traceDirection, null, 0, 0)
+	{
+	}
+
+	public Quatezo_FI(string tunnelType, Quatezo_JI traceFormat, int traceDirection, byte[] data, int offset, int count)
+	{
+		this.tunnelType = tunnelType;
+		this.traceFormat = traceFormat;
+		this.traceDirection = traceDirection;
+		this.data = data;
+		this.offset = offset;
+		this.count = count;
+	}
+
+	/// <summary>What happened, e.g. "Handshake done: Tls12".</summary>
+	public string TunnelType { get { return tunnelType; } }
+
+	/// <summary>The level the event belongs to.</summary>
+	public Quatezo_JI TraceFormat { get { return traceFormat; } }
+
+	/// <summary>0 for a step, 1 for bytes sent, 2 for bytes received.</summary>
+	public int TraceDirection { get { return traceDirection; } }
+
+	/// <summary>A copy of the bytes the event concerns, or null.</summary>
+	public byte[] CopyArray()
+	{
+		if (data == null)
+			return null;
+		byte[] copy = new byte[count];
+		Array.Copy(data, offset, copy, 0, count);
+		return copy;
+	}
+
+	public override string ToString()
+	{
+		return tunnelType;
+	}
+}

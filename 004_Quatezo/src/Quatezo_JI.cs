@@ -1,0 +1,14 @@
+/// <summary>
+/// How much the TLS socket reports through its Debug event: none, the main steps, or everything.
+/// </summary>
+internal enum Quatezo_JI
+{
+	A = 0,
+	None = A,
+	Quatezo_ATA = A,
+	B = 1,
+	C = 2,
+	Verbose = C,
+	Quatezo_CTA = C,
+	Quatezo_NU = C
+}

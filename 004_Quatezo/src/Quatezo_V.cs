@@ -1,0 +1,8 @@
+/// <summary>
+/// Socket state: A not connected, B connected.
+/// </summary>
+internal enum Quatezo_V
+{
+	A = 0,
+	B = 1
+}
