@@ -1,3 +1,4 @@
+global using Quatezo_JM = ImapList;
 using System.Collections;
 using Quatezo.Net.Mail;
 
@@ -55,6 +56,13 @@ class ImapList
 
         return null;
     }
+
+    // The names ImapMessage and ImapUtils call these by.
+    public int Quatezo_MAD { get { return Count; } }
+    public object Quatezo_HAF(int index) { return GetItem(index); }
+    public string Quatezo_ODF(int index) { return GetString(index); }
+    public string Quatezo_ODF(int index, bool decode) { return GetString(index, decode); }
+    public static string Quatezo_MDD(object value, System.Text.Encoding encoding) { return ConvertToString(value, encoding); }
 
     public static ImapList Parse(string text, ImapResponse response, System.Text.Encoding encoding)
     {

@@ -1,6 +1,4 @@
 using Quatezo;
-using Quatezo.Network;
-using Quatezo.NetworkSecure;
 using System;
 using System.IO;
 namespace Quatezo {

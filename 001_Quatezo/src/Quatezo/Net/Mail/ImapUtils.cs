@@ -1,3 +1,4 @@
+global using Quatezo_MM = Quatezo.Net.Mail.ImapUtils;
 namespace Quatezo.Net.Mail
 {
 	using System;
@@ -337,6 +338,15 @@ namespace Quatezo.Net.Mail
 			result.Append(')');
 			return result;
 		}
+
+		// The names ImapMessage, ImapMessagePart, ImapListReader and ImapCriterion call these by.
+		internal static long Quatezo_ILF(string text, long defaultValue) { return ParseLong(text, defaultValue); }
+		internal static uint Quatezo_SDF(string text, uint defaultValue) { return ParseUInt(text, defaultValue); }
+		internal static int Quatezo_M3C(string text, int defaultValue) { return ParseInt(text, defaultValue); }
+		internal static ImapMessageFlags Quatezo_IAF(Quatezo_JM list) { return ParseFlags(list); }
+		internal static string[] Quatezo_JLF(Quatezo_JM list) { return GetKeywords(list); }
+		internal static string Quote(string value) { return QuoteIfNeeded(value) ?? QuoteString(value); }
+		internal static void EnsureCorrectCustomFlags(string[] keywords) { ValidateKeywords(keywords); }
 
 		internal static uint[] ParseSequenceSet(string sequenceSet)
 		{

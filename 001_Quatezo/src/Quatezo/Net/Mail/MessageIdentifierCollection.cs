@@ -237,7 +237,7 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		/// <param name="array">System.Array</param>
 		/// <param name="index">Index</param>
-		public new void CopyTo( MessageIdentifier[] array, int index )
+		public void CopyTo( MessageIdentifier[] array, int index )
 		{
 			base.CopyTo( array, index );
 		}

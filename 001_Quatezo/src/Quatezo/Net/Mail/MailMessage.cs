@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Quatezo.Net.Mail
+{
+	/// <summary>
+	/// An e-mail message: header fields, a text and an HTML body, alternate views and attachments,
+	/// written as MIME (RFC 5322, 2045-2047) and read back from it.
+	/// </summary>
+	/// <remarks>
+	/// Save writes multipart/alternative for several bodies and multipart/mixed with attachments,
+	/// text in quoted-printable, other content in base64, non-ASCII header text in encoded words,
+	/// folded header lines; it adds Date, Message-ID and MIME-Version when they are missing and
+	/// leaves Bcc out. A message read by Load is written back as it was read until its bodies,
+	/// views or attachments change.
+	/// </remarks>
+	[Serializable]
+	public class MailMessage
+	{
+		private Quatezo_WL message = new Quatezo_WL();
+		private MimeEntity textPart;
+		private MimeEntity htmlPart;
+		private string bodyText;
+		private string bodyHtml;
+		private bool bodyTextSet;
+		private bool bodyHtmlSet;
+		private readonly List<AlternateView> alternateViews = new List<AlternateView>();
+		private readonly List<Attachment> attachments = new List<Attachment>();
+		/// <summary>
+		/// The views and attachments the message part tree holds; null when the tree must be built.
+		/// </summary>
+		private AttachmentBase[] builtItems;
+
+		public MailHeaderCollection Headers
+		{
+			get { return message.Quatezo_PJF; }
+		}
+
+		public string Subject
+		{
+			get { return message.Quatezo_P4D; }
+			set { message.Quatezo_P4D = value; }
+		}
+
+		/// <summary>
+		/// The author(s). An address list can be assigned as text: "Joe &lt;joe@example.com&gt;".
+		/// </summary>
+		public MailAddressCollection From
+		{
+			get { return message.Quatezo_ALF; }
+			set { Headers.Set("From", value); }
+		}
+
+		public MailAddress Sender
+		{
+			get { return message.Quatezo_BLF; }
+		}
+
+		public MailAddressCollection ReplyTo
+		{
+			get { return message.Quatezo_CLF; }
+			set { Headers.Set("Reply-To", value); }
+		}
+
+		public MailAddressCollection To
+		{
+			get { return message.Quatezo_DLF; }
+			set { Headers.Set("To", value); }
+		}
+
+		public MailAddressCollection CC
+		{
+			get { return message.Quatezo_ELF; }
+			set { Headers.Set("Cc", value); }
+		}
+
+		/// <summary>
+		/// Blind copies: recipients that Save does not write.
+		/// </summary>
+		public MailAddressCollection Bcc
+		{
+			get { return message.Quatezo_FLF; }
+			set { Headers.Set("Bcc", value); }
+		}
+
+		public MailDateTime Date
+		{
+			get { return message.Quatezo_MEF; }
+			set { Headers.Set("Date", value); }
+		}
+
+		public MessageIdentifier MessageId
+		{
+			get { return message.Quatezo_LEF; }
+		}
+
+		/// <summary>
+		/// The text/plain body, or null when there is none.
+		/// </summary>
+		public string BodyText
+		{
+			get { return bodyTextSet ? bodyText : textPart == null ? null : textPart.GetText(); }
+			set
+			{
+				bodyText = value;
+				bodyTextSet = true;
+				builtItems = null;
+			}
+		}
+
+		/// <summary>
+		/// The text/html body, or null when there is none.
+		/// </summary>
+		public string BodyHtml
+		{
+			get { return bodyHtmlSet ? bodyHtml : htmlPart == null ? null : htmlPart.GetText(); }
+			set
+			{
+				bodyHtml = value;
+				bodyHtmlSet = true;
+				builtItems = null;
+			}
+		}
+
+		/// <summary>
+		/// Bodies in other forms, sent as alternatives after the text and HTML bodies. (A message
+		/// read back lists its first text/plain and text/html alternatives as BodyText and BodyHtml.)
+		/// </summary>
+		public IList<AlternateView> AlternateViews
+		{
+			get { return alternateViews; }
+		}
+
+		public IList<Attachment> Attachments
+		{
+			get { return attachments; }
+		}
+
+		public void Save(string fileName)
+		{
+			using (FileStream file = File.Create(fileName))
+				Save(file);
+		}
+
+		public void Save(Stream stream)
+		{
+			if (stream == null) throw new ArgumentNullException("stream");
+			if (Date == null) Date = new MailDateTime(DateTime.Now);
+			if (MessageId == null) Headers.Set("Message-ID", new MessageIdentifier(Guid.NewGuid().ToString("N") + "@" + Environment.MachineName.ToLowerInvariant()));
+			if (Headers["MIME-Version"] == null) Headers.Add("MIME-Version", "1.0");
+			if (!IsBuilt()) Build();
+			message.WriteTo(stream, true);
+		}
+
+		public void Load(string fileName)
+		{
+			using (FileStream file = File.OpenRead(fileName))
+				Load(file);
+		}
+
+		/// <summary>
+		/// Reads a message in place of this one.
+		/// </summary>
+		public void Load(Stream stream)
+		{
+			if (stream == null) throw new ArgumentNullException("stream");
+			Quatezo_WL read = new Quatezo_WL();
+			read.Quatezo_W4C(stream);
+			message = read;
+			textPart = htmlPart = null;
+			bodyText = bodyHtml = null;
+			bodyTextSet = bodyHtmlSet = false;
+			alternateViews.Clear();
+			attachments.Clear();
+			Sort(message, true, false);
+			builtItems = Items();
+		}
+
+		/// <summary>
+		/// Finds the bodies, views and attachments in a part tree: the first part of a mixed or
+		/// related multipart and every part of an alternative one are bodies, the others attachments;
+		/// of signed content only the content counts.
+		/// </summary>
+		private void Sort(MimeEntity entity, bool body, bool alternative)
+		{
+			if (entity.Parts != null)
+			{
+				string subtype = entity.ContentType.MediaType;
+				for (int i = 0; i < entity.Parts.Count; i++)
+				{
+					if (subtype == "multipart/alternative") Sort(entity.Parts[i], body, true);
+					else if (i == 0) Sort(entity.Parts[i], body, alternative);
+					else if (subtype != "multipart/signed") Sort(entity.Parts[i], false, false);
+				}
+				return;
+			}
+			string mediaType = entity.ContentType.MediaType;
+			if (body && !entity.IsAttachment)
+			{
+				if (mediaType == "text/plain" && textPart == null)
+				{
+					textPart = entity;
+					return;
+				}
+				if (mediaType == "text/html" && htmlPart == null)
+				{
+					htmlPart = entity;
+					return;
+				}
+				if (alternative || mediaType.StartsWith("text/", StringComparison.Ordinal))
+				{
+					alternateViews.Add(new AlternateView(entity));
+					return;
+				}
+			}
+			attachments.Add(new Attachment(entity));
+		}
+
+		private AttachmentBase[] Items()
+		{
+			List<AttachmentBase> items = new List<AttachmentBase>(alternateViews);
+			items.AddRange(attachments);
+			return items.ToArray();
+		}
+
+		private bool IsBuilt()
+		{
+			AttachmentBase[] items = Items();
+			if (builtItems == null || builtItems.Length != items.Length) return false;
+			for (int i = 0; i < items.Length; i++)
+				if (items[i] != builtItems[i] || items[i].ContentChanged) return false;
+			return true;
+		}
+
+		/// <summary>
+		/// Builds the part tree: the bodies and views, as multipart/alternative when there are
+		/// several, in multipart/mixed with the attachments.
+		/// </summary>
+		private void Build()
+		{
+			if (bodyTextSet) textPart = bodyText == null ? null : MimeEntity.CreateText(bodyText, "plain");
+			if (bodyHtmlSet) htmlPart = bodyHtml == null ? null : MimeEntity.CreateText(bodyHtml, "html");
+			bodyTextSet = bodyHtmlSet = false;
+			List<MimeEntity> bodies = new List<MimeEntity>();
+			if (textPart != null) bodies.Add(textPart);
+			if (htmlPart != null) bodies.Add(htmlPart);
+			foreach (AlternateView view in alternateViews)
+				bodies.Add(view.MimePart);
+			MimeEntity content = bodies.Count == 0 ? MimeEntity.CreateText("", "plain") : bodies.Count == 1 ? bodies[0] : MimeEntity.CreateMultipart("alternative", bodies);
+			if (attachments.Count > 0)
+			{
+				List<MimeEntity> parts = new List<MimeEntity>();
+				parts.Add(content);
+				foreach (Attachment attachment in attachments)
+					parts.Add(attachment.MimePart);
+				content = MimeEntity.CreateMultipart("mixed", parts);
+			}
+			message.SetBody(content);
+			builtItems = Items();
+			foreach (AttachmentBase item in builtItems)
+				item.ContentChanged = false;
+		}
+	}
+}

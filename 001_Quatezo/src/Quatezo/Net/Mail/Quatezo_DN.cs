@@ -1,0 +1,16 @@
+namespace Quatezo.Net.Mail
+{
+	/// <summary>
+	/// How Quatezo_WL loads a message.
+	/// </summary>
+	internal enum Quatezo_DN
+	{
+		/// <summary>The whole MIME tree is read.</summary>
+		A = 0,
+		/// <summary>
+		/// Multipart bodies are not split into parts: enough for header blocks and single body
+		/// parts.
+		/// </summary>
+		D = 1
+	}
+}

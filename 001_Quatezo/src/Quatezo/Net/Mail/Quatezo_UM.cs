@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+
+namespace Quatezo.Net.Mail
+{
+	/// <summary>
+	/// A Content-Transfer-Encoding value. One not in TransferEncoding keeps its text and is not
+	/// valid (Quatezo_NNF).
+	/// </summary>
+	[Serializable]
+	internal sealed class Quatezo_UM : IMailHeader
+	{
+		private static readonly string[] Names = { "binary", "7bit", "8bit", "quoted-printable", "base64", "x-uuencode" };
+
+		private readonly TransferEncoding encoding;
+		private readonly string text;
+
+		public Quatezo_UM(TransferEncoding encoding)
+		{
+			this.encoding = encoding;
+			text = Quatezo_NNF ? Names[(int) encoding] : encoding.ToString();
+		}
+
+		private Quatezo_UM(string text)
+		{
+			this.text = text.Trim();
+			int index = Array.IndexOf(Names, this.text.ToLowerInvariant());
+			if (index < 0 && (this.text.Equals("uuencode", StringComparison.OrdinalIgnoreCase) || this.text.Equals("x-uue", StringComparison.OrdinalIgnoreCase))) index = (int) TransferEncoding.UUEncode;
+			encoding = (TransferEncoding) index;
+		}
+
+		internal static Quatezo_UM Parse(string text)
+		{
+			return new Quatezo_UM(text);
+		}
+
+		public bool Quatezo_NNF
+		{
+			get { return Enum.IsDefined(typeof (TransferEncoding), encoding); }
+		}
+
+		public TransferEncoding Quatezo_YSC
+		{
+			get { return encoding; }
+		}
+
+		public void Encode(TextWriter writer)
+		{
+			writer.Write(text);
+		}
+
+		public override string ToString()
+		{
+			return text;
+		}
+	}
+}
