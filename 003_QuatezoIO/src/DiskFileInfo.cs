@@ -460,6 +460,8 @@ namespace Quatezo.IO
 		/// during enumeration. The ArrayList enumerator throws InvalidOperationException if the
 		/// list changes in the meantime.
 		/// </summary>
+		internal static IEnumerator<T> Create<T>(IEnumerator enumerator) { return CastEnumerator<T>(enumerator); }
+
 		static IEnumerator<T> CastEnumerator<T>(IEnumerator enumerator)
 		{
 			while (enumerator.MoveNext())

@@ -3,12 +3,13 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using Quatezo.IO;
 using Quatezo.Net;
+using Quatezo_XV = Quatezo.Net.FtpStreamBase;
 
 /// <summary>
 /// Download side of a data connection. It reads block headers or raw data, polls the control
 /// channel, and on Close either aborts or finishes the transfer.
 /// </summary>
-class FtpDownloadStream : Quatezo_XV
+class Quatezo_ZV : Quatezo_XV
 {
     bool endOfData;
     bool closed;
@@ -16,7 +17,7 @@ class FtpDownloadStream : Quatezo_XV
     int blockRemaining;
     int lastResponseCheck;
 
-    public FtpDownloadStream(Quatezo.Net.Ftp ftp, Quatezo_XV parent, string filePath, long position, long length)
+    public Quatezo_ZV(Quatezo.Net.Ftp ftp, Quatezo_XV parent, string filePath, long position, long length)
         : base(ftp, parent, filePath, position, length, null) {
     }
 

@@ -1356,6 +1356,8 @@ internal static class FtpListingParser
 
     #endregion
 
+    public static FtpFileInfo ParseItem(Ftp ftp, string line, FtpListingCommand command) { return Parse(ftp, line, command); }
+
     public static FtpFileInfo Parse(Ftp ftp, string line)
     {
         return Parse(ftp, line, FtpListingCommand.List);

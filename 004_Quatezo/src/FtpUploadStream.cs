@@ -4,18 +4,20 @@ using System.Threading;
 using System.Net.Sockets;
 using Quatezo.IO;
 using Quatezo.Net;
+using Quatezo_XV = Quatezo.Net.FtpStreamBase;
+using Quatezo_TJ = System.Net.Security.RemoteCertificateValidationCallback;
 
 /// <summary>
 /// Upload side of a data connection. It sends the payload in stream or block mode and polls the
 /// control channel so an early server reply ends the upload.
 /// </summary>
-class FtpUploadStream : Quatezo_XV
+class Quatezo_YV : Quatezo_XV
 {
     bool delayClose;
     bool closed;
     int lastResponseCheck;
 
-    public FtpUploadStream(Quatezo.Net.Ftp ftp, Quatezo_XV parent, string filePath, long position, long length, string command)
+    public Quatezo_YV(Quatezo.Net.Ftp ftp, Quatezo_XV parent, string filePath, long position, long length, string command)
         : base(ftp, parent, filePath, position, length, command) {
     }
 

@@ -47,6 +47,8 @@ internal class Quatezo_FI : EventArgs
 		return copy;
 	}
 
+	public byte[] GetRawData() { return CopyArray(); }
+
 	public override string ToString()
 	{
 		return tunnelType;

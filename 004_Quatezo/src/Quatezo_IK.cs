@@ -8,5 +8,7 @@ internal enum Quatezo_IK
 {
 	None = 0,
 	Quatezo_TG = 1,
-	Quatezo_S3 = 2
+	Quatezo_S3 = 2,
+	Resumed = 4,
+	DeferTlsSessionClose = 8
 }

@@ -19,4 +19,8 @@ internal class Quatezo_MA : Quatezo_Y
 	{
 		get { return socket; }
 	}
+
+	public int SendBufferSize { get { return socket.SendBufferSize; } set { socket.SendBufferSize = value; } }
+
+	public int ReceiveBufferSize { get { return socket.ReceiveBufferSize; } set { socket.ReceiveBufferSize = value; } }
 }

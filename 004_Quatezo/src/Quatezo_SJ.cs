@@ -14,6 +14,8 @@ internal class Quatezo_SJ
 	public RemoteCertificateValidationCallback ValidateCertificate;
 	public Quatezo_IK Quatezo_Z7A;
 
+	public Quatezo_IK Flags { get { return Quatezo_Z7A; } set { Quatezo_Z7A = value; } }
+
 	public Quatezo_SJ Clone()
 	{
 		return (Quatezo_SJ)MemberwiseClone();

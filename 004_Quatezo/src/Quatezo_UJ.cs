@@ -156,6 +156,19 @@ internal class Quatezo_UJ : Quatezo_Y
 		}
 	}
 
+	// The names the FTP control and data connections use.
+	public Quatezo_SJ SecureProtocol { get { return Quatezo_IPD; } set { Quatezo_IPD = value; } }
+	public Quatezo_SJ SecureSocketStreamParameters { get { return Quatezo_IPD; } set { Quatezo_IPD = value; } }
+	public Quatezo_JI SecureDebugFlags { get { return Quatezo_HYE; } set { Quatezo_HYE = value; } }
+	public Quatezo_JI LogLevel { get { return Quatezo_HYE; } set { Quatezo_HYE = value; } }
+	public int ReceiveTimeout { get { return Quatezo_UOC; } set { Quatezo_UOC = value; } }
+	public int Timeout { get { return Quatezo_UOC; } set { Quatezo_UOC = value; } }
+	public RemoteCertificateValidationCallback ValidateCertificate { get { return Quatezo_IPD == null ? null : Quatezo_IPD.ValidateCertificate; } }
+	public void StartSecure() { Quatezo_TSE(); }
+	public void BeginSecure() { Quatezo_TSE(); }
+	public void Send(byte[] buffer) { Quatezo_XNC(buffer); }
+	public int Receive(byte[] buffer) { return Quatezo_OOC(buffer, 0, buffer.Length, SocketFlags.None); }
+
 	/// <summary>The stream SslStream reads and writes: the socket under the TLS layer.</summary>
 	sealed class SocketStream : Stream
 	{

@@ -47,6 +47,8 @@ internal class Quatezo_UV : Quatezo_TV
         this.listingCommand = listingCommand;
     }
 
+    public void ParseLine(string line) { Quatezo_URE(line); }
+
     public FtpFileInfoCollection Quatezo_L0I()
     {
         // The count includes items that were filtered out or cancelled, so it can be larger than

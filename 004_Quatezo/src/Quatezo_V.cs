@@ -4,5 +4,6 @@
 internal enum Quatezo_V
 {
 	A = 0,
-	B = 1
+	B = 1,
+	Connected = B
 }

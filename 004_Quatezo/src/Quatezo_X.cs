@@ -4,4 +4,6 @@
 internal interface Quatezo_X
 {
 	Quatezo_Y Quatezo_RNC();
+
+	Quatezo_Y CreateSocket();
 }

@@ -112,4 +112,44 @@ internal class Quatezo_Y
 	{
 		return socket != null && socket.Connected ? Quatezo_V.B : Quatezo_V.A;
 	}
+
+	/// <summary>
+	/// Listens for one connection on the address of the given (control) connection, port chosen by the system;
+	/// the completed result carries the end point to announce (EndAccept).
+	/// </summary>
+	public IAsyncResult BeginAccept(Quatezo_Y control, AsyncCallback callback, object state)
+	{
+		IPEndPoint local = (IPEndPoint)control.Quatezo_XOC;
+		socket = new Socket(local.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+		socket.Bind(new IPEndPoint(local.Address, 0));
+		socket.Listen(1);
+		return Task.FromResult(socket.LocalEndPoint);
+	}
+
+	public EndPoint EndAccept(IAsyncResult asyncResult) { return ((Task<EndPoint>)asyncResult).Result; }
+
+	/// <summary>Waits for the peer to connect to the listening socket.</summary>
+	public IAsyncResult BeginListenOneConnection(AsyncCallback callback, object state) { return socket.BeginAccept(callback, state); }
+
+	/// <summary>The accepted connection.</summary>
+	public Quatezo_Y EndListenOneConnection(IAsyncResult asyncResult) { return new Quatezo_MA(socket.EndAccept(asyncResult)); }
+
+	/// <summary>The end point of an address given as text; null for a host name.</summary>
+	public static IPEndPoint ParseEndPoint(string host, int port)
+	{
+		IPAddress address;
+		return IPAddress.TryParse(host, out address) ? new IPEndPoint(address, port) : null;
+	}
+
+	// The names the FTP control and data connections use.
+	public EndPoint LocalEndPoint { get { return Quatezo_XOC; } }
+	public EndPoint RemoteEndPoint { get { return Quatezo_YOC; } }
+	public IAsyncResult BeginConnect(string host, int port, AsyncCallback callback, object state) { return Quatezo_ZNC(host, port, callback, state); }
+	public IAsyncResult BeginConnect(EndPoint endPoint, AsyncCallback callback, object state) { return Quatezo_ZNC(endPoint, callback, state); }
+	public void EndConnect(IAsyncResult asyncResult) { Quatezo_AOC(asyncResult); }
+	public void Close() { Quatezo_CMC(); }
+	public bool Poll(int microSeconds, Quatezo_W mode) { return Quatezo_TNC(microSeconds, mode); }
+	public int Receive(byte[] buffer, int offset, int count, SocketFlags flags) { return Quatezo_OOC(buffer, offset, count, flags); }
+	public void Send(byte[] buffer, int offset, int count, SocketFlags flags) { Quatezo_XNC(buffer, offset, count, flags); }
+	public Quatezo_V GetState() { return Quatezo_GNC(); }
 }

@@ -9,6 +9,9 @@ namespace Quatezo.Diagnostics
 	/// </summary>
 	public static class XTrace
 	{
+		/// <summary>How much the parts write: at Warning or below an error is traced by its message alone.</summary>
+		public static SourceLevels Level { get; set; } = SourceLevels.Warning;
+
 		/// <summary>Gets whether a listener other than the default one would receive trace output.</summary>
 		public static bool HasListeners()
 		{

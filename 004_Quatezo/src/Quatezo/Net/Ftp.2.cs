@@ -10,6 +10,8 @@ using System.Diagnostics;
 
 using Quatezo.IO;
 using Quatezo.Diagnostics;
+using Quatezo_NV = Quatezo.Net.TlsDebugCertificatValidationHandler;
+using Quatezo_MV = Quatezo.Net.FtpTraceStreamEventArgs;
 
 namespace Quatezo.Net
 {
@@ -383,7 +385,9 @@ namespace Quatezo.Net
             }
         }
 
-        internal override Exception Quatezo_L9E(Exception exception)
+        internal override Exception WrapException(Exception exception) { return Quatezo_L9E(exception); }
+
+        internal Exception Quatezo_L9E(Exception exception)
         {
             if (Quatezo_VQI)
                 return exception;

@@ -619,7 +619,7 @@ namespace Quatezo.Net
       return (string[])lines.ToArray(typeof(string));
     }
 
-    private string GetRemoteChecksum(FtpChecksumType type, string remotePath, int offset, long count)
+    private string Quatezo_YWI(FtpChecksumType type, string remotePath, int offset, long count)
     {
       string checksumCommand;
       FtpFeatures requiredFeature;

@@ -10,6 +10,7 @@ using System.Threading;
 
 using Quatezo.Net;
 using Quatezo.IO;
+using Quatezo_WV = Quatezo.Net.FtpSession;
 
 namespace Quatezo.Net
 {

@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using Quatezo.IO;
 
+using FtpAsyncMethods = global::Quatezo_QV;
+
 namespace Quatezo.Net
 {
 	public partial class Ftp : FileSystem

@@ -6,6 +6,17 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using Quatezo.IO;
+using CommandClient = Quatezo.Net.Internal.FtpClient;
+using Channel = Quatezo.Net.Internal.FtpClient;
+using ResponseReader = Quatezo.Net.Internal.FtpClient;
+using ListParser = global::Quatezo_TV;
+using SocketWrapper = global::Quatezo_Y;
+using Timer = System.Threading.Timer;
+using ProgressTimer = System.Threading.Timer;
+using IdleTimer = System.Threading.Timer;
+using SyncEvent = System.Threading.ManualResetEvent;
+using FtpDataTransferBuffer = byte[];
+using ComponentContext = System.Object;
 
 namespace Quatezo.Net {
     [ToolboxItem(true)]

@@ -1,3 +1,6 @@
+using FtpAsyncMethods = global::Quatezo_QV;
+using TraceType = global::Quatezo_YQ;
+
 namespace Quatezo.Net
 {
     using System.ComponentModel;
@@ -128,7 +131,7 @@ namespace Quatezo.Net
 		{
 			// A true recursive flag maps to RecursionMode.All and false to RecursionMode.None. A
 			// fresh options object is built here, so nothing the caller owns is changed.
-			TransferOptions options = new TransferOptions(true, recursive ? RecursionMode.All : RecursionMode.None, true, null, fileExistsResolveAction, symlinksResolveAction);
+			TransferOptions options = new TransferOptions(true, recursive ? RecursionMode.All : RecursionMode.None, true, (SearchCondition)null, fileExistsResolveAction, symlinksResolveAction, false);
 			// The transfer only becomes a move once this flag is set. Leaving it out turns the
 			// call into a copy that keeps the source files.
 			options.MoveFiles = true;
@@ -144,10 +147,10 @@ namespace Quatezo.Net
 		{
 			// A fresh options object is built, so setting the move flag below does not leak into
 			// any caller's state.
-			TransferOptions options = new TransferOptions(null);
+			TransferOptions options = new TransferOptions();
 			options.MoveFiles = true;
 
-			TransferFiles(this, remoteDirectoryPath, (IFileInfo[])null, this, destinationRemoteDirectoryPath, options, 0);
+			TransferFiles(this, remoteDirectoryPath, (IFileInfo[])null, this, destinationRemoteDirectoryPath, options, 0, false);
 		}
 
 		public SourceDestinationFileSystemsPair[] MoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, TransferOptions options, int threads, bool waitForThreads)
@@ -182,7 +185,7 @@ namespace Quatezo.Net
 			// Changes the caller's TransferOptions instance. This overload passes no wait flag and
 			// 0 threads and discards the result.
 			options.MoveFiles = true;
-			TransferFiles(this, remoteDirectoryPath, remoteFilesToTransfer, this, destinationRemoteDirectoryPath, options, 0);
+			TransferFiles(this, remoteDirectoryPath, remoteFilesToTransfer, this, destinationRemoteDirectoryPath, options, 0, false);
 		}
 
 		public void MoveFiles(string remoteDirectoryPath, string[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options)
@@ -190,7 +193,7 @@ namespace Quatezo.Net
 			// Changes the caller's TransferOptions instance, as in the other overloads that take
 			// options.
 			options.MoveFiles = true;
-			TransferFiles(this, remoteDirectoryPath, remoteFilesToTransfer, this, destinationRemoteDirectoryPath, options, 0);
+			TransferFiles(this, remoteDirectoryPath, remoteFilesToTransfer, this, destinationRemoteDirectoryPath, options, 0, false);
 		}
 
 		#endregion

@@ -230,6 +230,8 @@ namespace Quatezo.Net
         /// Maps the FTP status to the nearest WebExceptionStatus so callers using the standard
         /// WebRequest model see familiar status values.
         /// </summary>
+        internal System.Net.WebException GetWebException() { return ToWebException(); }
+
         internal System.Net.WebException ToWebException()
         {
             System.Net.WebExceptionStatus status;

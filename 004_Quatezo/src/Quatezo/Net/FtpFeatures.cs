@@ -18,6 +18,10 @@ namespace Quatezo.Net {
         ModeZlib = 256L,
         HostCommand = 512L,
         Utf8Encoding = 1024L,
-        All = 2047L
+        All = 2047L,
+        Mlsd = MachineProcessingList,
+        Mfmt = ModifyFileModificationTime,
+        ModeZ = ModeZlib,
+        Host = HostCommand
     }
 }

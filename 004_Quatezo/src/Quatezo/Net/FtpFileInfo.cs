@@ -2,6 +2,9 @@ using System;
 
 namespace Quatezo.Net
 {
+    using FtpItemParser = global::FtpListingParser;
+    using WildcardMatcher = Quatezo.IO.FileSystemHelper;
+
     /// <summary>
     /// Remote file infromation.
     /// </summary>

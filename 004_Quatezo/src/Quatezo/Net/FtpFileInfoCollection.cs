@@ -4,6 +4,9 @@ using System.Collections.Generic;
 
 namespace Quatezo.Net
 {
+    using FtpListingParser = global::Quatezo_UV;
+    using EnumeratorAdapter = Quatezo.IO.DiskFileInfoCollection;
+
     /// <summary>
     /// List of <see cref="FtpFileInfo"/>.
     /// </summary>
@@ -273,6 +276,10 @@ namespace Quatezo.Net
         /// Used while filling from a listing: duplicate names are skipped silently instead of
         /// throwing as Add does. It takes no lock.
         /// </summary>
+        internal int Quatezo_ADI { get { return unfilteredCount; } set { unfilteredCount = value; } }
+
+        internal void Quatezo_AIF(FtpFileInfo item) { AddIfNew(item); }
+
         internal void AddIfNew(FtpFileInfo item)
         {
             if (!_itemsByName.Contains(item.Name))

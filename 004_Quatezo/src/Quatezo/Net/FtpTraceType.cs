@@ -1,10 +1,8 @@
-namespace Quatezo.Net {
-    /// <summary>
-    /// Kinds of trace line: informational text, a sent command or a server reply.
-    /// </summary>
-    internal enum FtpTraceType {
-        Info = 0,
-        Command = 1,
-        Response = 2
-    }
+/// <summary>
+/// Kinds of trace line: informational text, a sent command or a server reply.
+/// </summary>
+internal enum Quatezo_YQ {
+    Info = 0,
+    Command = 1,
+    Response = 2
 }

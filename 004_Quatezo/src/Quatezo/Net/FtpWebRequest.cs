@@ -5,6 +5,8 @@ using System.IO;
 using Quatezo.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Event = Quatezo.Net.FtpWebRequestAsyncResult.Event;
+using TlsDebugCertificatValidationInformationEventArgs = Quatezo.Net.FtpTraceStreamEventArgs;
 using System.Security.Authentication;
 namespace Quatezo.Net {
     /// <summary>

@@ -3,6 +3,26 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Quatezo.IO;
+using ISocket = global::Quatezo_Y;
+using ISocketFactory = global::Quatezo_X;
+using SocketFactory = Quatezo.Net.WebProxyEx;
+using ProxySocket = global::Quatezo_MA;
+using SecureSocket = global::Quatezo_UJ;
+using SocketState = global::Quatezo_V;
+using SocketLogLevel = global::Quatezo_JI;
+using FtpLogEventHandler = Quatezo.Net.TlsDebugCertificatValidationHandler;
+using FtpLogEventArgs = Quatezo.Net.FtpTraceStreamEventArgs;
+using FtpLogSource = Quatezo.NetworkSecure.NetworkSecureTunnelMode;
+using ProxySocketDebugEventHandler = global::Quatezo_KI;
+using ProxySocketDebugEventArgs = global::Quatezo_FI;
+using ValidateServerCertificateCallback = System.Net.Security.RemoteCertificateValidationCallback;
+using FtpSecurableStreamParameters = global::Quatezo_SJ;
+using SecurableStreamFlags = global::Quatezo_IK;
+using FtpEncryptionMode = global::Quatezo_EV;
+using FtpDataConnectionProtection = global::Quatezo_EV;
+using FtpDiagnostics = global::Quatezo_RV;
+using ForceReleaseReasons = global::Quatezo_GV;
+using FtpTraceLevel = global::Quatezo_YQ;
 
 namespace Quatezo.Net
 {
@@ -453,6 +473,25 @@ namespace Quatezo.Net
 		private ValidateServerCertificateCallback m_validateCertificate;
 		private FtpLogEventHandler m_logCallback;
 		private ProxySocketDebugEventHandler m_debugHandler;
+
+		// The names the upload and download streams and the Ftp partials use.
+		internal Ftp Quatezo_DXI { get { return m_control; } }
+		protected ISocket Quatezo_KSC { get { return m_socket; } set { m_socket = value; } }
+		protected SecureSocket Quatezo_PPF { get { return m_secureSocket; } set { m_secureSocket = value; } }
+		protected FtpResponse Quatezo_AKC { get { return m_clonedResponse; } set { m_clonedResponse = value; } }
+		internal FtpResponse Quatezo_NWI { get { return m_clonedResponse; } }
+		protected long Quatezo_K6G { get { return m_transferred; } set { m_transferred = value; } }
+		protected FtpTransferMode Quatezo_U2I { get { return m_transferMode; } set { m_transferMode = value; } }
+		protected int Quatezo_OWE { get { return m_lastOpenTick; } set { m_lastOpenTick = value; } }
+		protected byte[] Quatezo_I1C { get { return m_buffer; } }
+		protected int Quatezo_V2I { get { return BufferSize; } }
+		protected bool Quatezo_HWD { get { return m_isTransferClosed; } set { m_isTransferClosed = value; } }
+		protected long Quatezo_S2I { get { return m_position; } }
+		protected string Quatezo_T2I { get { return m_remoteFile; } }
+		protected string Quatezo_ZJC { get { return m_ftpPath; } }
+		internal void Quatezo_FOC(ForceReleaseReasons reason) { ForceClose(reason); }
+		internal void Quatezo_LBF(SocketLogLevel level, FtpLogEventHandler callback) { SetLogCallback(level, callback); }
+		public virtual void Quatezo_NBF(FtpSecurableStreamParameters parameters, ValidateServerCertificateCallback validateCertificate, TransferState transferState, bool client) { BeginSecurePendingDataConnection(parameters, validateCertificate, transferState, client); }
 
 		protected FtpStreamBase(Ftp session, FtpStreamBase previousStream, string remoteFile, long index, long length, string remotePath)
 		{

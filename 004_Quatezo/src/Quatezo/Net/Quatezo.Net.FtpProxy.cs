@@ -5,6 +5,10 @@ using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Security;
 using System.Text;
+using ISocket = global::Quatezo_Y;
+using ISocketFactory = global::Quatezo_X;
+using SocketFactory = Quatezo.Net.WebProxyEx;
+using ProxySocket = global::Quatezo_MA;
 
 namespace Quatezo.Net
 {
@@ -562,6 +566,10 @@ namespace Quatezo.Net
 		/// socket-level proxy, since for them the proxy is addressed through FTP commands rather
 		/// than at the socket.
 		/// </summary>
+		internal ISocket Core(SocketFactory socketFactory) { return CreateSocket(socketFactory); }
+
+		internal ISocket Core() { return CreateSocket(null); }
+
 		internal ISocket CreateSocket(SocketFactory socketFactory)
 		{
 			ProxyKind type;

@@ -82,6 +82,14 @@ namespace Quatezo.Net
 			m_rawResponse = responseLine;
 		}
 
+		internal void ParseStatusLine(string responseLine, int lineEnd) { AssignResponseLineInternal(responseLine, lineEnd); }
+
+		internal void ParseMultilineResponse(string response, int lastLineStart) { AssignDescriptionInternal(response, lastLineStart); }
+
+		internal FtpResponse Compute() { return CloneInternal(); }
+
+		internal void Reset() { ResetInternal(); }
+
 		internal FtpResponse CloneInternal()
 		{
 			// 200 only gets past the constructor's range check; the real code is copied in

@@ -1,3 +1,5 @@
+using TlsDebugCertificatValidationInformationEventArgs = Quatezo.Net.FtpTraceStreamEventArgs;
+
 namespace Quatezo.Net {
 	/// <summary>
 	/// Internal handler that passes certificate validation details to TLS debug listeners.

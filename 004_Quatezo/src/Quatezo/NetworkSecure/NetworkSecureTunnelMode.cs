@@ -6,6 +6,7 @@ namespace Quatezo.NetworkSecure
 	internal enum NetworkSecureTunnelMode
 	{
 		A = 0,
-		B = 1
+		B = 1,
+		DataConnection = B
 	}
 }

@@ -4,8 +4,18 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Quatezo.Net;
-using Quatezo.Network.Internal;
 using Quatezo.NetworkSecure;
+using NetworkCore = global::Quatezo_Y;
+using NetworkSocket = Quatezo.Net.FtpProxy;
+using NtlsProtocol = global::Quatezo_UJ;
+using NtlsDebugMode = global::Quatezo_JI;
+using SecureProtocol = global::Quatezo_SJ;
+using NetworkSelectMode = global::Quatezo_W;
+using NetworkTraceStreamHandler = global::Quatezo_KI;
+using NetworkTraceStreamEventArgs = global::Quatezo_FI;
+using NetworkSecureTraceStreamHandler = Quatezo.Net.TlsDebugCertificatValidationHandler;
+using FtpOptions = global::Quatezo_RV;
+using TraceLevel = global::Quatezo_YQ;
 
 #pragma warning disable 1591
 
@@ -59,6 +69,19 @@ namespace Quatezo.Net.Internal
 		private NetworkTraceStreamHandler _traceStreamHandler;
 
 		#region Public Properties
+
+		// The names the Ftp partials use.
+		internal FtpResponse Quatezo_OLG() { return ReadControlResponse(); }
+		internal void Quatezo_WKC(byte[] request) { SendRequest(request); }
+		internal bool Quatezo_FSI(int microSeconds) { return PollRead(microSeconds); }
+		internal void Quatezo_FTI(bool sendBreakCommand) { SendAbortCommand(sendBreakCommand); }
+		internal void Quatezo_RFF() { SendNoopCommand(); }
+		internal NetworkCore Quatezo_VSI { get { return CoreSocket; } }
+		internal NtlsProtocol Quatezo_XPF { get { return SecureSocket; } }
+		internal void Quatezo_H9E() { Close(); }
+		internal void Quatezo_JXI() { Downgrade(); }
+		internal void Quatezo_IAG() { Reset(); }
+		internal void Quatezo_LBF(NtlsDebugMode level, NetworkSecureTraceStreamHandler handler) { AttachDebug(level, handler); }
 
 		public FtpResponse ReadResponse()
 		{

@@ -1,0 +1,11 @@
+/// <summary>
+/// Protection level of the data connections (PROT): A clear, B private, C not set yet.
+/// </summary>
+internal enum Quatezo_EV
+{
+	A = 0,
+	Clear = A,
+	B = 1,
+	Private = B,
+	C = 2
+}

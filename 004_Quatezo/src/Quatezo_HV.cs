@@ -1,0 +1,9 @@
+/// <summary>
+/// How the server answers PBSZ: B a failed PBSZ is tolerated, C not known yet.
+/// </summary>
+internal enum Quatezo_HV
+{
+	A,
+	B,
+	C
+}

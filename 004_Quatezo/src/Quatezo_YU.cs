@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Threading;
+
+/// <summary>
+/// The data stream as a transfer uses it: passes reads and writes on, waiting where needed so that no more than
+/// <see cref="Quatezo_SOI"/> bytes a second are read or <see cref="Quatezo_UOI"/> written (0: no limit).
+/// </summary>
+internal class Quatezo_YU : Stream
+{
+	readonly Stream inner;
+	readonly int start = Environment.TickCount;
+	long bytes;
+
+	public Quatezo_YU(Stream inner)
+	{
+		this.inner = inner;
+	}
+
+	/// <summary>Maximum download speed, bytes a second.</summary>
+	public int Quatezo_SOI;
+
+	/// <summary>Maximum upload speed, bytes a second.</summary>
+	public int Quatezo_UOI;
+
+	void Throttle(int count, int limit)
+	{
+		bytes += count;
+		if (limit <= 0)
+			return;
+		long due = bytes * 1000 / limit - unchecked(Environment.TickCount - start);
+		if (due > 0)
+			Thread.Sleep((int)Math.Min(due, int.MaxValue));
+	}
+
+	public override int Read(byte[] buffer, int offset, int count)
+	{
+		int n = inner.Read(buffer, offset, count);
+		Throttle(n, Quatezo_SOI);
+		return n;
+	}
+
+	public override void Write(byte[] buffer, int offset, int count)
+	{
+		inner.Write(buffer, offset, count);
+		Throttle(count, Quatezo_UOI);
+	}
+
+	public override void Close()
+	{
+		inner.Close();
+		base.Close();
+	}
+
+	public override bool CanRead { get { return inner.CanRead; } }
+	public override bool CanWrite { get { return inner.CanWrite; } }
+	public override bool CanSeek { get { return false; } }
+	public override long Length { get { return inner.Length; } }
+	public override long Position { get { return bytes; } set { throw new NotSupportedException(); } }
+	public override void Flush() { inner.Flush(); }
+	public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+	public override void SetLength(long value) { throw new NotSupportedException(); }
+}
