@@ -15,8 +15,8 @@ internal static class FtpListingParser
     /// </summary>
     static readonly string[] MonthNames = {
                                   "jan", "feb", "mar", "apr", "may", "jun", "jul", "aug", "sep", "oct", "nov", "dec",
-                                  "gen", "f" + 'é' + 'v', "m" + 'ä' + "r", "avr", "mai", "jui", "jui", "aou", "set", "okt", "no" + '́', "dຜ",
-                                  "jän", "fev", "maa", "abr", "maj", "giu", "lug", "ago", "oca", "out", "安" + '息' + '日', "dez", "ene", "ben", "adi", "fal", "mag", "şub", "may", "ago", "gen", "ott", "dic",
+                                  "gen", "f" + 'é' + 'v', "m" + 'ä' + "r", "avr", "mai", "jui", "jui", "aou", "set", "okt", "nov", "déc",
+                                  "jän", "fev", "maa", "abr", "maj", "giu", "lug", "ago", "oca", "out", "nov", "dez", "ene", "ben", "adi", "fal", "mag", "şub", "may", "ago", "gen", "ott", "dic",
                                   "dic", "de" + 'ć', "januar", "februar", "mars", "mei", "maj", "juni", "ag", "augusti", "september", "oktober", "des"
                               };
     /// <summary>
