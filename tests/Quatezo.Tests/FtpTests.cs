@@ -244,10 +244,20 @@ namespace Quatezo.Tests
 		[Fact]
 		public void SendsRawCommandsAndReportsEachLine()
 		{
-			using (var ftp = Open())
+			var trace = new StringWriter();
+			var listener = new System.Diagnostics.TextWriterTraceListener(trace);
+			System.Diagnostics.Trace.Listeners.Add(listener);
+			using (var ftp = new Ftp())
 			{
 				var lines = new List<string>();
 				ftp.CommandResponse += (s, e) => lines.Add(e.Command != null ? "> " + e.Command : "< " + e.Response);
+				ftp.Connect(server.Host, server.Port);
+				ftp.Authenticate(server.User, server.Password);
+				System.Diagnostics.Trace.Listeners.Remove(listener);
+				Assert.Contains("> PASS ******", lines);
+				Assert.Contains("Command: ", trace.ToString());
+				Assert.DoesNotContain(server.Password, string.Join("\n", lines) + trace);
+				lines.Clear();
 				ftp.SendCommand("HELP");
 				FtpResponse help = ftp.ReadResponse();
 				Assert.Equal(214, help.Code);
