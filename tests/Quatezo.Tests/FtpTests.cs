@@ -170,6 +170,23 @@ namespace Quatezo.Tests
 			}
 		}
 
+		// MODE Z both ways (under 128 KiB: proftpd's mod_deflate fails uploads that inflate past that).
+		[Fact]
+		public void CompressedTransfersRoundTrip()
+		{
+			using (var ftp = Open())
+			{
+				ftp.TransferMode = FtpTransferMode.ZlibCompressed;
+				byte[] data = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("compressible line\n", 5000)));
+				Assert.Equal(data.Length, ftp.UploadFile(new MemoryStream(data), "z.txt"));
+				var back = new MemoryStream();
+				ftp.DownloadFile("z.txt", back);
+				Assert.Equal(data, back.ToArray());
+				ftp.TransferMode = FtpTransferMode.Stream;
+				Assert.Equal(data.Length, ftp.GetFileLength("z.txt"));
+			}
+		}
+
 		[Fact]
 		public void CancelDuringALargeDownloadLeavesTheConnectionUsable()
 		{
