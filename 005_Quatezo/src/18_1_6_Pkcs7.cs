@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using Quatezo.Security.Cryptography.Pkcs;
 
 internal class ContentInfo
 {
@@ -47,6 +48,10 @@ internal class ContentInfo
     {
         content = value;
     }
+
+    public Quatezo_GE Quatezo_M6D => ContentType;
+
+    public byte[] Quatezo_L6D => Content;
 }
 
 internal class ContentInfoContainer : Quatezo_GB
@@ -101,6 +106,16 @@ internal class ContentInfoContainer : Quatezo_GB
             content = new Quatezo_RB(value, false);
         }
     }
+
+    public Quatezo_RG Quatezo_M6D => ContentType;
+
+    public byte[] Quatezo_L6D
+    {
+        get { return Content; }
+        set { Content = value; }
+    }
+
+    public ContentInfoContainer Quatezo_K1C() => DeepCopy();
 
     public ContentInfoContainer DeepCopy()
     {
@@ -188,26 +203,28 @@ internal class SignatureAlgorithmIdentifierContainer : Quatezo_GB
     }
 }
 
-internal class EncryptedContentInfoContainer : Quatezo_GB
+namespace Quatezo.Security.Cryptography.Pkcs
+{
+internal class Quatezo_PF : Quatezo_GB
 {
     private Quatezo_RG contentType;   // Content Type
     private Quatezo_SE contentEncryptionAlgorithm;   // Content Encryption Algorithm
     private Quatezo_RB encryptedContent;    // OPTIONAL Encrypted Contents
 
-    public EncryptedContentInfoContainer() // ctor for decode
+    public Quatezo_PF() // ctor for decode
     {
     }
 
-    public EncryptedContentInfoContainer(ContentInfo contentInfo, Quatezo_SE cea)
+    public Quatezo_PF(ContentInfo contentInfo, Quatezo_SE cea)
     {
         contentType = new Quatezo_RG(contentInfo.ContentType);
         encryptedContent = new Quatezo_RB(contentInfo.Content, false);
         contentEncryptionAlgorithm = cea;
     }
 
-    public EncryptedContentInfoContainer DeepCopy()
+    public Quatezo_PF DeepCopy()
     {
-        EncryptedContentInfoContainer dest = new EncryptedContentInfoContainer();
+        Quatezo_PF dest = new Quatezo_PF();
         dest.contentType = contentType;
         dest.contentEncryptionAlgorithm = contentEncryptionAlgorithm;
         if (encryptedContent != null)
@@ -216,6 +233,20 @@ internal class EncryptedContentInfoContainer : Quatezo_GB
         }
         return dest;
     }
+
+    public Quatezo_RG Quatezo_M6D => ContentType;
+
+    public byte[] Quatezo_L6D
+    {
+        get { return EncryptedContent; }
+        set { EncryptedContent = value; }
+    }
+
+    public Quatezo_SE Quatezo_ZOD => ContentEncryptionAlgorithm;
+
+    public Quatezo_PF Quatezo_K1C() => DeepCopy();
+
+    internal SymmetricAlgorithm Quatezo_S2D(byte[] key) => CreateSymmetricAlgorithm(key);
 
     public Quatezo_RG ContentType
     {
@@ -307,4 +338,5 @@ internal class EncryptedContentInfoContainer : Quatezo_GB
         algorithm.Key = cek;
         return algorithm;
     }
+}
 }

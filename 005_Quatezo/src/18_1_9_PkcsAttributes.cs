@@ -22,6 +22,10 @@ internal class AttributeValueContainer : Quatezo_GB {
         }
     }
 
+    public Quatezo_GE Quatezo_JAA => Oid;
+
+    public byte[] Quatezo_J1C => Value;
+
     private readonly Quatezo_RG oid = new Quatezo_RG();
     private readonly Quatezo_DB octs = new Quatezo_DB();
 

@@ -21,9 +21,11 @@ internal class AlgorithmIdentifier : Quatezo_DB
         }
     }
 
+    public new Quatezo_OE Quatezo_J1C => Algorithm;
+
     public override void Quatezo_I2B()
     {
         base.Quatezo_I2B();
-        algId = new Quatezo_OE(Quatezo_J1C);
+        algId = new Quatezo_OE(base.Quatezo_J1C);
     }
 }

@@ -1,3 +1,4 @@
+using Quatezo.Security.Cryptography.Pkcs;
 using System;
 using System.Security.Cryptography;
 using Quatezo.Security;

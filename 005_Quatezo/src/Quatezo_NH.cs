@@ -1,3 +1,4 @@
+using Quatezo.Security.Cryptography.Pkcs;
                         /// <summary>
                         /// Algorithm and public key of an originator. Both are required.
                         /// </summary>

@@ -1,3 +1,4 @@
+using Quatezo.Security.Cryptography.Pkcs;
 /// <summary>
 /// Collection whose nested elements are each created as a new Quatezo_SE and added before being
 /// filled.

@@ -1,4 +1,6 @@
 using System;
+using Quatezo.Security.Certificates;
+using Quatezo.Security.Cryptography.Pkcs;
 
 namespace Quatezo
 {

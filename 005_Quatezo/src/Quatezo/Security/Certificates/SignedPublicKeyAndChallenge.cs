@@ -1,5 +1,7 @@
 namespace Quatezo.Security.Certificates
 {
+	using Quatezo.Security.Cryptography.Pkcs;
+
 	/// <summary>
 	/// Represents Signed Public Key And Challenge.
 	/// </summary>

@@ -44,6 +44,12 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
+		public Quatezo_OE Quatezo_A4D => Subject;
+
+		public Quatezo_JG Quatezo_C4D => PublicKeyInfo;
+
+		public Quatezo_XE Quatezo_C6D => Attributes;
+
 		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
 		{
 			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);

@@ -4,50 +4,50 @@ namespace Quatezo.Security.Cms
     /// Represents a certificate revocation list.
     /// </summary>
     internal class CertificateRevocationList
-        : IAsnSerializable
+        : Quatezo_GB
     {
         /// <summary>
         /// The content is kept as raw encoded bytes inside a tag-0 wrapper, not parsed into fields.
         /// </summary>
-        private AsnRawContent _value;
+        private Quatezo_DB _value;
 
         public CertificateRevocationList(byte[] value)
         {
-            _value = new AsnRawContent(value);
+            _value = new Quatezo_DB(value);
         }
 
         internal CertificateRevocationList() { }
 
-        void IAsnSerializable.Parse(AsnTag tag, bool popTagValue, int parsingMetaID)
+        void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool popTagValue, int parsingMetaID)
         {
-            AsnSerializer.CheckTag(AsnTag.Sequence, tag, popTagValue);
+            Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, popTagValue);
         }
 
-        IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool popTagValue, int parsingMetaID)
+        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool popTagValue, int parsingMetaID)
         {
             // Only this meta id yields an element; any other returns null.
             if (parsingMetaID == 65536)
             {
-                _value = new AsnRawContent();
-                return new AsnTaggedValue(_value, 0, AsnTag.Any);
+                _value = new Quatezo_DB();
+                return new Quatezo_BB(_value, 0, Quatezo_FB.D);
             }
 
             return null;
         }
 
-        void IAsnSerializable.Decode(byte[] encoded, int index, int length)
+        void Quatezo_GB.Quatezo_D1C(byte[] encoded, int index, int length)
         {
         }
 
-        void IAsnSerializable.ProcessElements()
+        void Quatezo_GB.Quatezo_I2B()
         {
         }
 
-        void IAsnSerializable.Encode(AsnEncodingContext encodingContext)
+        void Quatezo_GB.Quatezo_E1C(Quatezo_LB encodingContext)
         {
-            AsnEncodingContext context = encodingContext;
+            Quatezo_LB context = encodingContext;
             // Same wrapper as in GetElementToParse, so encoding mirrors parsing.
-            context.EncodeValues(new AsnTaggedValue(_value, 0, AsnTag.Any));
+            context.Quatezo_P2C(new Quatezo_BB(_value, 0, Quatezo_FB.D));
         }
     }
 }

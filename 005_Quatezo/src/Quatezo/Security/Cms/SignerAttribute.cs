@@ -7,10 +7,10 @@ namespace Quatezo.Security.Cms
 	/// CryptographicAttribute in a SignerInfo.
 	/// </summary>
 	internal class SignerAttribute
-		: IAsnSerializable
+		: Quatezo_GB
 	{
-	    private AsnObjectIdentifier		_oid;
-	    private readonly SetOfEncapsulatedContents	_values = new SetOfEncapsulatedContents();
+	    private Quatezo_RG		_oid;
+	    private readonly Quatezo_VE	_values = new Quatezo_VE();
 
 		internal SignerAttribute()
 		{
@@ -20,7 +20,7 @@ namespace Quatezo.Security.Cms
 		// "values" is a collection of byte[].
 		//
 		public SignerAttribute(
-			PkcsObjectIdentifier oid,
+			Quatezo_GE oid,
 			ICollection values) : this(oid, CreateArray(values))
 		{
 		}
@@ -47,7 +47,7 @@ namespace Quatezo.Security.Cms
 		}
 
 		public SignerAttribute(
-			PkcsObjectIdentifier	oid,
+			Quatezo_GE	oid,
 			params byte[][]			values)
 		{
 			if (oid == null)
@@ -60,24 +60,24 @@ namespace Quatezo.Security.Cms
 				throw new ArgumentNullException("values");
 			}
 
-			_oid = new AsnObjectIdentifier(oid);
+			_oid = new Quatezo_RG(oid);
 
 			for (int i = 0; i < values.Length; i++)
 			{
-				var val = new CRYPT_OBJID_BLOB();
+				var val = new Quatezo_DB();
 				// Each value must be one complete encoding, since it is parsed here rather than
 				// stored as given.
-				AsnSerializer.Deserialize(val, values[i]);
-				_values.Add(val);
+				Quatezo_JB.Quatezo_A2C(val, values[i]);
+				_values.Quatezo_L5C(val);
 			}
 		}
 
-		public PkcsObjectIdentifier Oid
+		public Quatezo_GE Oid
 		{
-			get { return _oid == null ? null : _oid.Oid; }
+			get { return _oid == null ? null : _oid.Quatezo_U4C; }
 		}
 
-		public SetOfEncapsulatedContents Values
+		public Quatezo_VE Values
 		{
 		    get { return _values; }
 		}
@@ -99,6 +99,12 @@ namespace Quatezo.Security.Cms
 			}
 		}
 
+		public Quatezo_GE Quatezo_U4C => Oid;
+
+		public Quatezo_VE Quatezo_J3D => Values;
+
+		internal SignerAttribute Quatezo_K1C() => Copy();
+
 		internal SignerAttribute Copy()
 		{
 			// The OID object is shared with the copy, while each value gets a new blob.
@@ -109,22 +115,22 @@ namespace Quatezo.Security.Cms
 			{
 				byte[] val = _values[i];
 
-				copy._values.Add(new CRYPT_OBJID_BLOB(val));
+				copy._values.Quatezo_L5C(new Quatezo_DB(val));
 			}
 
 			return copy;
 		}
 
-		void IAsnSerializable.Parse(
-			AsnTag	tag,
+		void Quatezo_GB.Quatezo_CTC(
+			Quatezo_FB	tag,
 			bool	popTagValue,
 			int		parsingMetaID)
 		{
-			AsnSerializer.CheckTag(AsnTag.Sequence, tag, popTagValue);
+			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, popTagValue);
 		}
 
-		IAsnSerializable IAsnSerializable.GetElementToParse(
-			AsnTag	tag,
+		Quatezo_GB Quatezo_GB.Quatezo_C1C(
+			Quatezo_FB	tag,
 			bool	popTagValue,
 			int		parsingMetaID)
 		{
@@ -132,7 +138,7 @@ namespace Quatezo.Security.Cms
 		    switch (id)
 		    {
 		        case 0:
-		            this._oid = new AsnObjectIdentifier();
+		            this._oid = new Quatezo_RG();
 		            return this._oid;
 		        case 1:
 		            return this._values;
@@ -140,7 +146,7 @@ namespace Quatezo.Security.Cms
 		    return null;
 		}
 
-		void IAsnSerializable.Decode(
+		void Quatezo_GB.Quatezo_D1C(
 			byte[]	encoded,
 			int		index,
 			int		length)
@@ -150,7 +156,7 @@ namespace Quatezo.Security.Cms
 		/// <summary>
 		/// An empty value set is accepted; only a missing type is rejected.
 		/// </summary>
-		void IAsnSerializable.ProcessElements()
+		void Quatezo_GB.Quatezo_I2B()
 		{
 			if (_oid == null)
 			{
@@ -158,11 +164,11 @@ namespace Quatezo.Security.Cms
 			}
 		}
 
-		void IAsnSerializable.Encode(
-			AsnEncodingContext encodingContext)
+		void Quatezo_GB.Quatezo_E1C(
+			Quatezo_LB encodingContext)
 		{
-		    AsnEncodingContext context = encodingContext;
-		    context.EncodeValues(this._oid, this._values);
+		    Quatezo_LB context = encodingContext;
+		    context.Quatezo_P2C(this._oid, this._values);
 		}
 	}
 }

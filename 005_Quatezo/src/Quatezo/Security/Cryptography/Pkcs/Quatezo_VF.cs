@@ -586,7 +586,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		    } else {
 			    versionNumber = 0;
 			    foreach (Quatezo_TG recipient in recipientInfos) {
-				    if (recipient.Quatezo_G8D != Quatezo_PH.A) {
+				    if (recipient.Quatezo_G8D != 0) {
 					    versionNumber = 2;
 					    break;
 				    }

@@ -1,0 +1,14 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// Key usage flags of an issued certificate (the bits of X509KeyUsageFlags).
+	/// </summary>
+	[System.Flags]
+	internal enum Quatezo_AC
+	{
+		/// <summary>digitalSignature</summary>
+		A = 0x80,
+		/// <summary>keyEncipherment</summary>
+		C = 0x20,
+	}
+}

@@ -1,0 +1,12 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// A certificate revocation list, kept as its DER encoding.
+	/// </summary>
+	internal class Quatezo_IC : Quatezo_DB
+	{
+		public Quatezo_IC()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// Options of a certificate check.
+	/// </summary>
+	[System.Flags]
+	internal enum Quatezo_MK
+	{
+		/// <summary>The certificate and its chain are checked.</summary>
+		A = 0,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// Flags of a certificate search; 0 is a plain search.
+	/// </summary>
+	[System.Flags]
+	internal enum Quatezo_PC
+	{
+	}
+}

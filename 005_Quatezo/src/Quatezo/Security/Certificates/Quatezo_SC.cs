@@ -1,0 +1,15 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// Certificate stores searched for signers and recipients.
+	/// </summary>
+	internal enum Quatezo_SC
+	{
+		/// <summary>The current user's other people (AddressBook).</summary>
+		B = 1,
+		/// <summary>The current user's personal store (My).</summary>
+		F = 5,
+		/// <summary>The machine's personal store (My).</summary>
+		H = 7,
+	}
+}

@@ -1,0 +1,17 @@
+namespace Quatezo.Security.Certificates
+{
+	/// <summary>
+	/// Public key algorithms.
+	/// </summary>
+	internal enum Quatezo_ZB
+	{
+		/// <summary>Unknown.</summary>
+		A,
+		/// <summary>RSA</summary>
+		B,
+		/// <summary>DSA</summary>
+		C,
+		/// <summary>GOST R 34.10-2001</summary>
+		D,
+	}
+}

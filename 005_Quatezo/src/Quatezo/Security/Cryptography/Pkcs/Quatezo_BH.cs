@@ -1,0 +1,15 @@
+namespace Quatezo.Security.Cryptography.Pkcs
+{
+	/// <summary>
+	/// Which certificates a signed message carries.
+	/// </summary>
+	internal enum Quatezo_BH
+	{
+		/// <summary>The certificates as they were set.</summary>
+		A = 0,
+		/// <summary>None.</summary>
+		B = 1,
+		/// <summary>Each signer's certificate chain without its root.</summary>
+		E = 4,
+	}
+}

@@ -1,0 +1,12 @@
+namespace Quatezo.Security.Cryptography.Pkcs
+{
+	/// <summary>
+	/// Signing options.
+	/// </summary>
+	internal enum Quatezo_HH
+	{
+		/// <summary>Signs the content with the signed attributes content type, signing time,
+		/// message digest and S/MIME capabilities.</summary>
+		A,
+	}
+}

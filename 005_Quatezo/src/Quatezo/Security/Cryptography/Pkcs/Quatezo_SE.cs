@@ -1,0 +1,356 @@
+namespace Quatezo.Security.Cryptography.Pkcs
+{
+	using System;
+	using System.Security.Cryptography;
+	using Quatezo.Security.Certificates;
+
+	/// <summary>
+	/// AlgorithmIdentifier: an algorithm OID and its optional parameters, with the tables that
+	/// map OIDs to hash, key and content-encryption algorithms.
+	/// </summary>
+	internal class Quatezo_SE : Quatezo_GB
+	{
+		private const string Md5 = "1.2.840.113549.2.5";
+		private const string Sha1 = "1.3.14.3.2.26";
+		private const string Sha256 = "2.16.840.1.101.3.4.2.1";
+		private const string Sha384 = "2.16.840.1.101.3.4.2.2";
+		private const string Sha512 = "2.16.840.1.101.3.4.2.3";
+		private const string DesEde3Cbc = "1.2.840.113549.3.7";
+		private const string Rc2Cbc = "1.2.840.113549.3.2";
+		private const string DesCbc = "1.3.14.3.2.7";
+		private const string Aes128Cbc = "2.16.840.1.101.3.4.1.2";
+		private const string Aes192Cbc = "2.16.840.1.101.3.4.1.22";
+		private const string Aes256Cbc = "2.16.840.1.101.3.4.1.42";
+		private const string Gost28147 = "1.2.643.2.2.21";
+
+		private Quatezo_RG algorithm;
+		private Quatezo_DB parameters;
+
+		public Quatezo_SE()
+		{
+		}
+
+		public Quatezo_SE(Quatezo_GE oid)
+			: this(oid, null)
+		{
+		}
+
+		/// <summary>
+		/// The parameters, when given, are one whole encoding (NULL is 05 00).
+		/// </summary>
+		public Quatezo_SE(Quatezo_GE oid, byte[] encodedParameters)
+		{
+			algorithm = new Quatezo_RG(oid);
+			if (encodedParameters != null)
+			{
+				parameters = new Quatezo_DB();
+				Quatezo_JB.Quatezo_A2C(parameters, encodedParameters);
+			}
+		}
+
+		public Quatezo_GE Quatezo_U4C
+		{
+			get { return algorithm.Quatezo_U4C; }
+		}
+
+		/// <summary>
+		/// The whole encoding of the parameters, or null when there are none.
+		/// </summary>
+		internal byte[] Parameters
+		{
+			get { return parameters == null ? null : parameters.Quatezo_J1C; }
+		}
+
+		public Quatezo_SE Quatezo_K1C()
+		{
+			Quatezo_SE copy = new Quatezo_SE();
+			copy.algorithm = algorithm;
+			if (parameters != null)
+			{
+				copy.parameters = parameters.Quatezo_K1C();
+			}
+			return copy;
+		}
+
+		/// <summary>
+		/// The hash of a digest or signature algorithm.
+		/// </summary>
+		public HashAlgorithmType Quatezo_ACD()
+		{
+			HashAlgorithmType hash;
+			if (!TryGetHash(Quatezo_U4C.Quatezo_J1C, out hash))
+			{
+				throw new CryptographicException("Unsupported hash algorithm (" + Quatezo_U4C.Quatezo_J1C + ").");
+			}
+			return hash;
+		}
+
+		/// <summary>
+		/// The key algorithm of a public key or signature algorithm; A when unknown.
+		/// </summary>
+		public Quatezo_ZB Quatezo_YBD()
+		{
+			switch (Quatezo_U4C.Quatezo_J1C)
+			{
+				case "1.2.840.113549.1.1.1":
+				case "1.2.840.113549.1.1.4":
+				case "1.2.840.113549.1.1.5":
+				case "1.2.840.113549.1.1.7":
+				case "1.2.840.113549.1.1.11":
+				case "1.2.840.113549.1.1.12":
+				case "1.2.840.113549.1.1.13":
+					return Quatezo_ZB.B;
+				case "1.2.840.10040.4.1":
+				case "1.2.840.10040.4.3":
+				case "2.16.840.1.101.3.4.3.2":
+					return Quatezo_ZB.C;
+				case "1.2.643.2.2.19":
+				case "1.2.643.2.2.3":
+					return Quatezo_ZB.D;
+				default:
+					return Quatezo_ZB.A;
+			}
+		}
+
+		/// <summary>
+		/// A new instance of the digest algorithm, or null when it is not known.
+		/// </summary>
+		public HashAlgorithm Quatezo_R2D()
+		{
+			HashAlgorithmType hash;
+			if (!TryGetHash(Quatezo_U4C.Quatezo_J1C, out hash))
+			{
+				return null;
+			}
+			switch (hash)
+			{
+				case HashAlgorithmType.MD5:
+					return MD5.Create();
+				case HashAlgorithmType.SHA1:
+					return SHA1.Create();
+				case HashAlgorithmType.SHA256:
+					return SHA256.Create();
+				case HashAlgorithmType.SHA384:
+					return SHA384.Create();
+				default:
+					return SHA512.Create();
+			}
+		}
+
+		private static bool TryGetHash(string oid, out HashAlgorithmType hash)
+		{
+			switch (oid)
+			{
+				case Md5:
+				case "1.2.840.113549.1.1.4":
+					hash = HashAlgorithmType.MD5;
+					return true;
+				case Sha1:
+				case "1.2.840.113549.1.1.5":
+				case "1.2.840.10040.4.3":
+					hash = HashAlgorithmType.SHA1;
+					return true;
+				case Sha256:
+				case "1.2.840.113549.1.1.11":
+				case "2.16.840.1.101.3.4.3.2":
+					hash = HashAlgorithmType.SHA256;
+					return true;
+				case Sha384:
+				case "1.2.840.113549.1.1.12":
+					hash = HashAlgorithmType.SHA384;
+					return true;
+				case Sha512:
+				case "1.2.840.113549.1.1.13":
+					hash = HashAlgorithmType.SHA512;
+					return true;
+				default:
+					hash = HashAlgorithmType.MD5;
+					return false;
+			}
+		}
+
+		/// <summary>
+		/// The digest algorithm OID of a hash.
+		/// </summary>
+		internal static Quatezo_GE GetDigestOid(HashAlgorithmType hash)
+		{
+			switch (hash)
+			{
+				case HashAlgorithmType.MD5:
+					return new Quatezo_GE(Md5);
+				case HashAlgorithmType.SHA1:
+					return new Quatezo_GE(Sha1);
+				case HashAlgorithmType.SHA256:
+					return new Quatezo_GE(Sha256);
+				case HashAlgorithmType.SHA384:
+					return new Quatezo_GE(Sha384);
+				case HashAlgorithmType.SHA512:
+					return new Quatezo_GE(Sha512);
+				default:
+					throw new CryptographicException("Unsupported hash algorithm.");
+			}
+		}
+
+		/// <summary>
+		/// The content-encryption algorithm with the IV (and RC2 key size) of the parameters and
+		/// the given key size, or null when the algorithm is not known.
+		/// </summary>
+		public SymmetricAlgorithm Quatezo_S2D(int keyBits)
+		{
+			SymmetricAlgorithm cipher = CreateCipher(Quatezo_U4C.Quatezo_J1C);
+			if (cipher == null || parameters == null)
+			{
+				return null;
+			}
+			cipher.KeySize = keyBits;
+			if (cipher is RC2)
+			{
+				Quatezo_UE rc2Parameters = new Quatezo_UE();
+				Quatezo_JB.Quatezo_A2C(rc2Parameters, parameters.Quatezo_J1C);
+				((RC2)cipher).EffectiveKeySize = rc2Parameters.Quatezo_U2D;
+				cipher.IV = rc2Parameters.Quatezo_W2D;
+			}
+			else
+			{
+				Quatezo_RB iv = new Quatezo_RB();
+				Quatezo_JB.Quatezo_A2C(iv, parameters.Quatezo_J1C);
+				cipher.IV = iv.Quatezo_J1C;
+			}
+			return cipher;
+		}
+
+		private static SymmetricAlgorithm CreateCipher(string oid)
+		{
+			SymmetricAlgorithm cipher;
+			switch (oid)
+			{
+				case DesEde3Cbc:
+					cipher = TripleDES.Create();
+					break;
+				case DesCbc:
+					cipher = DES.Create();
+					break;
+				case Rc2Cbc:
+					cipher = RC2.Create();
+					break;
+				case Aes128Cbc:
+				case Aes192Cbc:
+				case Aes256Cbc:
+					cipher = Aes.Create();
+					break;
+				default:
+					return null;
+			}
+			cipher.Mode = CipherMode.CBC;
+			cipher.Padding = PaddingMode.PKCS7;
+			return cipher;
+		}
+
+		/// <summary>
+		/// A new content-encryption algorithm with a random key and IV, and its identifier. A key
+		/// length of 0 takes the algorithm's usual one. GOST is left to the platform: no algorithm
+		/// is made for it.
+		/// </summary>
+		public static void Quatezo_TSC(Quatezo_GE oid, int keyLength, out SymmetricAlgorithm algorithm, out Quatezo_SE identifier)
+		{
+			int defaultLength;
+			switch (oid.Quatezo_J1C)
+			{
+				case Gost28147:
+					algorithm = null;
+					identifier = new Quatezo_SE(oid);
+					return;
+				case DesEde3Cbc:
+					defaultLength = 192;
+					break;
+				case DesCbc:
+					defaultLength = 64;
+					break;
+				case Rc2Cbc:
+					defaultLength = 128;
+					break;
+				case Aes128Cbc:
+					defaultLength = 128;
+					break;
+				case Aes192Cbc:
+					defaultLength = 192;
+					break;
+				case Aes256Cbc:
+					defaultLength = 256;
+					break;
+				default:
+					throw new CryptographicException("Unsupported encryption algorithm (" + oid.Quatezo_J1C + ").");
+			}
+			if (keyLength == 0)
+			{
+				keyLength = defaultLength;
+			}
+			else if (keyLength != defaultLength && oid.Quatezo_J1C != Rc2Cbc)
+			{
+				throw new CryptographicException("Invalid key length for the encryption algorithm.");
+			}
+
+			algorithm = CreateCipher(oid.Quatezo_J1C);
+			algorithm.KeySize = keyLength;
+			algorithm.GenerateKey();
+			algorithm.GenerateIV();
+			Quatezo_GB algorithmParameters;
+			if (algorithm is RC2)
+			{
+				algorithmParameters = new Quatezo_UE(keyLength, algorithm.IV);
+			}
+			else
+			{
+				algorithmParameters = new Quatezo_RB(algorithm.IV, true);
+			}
+			identifier = new Quatezo_SE(oid, Quatezo_LB.Quatezo_U2C(algorithmParameters));
+		}
+
+		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+		{
+			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+		}
+
+		/// <summary>
+		/// Child 0 is the algorithm, child 1 the parameters (of any kind).
+		/// </summary>
+		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		{
+			switch (index)
+			{
+				case 0:
+					algorithm = new Quatezo_RG();
+					return algorithm;
+				case 1:
+					parameters = new Quatezo_DB();
+					return parameters;
+				default:
+					return null;
+			}
+		}
+
+		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		{
+		}
+
+		void Quatezo_GB.Quatezo_I2B()
+		{
+			if (algorithm == null)
+			{
+				throw new CryptographicException("Algorithm identifier does not contain an algorithm.");
+			}
+		}
+
+		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		{
+			if (parameters == null)
+			{
+				writer.Quatezo_P2C(algorithm);
+			}
+			else
+			{
+				writer.Quatezo_P2C(algorithm, parameters);
+			}
+		}
+	}
+}

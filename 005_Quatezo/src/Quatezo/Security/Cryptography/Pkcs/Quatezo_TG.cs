@@ -1,0 +1,85 @@
+namespace Quatezo.Security.Cryptography.Pkcs
+{
+	using Quatezo.Security.Certificates;
+
+	/// <summary>
+	/// A recipient of an enveloped message (RecipientInfo): who it is, and the content-encryption
+	/// key encrypted for it.
+	/// </summary>
+	internal abstract class Quatezo_TG
+	{
+		private Quatezo_VF owner;
+		private Quatezo_XB certificate;
+
+		protected Quatezo_TG()
+		{
+		}
+
+		protected Quatezo_TG(Quatezo_XB certificate)
+		{
+			this.certificate = certificate;
+		}
+
+		/// <summary>
+		/// The message the recipient belongs to, whose key it encrypts.
+		/// </summary>
+		protected Quatezo_VF Owner
+		{
+			get { return owner; }
+		}
+
+		public void Quatezo_D8D(Quatezo_VF message)
+		{
+			owner = message;
+		}
+
+		/// <summary>
+		/// The recipient's certificate, or null when it was not found.
+		/// </summary>
+		public Quatezo_XB Quatezo_XB
+		{
+			get { return certificate; }
+		}
+
+		/// <summary>
+		/// True when the private key of the recipient's certificate is at hand.
+		/// </summary>
+		public bool Quatezo_R6C
+		{
+			get { return certificate != null && certificate.HasPrivateKey; }
+		}
+
+		/// <summary>
+		/// Looks the recipient's certificate up; a certificate found (in a store, with its key)
+		/// replaces the one held.
+		/// </summary>
+		public void Quatezo_N7D(Quatezo_OC extraStore, Quatezo_AG resolver)
+		{
+			if (resolver == null)
+			{
+				return;
+			}
+			Quatezo_CC chain = resolver.Quatezo_Z2B(Quatezo_Y7D, extraStore);
+			if (chain != null && chain.Quatezo_Z9C > 0)
+			{
+				certificate = chain[0];
+			}
+		}
+
+		public abstract Quatezo_MH Quatezo_Y7D { get; }
+
+		public abstract int Quatezo_G8D { get; }
+
+		/// <summary>
+		/// The encrypted content-encryption key.
+		/// </summary>
+		public abstract byte[] Quatezo_A8D { get; }
+
+		public abstract Quatezo_TG Quatezo_K1C();
+
+		/// <summary>
+		/// The content-encryption key, or null when this recipient cannot decrypt it.
+		/// </summary>
+		public abstract byte[] Quatezo_K7C(bool silent);
+	}
+}
