@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Quatezo.Security.Certificates;
+using Xunit;
+
+namespace Quatezo.Tests
+{
+	// RSA certificates made by openssl at test time: alice (serial 0x8A01, whose INTEGER needs a sign byte) and bob have
+	// their keys in the current user's personal store (on Mono: certmgr -add and -importKey, legacy PKCS#12); carol's
+	// is nowhere. The store is left as it was found.
+	public class CmsCertificates : IDisposable
+	{
+		public static readonly byte[] Body = Encoding.ASCII.GetBytes("Content-Type: text/plain\r\n\r\nSigned and sealed.\r\n");
+
+		public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cms-" + Guid.NewGuid().ToString("N"))).FullName;
+		private readonly string _keyPairs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
+		private readonly string[] _keyPairsBefore;
+		private readonly List<string> _installed = new List<string>();
+
+		public CmsCertificates()
+		{
+			_keyPairsBefore = Directory.Exists(_keyPairs) ? Directory.GetFiles(_keyPairs) : new string[0];
+			File.WriteAllBytes(PathOf("body.txt"), Body);
+			Make("alice", " -set_serial 0x8A01");
+			Make("bob", "");
+			Make("carol", "");
+			foreach (string name in new[] { "alice", "bob" })
+			{
+				Run("certmgr", "-add -c My " + name + ".cer");
+				_installed.Add(name);
+				Run("certmgr", "-importKey -c -p pw My " + name + ".pfx");
+			}
+		}
+
+		public string PathOf(string file)
+		{
+			return Path.Combine(Dir, file);
+		}
+
+		// The certificate alone, as Smime hands it on.
+		internal Quatezo_XB Certificate(string name)
+		{
+			return new Quatezo_XB(File.ReadAllBytes(PathOf(name + ".cer")));
+		}
+
+		private void Make(string name, string options)
+		{
+			OpenSsl("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=" + name + "/emailAddress=" + name + "@example.test" + options + " -keyout " + name + ".key -out " + name + ".pem");
+			OpenSsl("x509 -in " + name + ".pem -outform DER -out " + name + ".cer");
+			OpenSsl("pkcs12 -export -legacy -in " + name + ".pem -inkey " + name + ".key -out " + name + ".pfx -passout pass:pw");
+		}
+
+		public void OpenSsl(string arguments)
+		{
+			Run("openssl", arguments);
+		}
+
+		private void Run(string program, string arguments)
+		{
+			var start = new ProcessStartInfo(program, arguments) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			using (Process process = Process.Start(start))
+			{
+				string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.True(process.ExitCode == 0, program + " " + arguments + ": " + output);
+			}
+		}
+
+		public void Dispose()
+		{
+			var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+			store.Open(OpenFlags.ReadWrite);
+			foreach (string name in _installed)
+			{
+				store.Remove(new X509Certificate2(PathOf(name + ".cer")));
+			}
+			store.Close();
+			if (Directory.Exists(_keyPairs))
+			{
+				foreach (string file in Directory.GetFiles(_keyPairs).Except(_keyPairsBefore))
+				{
+					File.Delete(file);
+				}
+			}
+			Directory.Delete(Dir, true);
+		}
+	}
+
+	[CollectionDefinition("cms")]
+	public class CmsCollection : ICollectionFixture<CmsCertificates>
+	{
+	}
+}

@@ -1,0 +1,185 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Quatezo.Security.Certificates;
+using Quatezo.Security.Cryptography.Pkcs;
+using Xunit;
+
+namespace Quatezo.Tests
+{
+	// The rules the CMS classes rest on: DER and BER of the ASN.1 types they use, algorithm identifiers, and how
+	// signers and recipients are matched to certificates.
+	[Collection("cms")]
+	public class CmsRuleTests
+	{
+		private readonly CmsCertificates _peer;
+
+		public CmsRuleTests(CmsCertificates peer)
+		{
+			_peer = peer;
+		}
+
+		private static byte[] Hex(string hex)
+		{
+			return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
+		}
+
+		private static string Hex(byte[] bytes)
+		{
+			return BitConverter.ToString(bytes).Replace("-", "");
+		}
+
+		[Theory]
+		[InlineData(0, "0400")]
+		[InlineData(127, "047F")]
+		[InlineData(128, "048180")]
+		[InlineData(255, "0481FF")]
+		[InlineData(256, "04820100")]
+		[InlineData(65536, "0483010000")]
+		public void LengthsAreWrittenInTheShortestFormAndReadBack(int length, string header)
+		{
+			byte[] value = Enumerable.Range(0, length).Select(i => (byte)i).ToArray();
+			byte[] encoded = Quatezo_LB.Quatezo_U2C(new Quatezo_RB(value, false));
+			Assert.Equal(header, Hex(encoded.Take(header.Length / 2).ToArray()));
+			Assert.Equal(header.Length / 2 + length, encoded.Length);
+			var read = new Quatezo_RB();
+			Quatezo_JB.Quatezo_A2C(read, encoded);
+			Assert.Equal(value, read.Quatezo_J1C);
+		}
+
+		// EncapsulatedContentInfo {data, [0] EXPLICIT OCTET STRING "ABCD"}, in BER as a streaming writer makes it.
+		[Theory]
+		[InlineData("3080" + "06092A864886F70D010701" + "A080" + "2480" + "04024142" + "2480" + "040143" + "0000" + "040144" + "0000" + "0000" + "0000")]
+		[InlineData("301B" + "06092A864886F70D010701" + "A00E" + "240C" + "04024142" + "2403" + "040143" + "040144")]
+		[InlineData("3080" + "06092A864886F70D010701" + "A006" + "040441424344" + "0000")]
+		public void BerWithIndefiniteLengthsAndConstructedStringsIsRead(string ber)
+		{
+			var content = new ContentInfoContainer();
+			Quatezo_JB.Quatezo_A2C(content, Hex(ber));
+			Assert.Equal("1.2.840.113549.1.7.1", content.Quatezo_M6D.Quatezo_U4C.Quatezo_J1C);
+			Assert.Equal("ABCD", System.Text.Encoding.ASCII.GetString(content.Quatezo_L6D));
+			Assert.Equal("301306092A864886F70D010701A006040441424344", Hex(Quatezo_LB.Quatezo_U2C(content)));
+		}
+
+		[Fact]
+		public void TruncatedAndOverlongEncodingsAreRefused()
+		{
+			foreach (string bad in new[] { "", "04", "0405414243", "2480040141", "04850100000000", "0480" })
+			{
+				Assert.Throws<CryptographicException>(() => Quatezo_JB.Quatezo_A2C(new Quatezo_RB(), Hex(bad)));
+			}
+		}
+
+		[Theory]
+		[InlineData("1.2.840.113549", "06062A864886F70D")]
+		[InlineData("2.999.3", "0603883703")]
+		[InlineData("2.25.329800735698586629295641978511506172918", "06146983F09DA7EBCFDEE0C7A1A7B2C0948CC8F9D776")]
+		public void ObjectIdentifiersWithLargeArcsRoundTrip(string oid, string der)
+		{
+			Assert.Equal(der, Hex(Quatezo_LB.Quatezo_U2C(new Quatezo_RG(oid))));
+			var read = new Quatezo_RG();
+			Quatezo_JB.Quatezo_A2C(read, Hex(der));
+			Assert.Equal(oid, read.Quatezo_U4C.Quatezo_J1C);
+		}
+
+		[Theory]
+		[InlineData(0, "020100")]
+		[InlineData(127, "02017F")]
+		[InlineData(128, "02020080")]
+		[InlineData(256, "02020100")]
+		[InlineData(-1, "0201FF")]
+		[InlineData(-128, "020180")]
+		[InlineData(-129, "0202FF7F")]
+		[InlineData(int.MinValue, "020480000000")]
+		public void IntegersCarryTheirSignByte(int value, string der)
+		{
+			Assert.Equal(der, Hex(Quatezo_LB.Quatezo_U2C(new Quatezo_NB(value))));
+			var read = new Quatezo_NB();
+			Quatezo_JB.Quatezo_A2C(read, Hex(der));
+			Assert.Equal(value, read.Quatezo_Z2C());
+		}
+
+		[Fact]
+		public void SetElementsAreWrittenInDerOrder()
+		{
+			var digests = new Quatezo_TE();
+			digests.Quatezo_L5C(new Quatezo_SE(new Quatezo_GE("2.16.840.1.101.3.4.2.1")));
+			digests.Quatezo_L5C(new Quatezo_SE(new Quatezo_GE("1.3.14.3.2.26")));
+			Assert.Equal("3116" + "300706052B0E03021A" + "300B0609608648016503040201", Hex(Quatezo_LB.Quatezo_U2C(digests)));
+		}
+
+		// The identifier made for a new content key carries the IV (and for RC2 the version that stands for the key
+		// length); read back, it gives the same cipher.
+		[Theory]
+		[InlineData("1.2.840.113549.3.7", 0, 192, 8, null)]
+		[InlineData("2.16.840.1.101.3.4.1.2", 0, 128, 16, null)]
+		[InlineData("2.16.840.1.101.3.4.1.42", 0, 256, 16, null)]
+		[InlineData("1.2.840.113549.3.2", 40, 40, 8, "0202" + "00A0")]
+		[InlineData("1.2.840.113549.3.2", 64, 64, 8, "0201" + "78")]
+		[InlineData("1.2.840.113549.3.2", 128, 128, 8, "0201" + "3A")]
+		public void ContentEncryptionIdentifiersCarryTheIvAndRc2Version(string oid, int keyLength, int keySize, int ivLength, string rc2Version)
+		{
+			SymmetricAlgorithm cipher;
+			Quatezo_SE identifier;
+			Quatezo_SE.Quatezo_TSC(new Quatezo_GE(oid), keyLength, out cipher, out identifier);
+			Assert.Equal(keySize, cipher.KeySize);
+			Assert.Equal(ivLength, cipher.IV.Length);
+			string parameters = Hex(identifier.Parameters);
+			Assert.Equal(rc2Version == null ? "04" + ivLength.ToString("X2") + Hex(cipher.IV) : "30" + (ivLength + 2 + rc2Version.Length / 2).ToString("X2") + rc2Version + "0408" + Hex(cipher.IV), parameters);
+
+			var read = new Quatezo_SE();
+			Quatezo_JB.Quatezo_A2C(read, Quatezo_LB.Quatezo_U2C(identifier));
+			SymmetricAlgorithm again = read.Quatezo_S2D(keySize);
+			Assert.Equal(cipher.GetType(), again.GetType());
+			Assert.Equal(cipher.IV, again.IV);
+			Assert.Equal(keySize, again.KeySize);
+			if (again is RC2)
+			{
+				Assert.Equal(keySize, ((RC2)again).EffectiveKeySize);
+			}
+		}
+
+		[Theory]
+		[InlineData("1.2.840.113549.2.5", HashAlgorithmType.MD5, "A")]
+		[InlineData("1.3.14.3.2.26", HashAlgorithmType.SHA1, "A")]
+		[InlineData("2.16.840.1.101.3.4.2.3", HashAlgorithmType.SHA512, "A")]
+		[InlineData("1.2.840.113549.1.1.11", HashAlgorithmType.SHA256, "B")]
+		[InlineData("1.2.840.113549.1.1.12", HashAlgorithmType.SHA384, "B")]
+		[InlineData("1.2.840.10040.4.3", HashAlgorithmType.SHA1, "C")]
+		public void AlgorithmIdentifiersNameTheirHashAndKey(string oid, HashAlgorithmType hash, string key)
+		{
+			var identifier = new Quatezo_SE(new Quatezo_GE(oid));
+			Assert.Equal(hash, identifier.Quatezo_ACD());
+			Assert.Equal(key, identifier.Quatezo_YBD().ToString());
+			Assert.Equal(hash, Quatezo.Security.Quatezo_KE.DigestOf(identifier.Quatezo_R2D()));
+			Assert.Throws<CryptographicException>(() => new Quatezo_SE(new Quatezo_GE("1.2.840.113549.1.1.1")).Quatezo_ACD());
+			Assert.Null(new Quatezo_SE(new Quatezo_GE("1.2.840.113549.1.1.1")).Quatezo_R2D());
+		}
+
+		[Fact]
+		public void CertificatesAreMatchedByIssuerAndSerialNumberOrKeyIdentifier()
+		{
+			Quatezo_XB alice = _peer.Certificate("alice"), bob = _peer.Certificate("bob");
+			Assert.Equal(new byte[] { 0x00, 0x8A, 0x01 }, alice.Quatezo_L6C());
+			var certificates = new Quatezo_EC();
+			certificates.Quatezo_L5C(bob);
+			certificates.Quatezo_L5C(alice);
+			using (var store = new Quatezo_OC(certificates))
+			{
+				Assert.Same(alice, store.Quatezo_C5C(alice.Quatezo_R5C(), new byte[] { 0x00, 0x8A, 0x01 }, 0).Single());
+				Assert.Empty(store.Quatezo_C5C(alice.Quatezo_R5C(), new byte[] { 0x8A, 0x01 }, 0));
+				Assert.Empty(store.Quatezo_C5C(bob.Quatezo_R5C(), alice.Quatezo_L6C(), 0));
+				Assert.Same(bob, store.Quatezo_C5C(Quatezo_QC.A, bob.Quatezo_X5C(), 0).Single());
+			}
+
+			// openssl names the recipient by key identifier: the store search by key identifier finds alice's key.
+			_peer.OpenSsl("cms -encrypt -binary -keyid -in body.txt -outform DER -out keyid.p7m -aes128 alice.pem");
+			var opened = new Quatezo_VF();
+			opened.Quatezo_A2C(File.ReadAllBytes(_peer.PathOf("keyid.p7m")));
+			Assert.Equal(Quatezo_QH.C, ((Quatezo_TG)opened.Quatezo_R7D[0]).Quatezo_Y7D.Quatezo_JAA);
+			opened.Quatezo_I9C();
+			Assert.Equal(CmsCertificates.Body, opened.Quatezo_LF.Content);
+		}
+	}
+}
