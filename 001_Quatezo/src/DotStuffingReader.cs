@@ -21,7 +21,7 @@ class DotStuffingReader
 	internal readonly Stream Source;
 
 	bool endOfStream;
-	bool atLineStart;
+	bool atLineStart = true; // the first line is a line too
 	int peekedByte = -1;
 
 	public bool IsEndOfStream
@@ -78,11 +78,6 @@ class DotStuffingReader
 			}
 
 			if (stuffDots) { // for tracking \r\n.\r\n
-				if (pos > 1)
-					lastTwoBytes = ((lastTwoBytes & 0xff) << 8) + buffer[offset + pos - 2];
-				// Shifts in the last byte read. For a chunk ending in "\r\n" this gives 0xd0a.
-				lastTwoBytes = ((lastTwoBytes & 0xff) << 8) + buffer[offset + pos - 1];
-
 				for (int i = 0; i < pos; i++) {
 					switch (buffer[offset + i]) {
 						case 10: // LF
@@ -112,6 +107,12 @@ class DotStuffingReader
 							break;
 					}
 				}
+
+				// Tracks the bytes as they go out, after stuffing: a byte pushed back is counted
+				// when it is read again. For a chunk ending in "\r\n" this gives 0xd0a.
+				if (pos > 1)
+					lastTwoBytes = ((lastTwoBytes & 0xff) << 8) + buffer[offset + pos - 2];
+				lastTwoBytes = ((lastTwoBytes & 0xff) << 8) + buffer[offset + pos - 1];
 			}
 
 			total += pos;
@@ -120,8 +121,10 @@ class DotStuffingReader
 		}
 
 		// Peeks one byte so IsEndOfStream turns true as soon as the source is exhausted. The
-		// peeked byte is returned first by the next Read and goes through dot stuffing.
-		peekedByte = Source.ReadByte();
+		// peeked byte is returned by the next Read after the pushback data and goes through dot
+		// stuffing; one still waiting is kept.
+		if (peekedByte < 0)
+			peekedByte = Source.ReadByte();
 		if (peekedByte < 0)
 			endOfStream = true; // if peeking in stream for another character fails -> mark end of stream
 

@@ -211,7 +211,7 @@ class SmtpConnection
 			else
 				sent = socket.Quatezo_JOC(buf, offset, count, SocketFlags.None);
 
-			client.Quatezo_JRE(TraceEventType.Transfer, Quatezo_OM.Info, "Sent data: ", buf, offset, count);
+			client.Quatezo_JRE(TraceEventType.Transfer, Quatezo_OM.Info, "Sent data: ", buf, offset, sent);
 
 			offset += sent;
 			count -= sent;

@@ -1,0 +1,12 @@
+/// <summary>
+/// How an SMTP client sends (<see cref="Quatezo.Net.Mail.SmtpSendOptions"/>).
+/// </summary>
+[System.Flags]
+internal enum Quatezo_TQ
+{
+	A = 0,
+	/// <summary>AllowNullSender: an empty sender goes as MAIL FROM:&lt;&gt;.</summary>
+	B = 1,
+	/// <summary>SendWithNoBuffer.</summary>
+	C = 2
+}
