@@ -205,32 +205,56 @@ namespace Quatezo.Tests
 			}
 		}
 
+		// In a domain of its own: once a System.Web context exists in a process (the SAML binding tests make one),
+		// Mono reads configuration sections from the web configuration instead.
+		private static void SendByDefaultOptions()
+		{
+			SmtpSendOptions options = SmtpSendOptions.Default;
+			AppDomain.CurrentDomain.SetData("read", options.ServerName + ":" + options.ServerPort + " " + options.UserName + "/" + options.Password + " from " + options.From);
+			var message = new MailMessage();
+			message.From = "alice@example.test";
+			message.To = "bob@example.test";
+			message.Subject = (string) AppDomain.CurrentDomain.GetData("subject");
+			Directory.CreateDirectory(options.PickupDirectoryPath);
+			SmtpClient.Send(message, options);
+			AppDomain.CurrentDomain.SetData("pickup", Path.GetFullPath(options.PickupDirectoryPath));
+		}
+
 		[Fact]
 		public void SendOptionsComeFromAppConfigAndPickupDirectoryGetsTheFile()
 		{
 			// The test assembly's App.config names a server, a user, a sender and a pickup directory.
-			SmtpSendOptions options = SmtpSendOptions.Default;
-			Assert.Equal("smtp.example.test:2525 config-user/config-secret from config@example.test", options.ServerName + ":" + options.ServerPort + " " + options.UserName + "/" + options.Password + " from " + options.From);
 			string token = Token();
+			AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+			AppDomain domain = AppDomain.CreateDomain("smtp-options", null, new AppDomainSetup { ApplicationBase = setup.ApplicationBase, ConfigurationFile = setup.ConfigurationFile });
+			try
+			{
+				domain.SetData("subject", token);
+				domain.DoCallBack(SendByDefaultOptions);
+				Assert.Equal("smtp.example.test:2525 config-user/config-secret from config@example.test", domain.GetData("read"));
+				string pickup = (string) domain.GetData("pickup");
+				try
+				{
+					MailMessage written = new MailMessage();
+					written.Load(Assert.Single(Directory.GetFiles(pickup)));
+					Assert.Equal(token, written.Subject);
+				}
+				finally
+				{
+					Directory.Delete(pickup, true);
+				}
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+
+			// Through a server, logged in, from the options' sender.
 			var message = new MailMessage();
 			message.From = servers.Address(servers.User);
 			message.To = servers.Address(servers.User2);
 			message.Subject = token;
 			message.BodyText = "by options";
-			Directory.CreateDirectory(options.PickupDirectoryPath);
-			try
-			{
-				SmtpClient.Send(message, options);
-				MailMessage written = new MailMessage();
-				written.Load(Assert.Single(Directory.GetFiles(options.PickupDirectoryPath)));
-				Assert.Equal(token, written.Subject);
-			}
-			finally
-			{
-				Directory.Delete(options.PickupDirectoryPath, true);
-			}
-
-			// Through a server, logged in, from the options' sender.
 			var network = new SmtpSendOptions { ServerName = servers.Host, ServerPort = servers.SmtpPort, UserName = servers.User, Password = servers.Password, From = servers.Address(servers.User2) };
 			SmtpClient.Send(message, network);
 			Assert.Contains("Return-Path: <" + network.From + ">", servers.WaitForMessage(servers.User2, token));
