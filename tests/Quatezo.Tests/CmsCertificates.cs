@@ -19,22 +19,55 @@ namespace Quatezo.Tests
 
 		public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cms-" + Guid.NewGuid().ToString("N"))).FullName;
 		private readonly string _keyPairs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
-		private readonly string[] _keyPairsBefore;
+		private readonly List<string> _keyPairsMade = new List<string>();
 		private readonly List<string> _installed = new List<string>();
 
 		public CmsCertificates()
 		{
-			_keyPairsBefore = Directory.Exists(_keyPairs) ? Directory.GetFiles(_keyPairs) : new string[0];
 			File.WriteAllBytes(PathOf("body.txt"), Body);
 			Make("alice", " -set_serial 0x8A01");
 			Make("bob", "");
 			Make("carol", "");
 			foreach (string name in new[] { "alice", "bob" })
 			{
-				Run("certmgr", "-add -c My " + name + ".cer");
 				_installed.Add(name);
-				Run("certmgr", "-importKey -c -p pw My " + name + ".pfx");
+				// Mono's store finds no key whose private exponent is shorter than the modulus (about one key in ten
+				// from OpenSSL 3): such a key is made again.
+				while (true)
+				{
+					Run("certmgr", "-add -c My " + name + ".cer");
+					string[] before = KeyPairs();
+					Run("certmgr", "-importKey -c -p pw My " + name + ".pfx");
+					_keyPairsMade.AddRange(KeyPairs().Except(before));
+					if (HasKey(name)) break;
+					Remove(name);
+					Make(name, name == "alice" ? " -set_serial 0x8A01" : "");
+				}
 			}
+		}
+
+		// Files of the keys in the store; other runs may add theirs meanwhile.
+		private string[] KeyPairs()
+		{
+			return Directory.Exists(_keyPairs) ? Directory.GetFiles(_keyPairs) : new string[0];
+		}
+
+		private bool HasKey(string name)
+		{
+			var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+			store.Open(OpenFlags.ReadOnly);
+			string thumbprint = new X509Certificate2(PathOf(name + ".cer")).Thumbprint;
+			bool found = store.Certificates.Cast<X509Certificate2>().Any(c => c.Thumbprint == thumbprint && c.HasPrivateKey);
+			store.Close();
+			return found;
+		}
+
+		private void Remove(string name)
+		{
+			var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+			store.Open(OpenFlags.ReadWrite);
+			store.Remove(new X509Certificate2(PathOf(name + ".cer")));
+			store.Close();
 		}
 
 		public string PathOf(string file)
@@ -73,19 +106,13 @@ namespace Quatezo.Tests
 
 		public void Dispose()
 		{
-			var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-			store.Open(OpenFlags.ReadWrite);
 			foreach (string name in _installed)
 			{
-				store.Remove(new X509Certificate2(PathOf(name + ".cer")));
+				Remove(name);
 			}
-			store.Close();
-			if (Directory.Exists(_keyPairs))
+			foreach (string file in _keyPairsMade)
 			{
-				foreach (string file in Directory.GetFiles(_keyPairs).Except(_keyPairsBefore))
-				{
-					File.Delete(file);
-				}
+				File.Delete(file);
 			}
 			Directory.Delete(Dir, true);
 		}
