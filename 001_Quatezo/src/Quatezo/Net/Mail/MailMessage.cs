@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using Quatezo.Mail;
+using Quatezo.Security.Certificates;
+using Quatezo.Security.Cryptography.Pkcs;
 
 namespace Quatezo.Net.Mail
 {
@@ -149,7 +153,7 @@ namespace Quatezo.Net.Mail
 			if (Date == null) Date = new MailDateTime(DateTime.Now);
 			if (MessageId == null) Headers.Set("Message-ID", new MessageIdentifier(Guid.NewGuid().ToString("N") + "@" + Environment.MachineName.ToLowerInvariant()));
 			if (Headers["MIME-Version"] == null) Headers.Add("MIME-Version", "1.0");
-			if (!IsBuilt()) Build();
+			EnsureBuilt();
 			message.WriteTo(stream, true);
 		}
 
@@ -168,6 +172,14 @@ namespace Quatezo.Net.Mail
 			Quatezo_WL read = new Quatezo_WL();
 			read.Quatezo_W4C(stream);
 			message = read;
+			Sort();
+		}
+
+		/// <summary>
+		/// Finds the bodies, views and attachments of the message as it now stands.
+		/// </summary>
+		private void Sort()
+		{
 			textPart = htmlPart = null;
 			bodyText = bodyHtml = null;
 			bodyTextSet = bodyHtmlSet = false;
@@ -260,6 +272,164 @@ namespace Quatezo.Net.Mail
 			builtItems = Items();
 			foreach (AttachmentBase item in builtItems)
 				item.ContentChanged = false;
+		}
+
+		/// <summary>
+		/// Builds the part tree when the bodies, views or attachments changed; signed content
+		/// cannot be built anew.
+		/// </summary>
+		private void EnsureBuilt()
+		{
+			if (IsBuilt()) return;
+			if (IsSigned()) throw new MailException(Quatezo_SL.Quatezo_F4F);
+			Build();
+		}
+
+		/// <summary>
+		/// "signed" for a multipart/signed body, the smime-type of an application/pkcs7-mime one
+		/// ("enveloped-data", "signed-data"), else null.
+		/// </summary>
+		private string SmimeType()
+		{
+			ContentType type = message.ContentType;
+			if (type.MediaType == "multipart/signed") return "signed";
+			if (type.MediaType != "application/pkcs7-mime" && type.MediaType != "application/x-pkcs7-mime") return null;
+			string smimeType = type.GetParameter("smime-type");
+			return smimeType == null ? null : smimeType.ToLowerInvariant();
+		}
+
+		private bool IsSigned()
+		{
+			string smimeType = SmimeType();
+			return smimeType == "signed" || smimeType == "signed-data";
+		}
+
+		private static byte[] Bytes(MimeEntity entity)
+		{
+			MemoryStream output = new MemoryStream();
+			entity.WriteTo(output, false);
+			return output.ToArray();
+		}
+
+		private static MimeEntity Parse(byte[] data)
+		{
+			MimeEntity entity = new MimeEntity();
+			entity.Load(new MemoryStream(data, false), true);
+			return entity;
+		}
+
+		/// <summary>
+		/// The body as an entity of its own: the Content-* fields and the content, as S/MIME signs
+		/// or encrypts it.
+		/// </summary>
+		private byte[] BodyBytes()
+		{
+			EnsureBuilt();
+			MimeEntity body = new MimeEntity();
+			body.SetBody(message);
+			return Bytes(body);
+		}
+
+		private void SetBody(MimeEntity body)
+		{
+			message.SetBody(body);
+			Sort();
+		}
+
+		/// <summary>
+		/// Signs the body with the certificates' private keys (from the certificate stores) and
+		/// puts it with the signature in a multipart/signed body (RFC 8551 3.5.3); the other
+		/// fields stay.
+		/// </summary>
+		internal void Quatezo_ECD(HashAlgorithmType algorithm, Quatezo_XB[] certificates)
+		{
+			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_L8F);
+			if (IsSigned()) throw new MailException(Quatezo_SL.Quatezo_N8F);
+			byte[] content = BodyBytes();
+			Quatezo_AH signedData = new Quatezo_AH(new Quatezo_LF(content), true);
+			foreach (Quatezo_XB certificate in certificates)
+				signedData.Quatezo_BFE.Quatezo_L5C(new Quatezo_CH(certificate, algorithm));
+			signedData.Quatezo_SBD();
+			MimeEntity signature = new MimeEntity();
+			signature.SetContent(signedData.Quatezo_U2C(), "smime.p7s", "application/pkcs7-signature");
+			MimeEntity signed = MimeEntity.CreateMultipart("signed", new MimeEntity[] { Parse(content), signature });
+			signed.ContentType.SetParameter("protocol", "application/pkcs7-signature");
+			signed.ContentType.SetParameter("micalg", algorithm == HashAlgorithmType.MD5 ? "md5" : "sha-" + algorithm.ToString().Substring(3));
+			// Read back as received, so the signed content is kept byte for byte and cannot change.
+			SetBody(Parse(Bytes(signed)));
+		}
+
+		/// <summary>
+		/// Checks the signature of a multipart/signed body, or of an application/pkcs7-mime
+		/// signed-data one, and the signers' certificates.
+		/// </summary>
+		internal MailSignatureValidationResult Quatezo_Q8F()
+		{
+			Quatezo_AH signedData;
+			string smimeType = SmimeType();
+			if (smimeType == "signed" && message.Parts != null && message.Parts.Count == 2)
+			{
+				signedData = new Quatezo_AH(new Quatezo_LF(Bytes(message.Parts[0])), true);
+				signedData.Quatezo_A2C(message.Parts[1].GetContent());
+			}
+			else if (smimeType == "signed-data")
+			{
+				signedData = new Quatezo_AH();
+				signedData.Quatezo_A2C(message.GetContent());
+			}
+			else
+			{
+				throw new MailException(Quatezo_SL.Quatezo_R8F);
+			}
+			Quatezo_GH result = signedData.Quatezo_Q9C();
+			List<X509Certificate2> signers = new List<X509Certificate2>();
+			foreach (Quatezo_CH signer in signedData.Quatezo_BFE)
+				if (signer.Quatezo_XB != null) signers.Add(signer.Quatezo_XB.Certificate);
+			return new MailSignatureValidationResult(result, signers.ToArray());
+		}
+
+		/// <summary>
+		/// Encrypts the body for the certificates into an application/pkcs7-mime enveloped-data
+		/// body (RFC 8551 3.3); the other fields stay.
+		/// </summary>
+		internal void Quatezo_R9C(MessageEncryptionAlgorithm algorithm, Quatezo_XB[] certificates)
+		{
+			string oid;
+			int keyLength = 0;
+			switch (algorithm)
+			{
+				case MessageEncryptionAlgorithm.TripleDES: oid = "1.2.840.113549.3.7"; break;
+				case MessageEncryptionAlgorithm.DES: oid = "1.3.14.3.2.7"; break;
+				case MessageEncryptionAlgorithm.RC2_40: oid = "1.2.840.113549.3.2"; keyLength = 40; break;
+				case MessageEncryptionAlgorithm.RC2_64: oid = "1.2.840.113549.3.2"; keyLength = 64; break;
+				case MessageEncryptionAlgorithm.RC2_128: oid = "1.2.840.113549.3.2"; keyLength = 128; break;
+				case MessageEncryptionAlgorithm.AES128: oid = "2.16.840.1.101.3.4.1.2"; break;
+				case MessageEncryptionAlgorithm.AES192: oid = "2.16.840.1.101.3.4.1.22"; break;
+				case MessageEncryptionAlgorithm.AES256: oid = "2.16.840.1.101.3.4.1.42"; break;
+				default: throw new ArgumentException(Quatezo_SL.Quatezo_G8F);
+			}
+			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_H8F);
+			if (SmimeType() == "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_I8F);
+			Quatezo_VF envelope = new Quatezo_VF(new Quatezo_LF(BodyBytes()), new Quatezo_GE(oid), keyLength);
+			foreach (Quatezo_XB certificate in certificates)
+				envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(certificate));
+			envelope.Quatezo_F9C();
+			MimeEntity body = new MimeEntity();
+			body.SetContent(envelope.Quatezo_U2C(), "smime.p7m", "application/pkcs7-mime; smime-type=enveloped-data");
+			SetBody(body);
+		}
+
+		/// <summary>
+		/// Decrypts an application/pkcs7-mime enveloped-data body with the private key of a
+		/// recipient's certificate (from the certificate stores) and puts what it held in its place.
+		/// </summary>
+		internal void Quatezo_U9C()
+		{
+			if (SmimeType() != "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_C8F);
+			Quatezo_VF envelope = new Quatezo_VF();
+			envelope.Quatezo_A2C(message.GetContent());
+			envelope.Quatezo_I9C();
+			SetBody(Parse(envelope.Quatezo_LF.Quatezo_L6D));
 		}
 	}
 }

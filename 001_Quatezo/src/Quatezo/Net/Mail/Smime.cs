@@ -1,5 +1,4 @@
 using System;
-using System.Net.Mail;
 using System.Security.Cryptography.X509Certificates;
 using Quatezo.Security.Certificates;
 
