@@ -30,6 +30,19 @@ internal static class Quatezo_QV
 	public static readonly MethodInfo SetMultipleFilesPermissionsInt32 = Get("SetMultipleFilesPermissions", typeof(string), typeof(int), typeof(RecursionMode), typeof(SearchCondition));
 	public static readonly MethodInfo SetMultipleFilesPermissionsString = Get("SetMultipleFilesPermissions", typeof(string), typeof(string), typeof(RecursionMode), typeof(SearchCondition));
 	public static readonly MethodInfo GetServerTimeDifference = Get("GetServerTimeDifference");
+	public static readonly MethodInfo KeepAlive = Get("KeepAlive");
+	public static readonly MethodInfo Connect = Get("Connect", typeof(string));
+	public static readonly MethodInfo ConnectToPort = Get("Connect", typeof(string), typeof(int));
+	public static readonly MethodInfo Disconnect = Get("Disconnect");
+	public static readonly MethodInfo Authenticate = Get("Authenticate", typeof(string), typeof(string));
+	public static readonly MethodInfo DownloadFile = Get("DownloadFile", typeof(string), typeof(string));
+	public static readonly MethodInfo DownloadFileToStream = Get("DownloadFile", typeof(string), typeof(Stream));
+	public static readonly MethodInfo DownloadFileToStreamFromOffset = Get("DownloadFile", typeof(string), typeof(Stream), typeof(long));
+	public static readonly MethodInfo DownloadFileFromOffset = Get("DownloadFile", typeof(string), typeof(string), typeof(long), typeof(long));
+	public static readonly MethodInfo UploadFile = Get("UploadFile", typeof(string), typeof(string));
+	public static readonly MethodInfo UploadFileFromStream = Get("UploadFile", typeof(Stream), typeof(string));
+	public static readonly MethodInfo UploadFileFromStreamToOffset = Get("UploadFile", typeof(Stream), typeof(string), typeof(long), typeof(long));
+	public static readonly MethodInfo UploadFileToOffset = Get("UploadFile", typeof(string), typeof(string), typeof(long), typeof(long), typeof(long));
 
 	static MethodInfo Get(string name, params Type[] parameters)
 	{

@@ -38,7 +38,7 @@ namespace Quatezo.Tests
 			Directory.CreateDirectory(P("src", "empty"));
 		}
 
-		protected static string[] Tree(string dir) => Directory.GetFileSystemEntries(dir, "*", SearchOption.AllDirectories).Select(f => f.Substring(dir.Length)).OrderBy(f => f).ToArray();
+		internal static string[] Tree(string dir) => Directory.GetFileSystemEntries(dir, "*", SearchOption.AllDirectories).Select(f => f.Substring(dir.Length)).OrderBy(f => f).ToArray();
 	}
 
 	// The file-system engine's jobs, run between two DiskFileSystem instances on folders made under the temp folder.

@@ -12,7 +12,7 @@ namespace Quatezo.Tests
 {
 	// The Ftp jobs against the fixture's proftpd; each test works in a folder of its own.
 	[Collection("ftp")]
-	public class FtpTests : IDisposable
+	public partial class FtpTests : IDisposable
 	{
 		readonly FtpServer server;
 		readonly string local = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ftpl-" + Guid.NewGuid().ToString("N"))).FullName;

@@ -260,68 +260,199 @@ namespace Quatezo.Net
 			return true;
 		}
 
-		#region Left to the second FTP issue: engine hooks, time difference, async API
+		#region The engine's hooks
 
-		internal override FileSystemFeatures Features { get { throw new NotImplementedException(); } }
-		internal override IFileSystem CreateInstance() { throw new NotImplementedException(); }
-		internal override void ResetState() { throw new NotImplementedException(); }
-		public override long TransferDataFromStreamToFile(IFileSystem sourceFileSystem, IFileInfo sourceFile, Stream source, long sourceOffset, IFileInfo destinationFile, long destinationOffset, long length) { throw new NotImplementedException(); }
-		public override long TransferDataFromStreamToFile(IFileSystem sourceFileSystem, IFileInfo sourceFile, Stream source, IFileInfo destinationFile) { throw new NotImplementedException(); }
-		public override long TransferDataFromFileToStream(IFileInfo sourceFile, long sourceOffset, IFileSystem destinationFileSystem, IFileInfo destinationFile, Stream destinationStream, long length) { throw new NotImplementedException(); }
-		internal override long TransferDataFromFileToStream(IFileInfo sourceFile, IFileSystem destinationFileSystem, IFileInfo destFile, Stream destinationStream, bool forComparison, long offset) { throw new NotImplementedException(); }
-		public TimeSpan GetServerTimeDifference() { throw new NotImplementedException(); }
+		internal override FileSystemFeatures Features
+		{
+			get { return FileSystemFeatures.ListDirectory | FileSystemFeatures.CopyFileFromAnotherFileSystem | FileSystemFeatures.CopyFileToAnotherFileSystem | FileSystemFeatures.ResolveSymlink | FileSystemFeatures.ResumeCopyFrom | FileSystemFeatures.ResumeCopyTo; }
+		}
 
-		event EventHandler<AsyncMethodCompletedEventArgs> IRemoteFileSystem.KeepAliveCompleted { add { throw new NotImplementedException(); } remove { } }
-		event EventHandler<AsyncMethodCompletedEventArgs> IRemoteFileSystem.ConnectCompleted { add { throw new NotImplementedException(); } remove { } }
-		event EventHandler<AsyncMethodCompletedEventArgs> IRemoteFileSystem.DisconnectCompleted { add { throw new NotImplementedException(); } remove { } }
-		event EventHandler<AsyncMethodCompletedEventArgs> IRemoteFileSystem.AuthenticateCompleted { add { throw new NotImplementedException(); } remove { } }
-		event EventHandler<AsyncMethodCompletedEventArgs> IRemoteFileSystem.DownloadFileCompleted { add { throw new NotImplementedException(); } remove { } }
-		event EventHandler<AsyncMethodCompletedEventArgs> IRemoteFileSystem.UploadFileCompleted { add { throw new NotImplementedException(); } remove { } }
-		IAsyncResult IRemoteFileSystem.BeginKeepAlive(AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginKeepAlive(object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginKeepAlive() { throw new NotImplementedException(); }
-		void IRemoteFileSystem.EndKeepAlive(IAsyncResult asyncResult) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginConnect(string serverName, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginConnect(string serverName, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginConnect(string serverName) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginConnect(string serverName, int serverPort, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginConnect(string serverName, int serverPort, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginConnect(string serverName, int serverPort) { throw new NotImplementedException(); }
-		void IRemoteFileSystem.EndConnect(IAsyncResult asyncResult) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDisconnect(AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDisconnect(object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDisconnect() { throw new NotImplementedException(); }
-		void IRemoteFileSystem.EndDisconnect(IAsyncResult asyncResult) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginAuthenticate(string userName, string password, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginAuthenticate(string userName, string password, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginAuthenticate(string userName, string password) { throw new NotImplementedException(); }
-		void IRemoteFileSystem.EndAuthenticate(IAsyncResult asyncResult) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, Stream outputStream, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, Stream outputStream, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, Stream outputStream) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, string localPath, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, string localPath, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, string localPath) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset) { throw new NotImplementedException(); }
-		long IRemoteFileSystem.EndDownloadFile(IAsyncResult asyncResult) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(Stream sourceStream, string remotePath, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(Stream sourceStream, string remotePath, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(Stream sourceStream, string remotePath) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(string localPath, string remotePath, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(string localPath, string remotePath, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(string localPath, string remotePath) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, object state) { throw new NotImplementedException(); }
-		IAsyncResult IRemoteFileSystem.BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length) { throw new NotImplementedException(); }
-		long IRemoteFileSystem.EndUploadFile(IAsyncResult asyncResult) { throw new NotImplementedException(); }
+		/// <summary>
+		/// A new session with this one's settings and handlers, for a transfer thread; it connects and logs in with
+		/// <see cref="GetConnectionParameters"/> and <see cref="GetAuthenticationParameters"/>.
+		/// </summary>
+		internal override IFileSystem CreateInstance()
+		{
+			Ftp ftp = new Ftp();
+			CopySettingsTo(ftp);
+			ftp.connectionParameters = connectionParameters;
+			ftp.Quatezo_G4I = Quatezo_G4I;
+			ftp.Quatezo_CRC = Quatezo_CRC;
+			ftp.Quatezo_DRC = Quatezo_DRC;
+			ftp.Quatezo_MSC = Quatezo_MSC;
+			ftp.mode = mode;
+			ftp.Quatezo_XQI = Quatezo_XQI;
+			ftp.Quatezo_ZQI = Quatezo_ZQI;
+			ftp.Quatezo_SQI = Quatezo_SQI;
+			ftp.Quatezo_RQI = Quatezo_RQI;
+			return ftp;
+		}
+
+		// Forgets an abort request that no operation took up.
+		internal override void ResetState()
+		{
+			lock (Quatezo_R2B)
+				Quatezo_Y7E = false;
+		}
+
+		/// <summary>Uploads a stream into a remote file, written from destinationOffset (REST, STOR).</summary>
+		public override long TransferDataFromStreamToFile(IFileSystem sourceFileSystem, IFileInfo sourceFile, Stream source, long sourceOffset, IFileInfo destinationFile, long destinationOffset, long length)
+		{
+			return Quatezo_KWI("STOR", destinationFile.FullName, destinationFile.FullName, sourceFileSystem as FileSystem, sourceFile == null ? null : sourceFile.FullName, source, destinationOffset, sourceOffset, length, false).Quatezo_S2C;
+		}
+
+		public override long TransferDataFromStreamToFile(IFileSystem sourceFileSystem, IFileInfo sourceFile, Stream source, IFileInfo destinationFile)
+		{
+			return TransferDataFromStreamToFile(sourceFileSystem, sourceFile, source, 0, destinationFile, 0, -1);
+		}
+
+		/// <summary>Downloads a remote file from sourceOffset to its end into a stream (REST, RETR).</summary>
+		public override long TransferDataFromFileToStream(IFileInfo sourceFile, long sourceOffset, IFileSystem destinationFileSystem, IFileInfo destinationFile, Stream destinationStream, long length)
+		{
+			return TransferDataFromFileToStream(sourceFile, destinationFileSystem, destinationFile, destinationStream, false, sourceOffset);
+		}
+
+		internal override long TransferDataFromFileToStream(IFileInfo sourceFile, IFileSystem destinationFileSystem, IFileInfo destFile, Stream destinationStream, bool forComparison, long offset)
+		{
+			return Quatezo_QWI("RETR " + sourceFile.FullName, false, sourceFile.FullName, -1, destinationFileSystem as FileSystem, destFile == null ? null : destFile.FullName, destinationStream, offset, false, forComparison);
+		}
+
+		// An End method ends each Begin form of its method: the overloads share one End.
+		internal override object EndInvoke(IAsyncResult asyncResult, System.Reflection.MethodBase method)
+		{
+			AsyncResult result = asyncResult as AsyncResult;
+			return base.EndInvoke(asyncResult, result != null && method != null && result.Method.Name == method.Name ? result.Method : method);
+		}
+
+		#endregion
+
+		/// <summary>
+		/// The difference between the server's clock and this one (server minus local), in whole seconds: the
+		/// modification time of a file the server stores now (STOU, MDTM), which is then deleted.
+		/// </summary>
+		public TimeSpan GetServerTimeDifference()
+		{
+			DateTime now = DateTime.Now;
+			string probe = UploadUniqueFile(new MemoryStream(new byte[0]));
+			try
+			{
+				return TimeSpan.FromSeconds(Math.Round((GetLastWriteTime(probe) - now).TotalSeconds));
+			}
+			finally
+			{
+				DeleteFile(probe);
+			}
+		}
+
+		/// <summary>
+		/// Sets the permissions of the items of a remote directory that match the search condition (SITE CHMOD),
+		/// entering its subdirectories as the <see cref="RecursionMode"/> says.
+		/// </summary>
+		public void SetMultipleFilesPermissions(string remotePath, FtpFilePermissions permissions, RecursionMode recursive, SearchCondition searchCondition)
+		{
+			SetMultipleFilesPermissions(remotePath, (int)permissions, recursive, searchCondition);
+		}
+
+		public void SetMultipleFilesPermissions(string remotePath, int permissions, RecursionMode recursive, SearchCondition searchCondition)
+		{
+			SetMultipleFilesPermissions(remotePath, Convert.ToString(permissions & 0xFFF, 8), recursive, searchCondition);
+		}
+
+		public void SetMultipleFilesPermissions(string remotePath, string permissions, RecursionMode recursive, SearchCondition searchCondition)
+		{
+			FileSystemPath.ValidateRemotePathCanBeEmpty(remotePath, "remotePath");
+			foreach (IFileInfo item in ListDirectory(string.IsNullOrEmpty(remotePath) ? null : remotePath))
+			{
+				bool matches = item.Matches(searchCondition);
+				if (matches)
+					SetFilePermissions(item.FullName, permissions);
+				if (item.IsDirectory && (recursive == RecursionMode.ScanAllSubDirectories || (recursive == RecursionMode.ScanSubDirectoriesMatchingSearchCondition && matches)))
+					SetMultipleFilesPermissions(item.FullName, permissions, recursive, searchCondition);
+			}
+		}
+
+		/// <summary>Ends a <see cref="BeginAppendFile(Stream,string)"/>: the bytes appended.</summary>
+		public long EndAppendFile(IAsyncResult asyncResult)
+		{
+			return (long)EndAsyncMethodCore(asyncResult, Quatezo_QV.Quatezo_UYI);
+		}
+
+		#region The IRemoteFileSystem Begin/End pairs
+
+		public event EventHandler<AsyncMethodCompletedEventArgs> KeepAliveCompleted;
+		public event EventHandler<AsyncMethodCompletedEventArgs> ConnectCompleted;
+		public event EventHandler<AsyncMethodCompletedEventArgs> DisconnectCompleted;
+		public event EventHandler<AsyncMethodCompletedEventArgs> AuthenticateCompleted;
+		public event EventHandler<AsyncMethodCompletedEventArgs> DownloadFileCompleted;
+		public event EventHandler<AsyncMethodCompletedEventArgs> UploadFileCompleted;
+
+		void RaiseCompleted(EventHandler<AsyncMethodCompletedEventArgs> handler, IAsyncResult asyncResult)
+		{
+			if (handler == null)
+				return;
+			if (SynchronizingObject != null)
+				SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+			else
+				handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+		}
+
+		protected virtual void OnKeepAliveCompleted(IAsyncResult asyncResult) { RaiseCompleted(KeepAliveCompleted, asyncResult); }
+		protected virtual void OnConnectCompleted(IAsyncResult asyncResult) { RaiseCompleted(ConnectCompleted, asyncResult); }
+		protected virtual void OnDisconnectCompleted(IAsyncResult asyncResult) { RaiseCompleted(DisconnectCompleted, asyncResult); }
+		protected virtual void OnAuthenticateCompleted(IAsyncResult asyncResult) { RaiseCompleted(AuthenticateCompleted, asyncResult); }
+		protected virtual void OnDownloadFileCompleted(IAsyncResult asyncResult) { RaiseCompleted(DownloadFileCompleted, asyncResult); }
+		protected virtual void OnUploadFileCompleted(IAsyncResult asyncResult) { RaiseCompleted(UploadFileCompleted, asyncResult); }
+
+		public IAsyncResult BeginKeepAlive(AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.KeepAlive, new object[0]); }
+		public IAsyncResult BeginKeepAlive(object state) { return BeginKeepAlive(OnKeepAliveCompleted, state); }
+		public IAsyncResult BeginKeepAlive() { return BeginKeepAlive(OnKeepAliveCompleted, null); }
+		public void EndKeepAlive(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.KeepAlive); }
+
+		public IAsyncResult BeginConnect(string serverName, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.Connect, new object[] { serverName }); }
+		public IAsyncResult BeginConnect(string serverName, object state) { return BeginConnect(serverName, OnConnectCompleted, state); }
+		public IAsyncResult BeginConnect(string serverName) { return BeginConnect(serverName, OnConnectCompleted, null); }
+		public IAsyncResult BeginConnect(string serverName, int serverPort, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.ConnectToPort, new object[] { serverName, serverPort }); }
+		public IAsyncResult BeginConnect(string serverName, int serverPort, object state) { return BeginConnect(serverName, serverPort, OnConnectCompleted, state); }
+		public IAsyncResult BeginConnect(string serverName, int serverPort) { return BeginConnect(serverName, serverPort, OnConnectCompleted, null); }
+		public void EndConnect(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.Connect); }
+
+		public IAsyncResult BeginDisconnect(AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.Disconnect, new object[0]); }
+		public IAsyncResult BeginDisconnect(object state) { return BeginDisconnect(OnDisconnectCompleted, state); }
+		public IAsyncResult BeginDisconnect() { return BeginDisconnect(OnDisconnectCompleted, null); }
+		public void EndDisconnect(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.Disconnect); }
+
+		public IAsyncResult BeginAuthenticate(string userName, string password, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.Authenticate, new object[] { userName, password }); }
+		public IAsyncResult BeginAuthenticate(string userName, string password, object state) { return BeginAuthenticate(userName, password, OnAuthenticateCompleted, state); }
+		public IAsyncResult BeginAuthenticate(string userName, string password) { return BeginAuthenticate(userName, password, OnAuthenticateCompleted, null); }
+		public void EndAuthenticate(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.Authenticate); }
+
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFileToStream, new object[] { remotePath, outputStream }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, object state) { return BeginDownloadFile(remotePath, outputStream, OnDownloadFileCompleted, state); }
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream) { return BeginDownloadFile(remotePath, outputStream, OnDownloadFileCompleted, null); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFile, new object[] { remotePath, localPath }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, object state) { return BeginDownloadFile(remotePath, localPath, OnDownloadFileCompleted, state); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath) { return BeginDownloadFile(remotePath, localPath, OnDownloadFileCompleted, null); }
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFileToStreamFromOffset, new object[] { remotePath, outputStream, remoteOffset }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset, object state) { return BeginDownloadFile(remotePath, outputStream, remoteOffset, OnDownloadFileCompleted, state); }
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset) { return BeginDownloadFile(remotePath, outputStream, remoteOffset, OnDownloadFileCompleted, null); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFileFromOffset, new object[] { remotePath, localPath, remoteOffset, localOffset }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset, object state) { return BeginDownloadFile(remotePath, localPath, remoteOffset, localOffset, OnDownloadFileCompleted, state); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset) { return BeginDownloadFile(remotePath, localPath, remoteOffset, localOffset, OnDownloadFileCompleted, null); }
+		public long EndDownloadFile(IAsyncResult asyncResult) { return (long)EndAsyncMethodCore(asyncResult, Quatezo_QV.DownloadFile); }
+
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFileFromStream, new object[] { sourceStream, remotePath }); }
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, object state) { return BeginUploadFile(sourceStream, remotePath, OnUploadFileCompleted, state); }
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath) { return BeginUploadFile(sourceStream, remotePath, OnUploadFileCompleted, null); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFile, new object[] { localPath, remotePath }); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath, object state) { return BeginUploadFile(localPath, remotePath, OnUploadFileCompleted, state); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath) { return BeginUploadFile(localPath, remotePath, OnUploadFileCompleted, null); }
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFileFromStreamToOffset, new object[] { sourceStream, remotePath, remoteOffset, length }); }
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, object state) { return BeginUploadFile(sourceStream, remotePath, remoteOffset, length, OnUploadFileCompleted, state); }
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length) { return BeginUploadFile(sourceStream, remotePath, remoteOffset, length, OnUploadFileCompleted, null); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFileToOffset, new object[] { localPath, remotePath, localOffset, remoteOffset, length }); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, object state) { return BeginUploadFile(localPath, remotePath, localOffset, remoteOffset, length, OnUploadFileCompleted, state); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length) { return BeginUploadFile(localPath, remotePath, localOffset, remoteOffset, length, OnUploadFileCompleted, null); }
+		public long EndUploadFile(IAsyncResult asyncResult) { return (long)EndAsyncMethodCore(asyncResult, Quatezo_QV.UploadFile); }
 
 		#endregion
 	}

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Quatezo.IO;
+using Quatezo.Net;
+using Xunit;
+
+namespace Quatezo.Tests
+{
+	// Ftp as a FileSystem beside the local disk: tree transfers, synchronizing, the async API.
+	public partial class FtpTests
+	{
+		string Write(string path, string text)
+		{
+			path = L(path);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, text);
+			return path;
+		}
+
+		void MakeTree()
+		{
+			Write("src/a.txt", "alpha");
+			Write("src/b.log", new string('b', 300000));
+			Write("src/sub/c.txt", "gamma");
+			Write("src/sub/deep/d.txt", "delta");
+		}
+
+		// The remote tree under a path: directories and files with their lengths.
+		static string[] RemoteTree(Ftp ftp, string path, string prefix = "")
+		{
+			var items = new List<string>();
+			foreach (IFileInfo item in ftp.ListDirectory(path))
+			{
+				items.Add(prefix + "/" + item.Name + (item.IsDirectory ? "" : " " + item.Length));
+				if (item.IsDirectory)
+					items.AddRange(RemoteTree(ftp, path.Length == 0 ? item.Name : path + "/" + item.Name, prefix + "/" + item.Name));
+			}
+			return items.OrderBy(i => i).ToArray();
+		}
+
+		[Fact]
+		public void TransfersTreesBothWaysWithMasksRecursionAndProgress()
+		{
+			MakeTree();
+			using (var ftp = Open())
+			{
+				var states = new List<TransferState>();
+				ftp.Progress += (s, e) => { lock (states) states.Add(e.State); };
+				ftp.UploadFiles(L("src"), "up", new TransferOptions(true, RecursionMode.ScanAllSubDirectories, false, "*.txt", FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, false));
+				Assert.Equal(new[] { "/a.txt 5", "/sub", "/sub/c.txt 5", "/sub/deep", "/sub/deep/d.txt 5" }, RemoteTree(ftp, "up"));
+				Assert.Contains(TransferState.Uploading, states);
+				Assert.Contains(TransferState.FileUploaded, states);
+
+				ftp.UploadDirectory(L("src"));
+				Assert.Contains("/src/b.log 300000", RemoteTree(ftp, ""));
+				ftp.DownloadDirectory("src", L("back"));
+				Assert.Equal(FileSystemFolder.Tree(L("src")), FileSystemFolder.Tree(L("back/src")));
+				Assert.Equal(new string('b', 300000), File.ReadAllText(L("back/src/b.log")));
+				Assert.Contains(TransferState.FileDownloaded, states);
+
+				// not recursive: only the top folder's files
+				ftp.DownloadFiles("src", L("flat"), false, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip);
+				Assert.Equal(new[] { "/a.txt", "/b.log" }, FileSystemFolder.Tree(L("flat")));
+
+				// two threads: the second works on a session of its own
+				FileSystem.TransferFiles(ftp, "src", (IFileInfo[])null, DiskFileSystem.Default, L("threads"), new TransferOptions(), 2, true);
+				Assert.Equal(FileSystemFolder.Tree(L("src")), FileSystemFolder.Tree(L("threads")));
+				Assert.True(ftp.IsConnected);
+
+				ftp.MoveFiles("up", "moved", new TransferOptions());
+				Assert.Empty(ftp.ListDirectory("up"));
+				Assert.Equal(new[] { "/a.txt 5", "/sub", "/sub/c.txt 5", "/sub/deep", "/sub/deep/d.txt 5" }, RemoteTree(ftp, "moved"));
+			}
+		}
+	}
+}
