@@ -76,5 +76,55 @@ namespace Quatezo.Tests
 				Assert.Equal(new[] { "/a.txt 5", "/sub", "/sub/c.txt 5", "/sub/deep", "/sub/deep/d.txt 5" }, RemoteTree(ftp, "moved"));
 			}
 		}
+
+		// The item at a path, or null: MLST, or the parent's listing where the server offers no MLST.
+		[Theory]
+		[InlineData(SecurityMode.None)]
+		[InlineData(SecurityMode.Implicit)]
+		public void GetFileInfoFindsFilesAndDirectoriesOrGivesNull(SecurityMode security)
+		{
+			using (var ftp = Open(security))
+			{
+				ftp.CreateDirectory("sub");
+				ftp.UploadFile(new MemoryStream(new byte[3]), "sub/f.bin");
+				Assert.True(ftp.GetFileInfo("sub").IsDirectory);
+				Assert.Equal(3, ftp.GetFileInfo("sub/f.bin").Length);
+				Assert.Null(ftp.GetFileInfo("sub/missing"));
+				var ex = Assert.Throws<FileOperationException>(() => ftp.DownloadFiles("sub", new[] { "missing" }, L("x"), new TransferOptions()));
+				Assert.Equal(FileOperationExceptionStatus.FileOrDirectoryNotFound, ex.Status);
+			}
+		}
+
+		// A file at the destination: the TransferOptions action decides (Confirm asks TransferConfirm, which takes the
+		// resume it is offered); resuming goes on from the destination's length (REST).
+		[Theory]
+		[InlineData(FileExistsResolveAction.OverwriteAll, false, "alpha-more")]
+		[InlineData(FileExistsResolveAction.SkipAll, false, "ALPHA")]
+		[InlineData(FileExistsResolveAction.ResumeFileTransfer, false, "ALPHA-more")]
+		[InlineData(FileExistsResolveAction.ResumeFileTransfer, true, "ALPHA-more")]
+		[InlineData(FileExistsResolveAction.Confirm, false, "ALPHA-more")]
+		public void ExistingFilesAreResolvedByTheTransferOptions(FileExistsResolveAction action, bool download, string expected)
+		{
+			using (var ftp = Open())
+			{
+				ftp.TransferConfirm += (s, e) => e.NextAction = e.CanPerform(TransferConfirmNextActions.ResumeFileTransfer) ? TransferConfirmNextActions.ResumeFileTransfer : TransferConfirmNextActions.Cancel;
+				var options = new TransferOptions((SearchCondition)null, action, false);
+				Write("in/a.txt", download ? "ALPHA" : "alpha-more");
+				ftp.CreateDirectory("in");
+				ftp.UploadFile(new MemoryStream(Encoding.ASCII.GetBytes(download ? "alpha-more" : "ALPHA")), "in/a.txt");
+				if (download)
+				{
+					ftp.DownloadFiles("in", L("in"), options);
+					Assert.Equal(expected, File.ReadAllText(L("in/a.txt")));
+				}
+				else
+				{
+					ftp.UploadFiles(L("in"), "in", options);
+					var back = new MemoryStream();
+					ftp.DownloadFile("in/a.txt", back);
+					Assert.Equal(expected, Encoding.ASCII.GetString(back.ToArray()));
+				}
+			}
+		}
 	}
 }

@@ -68,16 +68,31 @@ namespace Quatezo.Net
 		public override string[] ListRawName(string path) { return GetRawList(path, FtpListingCommand.List); }
 
 
-		/// <summary>The file or directory at a path (MLST where the server offers it, else LIST).</summary>
+		/// <summary>
+		/// The file or directory at a path (MLST where the server offers it, else its parent's listing), or null when
+		/// there is none.
+		/// </summary>
 		public override IFileInfo GetFileInfo(string path)
 		{
 			FileSystemPath.ValidateRemotePath(path, "path");
 			if ((Quatezo_E8E & Quatezo_U7E & FtpFeatures.Mlsd) != 0)
-				return FtpFileInfo.Parse(this, Quatezo_SV.Quatezo_CVI(Quatezo_CAF("MLST " + path).RawResponse), FtpListingCommand.MachineProcessingList);
-			IFileInfoCollection items = ListDirectory(path);
-			foreach (IFileInfo item in items)
-				return item;
-			throw new FtpException(string.Format("File or directory '{0}' was not found.", path), FtpExceptionStatus.ProtocolError);
+			{
+				FtpResponse response;
+				try
+				{
+					response = Quatezo_CAF("MLST " + path);
+				}
+				catch (FtpException ex) when (ex.Response != null && ex.Response.Group == 5)
+				{
+					return null;
+				}
+				return FtpFileInfo.Parse(this, Quatezo_SV.Quatezo_CVI(response.RawResponse), FtpListingCommand.MachineProcessingList);
+			}
+			string name = GetFileName(path);
+			foreach (IFileInfo item in ListDirectory(GetDirectoryName(path)))
+				if (item.Name == name)
+					return item;
+			return null;
 		}
 
 		/// <summary>Renames or moves a file or directory (RNFR, RNTO).</summary>
