@@ -126,5 +126,37 @@ namespace Quatezo.Tests
 				}
 			}
 		}
+
+		// Synchronizing makes the other folder match: created, updated (the content comparer reads both files,
+		// the remote one over a data connection) and deleted; the local or the remote folder as master.
+		[Fact]
+		public void SynchronizesALocalAndARemoteFolderBothWays()
+		{
+			Write("sync/a.txt", "alpha");
+			Write("sync/sub/b.txt", "beta");
+			using (var ftp = Open())
+			{
+				var disk = new DiskFileSystem();
+				var options = new SyncOptions { Comparer = FileSystem.FileContentComparer };
+				ftp.CreateDirectory("mirror");
+				FileSystem.Synchronize(disk, ftp, L("sync"), "mirror", true, options);
+				Assert.Equal(new[] { "/a.txt 5", "/sub", "/sub/b.txt 4" }, RemoteTree(ftp, "mirror"));
+
+				File.WriteAllText(L("sync/a.txt"), "ALPHA");
+				File.Delete(L("sync/sub/b.txt"));
+				var changes = new List<string>();
+				ftp.SyncAppliedChange += (s, e) => changes.Add(e.ChangeType + " " + (e.NewFile ?? e.OldFile).Name);
+				FileSystem.Synchronize(disk, ftp, L("sync"), "mirror", true, options);
+				Assert.Equal(new[] { "Delete b.txt", "Update a.txt" }, changes.OrderBy(c => c));
+				var a = new MemoryStream();
+				ftp.DownloadFile("mirror/a.txt", a);
+				Assert.Equal("ALPHA", Encoding.ASCII.GetString(a.ToArray()));
+
+				ftp.UploadFile(new MemoryStream(Encoding.ASCII.GetBytes("remote")), "mirror/sub/r.txt");
+				ftp.Synchronize(disk, "mirror", L("sync"), true, options);
+				Assert.Equal("remote", File.ReadAllText(L("sync/sub/r.txt")));
+				Assert.Equal("ALPHA", File.ReadAllText(L("sync/a.txt")));
+			}
+		}
 	}
 }
