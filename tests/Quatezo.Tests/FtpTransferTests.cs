@@ -158,5 +158,84 @@ namespace Quatezo.Tests
 				Assert.Equal("ALPHA", File.ReadAllText(L("sync/a.txt")));
 			}
 		}
+
+		// Begins a call whose Completed event ends it, as a caller would, and gives what End returned.
+		static T Complete<T>(Action<EventHandler<AsyncMethodCompletedEventArgs>> completed, Func<IAsyncResult> begin, Func<IAsyncResult, T> end)
+		{
+			T result = default(T);
+			Exception error = null;
+			var done = new ManualResetEvent(false);
+			completed((s, e) =>
+			{
+				try { result = end(e.AsyncResult); }
+				catch (Exception ex) { error = ex; }
+				done.Set();
+			});
+			begin();
+			Assert.True(done.WaitOne(60000), "no Completed event");
+			if (error != null)
+				throw error;
+			return result;
+		}
+
+		static void Complete(Action<EventHandler<AsyncMethodCompletedEventArgs>> completed, Func<IAsyncResult> begin, Action<IAsyncResult> end)
+		{
+			Complete(completed, begin, r => { end(r); return 0; });
+		}
+
+		[Fact]
+		public void BeginEndPairsEndInTheirCompletedEvents()
+		{
+			Write("tree/a.txt", "alpha");
+			Write("tree/sub/b.txt", "beta");
+			File.WriteAllBytes(L("one.bin"), Bytes(70000));
+			using (var ftp = new Ftp())
+			{
+				Complete(h => ftp.ConnectCompleted += h, () => ftp.BeginConnect(server.Host, server.Port), ftp.EndConnect);
+				Complete(h => ftp.AuthenticateCompleted += h, () => ftp.BeginAuthenticate(server.User, server.Password), ftp.EndAuthenticate);
+				ftp.CreateDirectory(dir);
+				ftp.SetCurrentDirectory(dir);
+				Complete(h => ftp.KeepAliveCompleted += h, () => ftp.BeginKeepAlive(), ftp.EndKeepAlive);
+				Assert.Equal(70000, Complete(h => ftp.UploadFileCompleted += h, () => ftp.BeginUploadFile(L("one.bin"), "one.bin"), ftp.EndUploadFile));
+				Assert.Equal(3, Complete(h => ftp.AppendFileCompleted += h, () => ftp.BeginAppendFile(new MemoryStream(new byte[3]), "one.bin"), ftp.EndAppendFile));
+				var back = new MemoryStream();
+				Assert.Equal(70003, Complete(h => ftp.DownloadFileCompleted += h, () => ftp.BeginDownloadFile("one.bin", back), ftp.EndDownloadFile));
+				Complete(h => ftp.SetFilePermissionsCompleted += h, () => ftp.BeginSetFilePermissions("one.bin", "640"), ftp.EndSetFilePermissions);
+				Assert.Equal("rw-r-----", Listed(ftp, "one.bin").PermissionsString);
+
+				Complete(h => ftp.UploadFilesCompleted += h, () => ftp.BeginUploadFiles(L("tree"), "tree", new TransferOptions()), ftp.EndUploadFiles);
+				Complete(h => ftp.SetMultipleFilesPermissionsCompleted += h, () => ftp.BeginSetMultipleFilesPermissions("tree", "600", RecursionMode.ScanAllSubDirectories, new NameSearchCondition("*.txt")), ftp.EndSetMultipleFilesPermissions);
+				Assert.Equal("rw-------", new FtpFileInfoCollection(ftp.ListRawName("tree/sub")).Cast<FtpFileInfo>().Single().PermissionsString);
+				Complete(h => ftp.MoveFilesCompleted += h, () => ftp.BeginMoveFiles("tree", "moved"), ftp.EndMoveFiles);
+				Complete(h => ftp.DownloadFilesCompleted += h, () => ftp.BeginDownloadFiles("moved", L("down"), new TransferOptions()), ftp.EndDownloadFiles);
+				Assert.Equal(FileSystemFolder.Tree(L("tree")), FileSystemFolder.Tree(L("down")));
+
+				TimeSpan difference = Complete(h => ftp.GetServerTimeDifferenceCompleted += h, () => ftp.BeginGetServerTimeDifference(), ftp.EndGetServerTimeDifference);
+				Assert.True(Math.Abs(difference.TotalSeconds) < 60, difference.ToString());
+				Assert.Equal(new[] { "moved", "one.bin", "tree" }, ftp.ListName().OrderBy(n => n));
+				Complete(h => ftp.DisconnectCompleted += h, () => ftp.BeginDisconnect(), ftp.EndDisconnect);
+				Assert.False(ftp.IsConnected);
+			}
+		}
+
+		[Fact]
+		public void CancelStopsARunningTreeTransfer()
+		{
+			for (int i = 0; i < 5; i++)
+				Write("big/f" + i + ".bin", new string('x', 1 << 20));
+			using (var ftp = Open())
+			{
+				var started = new ManualResetEvent(false);
+				ftp.Progress += (s, e) => { if (e.State == TransferState.Uploading) started.Set(); };
+				ftp.MaxUploadSpeed = 1 << 20;
+				IAsyncResult upload = ftp.BeginUploadFiles(L("big"), "big", new TransferOptions(), null, null);
+				Assert.True(started.WaitOne(30000));
+				ftp.Cancel();
+				var ex = Assert.Throws<FileOperationException>(() => ftp.EndUploadFiles(upload));
+				Assert.Equal(FileOperationExceptionStatus.OperationCancelled, ex.Status);
+				Assert.True(ftp.ListName("big").Length < 5);
+				Assert.Equal("/" + dir, ftp.GetCurrentDirectory());
+			}
+		}
 	}
 }
