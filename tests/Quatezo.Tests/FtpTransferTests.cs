@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
 using Quatezo.IO;
 using Quatezo.Net;
 using Xunit;
+using FtpWebRequest = Quatezo.Net.FtpWebRequest;
 
 namespace Quatezo.Tests
 {
@@ -236,6 +238,43 @@ namespace Quatezo.Tests
 				Assert.True(ftp.ListName("big").Length < 5);
 				Assert.Equal("/" + dir, ftp.GetCurrentDirectory());
 			}
+		}
+
+		// ftp:// requests: upload (PUT/STOR) by the request stream, download (GET) by the response, each also by
+		// Begin/End, over explicit TLS when Security is set; a missing file gives a WebException.
+		[Theory]
+		[InlineData(SecurityMode.None)]
+		[InlineData(SecurityMode.Explicit)]
+		public void FtpWebRequestUploadsAndDownloads(SecurityMode security)
+		{
+			string root = "ftp://" + server.Host + ":" + server.Port + "/";
+			WebRequest.RegisterPrefix(root, FtpWebRequest.Creator);
+			Open().Dispose();
+			Func<string, string, FtpWebRequest> create = (name, method) =>
+			{
+				var request = (FtpWebRequest)WebRequest.Create(root + dir + "/" + name);
+				request.Method = method;
+				request.Credentials = new NetworkCredential(server.User, server.Password);
+				request.Security = security;
+				request.TlsSettings = AcceptAny;
+				return request;
+			};
+			using (Stream up = create("w.txt", "PUT").GetRequestStream())
+				up.Write(Encoding.ASCII.GetBytes("web"), 0, 3);
+			using (WebResponse response = create("w.txt", "GET").GetResponse())
+			using (var reader = new StreamReader(response.GetResponseStream()))
+				Assert.Equal("web", reader.ReadToEnd());
+
+			FtpWebRequest request = create("a.txt", "STOR");
+			using (Stream up = request.EndGetRequestStream(request.BeginGetRequestStream(null, null)))
+				up.Write(Encoding.ASCII.GetBytes("async"), 0, 5);
+			request = create("a.txt", "GET");
+			using (WebResponse response = request.EndGetResponse(request.BeginGetResponse(null, null)))
+			using (var reader = new StreamReader(response.GetResponseStream()))
+				Assert.Equal("async", reader.ReadToEnd());
+
+			var ex = Assert.Throws<WebException>(() => create("missing.txt", "GET").GetResponse());
+			Assert.Equal(WebExceptionStatus.ProtocolError, ex.Status);
 		}
 	}
 }

@@ -265,8 +265,6 @@ namespace Quatezo.Net {
             lock (this) {
                 if (asyncResult != null || ftp != null)
                     throw new InvalidOperationException("Another operation is pending.");
-                if (httpRequest != HttpVerb.Post)
-                    throw new ProtocolViolationException("Cannot send data with this verb-type.");
             }
             asyncResult = new FtpWebRequestAsyncResult(this, Event.BeginGetResponse, callback, state, new object[0]);
             asyncResult.Execute();
