@@ -57,14 +57,20 @@ namespace Quatezo.Tests
 				"<VirtualHost 127.0.0.1>\nPort " + ImplicitPort + "\n" + tls + "TLSOptions UseImplicitSSL NoSessionReuseRequired\nFactsAdvertise off\n" +
 				"AuthOrder mod_auth_file.c\nAuthUserFile " + folder + "/passwd\nAuthGroupFile " + folder + "/group\nRequireValidShell off\nDefaultRoot ~\n" +
 				"PassivePorts " + (passive + 101) + " " + (passive + 200) + "\n</VirtualHost>\n");
-			process = Process.Start(new ProcessStartInfo("proftpd", "-n -q -c " + folder + "/proftpd.conf") { UseShellExecute = false, RedirectStandardError = true });
+			process = Start("proftpd", "-n -q -c " + folder + "/proftpd.conf", Host, Port, ImplicitPort);
+		}
+
+		// Starts a server and waits until it listens on the ports.
+		internal static Process Start(string file, string arguments, string host, params int[] ports)
+		{
+			var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true });
 			for (int i = 0; i < 100; i++)
 			{
 				try
 				{
-					using (new TcpClient(Host, Port)) { }
-					using (new TcpClient(Host, ImplicitPort)) { }
-					return;
+					foreach (int port in ports)
+						using (new TcpClient(host, port)) { }
+					return process;
 				}
 				catch (SocketException)
 				{
@@ -73,10 +79,10 @@ namespace Quatezo.Tests
 					Thread.Sleep(100);
 				}
 			}
-			throw new InvalidOperationException("proftpd did not start: " + process.StandardError.ReadToEnd());
+			throw new InvalidOperationException(file + " did not start: " + process.StandardError.ReadToEnd());
 		}
 
-		static int FreePort()
+		internal static int FreePort()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -85,7 +91,7 @@ namespace Quatezo.Tests
 			return port;
 		}
 
-		static string Run(string file, string arguments)
+		internal static string Run(string file, string arguments)
 		{
 			using (var p = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
 			{

@@ -276,5 +276,53 @@ namespace Quatezo.Tests
 			var ex = Assert.Throws<WebException>(() => create("missing.txt", "GET").GetResponse());
 			Assert.Equal(WebExceptionStatus.ProtocolError, ex.Status);
 		}
+
+		// Through each kind of proxy: the control connection goes to the proxy, and so do the (passive) data connections.
+		// Given the server's name, SOCKS4 resolves it and SOCKS5 leaves it to the proxy (dante resolves no SOCKS4A
+		// names, so SOCKS4A gets the address).
+		[Theory]
+		[InlineData(FtpProxyType.Socks4, "tcp/connect")]
+		[InlineData(FtpProxyType.Socks4A, "tcp/connect")]
+		[InlineData(FtpProxyType.Socks5, "tcp/connect")]
+		[InlineData(FtpProxyType.HttpConnect, "Request .*: CONNECT")]
+		[InlineData(FtpProxyType.User, "passive frontend data connection opened - remote")]
+		public void ConnectsAndTransfersThroughAProxy(FtpProxyType type, string connectionLogged)
+		{
+			using (var proxy = new ProxyServer(type))
+			using (var ftp = new Ftp())
+			{
+				ftp.Proxy = proxy.Settings(type, type == FtpProxyType.HttpConnect ? new NetworkCredential(ProxyServer.User, ProxyServer.Password) : null);
+				ftp.Connect(type == FtpProxyType.Socks4 || type == FtpProxyType.Socks5 ? Dns.GetHostEntry(server.Host).HostName : server.Host, server.Port);
+				Assert.Equal(proxy.Port, ((IPEndPoint)ftp.Quatezo_B6G.RemoteEndPoint).Port);
+				ftp.Authenticate(server.User, server.Password);
+				ftp.CreateDirectory(dir);
+				byte[] data = Bytes(100000);
+				ftp.UploadFile(new MemoryStream(data), dir + "/p.bin");
+				var back = new MemoryStream();
+				ftp.DownloadFile(dir + "/p.bin", back);
+				Assert.Equal(data, back.ToArray());
+				Assert.Equal(new[] { "p.bin" }, ftp.ListDirectory(dir).Cast<IFileInfo>().Select(f => f.Name));
+				ftp.Disconnect();
+				Assert.True(proxy.Count(connectionLogged) >= 3, type + ": " + proxy.Count(connectionLogged));
+			}
+		}
+
+		// A proxy's refusal ends Connect with a ProxySocketException telling why: HTTP status, SOCKS5 or SOCKS4 code.
+		[Theory]
+		[InlineData(FtpProxyType.HttpConnect, "407 Proxy Authentication Required")]
+		[InlineData(FtpProxyType.Socks5, "(code 5)")]
+		[InlineData(FtpProxyType.Socks4, "(code 91)")]
+		public void AProxyRefusalIsAProxySocketException(FtpProxyType type, string reason)
+		{
+			using (var proxy = new ProxyServer(type))
+			using (var ftp = new Ftp())
+			{
+				ftp.Proxy = proxy.Settings(type);
+				// no credentials for tinyproxy; a port where nothing listens for dante
+				var ex = Assert.Throws<ProxySocketException>(() => ftp.Connect(server.Host, type == FtpProxyType.HttpConnect ? server.Port : FtpServer.FreePort()));
+				Assert.Contains(reason, ex.Message);
+				Assert.False(ftp.IsConnected);
+			}
+		}
 	}
 }

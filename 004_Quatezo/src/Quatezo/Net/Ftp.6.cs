@@ -142,6 +142,9 @@ namespace Quatezo.Net
 					Secure();
 				}
 				Quatezo_JCH = security;
+				// Through a USER proxy the server goes with the user name (USER user@host[:port]).
+				if (Quatezo_BRI.ProxyType == FtpProxyType.User)
+					Quatezo_CRI = "@" + serverName + (serverPort == DefaultPort ? "" : ":" + serverPort);
 
 				Quatezo_DAF("FEAT");
 				FtpResponse features = Quatezo_EAF(0);

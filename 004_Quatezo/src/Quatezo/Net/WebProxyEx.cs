@@ -5,7 +5,8 @@ using System.Text;
 namespace Quatezo.Net
 {
 	/// <summary>
-	/// Makes the sockets a client connects with; with no proxy server set, a direct connection.
+	/// Makes the sockets a client connects with: through a SOCKS4, SOCKS4A, SOCKS5 or HTTP CONNECT proxy server, or,
+	/// with none set, a direct connection.
 	/// </summary>
 	public class WebProxyEx : Quatezo_X
 	{
@@ -41,7 +42,7 @@ namespace Quatezo.Net
 		Quatezo_Y Quatezo_X.Quatezo_RNC()
 		{
 			if (type != ProxyType.None)
-				throw new NotSupportedException(string.Format("Proxy type {0} is not supported yet.", type));
+				return new Quatezo_MA(type, this);
 			return SocketFactory != null ? ((Quatezo_X)SocketFactory).Quatezo_RNC() : new Quatezo_MA();
 		}
 
