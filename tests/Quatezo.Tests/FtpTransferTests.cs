@@ -324,5 +324,29 @@ namespace Quatezo.Tests
 				Assert.False(ftp.IsConnected);
 			}
 		}
+
+		// SetMultipleFilesPermissions changes the items the condition matches and enters the subdirectories the
+		// RecursionMode names (x.txt is a directory the mask matches).
+		[Theory]
+		[InlineData(RecursionMode.None, "a.txt x.txt")]
+		[InlineData(RecursionMode.ScanAllSubDirectories, "a.txt sub/b.txt x.txt x.txt/c.txt")]
+		[InlineData(RecursionMode.ScanSubDirectoriesMatchingSearchCondition, "a.txt x.txt x.txt/c.txt")]
+		public void SetMultipleFilesPermissionsFollowsTheRecursionMode(RecursionMode recursion, string changed)
+		{
+			using (var ftp = Open())
+			{
+				foreach (string folder in new[] { "sub", "x.txt" })
+					ftp.CreateDirectory(folder);
+				foreach (string file in new[] { "a.txt", "sub/b.txt", "x.txt/c.txt" })
+					ftp.UploadFile(new MemoryStream(new byte[1]), file);
+				ftp.SetMultipleFilesPermissions("", (int)(FtpFilePermissions.OwnerRead | FtpFilePermissions.OwnerWrite | FtpFilePermissions.OwnerExecute | FtpFilePermissions.GroupRead | FtpFilePermissions.GroupExecute), recursion, new NameSearchCondition("*.txt"));
+				var found = new List<string>();
+				foreach (string folder in new[] { "", "sub/", "x.txt/" })
+					foreach (FtpFileInfo item in new FtpFileInfoCollection(ftp.ListRawName(folder.TrimEnd('/'))))
+						if (item.PermissionsString == "rwxr-x---")
+							found.Add(folder + item.Name);
+				Assert.Equal(changed, string.Join(" ", found.OrderBy(f => f)));
+			}
+		}
 	}
 }

@@ -379,10 +379,11 @@ namespace Quatezo.Net
 			foreach (IFileInfo item in ListDirectory(string.IsNullOrEmpty(remotePath) ? null : remotePath))
 			{
 				bool matches = item.Matches(searchCondition);
-				if (matches)
-					SetFilePermissions(item.FullName, permissions);
+				// a directory's items first, while it can still be entered
 				if (item.IsDirectory && (recursive == RecursionMode.ScanAllSubDirectories || (recursive == RecursionMode.ScanSubDirectoriesMatchingSearchCondition && matches)))
 					SetMultipleFilesPermissions(item.FullName, permissions, recursive, searchCondition);
+				if (matches)
+					SetFilePermissions(item.FullName, permissions);
 			}
 		}
 
