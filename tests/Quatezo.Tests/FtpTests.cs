@@ -285,6 +285,13 @@ namespace Quatezo.Tests
 				Assert.StartsWith("< 214-", lines[1]);
 				Assert.StartsWith("< 214 ", lines.Last(l => l.StartsWith("< 214")));
 				Assert.Contains("> NOSUCH", lines);
+				// Flush gives null until a sent command's reply is there, then the reply, and the session goes on.
+				ftp.SendCommand("NOOP");
+				FtpResponse flushed = null;
+				for (int i = 0; i < 100 && flushed == null; i++, Thread.Sleep(50))
+					flushed = ftp.Flush(1);
+				Assert.Equal(200, flushed.Code);
+				Assert.Equal("/", ftp.GetCurrentDirectory());
 			}
 		}
 

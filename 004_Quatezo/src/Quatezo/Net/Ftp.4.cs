@@ -1068,12 +1068,12 @@ namespace Quatezo.Net
 
 				Quatezo_Y controlConnection = Quatezo_B6G.Quatezo_VSI;
 
-				// The Connecting state first polls briefly and returns null if nothing is ready.
-				// Transferring and Closing are forced back to Connected. All of these then fall
-				// through to the Connected case.
+				// The ReceivingReply state (a command sent, its reply not read) first polls briefly
+				// and returns null if nothing is ready. Transferring and Closing are forced back to
+				// Ready. All of these then fall through to the Ready case.
 				switch (Quatezo_P1B)
 				{
-					case RemoteFileSystemState.Connecting:
+					case RemoteFileSystemState.ReceivingReply:
 						if (!controlConnection.Quatezo_HNC(1, Quatezo_W.Quatezo_B0D))
 						{
 							return null;
@@ -1086,33 +1086,35 @@ namespace Quatezo.Net
 							throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 						}
 
-						goto case RemoteFileSystemState.Connected;
+						goto case RemoteFileSystemState.Ready;
 
 					case RemoteFileSystemState.Transferring:
-						Quatezo_Z8E(RemoteFileSystemState.Connected);
-						goto case RemoteFileSystemState.Connected;
+						Quatezo_Z8E(RemoteFileSystemState.Ready);
+						goto case RemoteFileSystemState.Ready;
 
 					case RemoteFileSystemState.Closing:
-						Quatezo_Z8E(RemoteFileSystemState.Connected);
-						goto case RemoteFileSystemState.Connected;
+						Quatezo_Z8E(RemoteFileSystemState.Ready);
+						goto case RemoteFileSystemState.Ready;
 
 					default:
 						throw new InvalidOperationException(string.Format("Cannot flush control connection because the Ftp object is {0}.", Quatezo_P1B.ToString().ToLower()));
 
-					case RemoteFileSystemState.Connected:
-						// timeLimit is given in seconds and is multiplied by 1000 for the poll.
-						// For example, 5 becomes 5000.
-						if (!controlConnection.Quatezo_HNC(timeLimit * 1000, Quatezo_W.Quatezo_B0D))
+					case RemoteFileSystemState.Ready:
+						// timeLimit is given in seconds and the poll takes microseconds.
+						// For example, 5 becomes 5000000.
+						if (!controlConnection.Quatezo_HNC(timeLimit * 1000000, Quatezo_W.Quatezo_B0D))
 						{
-							if (controlConnection.Quatezo_VOC == 0)
-							{
-								throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
-							}
-
 							// Status requested but server has not issued any response within timeLimit.
-							Quatezo_Z8E(RemoteFileSystemState.Connecting);
+							Quatezo_Z8E(RemoteFileSystemState.ReceivingReply);
 
 							return null;
+						}
+
+						// When the poll succeeds but reports no data, the server has closed the
+						// control connection.
+						if (controlConnection.Quatezo_VOC == 0)
+						{
+							throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 						}
 
 						FtpResponse response = Quatezo_EAF(0);
