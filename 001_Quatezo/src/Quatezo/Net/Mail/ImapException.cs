@@ -1,4 +1,5 @@
 using System;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
@@ -35,6 +36,20 @@ namespace Quatezo.Net.Mail
 			: base(message)
 		{
 			this.status = status;
+		}
+
+		public ImapException(string message, Exception innerException, MailClientExceptionStatus status)
+			: base(message, innerException)
+		{
+			this.status = status;
+		}
+
+		/// <summary>
+		/// Message text comes from the socket exception, which also becomes the inner exception.
+		/// </summary>
+		internal ImapException(SocketException socketException, MailClientExceptionStatus status)
+			: this(ProxySocketException.GetSocketExceptionMessage(socketException), socketException, status)
+		{
 		}
 	}
 }
