@@ -10,12 +10,13 @@ namespace Quatezo.Net.Mail
 	/// </summary>
 	/// <example>
 	/// <code>
-	/// Imap imap = new Imap();
-	/// imap.Connect("mail.example");
-	/// imap.Login("user","password");
+	/// ImapClient imap = new ImapClient();
+	/// imap.Connect("mail.example", 143, SecurityMode.Explicit);
+	/// imap.Authenticate("user", "password", MailClientAuthenticationMethod.Auto);
+	/// imap.SelectFolder("INBOX");
 	///  
 	/// // search for messages that contain word Test in body
-	/// int[] unreadMessages = imap.Search(ImapCriterion.BodyContains("Test"));
+	/// ImapMessageIdSet messages = imap.Search(ImapCriterion.BodyContains("Test"));
 	///  
 	/// imap.Disconnect();
 	/// </code>
