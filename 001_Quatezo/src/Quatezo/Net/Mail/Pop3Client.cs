@@ -136,7 +136,7 @@ namespace Quatezo.Net.Mail
 		private void Greet(SecurityMode security)
 		{
 			if (security == SecurityMode.Implicit) connection.Quatezo_CCF(TlsParameters());
-			string greeting = ReadStatus();
+			string greeting = CheckStatus(ReadStatus());
 			int start = greeting.IndexOf('<'), end = greeting.IndexOf('>', start + 1);
 			timestamp = start >= 0 && end > start ? greeting.Substring(start, end - start + 1) : null;
 			Capabilities();
