@@ -12,7 +12,7 @@ namespace Quatezo.Tests
 {
 	// The Ftp jobs against the fixture's proftpd; each test works in a folder of its own.
 	[Collection("ftp")]
-	public class FtpTests : IDisposable
+	public partial class FtpTests : IDisposable
 	{
 		readonly FtpServer server;
 		readonly string local = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ftpl-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -285,6 +285,13 @@ namespace Quatezo.Tests
 				Assert.StartsWith("< 214-", lines[1]);
 				Assert.StartsWith("< 214 ", lines.Last(l => l.StartsWith("< 214")));
 				Assert.Contains("> NOSUCH", lines);
+				// Flush gives null until a sent command's reply is there, then the reply, and the session goes on.
+				ftp.SendCommand("NOOP");
+				FtpResponse flushed = null;
+				for (int i = 0; i < 100 && flushed == null; i++, Thread.Sleep(50))
+					flushed = ftp.Flush(1);
+				Assert.Equal(200, flushed.Code);
+				Assert.Equal("/", ftp.GetCurrentDirectory());
 			}
 		}
 

@@ -76,6 +76,10 @@ namespace Quatezo.Tests
 				var error = Assert.Throws<SmtpException>(() => client.Authenticate(servers.User, "wrong", MailClientAuthenticationMethod.Plain));
 				Assert.Equal(MailClientExceptionStatus.ProtocolError, error.Status);
 				Assert.StartsWith("535", error.Message);
+				// Through the system's security package: the fixture's servers offer no NTLM, Kerberos or Negotiate.
+				error = Assert.Throws<SmtpException>(() => client.Authenticate(SspiAuthenticationMethod.Ntlm, null, servers.User, servers.Password, null));
+				Assert.Equal(MailClientExceptionStatus.ProtocolError, error.Status);
+				Assert.Throws<SmtpException>(() => client.Authenticate(SspiAuthenticationMethod.Auto, null, null, null, null));
 				client.Authenticate(servers.User, servers.Password, MailClientAuthenticationMethod.Plain);
 				client.Disconnect();
 			}

@@ -131,18 +131,11 @@ namespace Quatezo.Net.Mail
 		/// <summary>Logs in with SMTP AUTH; Auto takes the strongest method the server offers.</summary>
 		public void Authenticate(string userName, string password, MailClientAuthenticationMethod method)
 		{
-			if (userName == null) throw new ArgumentNullException("userName");
-			if (password == null) throw new ArgumentNullException("password");
+			if (userName == null || password == null) throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "The {0} authentication method needs a user name and a password.", method));
 			Run(true, delegate
 			{
 				if (authenticated) throw new InvalidOperationException("Already authenticated.");
-				List<string> mechanisms = new List<string>();
-				foreach (string extension in extensions)
-				{
-					if (extension.StartsWith("AUTH ", StringComparison.Ordinal) || extension.StartsWith("AUTH=", StringComparison.Ordinal))
-						mechanisms.AddRange(extension.Substring(5).Split(' '));
-				}
-				List<MailClientAuthenticationMethod> supported = MailAuthentication.GetMethods(mechanisms);
+				List<MailClientAuthenticationMethod> supported = MailAuthentication.GetMethods(Mechanisms());
 				if (method == MailClientAuthenticationMethod.Auto)
 				{
 					if (supported.Count == 0) throw new SmtpException("The server offers no supported authentication method.", MailClientExceptionStatus.ProtocolError);
@@ -154,28 +147,47 @@ namespace Quatezo.Net.Mail
 				}
 
 				MailAuthentication sasl = new MailAuthentication(method, userName, password, "smtp", serverName);
-				SmtpResponse response = Execute("AUTH " + MailAuthentication.GetName(method));
-				while (response.Code == 334)
-					response = Execute(sasl.Next(response.Description) ?? "*");
-				Expect(response, 235);
+				Sasl(MailAuthentication.GetName(method), sasl.Next);
 				authenticated = true;
 				return null;
 			});
 		}
 
-		/// <summary>
-		/// Logs in as the current user of the system (single sign-on), which needs SSPI; not
-		/// available here.
-		/// </summary>
+		/// <summary>Logs in with the method; every method needs a user name and password, so this fails for each of them.</summary>
 		public void Authenticate(MailClientAuthenticationMethod method)
 		{
-			throw new NotSupportedException("Logging in with the current user's credentials needs SSPI, which is not available.");
+			Authenticate(null, null, method);
 		}
 
-		/// <summary>Logs in through an SSPI package (NTLM, Kerberos, Negotiate); not available here.</summary>
+		/// <summary>
+		/// Logs in through the system's security package (SSPI on Windows, GSSAPI elsewhere):
+		/// NTLM (SASL NTLM), Kerberos (GSSAPI) or Negotiate (GSS-SPNEGO); Auto takes the first of
+		/// Negotiate, Kerberos, NTLM that the server offers. Without a user name the credentials of
+		/// the logged-on user are used. The target name defaults to "smtp/" and the server name.
+		/// </summary>
 		public void Authenticate(SspiAuthenticationMethod method, string targetName, string userName, string password, string domain)
 		{
-			throw new NotSupportedException("SSPI authentication is not available.");
+			Run(true, delegate
+			{
+				if (authenticated) throw new InvalidOperationException("Already authenticated.");
+				if (method == SspiAuthenticationMethod.Auto)
+				{
+					List<string> mechanisms = Mechanisms();
+					foreach (SspiAuthenticationMethod offered in new[] { SspiAuthenticationMethod.Negotiate, SspiAuthenticationMethod.Kerberos, SspiAuthenticationMethod.Ntlm })
+					{
+						if (mechanisms.Contains(MailSspiAuthentication.GetName(offered)))
+						{
+							method = offered;
+							break;
+						}
+					}
+					if (method == SspiAuthenticationMethod.Auto) throw new SmtpException("The server offers no supported authentication method.", MailClientExceptionStatus.ProtocolError);
+				}
+				MailSspiAuthentication sspi = new MailSspiAuthentication(method, targetName ?? "smtp/" + serverName, userName, password, domain);
+				Sasl(MailSspiAuthentication.GetName(method), sspi.Next);
+				authenticated = true;
+				return null;
+			});
 		}
 
 		/// <summary>Ends the session (QUIT) and closes the connection.</summary>
@@ -358,7 +370,7 @@ namespace Quatezo.Net.Mail
 				client.sendFlags = options.SendFlags;
 				client.Connect(options.ServerName, options.ServerPort, options.Security);
 				if (options.UseDefaultCredentials)
-					client.Authenticate(options.AuthenticationMethod);
+					client.Authenticate(SspiAuthenticationMethod.Auto, null, null, null, null);
 				else if (options.UserName != null)
 					client.Authenticate(options.UserName, options.Password ?? "", options.AuthenticationMethod);
 				if (options.From != null)
@@ -525,6 +537,43 @@ namespace Quatezo.Net.Mail
 			string[] lines = response.Description.Split('\n');
 			for (int i = 1; i < lines.Length; i++)
 				extensions.Add(lines[i].Trim().ToUpperInvariant());
+		}
+
+		/// <summary>The SASL mechanisms of the server's AUTH extension.</summary>
+		private List<string> Mechanisms()
+		{
+			List<string> mechanisms = new List<string>();
+			foreach (string extension in extensions)
+			{
+				if (extension.StartsWith("AUTH ", StringComparison.Ordinal) || extension.StartsWith("AUTH=", StringComparison.Ordinal))
+					mechanisms.AddRange(extension.Substring(5).Split(' '));
+			}
+			return mechanisms;
+		}
+
+		/// <summary>
+		/// AUTH: answers each 334 challenge of the server with next(challenge) until it accepts or
+		/// refuses. When next gives null the exchange is cancelled with "*"; when it throws, too,
+		/// and what it threw goes on.
+		/// </summary>
+		private void Sasl(string mechanism, Func<string, string> next)
+		{
+			SmtpResponse response = Execute("AUTH " + mechanism);
+			while (response.Code == 334)
+			{
+				string answer;
+				try
+				{
+					answer = next(response.Description);
+				}
+				catch
+				{
+					Execute("*");
+					throw;
+				}
+				response = Execute(answer ?? "*");
+			}
+			Expect(response, 235);
 		}
 
 		/// <summary>Sends a command and reads the reply (the transport's, valid until the next read).</summary>
