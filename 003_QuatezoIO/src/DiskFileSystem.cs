@@ -270,7 +270,9 @@ namespace Quatezo.IO
 
 		internal override Stream GetWriteStream(string path, long offset)
 		{
-			FileStream stream = new FileStream(path, offset > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write);
+			if (offset <= 0)
+				return new DeferredFileStream(path);
+			FileStream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
 			stream.Seek(offset, SeekOrigin.Begin);
 			return stream;
 		}
@@ -331,7 +333,8 @@ namespace Quatezo.IO
 
 		/// <summary>
 		/// The buffered copy behind the TransferData methods. Each block raises Progress on this
-		/// file system with the bytes so far; a Cancel on either file system stops the copy.
+		/// file system and on the other side with the bytes so far; a Cancel on either file system
+		/// stops the copy.
 		/// </summary>
 		private long CopyData(TransferState state, FileSystem otherFileSystem, IFileInfo sourceFile, Stream source, long sourceOffset, IFileInfo destinationFile, Stream destination, long destinationOffset, long length)
 		{
@@ -353,10 +356,59 @@ namespace Quatezo.IO
 				transferred += read;
 				if (HasProgressHandlers)
 				{
-					OnProgress(new FileSystemProgressEventArgs(AsyncStateObject, state, transferred, read, upload ? otherFileSystem : this, sourceFile != null ? sourceFile.FullName : null, sourceFile, upload ? this : otherFileSystem, destinationFile != null ? destinationFile.FullName : null, destinationFile, source, sourceOffset, destinationOffset, total, destination, false));
+					OnProgress(Block(state));
+				}
+				// The other side of a copy hears of each block too: a destination as Uploading, a source as Downloading.
+				if (otherFileSystem != null && otherFileSystem != this && state != TransferState.Comparing && otherFileSystem.HasProgressHandlers)
+				{
+					otherFileSystem.OnProgress(Block(upload ? TransferState.Downloading : TransferState.Uploading));
 				}
 			}
+			destination.Flush();
 			return transferred;
+
+			FileSystemProgressEventArgs Block(TransferState blockState)
+			{
+				return new FileSystemProgressEventArgs(AsyncStateObject, blockState, transferred, read, upload ? otherFileSystem : this, sourceFile != null ? sourceFile.FullName : null, sourceFile, upload ? this : otherFileSystem, destinationFile != null ? destinationFile.FullName : null, destinationFile, source, sourceOffset, destinationOffset, total, destination, false);
+			}
+		}
+
+		/// <summary>
+		/// A write stream from the start of a file that creates or empties the file only at its first
+		/// write or flush, so a copy whose source cannot be read leaves the destination as it was.
+		/// </summary>
+		private sealed class DeferredFileStream : Stream
+		{
+			private readonly string _path;
+			private FileStream _stream;
+
+			public DeferredFileStream(string path)
+			{
+				_path = path;
+			}
+
+			private FileStream File
+			{
+				get { return _stream ?? (_stream = new FileStream(_path, FileMode.Create, FileAccess.Write)); }
+			}
+
+			public override bool CanRead { get { return false; } }
+			public override bool CanSeek { get { return true; } }
+			public override bool CanWrite { get { return true; } }
+			public override long Length { get { return File.Length; } }
+			public override long Position { get { return File.Position; } set { File.Position = value; } }
+			public override void Flush() { File.Flush(); }
+			public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+			public override long Seek(long offset, SeekOrigin origin) { return File.Seek(offset, origin); }
+			public override void SetLength(long value) { File.SetLength(value); }
+			public override void Write(byte[] buffer, int offset, int count) { File.Write(buffer, offset, count); }
+
+			protected override void Dispose(bool disposing)
+			{
+				if (disposing && _stream != null)
+					_stream.Dispose();
+				base.Dispose(disposing);
+			}
 		}
 	}
 }

@@ -892,9 +892,8 @@ namespace Quatezo.IO {
 		}
 
 		/// <summary>
-		/// Copies one file between two file systems, preferring a direct stream. This source's read
-		/// stream is tried first, then the destination's write stream, so a source that cannot be
-		/// read fails before the destination file is opened. A TargetFirst capability is
+		/// Copies one file between two file systems, preferring a direct stream. The destination's
+		/// write stream is tried first, then this source's read stream. A TargetFirst capability is
 		/// accepted only on the second pass. If neither fits, the whole file is buffered in memory.
 		/// It returns the bytes copied, or -1 when a progress handler skipped the file.
 		/// </summary>
@@ -931,6 +930,20 @@ namespace Quatezo.IO {
 			do {
 				// The first pass, with attempt 0, accepts only streams that are available right
 				// away. The second pass, with attempt 1, also accepts TargetFirst ones.
+				if (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.Yes || (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.TargetFirst && attempt == 1)) {
+					Stream destinationStream = destinationFileSystem.GetWriteStream(destinationFile.FullName, destinationOffset);
+					try {
+						copiedBytes = TransferDataFromFileToStream(sourceFile, destinationFileSystem, destinationFile, destinationStream, false, sourceOffset);
+						// A destination that waits for data to make its file makes it now, for an empty source too.
+						destinationStream.Flush();
+					}
+					finally {
+						destinationStream.Close();
+					}
+					transferred = true;
+					break;
+				}
+
 				if (CanGetReadStream == CanGetStreamResult.Yes || (CanGetReadStream == CanGetStreamResult.TargetFirst && attempt == 1)) {
 					// When both sides allow it and no offsets are used, the destination reads the
 					// disk file itself, and no stream is passed.
@@ -947,18 +960,6 @@ namespace Quatezo.IO {
 						finally {
 							sourceStream.Close();
 						}
-					}
-					transferred = true;
-					break;
-				}
-
-				if (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.Yes || (destinationFileSystem.CanGetWriteStream == CanGetStreamResult.TargetFirst && attempt == 1)) {
-					Stream destinationStream = destinationFileSystem.GetWriteStream(destinationFile.FullName, destinationOffset);
-					try {
-						copiedBytes = TransferDataFromFileToStream(sourceFile, destinationFileSystem, destinationFile, destinationStream, false, sourceOffset);
-					}
-					finally {
-						destinationStream.Close();
 					}
 					transferred = true;
 					break;

@@ -89,7 +89,7 @@ namespace Quatezo.Tests
 			Assert.Equal(result == existing ? 1 : 0, Src.LastTransferStatistics.FilesSkipped);
 		}
 
-		// A missing source fails before the destination is opened: an existing file keeps its content, a new one is not made.
+		// A missing source leaves the destination alone: an existing file keeps its content, a new one is not made.
 		[Fact]
 		public void CopyToWithAMissingSourceLeavesTheDestinationAlone()
 		{
@@ -98,6 +98,22 @@ namespace Quatezo.Tests
 			Assert.Equal("old", Read("dst/old.txt"));
 			Assert.Throws<FileNotFoundException>(() => Src.CopyTo(P("missing.txt"), Dst, P("dst", "new.txt")));
 			Assert.False(File.Exists(P("dst", "new.txt")));
+		}
+
+		// The source drives a copy: its handlers see the rising Downloading blocks, and a Cancel from them stops a
+		// synchronization in the middle of the file.
+		[Fact]
+		public void ACopysSourceRaisesItsBlocksAndACancelFromThemStopsIt()
+		{
+			Write("src/big.bin", new string('x', 600000));
+			Directory.CreateDirectory(P("dst"));
+			var blocks = new System.Collections.Generic.List<long>();
+			Src.Progress += (s, e) => { if (e.State == TransferState.Downloading) { blocks.Add(e.BytesTransferred); if (blocks.Count == 2) Src.Cancel(); } };
+			var ex = Assert.Throws<FileOperationException>(() => Src.EndSynchronize(Src.BeginSynchronize(Dst, P("src"), P("dst"), true, new SyncOptions())));
+			Assert.Equal(FileOperationExceptionStatus.OperationCancelled, ex.Status);
+			Assert.Equal(2, blocks.Count);
+			Assert.True(blocks[0] > 0 && blocks[1] > blocks[0]);
+			Assert.InRange(new FileInfo(P("dst", "big.bin")).Length, blocks[1], 599999);
 		}
 
 		[Fact]

@@ -79,15 +79,14 @@ namespace Quatezo.Tests
 
 			Assert.Equal(200000, Src.CopyTo(source, Dst, P("to.bin")));
 			Assert.Equal(File.ReadAllText(source), Read("to.bin"));
-			// The source is read first and the destination writes it, so the blocks are reported there.
-			Assert.Equal(new[] { TransferState.StartDownloadFile, TransferState.FileDownloaded }, srcEvents.Select(e => e.State).ToArray());
-			Assert.Equal(TransferState.StartUploadFile, dstEvents.First().State);
-			Assert.Equal(TransferState.FileUploaded, dstEvents.Last().State);
-			var blocks = dstEvents.Where(e => e.State == TransferState.Uploading).ToList();
+			Assert.Equal(TransferState.StartDownloadFile, srcEvents.First().State);
+			Assert.Equal(TransferState.FileDownloaded, srcEvents.Last().State);
+			var blocks = srcEvents.Where(e => e.State == TransferState.Downloading).ToList();
 			Assert.True(blocks.Count > 1);
 			Assert.All(blocks, e => Assert.Equal(200000, e.Length));
 			Assert.Equal(200000, blocks.Last().BytesTransferred);
 			Assert.True(blocks[0].Percentage < 100);
+			Assert.Equal(new[] { TransferState.StartUploadFile, TransferState.Uploading, TransferState.FileUploaded }, dstEvents.Select(e => e.State).Distinct().ToArray());
 
 			dstEvents.Clear();
 			Assert.Equal(200000, Dst.CopyFrom(Src, source, P("from.bin")));
@@ -304,7 +303,7 @@ namespace Quatezo.Tests
 			Assert.False(Directory.Exists(P("gone")) || Directory.Exists(P("sync")));
 
 			// Cancel from a progress handler, in the middle of the big file.
-			Dst.Progress += (s, e) => { if (e.State == TransferState.Uploading && e.SourcePath.EndsWith("b.bin")) Src.Cancel(); };
+			Src.Progress += (s, e) => { if (e.State == TransferState.Downloading && e.SourcePath.EndsWith("b.bin")) Src.Cancel(); };
 			var ex = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Dst, P("dst"), new TransferOptions()));
 			Assert.Equal(FileOperationExceptionStatus.OperationCancelled, ex.Status);
 			Assert.True(new FileInfo(P("dst", "b.bin")).Length < 300000);
