@@ -177,6 +177,7 @@ class ImapConnection
         SetDebug(_debugLevel, _debugHandler);
         _secureSocket.Quatezo_IPD = parameters;
         _secureSocket.Quatezo_UOC = _client.Timeout;
+        _secureSocket.Waiting = _client.Quatezo_X9E;
 
         try
         {

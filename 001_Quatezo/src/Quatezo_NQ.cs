@@ -179,6 +179,7 @@ internal class Quatezo_NQ
         
         // Propagate timeout.
         tlsSocket.Quatezo_UOC = client.Timeout;
+        tlsSocket.Waiting = client.Quatezo_X9E;
 
         try {
             tlsSocket.Quatezo_TSE();

@@ -176,6 +176,7 @@ class SmtpConnection
 		SetDebug(debugLevel, debugHandler);
 		secureSocket.Quatezo_IPD = parameters;
 		secureSocket.Quatezo_UOC = client.Timeout;
+		secureSocket.Waiting = client.Quatezo_X9E;
 
 		try {
 			secureSocket.Quatezo_TSE();

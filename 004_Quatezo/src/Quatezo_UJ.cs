@@ -38,6 +38,12 @@ internal class Quatezo_UJ : Quatezo_Y
 	/// <summary>Timeout in milliseconds for the handshake and for each read; 0 or less waits without end.</summary>
 	public int Quatezo_UOC { get; set; }
 
+	/// <summary>
+	/// A waiting client's check, called each second while the handshake waits: it throws the client's own abort or
+	/// timeout. A client that sets it keeps its own timeout, in place of the read timeout above.
+	/// </summary>
+	public Action Waiting { get; set; }
+
 	/// <summary>The socket under the TLS layer.</summary>
 	public Quatezo_Y Inner { get { return inner; } }
 
@@ -76,6 +82,8 @@ internal class Quatezo_UJ : Quatezo_Y
 			return accepted;
 		});
 		IAsyncResult handshake = ssl.BeginAuthenticateAsClient(host, parameters.ClientCertificates, parameters.Protocols, false, null, null);
+		while (Waiting != null && !handshake.AsyncWaitHandle.WaitOne(1000))
+			Waiting();
 		if (!handshake.AsyncWaitHandle.WaitOne(Quatezo_UOC > 0 ? Quatezo_UOC : -1))
 		{
 			inner.Quatezo_CMC();
@@ -181,7 +189,7 @@ internal class Quatezo_UJ : Quatezo_Y
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			int timeout = owner.Quatezo_UOC;
+			int timeout = owner.Waiting == null ? owner.Quatezo_UOC : 0;
 			if (timeout > 0 && !owner.inner.Quatezo_TNC(timeout * 1000, Quatezo_W.Read))
 				throw new IOException("The TLS connection timed out.", new SocketException(10060));
 			return owner.inner.Quatezo_OOC(buffer, offset, count, SocketFlags.None);

@@ -170,6 +170,31 @@ namespace Quatezo.Tests
 			}
 		}
 
+		// A new session, and one after a listing, asks SIZE in the transfer type (proftpd refuses it in ASCII): cut
+		// transfers resume both ways.
+		[Fact]
+		public void ANewSessionResumesCutTransfers()
+		{
+			byte[] data = Bytes(50000);
+			File.WriteAllBytes(L("r.bin"), data);
+			File.WriteAllBytes(L("d.bin"), data.Take(10000).ToArray());
+			using (var first = Open())
+				first.UploadFile(new MemoryStream(data, 0, 20000), "r.bin");
+			using (var ftp = new Ftp())
+			{
+				ftp.Connect(server.Host, server.Port);
+				ftp.Authenticate(server.User, server.Password);
+				Assert.Equal(20000, ftp.GetFileLength(dir + "/r.bin"));
+				ftp.Disconnect();
+				ftp.Connect(server.Host, server.Port);
+				ftp.Authenticate(server.User, server.Password);
+				Assert.Equal(30000, ftp.ResumeUploadFile(L("r.bin"), dir + "/r.bin"));
+				ftp.ListDirectory(dir);
+				Assert.Equal(40000, ftp.ResumeDownloadFile(dir + "/r.bin", L("d.bin")));
+				Assert.Equal(data, File.ReadAllBytes(L("d.bin")));
+			}
+		}
+
 		// MODE Z both ways (under 128 KiB: proftpd's mod_deflate fails uploads that inflate past that).
 		[Fact]
 		public void CompressedTransfersRoundTrip()

@@ -279,9 +279,11 @@ namespace Quatezo.Tests
 			}
 		}
 
-		// A peer that accepts and never answers: the greeting wait reaches the transport's checks.
-		[Fact]
-		public void AbortAndTimeoutStopAWaitAndOneOperationRunsAtATime()
+		// A peer that accepts and never answers: the greeting wait, or the TLS handshake's, reaches the transport's checks.
+		[Theory]
+		[InlineData(SecurityMode.None)]
+		[InlineData(SecurityMode.Implicit)]
+		public void AbortAndTimeoutStopAWaitAndOneOperationRunsAtATime(SecurityMode security)
 		{
 			var silent = new TcpListener(IPAddress.Loopback, 0);
 			var accepted = new System.Collections.Generic.List<TcpClient>();
@@ -292,7 +294,7 @@ namespace Quatezo.Tests
 				Exception failure = null;
 				Func<ImapClient, Thread> connect = client =>
 				{
-					var thread = new Thread(() => failure = Record.Exception(() => client.Connect("127.0.0.1", port, SecurityMode.None))) { IsBackground = true };
+					var thread = new Thread(() => failure = Record.Exception(() => client.Connect("127.0.0.1", port, security))) { IsBackground = true };
 					thread.Start();
 					accepted.Add(silent.AcceptTcpClient());
 					return thread;
@@ -303,7 +305,7 @@ namespace Quatezo.Tests
 				Assert.Equal(MailClientExceptionStatus.Timeout, Assert.IsType<ImapException>(failure).Status);
 				Assert.InRange(watch.ElapsedMilliseconds, 1000, 5000);
 
-				var imap = new ImapClient { Timeout = 20000 };
+				var imap = new ImapClient { Timeout = 0 };
 				Thread running = connect(imap);
 				Assert.Equal(ImapStrings.OperationPending, Assert.Throws<InvalidOperationException>(() => imap.Connect("127.0.0.1", port, SecurityMode.None)).Message);
 				imap.Abort();

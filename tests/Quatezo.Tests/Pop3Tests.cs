@@ -50,13 +50,13 @@ namespace Quatezo.Tests
 			var pop3 = new Pop3Client();
 			pop3.Connect(host, port, SecurityMode.None);   // or SecurityMode.Explicit (STLS), Implicit (port 995)
 			pop3.Authenticate(user, password, MailClientAuthenticationMethod.Auto);
-			foreach (Pop3Message item in pop3.ListMessages(Pop3EnvelopeParts.UniqueId | Pop3EnvelopeParts.Size | Pop3EnvelopeParts.Headers))
+			foreach (Pop3Message item in pop3.ListMessages(Pop3EnvelopeParts.SequenceNumber | Pop3EnvelopeParts.UniqueId | Pop3EnvelopeParts.Size | Pop3EnvelopeParts.Headers))
 				lines.Add(item.SequenceNumber + " " + item.UniqueId + " " + item.Size + " " + item.Subject);
 			MailMessage message = pop3.DownloadMailMessage(2);
 			pop3.Delete(1);
 			pop3.Disconnect(true);             // QUIT: the deletion takes effect
 
-			Assert.Equal(new[] { "First", "Grüße" }, lines.Select(l => l.Split(new[] { ' ' }, 4)[3]));
+			Assert.Equal(new[] { "1 First", "2 Grüße" }, lines.Select(l => l.Split(' ')[0] + " " + l.Split(new[] { ' ' }, 4)[3]));
 			Assert.Equal("Body text", message.BodyText.TrimEnd());
 			pop3 = Open();
 			Assert.Equal(1, pop3.GetMailboxInfo().MessageCount);

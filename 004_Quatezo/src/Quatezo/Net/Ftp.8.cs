@@ -205,6 +205,9 @@ namespace Quatezo.Net
 
 		long Quatezo_TVI(string remotePath)
 		{
+			// The size depends on the transfer type (servers may refuse it in ASCII), so it is asked in the type a transfer uses.
+			if (Quatezo_YQI != (int)Quatezo_XQI)
+				Quatezo_JSI(Quatezo_XQI);
 			Quatezo_DAF("SIZE " + remotePath);
 			return long.Parse(Quatezo_EAF(2).Description.Trim(), System.Globalization.CultureInfo.InvariantCulture);
 		}
