@@ -56,7 +56,8 @@ namespace Quatezo.Tests
 			pop3.Delete(1);
 			pop3.Disconnect(true);             // QUIT: the deletion takes effect
 
-			Assert.Equal(new[] { "1 First", "2 Grüße" }, lines.Select(l => l.Split(' ')[0] + " " + l.Split(new[] { ' ' }, 4)[3]));
+			Assert.Equal(new[] { "1", "2" }, lines.Select(l => l.Split(' ')[0]));
+			Assert.Equal(new[] { "First", "Grüße" }, lines.Select(l => l.Split(new[] { ' ' }, 4)[3]));
 			Assert.Equal("Body text", message.BodyText.TrimEnd());
 			pop3 = Open();
 			Assert.Equal(1, pop3.GetMailboxInfo().MessageCount);
