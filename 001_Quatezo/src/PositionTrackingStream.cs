@@ -21,6 +21,7 @@ class PositionTrackingStream : Stream
 
 	public override void SetLength(long value)
 	{
+		baseStream.Position = position;
 		baseStream.SetLength(value);
 		// Truncating can move the base stream's position, so the cursor is resynced.
 		position = baseStream.Position;
