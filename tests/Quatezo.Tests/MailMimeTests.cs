@@ -387,7 +387,7 @@ epilogue
 
 			ImapMessagePart[] found = message.GetParts();
 			Assert.Equal(new[] { "1/3", "2/4" }, found.Select(p => p.Id));
-			Assert.Equal("Text,Attachment", string.Join(",", found.Select(p => p.Kind)));
+			Assert.Equal("None,Attachment", string.Join(",", found.Select(p => p.Kind)));
 			Assert.Equal("utf-8", found[0].ContentType.CharSet);
 			Assert.Equal("application/pdf", found[1].ContentType.MediaType);
 			Assert.Equal("a.pdf", found[1].FileName);
@@ -397,6 +397,12 @@ epilogue
 			messages.SetMessageData(7, "BODY.PLAIN", found[0].Quatezo_RDF(Encoding.ASCII.GetBytes("Gr=C3=BC=C3=9Fe=\r\n")), (int) parts);
 			Assert.Equal("Grüße", message.BodyText);
 			Assert.False(message.HasBodyHtml);
+
+			// A message that is one non-text part is an attachment.
+			ImapList lone = (ImapList) ImapList.Parse("(BODY (\"APPLICATION\" \"PDF\" (\"NAME\" \"b.pdf\") NIL NIL \"BASE64\" 400))", new ImapResponse(), Encoding.UTF8).GetItem(0);
+			messages.SetMessageData(8, lone.GetString(0), lone.GetItem(1), (int) parts);
+			Assert.Equal(ImapMessagePartKind.Attachment, messages.Find(8).GetParts().Single().Kind);
+			Assert.True(messages.Find(8).HasAttachment);
 		}
 	}
 }

@@ -116,9 +116,12 @@ namespace Quatezo.Net.Mail
 				case "BODY.PEEK[]":
 				case "RFC822":
 				{
-					// The raw message is kept only when headers are not parsed from it, so a
-					// header parse never also holds a second full copy.
-					if (_Array != null && !parseHeaders) rawMessage = _Array;
+					// The raw message is always kept, and headers are parsed from it when asked.
+					if (_Array != null)
+					{
+						rawMessage = _Array;
+						if (parseHeaders) ParseHeaders(_Array);
+					}
 					break;
 				}
 				case "RFC822.HEADER":
@@ -170,7 +173,7 @@ namespace Quatezo.Net.Mail
 				}
 				case "BODY":
 				{
-					if (_Collection != null) ParseBodyStructure(_Collection, "", ImapMessagePartKind.Text);
+					if (_Collection != null) ParseBodyStructure(_Collection, "", ImapMessagePartKind.None);
 					break;
 				}
 			}
