@@ -126,9 +126,8 @@ namespace Quatezo.Net.Mail
 		}
 
 		/// <summary>
-		/// Both duplicate checks run before any table or list is changed. If the sequence-number
-		/// check fails, though, the unique ID added just before it stays in the table without a
-		/// list entry.
+		/// Both duplicate checks run before any table or list is changed. The unique ID is added
+		/// to its table only after the sequence-number check passes.
 		/// </summary>
 		private void InsertItem(int index, ImapMessage item)
 		{
@@ -144,7 +143,6 @@ namespace Quatezo.Net.Mail
 							string.Format(CultureInfo.InvariantCulture,
 								"ImapMessageCollection already contains message with unique ID '{0}'.", item.UniqueId),
 							"item");
-					_uniqueIdTable.Add(item.UniqueId, item);
 				}
 
 				if (item.SequenceNumber != 0)
@@ -156,6 +154,9 @@ namespace Quatezo.Net.Mail
 								item.SequenceNumber), "item");
 					_sequenceNumberTable.Add(item.SequenceNumber, item);
 				}
+
+				if (item.UniqueId != null)
+					_uniqueIdTable.Add(item.UniqueId, item);
 
 				// A negative index means append. Add relies on this by passing -1.
 				if (index >= 0)
