@@ -49,10 +49,10 @@ namespace Quatezo.Net.Mail
 		public MessageIdRange Merge(MessageIdRange other)
 		{
 			// Merges when other starts inside or right after this range, for example 1..3 with
-			// 4..6 gives 1..6. The result takes other's end, so it assumes the ranges are sorted
-			// by start. When other._first is 0, the subtraction wraps around to uint.MaxValue.
+			// 4..6 gives 1..6. The result takes the larger end of the two, and it assumes the ranges
+			// are sorted by start. When other._first is 0, the subtraction wraps around to uint.MaxValue.
 			if (Contains(other._first) || _last == other._first - 1)
-				return new MessageIdRange(_first, other._last);
+				return new MessageIdRange(_first, Math.Max(_last, other._last));
 			return null;
 		}
 
