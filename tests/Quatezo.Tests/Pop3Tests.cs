@@ -316,6 +316,9 @@ namespace Quatezo.Tests
 			messages.AddMessage(new Pop3Message(2, "a", 10), true);
 			Assert.Equal(MailClientExceptionStatus.InvalidResponse, Assert.Throws<Pop3Exception>(() => messages.AddMessage(new Pop3Message(2, "b", 10), false)).Status);
 			Assert.Equal(1, messages.Find("a").SequenceNumber);
+			Assert.Null(messages.Find("b"));
+			Assert.Throws<ArgumentException>(() => messages.Add(new Pop3Message(1, "c", 10)));
+			Assert.Null(messages.Find("c"));
 		}
 	}
 }

@@ -138,13 +138,8 @@ namespace Quatezo.Net.Mail
                             throw ex;
                         }
                     }
-                    else
-                    {
-                        uniqueIdIndex.Add(message.UniqueId, message);
-                    }
                 }
-                // A duplicate sequence number always throws, but by then the unique ID may already
-                // be indexed, leaving an index entry for a message not in the list.
+                // A duplicate sequence number always throws, before the unique ID is indexed.
                 if (message.SequenceNumber != 0)
                 {
                     if (sequenceNumberIndex.Contains(message.SequenceNumber))
@@ -156,6 +151,10 @@ namespace Quatezo.Net.Mail
                         throw ex;
                     }
                     sequenceNumberIndex.Add(message.SequenceNumber, message);
+                }
+                if (message.UniqueId != null && !uniqueIdIndex.Contains(message.UniqueId))
+                {
+                    uniqueIdIndex.Add(message.UniqueId, message);
                 }
                 list.Add(message);
             }
@@ -187,10 +186,9 @@ namespace Quatezo.Net.Mail
                     {
                         throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "Pop3MessageCollection already contains message with unique ID '{0}'.", new object[] { message.UniqueId }), "item");
                     }
-                    uniqueIdIndex.Add(message.UniqueId, message);
                 }
-                // As in AddMessage, a sequence-number clash throws after the unique ID was added
-                // to its index.
+                // As in AddMessage, the unique ID is indexed only after the sequence number is
+                // accepted.
                 if (message.SequenceNumber != 0)
                 {
                     if (sequenceNumberIndex.Contains(message.SequenceNumber))
@@ -198,6 +196,10 @@ namespace Quatezo.Net.Mail
                         throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "Pop3MessageCollection already contains message with sequence number '{0}'.", new object[] { message.SequenceNumber }), "item");
                     }
                     sequenceNumberIndex.Add(message.SequenceNumber, message);
+                }
+                if (message.UniqueId != null)
+                {
+                    uniqueIdIndex.Add(message.UniqueId, message);
                 }
                 if (index >= 0)
                 {
