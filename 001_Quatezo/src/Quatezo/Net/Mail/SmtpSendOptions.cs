@@ -140,6 +140,7 @@ namespace Quatezo.Net.Mail
 			get { return useIisPickupDirectory; }
 			set
 				{
+					CheckModifiable();
 					useIisPickupDirectory = value;
 				}
 		}
