@@ -234,6 +234,7 @@ epilogue
 		[InlineData("joe@example.com (Joe Smith), ann@example.com", "Joe Smith|joe@example.com;|ann@example.com")]
 		[InlineData("=?utf-8?Q?Zo=C3=AB?= <zoe@example.com>, \"Doe, John\" <john@example.com>", "Zoë|zoe@example.com;Doe, John|john@example.com")]
 		[InlineData("<@route.test:joe@example.com>", "|joe@example.com")]
+		[InlineData("\"joe@home\"@example.com", "|joe@home@example.com")]
 		public void AddressListsParse(string text, string expected)
 		{
 			var addresses = (MailAddressCollection) new MailHeader("To", text).Value;

@@ -318,8 +318,7 @@ namespace Quatezo {
                 // 'joe@host'.
                 localPart = localPart.TrimEnd(new char[] { '@' });
                 domain = domain.TrimStart(new char[] { '@' });
-                address = String.Format(
-                    System.Globalization.CultureInfo.InvariantCulture, "{0}@{1}", new Object[] { localPart, domain });
+                return new Quatezo_SM(localPart, domain);
             }
             else {
                 // With no local part, the domain text alone reaches the string constructor. That
