@@ -244,7 +244,7 @@ internal class Quatezo_NQ
             bool dataAvailable = Poll(10 * 1000);
             if (dataAvailable) {
                 // Check for connection closure.
-                if (socket.Quatezo_VOC == 0) {
+                if ((tlsSocket != null ? tlsSocket.Quatezo_VOC : socket.Quatezo_VOC) == 0) {
                     client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
                     throw new Quatezo.Net.Mail.Pop3Exception("The server has closed the connection.",
                         MailClientExceptionStatus.ConnectionClosed);
