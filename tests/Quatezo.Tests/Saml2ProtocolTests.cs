@@ -109,6 +109,8 @@ namespace Quatezo.Tests
 			Assert.Throws<SamlException>(() => AuthnRequest.CreateFromHttpPost(Web.Post(Idp, "application/x-www-form-urlencoded", "SAMLRequest=%25%25").Context.Request));
 			Assert.Throws<SamlException>(() => AuthnRequest.Create(Web.Get(Idp + "?RelayState=x").Context.Request, null));
 			Assert.Throws<SamlException>(() => new AuthnQuery(NewAuthnRequest().GetXml()));
+			Assert.Throws<SamlException>(() => new AuthnQuery(new AuthzDecisionQuery().GetXml()));
+			Assert.Throws<SamlException>(() => new AuthzDecisionQuery(new AuthnQuery().GetXml()));
 			Assert.Throws<SamlException>(() => ArtifactResolve.Create(Web.Post(Idp, "text/xml", "<not-soap/>").Context.Request));
 			Assert.Throws<SamlException>(() => new ArtifactResolve(SoapEnvelope(NewAuthnRequest().ToString())));
 		}

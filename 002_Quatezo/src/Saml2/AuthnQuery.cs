@@ -16,7 +16,7 @@ namespace Quatezo.Saml2 {
         }
 
         public AuthnQuery(XmlElement xmlElement) : base(xmlElement) {
-            if (!SubjectQuery.IsValidElement(xmlElement)) {
+            if (!IsValid(xmlElement)) {
                 throw new SamlException(
                     SamlExceptionStatus.XmlIsNotAnAuthenticationQuery);
             }

@@ -21,7 +21,7 @@ namespace Quatezo.Saml2 {
 
         public AuthzDecisionQuery(XmlElement xmlElement) : base(xmlElement) {
             _actions = new List<Action>();
-            if (!SubjectQuery.IsValidElement(xmlElement)) {
+            if (!IsValid(xmlElement)) {
                 throw new SamlException(
                     SamlExceptionStatus.XmlIsNotAnAuthenticationDecisionQuery);
             }

@@ -28,24 +28,6 @@ namespace Quatezo.Saml2
         }
 
         /// <summary>
-        /// Whether the element is a subject query of the protocol namespace (SubjectQuery, AuthnQuery,
-        /// AttributeQuery or AuthzDecisionQuery).
-        /// </summary>
-        public static bool IsValidElement(XmlElement xmlElement)
-        {
-            switch (xmlElement.LocalName)
-            {
-                case "SubjectQuery":
-                case "AuthnQuery":
-                case "AttributeQuery":
-                case "AuthzDecisionQuery":
-                    return xmlElement.NamespaceURI.Equals("urn:oasis:names:tc:SAML:2.0:protocol");
-                default:
-                    return false;
-            }
-        }
-
-        /// <summary>
         /// Writes the request attributes and children, then the Subject.
         /// </summary>
         protected override void UpdateXml(XmlElement xmlElement)
