@@ -181,7 +181,7 @@ public enum FileSystemFeatures
     StoreFileAttributes = 0x0200,
 
     /// <summary>Indicates that the file system supports multiple operation on a single instance.</summary>
-    MultipleOperationOnSingleInstance = 0x0300,
+    MultipleOperationOnSingleInstance = 0x0400,
 }
 
 /// <summary>Specifies the file transfer mode.</summary>
