@@ -3530,7 +3530,9 @@ namespace Quatezo.IO {
 					currentDirPath = FileSystemPath.Combine(parentDirectory.ResolvedPath, sourceFileInfo.Name);
 				}
 				sf.ResolvedPath = currentDirPath;
-				Items.Add(sf);
+				lock (Items) {
+					Items.Add(sf);
+				}
 				// TotalBytes includes every queued item's length, directories included, whatever a
 				// directory entry reports.
 				TotalBytes += sourceFileInfo.Length;
@@ -3651,9 +3653,11 @@ namespace Quatezo.IO {
 								if (Source._threadState == TransferThreadState.Idle) {
 									Source._threadState = TransferThreadState.Running;
 									Destination._threadState = TransferThreadState.Running;
-									// This is decremented outside the Context lock, unlike the
+									// This is decremented under the Context lock, like the
 									// increment in MarkIdle.
-									Context.IdleThreads--;
+									lock (Context) {
+										Context.IdleThreads--;
+									}
 								}
 								try {
 									// A false result means the item failed or its parent directory
