@@ -141,12 +141,12 @@ namespace Quatezo.IO
 		{
 			get
 			{
-				// Reads the cached field, not BytesPerSecond, so until that property is first read
-				// the field still holds -1 and this returns zero. For example, 10,000,000 length,
+				// Reads BytesPerSecond, so the speed is computed on first use if it has not been
+				// yet. For example, 10,000,000 length,
 				// 4,000,000 done at 1,000,000 B/s gives 6000 ms.
 				return new TimeSpan( 0, 0, 0, 0,
-									 _bytesPerSecond > 0
-										 ? (int) ( ( _length - _bytesTransferred ) * 1000 / _bytesPerSecond )
+									 BytesPerSecond > 0
+										 ? (int) ( ( _length - _bytesTransferred ) * 1000 / BytesPerSecond )
 										 : 0 );
 			}
 		}
@@ -161,8 +161,8 @@ namespace Quatezo.IO
 			{
 				// Same rule as RemainingTime, applied to the whole operation's total size.
 				return new TimeSpan( 0, 0, 0, 0,
-									 _bytesPerSecond > 0
-										 ? (int) ( ( _totalSize - _totalBytesTransferred ) * 1000 / _bytesPerSecond )
+									 BytesPerSecond > 0
+										 ? (int) ( ( _totalSize - _totalBytesTransferred ) * 1000 / BytesPerSecond )
 										 : 0 );
 			}
 		}
