@@ -13,7 +13,7 @@ namespace Quatezo.IO
         private bool _ignoreCase;
         private string[] _masks;
 
-        public NameSearchCondition(string fileMasks) : this(fileMasks, true)
+        public NameSearchCondition(string fileMasks) : this(fileMasks, SearchConditionFileTypes.Any)
         {
         }
 

@@ -31,6 +31,7 @@ namespace Quatezo.Tests
 		public void MaskErrorsAndCase()
 		{
 			Assert.False(new NameSearchCondition("*.TXT", false).Matches(Info("x.txt")));
+			Assert.False(new NameSearchCondition(":*.TXT").Matches(Info("x.txt")));
 			Assert.Throws<ArgumentException>(() => new NameSearchCondition("dir/*.txt"));
 			Assert.Throws<ArgumentException>(() => new NameSearchCondition("  "));
 			Write("d/a.txt", "");
