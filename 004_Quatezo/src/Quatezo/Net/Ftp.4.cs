@@ -654,12 +654,12 @@ namespace Quatezo.Net
 				FtpResponse response = Quatezo_EAF(0);
 
 				// A group 1 reply to REIN is followed by one more read, because the final reply
-				// may arrive after an earlier transfer reply. Note that the check below still
-				// tests the first reply.
+				// may arrive after an earlier transfer reply. The check below then tests that
+				// later reply.
 				if (response.Group == 1)
 				{
 					// Possibly out of band 226 response.
-					Quatezo_EAF(0);
+					response = Quatezo_EAF(0);
 				}
 
 				if (response.Group != 2)
