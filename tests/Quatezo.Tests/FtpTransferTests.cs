@@ -62,6 +62,8 @@ namespace Quatezo.Tests
 				ftp.DownloadDirectory("src", L("back"));
 				Assert.Equal(FileSystemFolder.Tree(L("src")), FileSystemFolder.Tree(L("back/src")));
 				Assert.Equal(new string('b', 300000), File.ReadAllText(L("back/src/b.log")));
+				ftp.DownloadDirectory("src/", L("contents"));
+				Assert.Equal(FileSystemFolder.Tree(L("src")), FileSystemFolder.Tree(L("contents")));
 				Assert.Contains(TransferState.FileDownloaded, states);
 
 				// not recursive: only the top folder's files

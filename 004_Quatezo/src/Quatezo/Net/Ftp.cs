@@ -239,9 +239,9 @@ namespace Quatezo.Net {
             // parent with the directory itself as the single named item; this makes the directory,
             // not just its contents, appear under the destination path.
             FileSystemPath.SplitPath(remoteDirectoryPath, out parentPath, out directoryName);
-            // The directory name is always wrapped here, even when empty, unlike UploadDirectory
-            // which passes null for an empty name so the whole source folder is listed instead.
-            String[] names = new String[] { directoryName };
+            // As in UploadDirectory, an empty name is passed as null so the whole source folder is
+            // listed instead.
+            String[] names = String.IsNullOrEmpty(directoryName) ? null : new String[] { directoryName };
             return FileSystem.TransferFiles(this, parentPath, names, destinationFileSystem, destinationDirectoryPath, options, threads, waitForThreads);
         }
         #endregion
