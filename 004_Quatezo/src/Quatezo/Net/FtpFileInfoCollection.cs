@@ -77,8 +77,8 @@ namespace Quatezo.Net
         }
 
         /// <summary>
-        /// The setter checks duplicates only against the new name and never removes the name of the
-        /// item being replaced, so that old name stays in the lookup.
+        /// The setter rejects a name held by another item and removes the name of the item being
+        /// replaced from the lookup.
         /// </summary>
         Quatezo.IO.IFileInfo System.Collections.Generic.IList<Quatezo.IO.IFileInfo>.this[int index]
         {
@@ -92,15 +92,17 @@ namespace Quatezo.Net
                 {
                     throw new ArgumentNullException("value");
                 }
-                // A new value is rejected if its name is already present, even when it belongs to
-                // the item at the same index.
-                if (_itemsByName.ContainsKey(value.Name))
+                // A new value is rejected if its name is already present on an item other than
+                // the one at the same index.
+                Quatezo.IO.IFileInfo old = (Quatezo.IO.IFileInfo)_items[index];
+                if (_itemsByName.ContainsKey(value.Name) && _itemsByName[value.Name] != (object)old)
                 {
                     throw new ArgumentException(string.Format(
                         "SftpFileInfoCollection already contains file '{0}'.",
                         value.Name));
                 }
                 _items[index] = value;
+                _itemsByName.Remove(old.Name);
                 _itemsByName[value.Name] = value;
             }
         }
@@ -431,21 +433,23 @@ namespace Quatezo.Net
             {
                 return (FtpFileInfo)_items[index];
             }
-            // Same rule as the IFileInfo indexer: the old item's name is left in the lookup after
-            // replacement.
+            // Same rule as the IFileInfo indexer: the old item's name is removed from the lookup
+            // after replacement.
             set
             {
                 if (value == null)
                 {
                     throw new ArgumentNullException("value");
                 }
-                if (_itemsByName.ContainsKey(value.Name))
+                Quatezo.IO.IFileInfo old = (Quatezo.IO.IFileInfo)_items[index];
+                if (_itemsByName.ContainsKey(value.Name) && _itemsByName[value.Name] != (object)old)
                 {
                     throw new ArgumentException(string.Format(
                         "SftpFileInfoCollection already contains file '{0}'.",
                         value.Name));
                 }
                 _items[index] = value;
+                _itemsByName.Remove(old.Name);
                 _itemsByName[value.Name] = value;
             }
         }
@@ -611,20 +615,22 @@ namespace Quatezo.Net
         /// <param name="item">Item to insert to the collection.</param>
         public void Insert(int index, FtpFileInfo item)
         {
-            // Unlike Add, Insert takes no lock, so its duplicate check and insert can race with
-            // other writers.
-            if (item == null)
+            // Like Add, Insert makes its duplicate check and insert under the lock.
+            lock (_items)
             {
-                throw new ArgumentNullException("item");
+                if (item == null)
+                {
+                    throw new ArgumentNullException("item");
+                }
+                if (_itemsByName.Contains(item.Name))
+                {
+                    throw new ArgumentException(string.Format(
+                        "SftpFileInfoCollection already contains file '{0}'.",
+                        item.Name));
+                }
+                _items.Insert(index, (FtpFileInfo)item);
+                _itemsByName.Add(item.Name, item);
             }
-            if (_itemsByName.Contains(item.Name))
-            {
-                throw new ArgumentException(string.Format(
-                    "SftpFileInfoCollection already contains file '{0}'.",
-                    item.Name));
-            }
-            _items.Insert(index, (FtpFileInfo)item);
-            _itemsByName.Add(item.Name, item);
         }
 
         bool System.Collections.Generic.ICollection<FtpFileInfo>.IsReadOnly
@@ -637,10 +643,12 @@ namespace Quatezo.Net
         /// </summary>
         public void Clear()
         {
-            // Both containers are cleared without a lock, so a concurrent reader may briefly see
-            // one cleared and the other not.
-            _items.Clear();
-            _itemsByName.Clear();
+            // Both containers are cleared under the lock, so no locked writer runs between them.
+            lock (_items)
+            {
+                _items.Clear();
+                _itemsByName.Clear();
+            }
         }
 
         /// <summary>
