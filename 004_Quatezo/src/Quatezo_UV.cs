@@ -51,6 +51,14 @@ internal class Quatezo_UV : Quatezo_TV
 
     public FtpFileInfoCollection Quatezo_L0I()
     {
+        if (pendingLine != null)
+        {
+            AddItem(pendingLine, pendingItem);
+            pendingItem = null;
+
+            pendingLine = null;
+        }
+
         // The count includes items that were filtered out or cancelled, so it can be larger than
         // the number of items collected.
         items.Quatezo_ADI = itemCount;
