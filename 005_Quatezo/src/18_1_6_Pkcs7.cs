@@ -76,6 +76,10 @@ internal class ContentInfoContainer : Quatezo_GB
         {
             content = new Quatezo_RB(contentInfo.Content, false);
         }
+        else
+        {
+            content = new Quatezo_RB(contentInfo.Content, true);
+        }
     }
 
     public Quatezo_RG ContentType
