@@ -581,6 +581,7 @@ namespace Quatezo
                 if (!used)
                 {
                     digestAlgorithms.Quatezo_E3D(i);
+                    digests.RemoveAt(i);
                     i--;
                 }
             }
