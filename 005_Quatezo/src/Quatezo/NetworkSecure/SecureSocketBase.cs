@@ -775,10 +775,6 @@ namespace Quatezo.NetworkSecure
                 }
                 finally
                 {
-                    lock (_stateLock)
-                    {
-                        _receiving = false;
-                    }
                 }
             }
         }
