@@ -474,6 +474,11 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 										if (Quatezo_TC.CryptDecryptMessage(ref decryptParams, encoded, encoded.Length, decrypted, ref decryptedLength, IntPtr.Zero) == 0) {
 											throw new System.Security.Cryptography.CryptographicException(String.Format("Unable to decrypt message ({0}).", Marshal.GetLastWin32Error()));
 										}
+										if (decryptedLength < decrypted.Length) {
+											byte[] trimmed = new byte[decryptedLength];
+											Array.Copy(decrypted, trimmed, decryptedLength);
+											decrypted = trimmed;
+										}
 										return decrypted;
 									} finally {
 										handle.Free();
