@@ -447,7 +447,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                                 // 0x0301, which is TLS 1.0. The check runs only when the
                                 // Quatezo_IK.E flag is set.
                                 int clientVersion = (preMasterSecret[0] << 8) + preMasterSecret[1];
-                                if (clientVersion != _serverHello.Quatezo_ZME) {
+                                if (clientVersion != _clientHello.Quatezo_ZME) {
                                     Array.Clear(preMasterSecret, 0, preMasterSecret.Length);
                                     preMasterSecret = null;
                                 }
