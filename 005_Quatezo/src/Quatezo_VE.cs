@@ -28,6 +28,9 @@ internal class Quatezo_VE : Quatezo_QF, Quatezo_GB
 
     public void Quatezo_YYC(byte[][] array, int index)
     {
-        base.CopyTo(array, index);
+        for (int i = 0; i < Count; i++)
+        {
+            array[index + i] = this[i];
+        }
     }
 }
