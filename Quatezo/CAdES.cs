@@ -176,7 +176,7 @@ namespace Quatezo
         Quatezo_NB version;
         Quatezo_TE digestAlgorithms;
         System.Collections.ArrayList digests;
-        Quatezo_NF encapsulatedContent;
+        ContentInfoContainer encapsulatedContent;
         Quatezo_EC certificates;
 
         Quatezo_BH includeOption;
@@ -185,7 +185,7 @@ namespace Quatezo
 
         Quatezo.Security.Cryptography.Pkcs.Quatezo_DH signerInfos;
 
-        Quatezo_LF content;
+        ContentInfo content;
 
         bool isDetached;
 
@@ -251,7 +251,7 @@ namespace Quatezo
             get { return signerInfos; }
         }
 
-        public Quatezo_LF Quatezo_LF
+        public ContentInfo Quatezo_LF
         {
             get { return content; }
             // Content cannot be replaced once any signer holds a signature, because that signature
@@ -264,7 +264,7 @@ namespace Quatezo
                         throw new System.Security.Cryptography.CryptographicException("Cannot change content of a message that was already signed.");
                 }
 
-                encapsulatedContent = new Quatezo_NF(value, isDetached);
+                encapsulatedContent = new ContentInfoContainer(value, isDetached);
 
                 content = value;
 
@@ -360,7 +360,7 @@ namespace Quatezo
             {
                 case 0:		return version;
                 case 1:		return digestAlgorithms;
-                case 2:		encapsulatedContent = new Quatezo_NF(); return encapsulatedContent;
+                case 2:		encapsulatedContent = new ContentInfoContainer(); return encapsulatedContent;
                 case 65536:	return new Quatezo_BB(certificates, 0, Quatezo_FB.L);
                 case 65537:
                     crls = new Quatezo_LC();
@@ -383,7 +383,7 @@ namespace Quatezo
             if (encapsulatedContent.Quatezo_L6D == null)
             {
                 if (content == null)
-                    content = new Quatezo_LF(new byte[] { });
+                    content = new ContentInfo(new byte[] { });
 
                 // detached
                 if (content.Quatezo_M6D.Quatezo_J1C != encapsulatedContent.Quatezo_M6D.Quatezo_U4C.Quatezo_J1C)
@@ -394,7 +394,7 @@ namespace Quatezo
             else
             {
                 isDetached = false;
-                content = new Quatezo_LF(encapsulatedContent.Quatezo_M6D.Quatezo_U4C, encapsulatedContent.Quatezo_L6D);
+                content = new ContentInfo(encapsulatedContent.Quatezo_M6D.Quatezo_U4C, encapsulatedContent.Quatezo_L6D);
             }
 
             // One digest is added per declared algorithm, in the same order, so digests[i] always
@@ -611,9 +611,9 @@ namespace Quatezo
                 oid = info.GetString("oid");
                 contentBytes = (byte[])info.GetValue("content", typeof(byte[]));
 
-                content = new Quatezo_LF(new Quatezo_GE(oid), contentBytes);
+                content = new ContentInfo(new Quatezo_GE(oid), contentBytes);
 
-                encapsulatedContent = new Quatezo_NF(content, isDetached);
+                encapsulatedContent = new ContentInfoContainer(content, isDetached);
             }
 
             byte[] data = (byte[])info.GetValue("data", typeof(byte[]));
@@ -688,9 +688,9 @@ namespace Quatezo
                 // For inline content, the copy's content shares the byte array of the copied
                 // encapsulated content. Detached bytes are cloned instead.
                 if (encapsulatedContent.Quatezo_L6D != null)
-                    copy.content = new Quatezo_LF(content.Quatezo_M6D, copy.encapsulatedContent.Quatezo_L6D);
+                    copy.content = new ContentInfo(content.Quatezo_M6D, copy.encapsulatedContent.Quatezo_L6D);
                 else
-                    copy.content = new Quatezo_LF(content.Quatezo_M6D, (byte[])content.Quatezo_L6D.Clone());
+                    copy.content = new ContentInfo(content.Quatezo_M6D, (byte[])content.Quatezo_L6D.Clone());
             }
 
             foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
@@ -715,7 +715,7 @@ namespace Quatezo
         {
         }
 
-        public Quatezo_AH(Quatezo_LF contentInfo)
+        public Quatezo_AH(ContentInfo contentInfo)
             : this(contentInfo, false)
         {
         }
@@ -723,7 +723,7 @@ namespace Quatezo
         /// <summary>
         /// The default include option is E. The verifier default is taken from Quatezo_XF.
         /// </summary>
-        public Quatezo_AH(Quatezo_LF contentInfo, bool detached)
+        public Quatezo_AH(ContentInfo contentInfo, bool detached)
         {
             includeOption = Quatezo_BH.E;
             verifier = Quatezo_XF.Quatezo_K7D;
@@ -731,7 +731,7 @@ namespace Quatezo
             Reset();
 
             content = contentInfo;
-            encapsulatedContent = new Quatezo_NF(content, detached);
+            encapsulatedContent = new ContentInfoContainer(content, detached);
             isDetached = detached;
         }
     }

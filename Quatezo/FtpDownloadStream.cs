@@ -3,13 +3,12 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using Quatezo.IO;
 using Quatezo.Net;
-using Quatezo_XV = Quatezo.Net.FtpStreamBase;
 
 /// <summary>
 /// Download side of a data connection. It reads block headers or raw data, polls the control
 /// channel, and on Close either aborts or finishes the transfer.
 /// </summary>
-class Quatezo_ZV : Quatezo_XV
+class Quatezo_ZV : FtpStreamBase
 {
     bool endOfData;
     bool closed;
@@ -17,7 +16,7 @@ class Quatezo_ZV : Quatezo_XV
     int blockRemaining;
     int lastResponseCheck;
 
-    public Quatezo_ZV(Quatezo.Net.Ftp ftp, Quatezo_XV parent, string filePath, long position, long length)
+    public Quatezo_ZV(Quatezo.Net.Ftp ftp, FtpStreamBase parent, string filePath, long position, long length)
         : base(ftp, parent, filePath, position, length, null) {
     }
 

@@ -4,20 +4,19 @@ using System.Threading;
 using System.Net.Sockets;
 using Quatezo.IO;
 using Quatezo.Net;
-using Quatezo_XV = Quatezo.Net.FtpStreamBase;
-using Quatezo_TJ = System.Net.Security.RemoteCertificateValidationCallback;
+using System.Net.Security;
 
 /// <summary>
 /// Upload side of a data connection. It sends the payload in stream or block mode and polls the
 /// control channel so an early server reply ends the upload.
 /// </summary>
-class Quatezo_YV : Quatezo_XV
+class Quatezo_YV : FtpStreamBase
 {
     bool delayClose;
     bool closed;
     int lastResponseCheck;
 
-    public Quatezo_YV(Quatezo.Net.Ftp ftp, Quatezo_XV parent, string filePath, long position, long length, string command)
+    public Quatezo_YV(Quatezo.Net.Ftp ftp, FtpStreamBase parent, string filePath, long position, long length, string command)
         : base(ftp, parent, filePath, position, length, command) {
     }
 
@@ -31,7 +30,7 @@ class Quatezo_YV : Quatezo_XV
     /// Called when the transfer changes state. On abort, it records whether Close must pause before
     /// shutting the socket, then applies a per-server-type step.
     /// </summary>
-    public override void Quatezo_NBF(Quatezo_SJ source, Quatezo_TJ message, TransferState state, bool delay) {
+    public override void Quatezo_NBF(Quatezo_SJ source, RemoteCertificateValidationCallback message, TransferState state, bool delay) {
 
         base.Quatezo_NBF(source, message, state, delay);
 

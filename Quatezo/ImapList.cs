@@ -1,4 +1,3 @@
-global using Quatezo_JM = ImapList;
 using System.Collections;
 using Quatezo.Net.Mail;
 

@@ -3,13 +3,14 @@ using System;
 using System.Security.Cryptography;
 using Quatezo.Security;
 using Quatezo.Security.Certificates;
+using Quatezo.Security.Cms;
 
 internal class Pkcs10CertificationRequest : Quatezo_GB
 {
     private Quatezo_DB certificationRequestInfoSeq;
     private Quatezo_SE signatureAlgorithm;
     private Quatezo_UB signature;
-    private Quatezo_KF reqInfo;
+    private SubjectInfoRequest reqInfo;
     private Quatezo_OE algorithm;
     public Pkcs10CertificationRequest(byte[] request)
     {
@@ -174,7 +175,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
     {
         Quatezo_HC extension = null;
 
-        foreach (Quatezo_WE extAttr in reqInfo.Quatezo_C6D)
+        foreach (SignerAttribute extAttr in reqInfo.Quatezo_C6D)
         {
             if (extAttr.Quatezo_U4C.Quatezo_J1C == "1.2.840.113549.1.9.14" &&
                 extAttr.Quatezo_J3D.Count > 0)
@@ -217,7 +218,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
         return (string[])namesList.ToArray(typeof(string));
     }
 
-    public Quatezo_XE Attributes
+    public SetOfSignerAttributes Attributes
     {
         get
         {
@@ -269,7 +270,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
         }
 
         // Parse the certification request info
-        reqInfo = new Quatezo_KF();
+        reqInfo = new SubjectInfoRequest();
         Quatezo_JB.Quatezo_A2C(reqInfo, certificationRequestInfoSeq.Quatezo_J1C);
 
         algorithm = reqInfo.Quatezo_A4D.Quatezo_E2D();

@@ -1,4 +1,3 @@
-global using EnumerableHelper = Quatezo_D;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -3,7 +3,7 @@
                         /// </summary>
                         internal class Quatezo_LH : Quatezo_GB
     {
-        private Quatezo_RF issuer;
+        private AlgorithmIdentifier issuer;
         private Quatezo_NB serialNumber;
 
                         public Quatezo_LH() {}
@@ -13,7 +13,7 @@
                         /// </summary>
                         public Quatezo_LH(Quatezo_OE issuerName, byte[] serial)
         {
-            issuer = new Quatezo_RF(issuerName);
+            issuer = new AlgorithmIdentifier(issuerName);
             serialNumber = new Quatezo_NB(serial);
         }
 
@@ -42,7 +42,7 @@
             {
                 case 0:
                 {
-                    issuer = new Quatezo_RF();
+                    issuer = new AlgorithmIdentifier();
                     return issuer;
                 }
                 case 1:

@@ -48,11 +48,11 @@ internal class Quatezo_OE
     {
         byte[] rawData = distinguishedName.RawData;
 
-        Quatezo_SF sequence = new Quatezo_SF();
+        X509AttributeSet sequence = new X509AttributeSet();
         Quatezo_JB.Quatezo_A2C(sequence, rawData);
-        foreach (Quatezo_TF attributeSet in sequence)
+        foreach (X509Attribute attributeSet in sequence)
         {
-            foreach (Quatezo_UF attribute in attributeSet)
+            foreach (AttributeValueContainer attribute in attributeSet)
             {
                 // Returns the value of the first matching attribute, or null when none matches.
                 if (attribute.Quatezo_JAA.Quatezo_J1C == "2.5.4.3")
@@ -72,11 +72,11 @@ internal class Quatezo_OE
         // Values that decode to null are skipped; with no match the result is an empty array,
         // never null.
         ArrayList addresses = new ArrayList();
-        Quatezo_SF sequence = new Quatezo_SF();
+        X509AttributeSet sequence = new X509AttributeSet();
         Quatezo_JB.Quatezo_A2C(sequence, rawData);
-        foreach (Quatezo_TF attributeSet in sequence)
+        foreach (X509Attribute attributeSet in sequence)
         {
-            foreach (Quatezo_UF attribute in attributeSet)
+            foreach (AttributeValueContainer attribute in attributeSet)
             {
                 if (attribute.Quatezo_JAA.Quatezo_J1C == "1.2.840.113549.1.9.1")
                 {
@@ -93,11 +93,11 @@ internal class Quatezo_OE
     {
         byte[] rawData = distinguishedName.RawData;
 
-        Quatezo_SF sequence = new Quatezo_SF();
+        X509AttributeSet sequence = new X509AttributeSet();
         Quatezo_JB.Quatezo_A2C(sequence, rawData);
-        foreach (Quatezo_TF attributeSet in sequence)
+        foreach (X509Attribute attributeSet in sequence)
         {
-            foreach (Quatezo_UF attribute in attributeSet)
+            foreach (AttributeValueContainer attribute in attributeSet)
             {
                 if (attribute.Quatezo_JAA.Quatezo_J1C == "1.2.840.113549.1.9.1")
                 {
@@ -116,14 +116,14 @@ internal class Quatezo_OE
     internal Quatezo_OE Quatezo_E2D()
     {
         byte[] rawData = distinguishedName.RawData;
-        Quatezo_SF sequence = new Quatezo_SF();
+        X509AttributeSet sequence = new X509AttributeSet();
         Quatezo_JB.Quatezo_A2C(sequence, rawData);
         for (int i = 0; i < sequence.Count; i++)
         {
-            Quatezo_TF attributeSet = sequence[i];
+            X509Attribute attributeSet = sequence[i];
             for (int j = 0; j < attributeSet.Count; j++)
             {
-                Quatezo_UF attribute = (Quatezo_UF)attributeSet[j];
+                AttributeValueContainer attribute = (AttributeValueContainer)attributeSet[j];
                 if (attribute.Quatezo_JAA.Quatezo_J1C == "1.2.840.113549.1.9.2")
                 {
                     attributeSet.Quatezo_WAD(j);

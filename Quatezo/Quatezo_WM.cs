@@ -1,4 +1,3 @@
-global using PString = Quatezo.Quatezo_WM;
 using System;
 using System.Text;
 using Quatezo.Net.Mail;

@@ -10,8 +10,6 @@ using System.Diagnostics;
 
 using Quatezo.IO;
 using Quatezo.Diagnostics;
-using Quatezo_NV = Quatezo.Net.TlsDebugCertificatValidationHandler;
-using Quatezo_MV = Quatezo.Net.FtpTraceStreamEventArgs;
 
 namespace Quatezo.Net
 {
@@ -71,15 +69,15 @@ namespace Quatezo.Net
 
         internal global::Quatezo_JI Quatezo_JI { get { return Quatezo_M8E; } set { lock (this) { Quatezo_M8E = value; if (Quatezo_B6G != null) Quatezo_B6G.Quatezo_LBF(value, Quatezo_L8E); if (Quatezo_WQD != null) Quatezo_WQD.Quatezo_LBF(value, Quatezo_L8E); } } }
 
-        internal event Quatezo_NV TlsDebug
+        internal event TlsDebugCertificatValidationHandler TlsDebug
         {
             add { lock (this) { Quatezo_L8E += value; if (Quatezo_B6G != null) Quatezo_B6G.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); if (Quatezo_WQD != null) Quatezo_WQD.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); } }
             remove { lock (this) { Quatezo_L8E -= value; if (Quatezo_B6G != null) Quatezo_B6G.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); if (Quatezo_WQD != null) Quatezo_WQD.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); } }
         }
 
-        internal virtual void Quatezo_O7G(Quatezo_MV e)
+        internal virtual void Quatezo_O7G(FtpTraceStreamEventArgs e)
         {
-            Quatezo_NV h = Quatezo_L8E;
+            TlsDebugCertificatValidationHandler h = Quatezo_L8E;
             if (h != null)
                 h(this, e);
         }

@@ -10,7 +10,6 @@ using System.Threading;
 
 using Quatezo.Net;
 using Quatezo.IO;
-using Quatezo_WV = Quatezo.Net.FtpSession;
 
 namespace Quatezo.Net
 {
@@ -487,7 +486,7 @@ namespace Quatezo.Net
 				// PASS line along with the real one.
 				if (Quatezo_SV.Quatezo_A0I(response, out HashAlgorithm key, out int offset) is string remoteHost)
 				{
-					password = Quatezo_WV.Quatezo_Q2I(key, offset, password, remoteHost);
+					password = FtpSession.Quatezo_Q2I(key, offset, password, remoteHost);
 
 					var loginRequest = "PASS " + password + Quatezo_DRI;
 

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using Quatezo.IO;
 
-using FtpAsyncMethods = global::Quatezo_QV;
-
 namespace Quatezo.Net
 {
 	public partial class Ftp : FileSystem
@@ -71,7 +69,7 @@ namespace Quatezo.Net
 
 			// The argument array must match the order that the SetFilePermissionsString job reads:
 			// path first, then the permission string.
-			return BeginAsyncMethodCore(callback, state, FtpAsyncMethods.SetFilePermissionsString, new object[] { remotePath, permissions });
+			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetFilePermissionsString, new object[] { remotePath, permissions });
 		}
 
 		/// <summary>
@@ -148,7 +146,7 @@ namespace Quatezo.Net
 		{
 			// The method tag passed here must match the one the job was started with, or the end
 			// call is rejected.
-			EndAsyncMethodCore(asyncResult, FtpAsyncMethods.SetFilePermissions);
+			EndAsyncMethodCore(asyncResult, Quatezo_QV.SetFilePermissions);
 		}
 
 		/// <summary>
@@ -212,7 +210,7 @@ namespace Quatezo.Net
 		public IAsyncResult BeginGetServerTimeDifference(AsyncCallback callback, object state)
 		{
 			// This job takes no arguments, but an empty array is still passed rather than null.
-			return BeginAsyncMethodCore(callback, state, FtpAsyncMethods.GetServerTimeDifference, new object[0]);
+			return BeginAsyncMethodCore(callback, state, Quatezo_QV.GetServerTimeDifference, new object[0]);
 		}
 
 		/// <summary>
@@ -274,7 +272,7 @@ namespace Quatezo.Net
 		{
 			// The job's result is boxed, so the cast fails if the job under this tag ever returns
 			// anything other than a TimeSpan.
-			return (TimeSpan) EndAsyncMethodCore(asyncResult, FtpAsyncMethods.GetServerTimeDifference);
+			return (TimeSpan) EndAsyncMethodCore(asyncResult, Quatezo_QV.GetServerTimeDifference);
 		}
 
 		/// <summary>
@@ -399,7 +397,7 @@ namespace Quatezo.Net
 
 			// The arguments must stay in this order: path, permissions, recursion mode, search
 			// condition. The worker for SetMultipleFilesPermissions reads them by position.
-			return BeginAsyncMethodCore(callback, state, FtpAsyncMethods.SetMultipleFilesPermissions, new object[] { remotePath, permissions, recursive, searchCondition });
+			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetMultipleFilesPermissions, new object[] { remotePath, permissions, recursive, searchCondition });
 		}
 
 		/// <summary>
@@ -533,7 +531,7 @@ namespace Quatezo.Net
 
 			// This queues under the Int32 tag, so a separate worker reads the second argument as
 			// an int.
-			return BeginAsyncMethodCore(callback, state, FtpAsyncMethods.SetMultipleFilesPermissionsInt32, new object[] { remotePath, permissions, recursive, searchCondition });
+			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetMultipleFilesPermissionsInt32, new object[] { remotePath, permissions, recursive, searchCondition });
 		}
 
 		/// <summary>
@@ -670,7 +668,7 @@ namespace Quatezo.Net
 
 			// This queues under the String tag. The argument order is the same as in the other two
 			// variants.
-			return BeginAsyncMethodCore(callback, state, FtpAsyncMethods.SetMultipleFilesPermissionsString, new object[] { remotePath, permissions, recursive, searchCondition });
+			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetMultipleFilesPermissionsString, new object[] { remotePath, permissions, recursive, searchCondition });
 		}
 
 		/// <summary>
@@ -794,7 +792,7 @@ namespace Quatezo.Net
 		public void EndSetMultipleFilesPermissions(IAsyncResult asyncResult)
 		{
 			// All three permission variants are ended with this single method tag.
-			EndAsyncMethodCore(asyncResult, FtpAsyncMethods.SetMultipleFilesPermissions);
+			EndAsyncMethodCore(asyncResult, Quatezo_QV.SetMultipleFilesPermissions);
 		}
 
 		private enum CallbackType

@@ -4,8 +4,6 @@ using System.Net.Security;
 using System.Security.Cryptography;
 using System.Text;
 using Quatezo.IO;
-using Quatezo_XV = Quatezo.Net.FtpStreamBase;
-using Quatezo_NV = Quatezo.Net.TlsDebugCertificatValidationHandler;
 
 namespace Quatezo.Net
 {
@@ -18,7 +16,7 @@ namespace Quatezo.Net
 		static int Quatezo_SOC;
 
 		internal Internal.FtpClient Quatezo_B6G;      // control connection
-		Quatezo_XV Quatezo_WQD;                        // current data stream
+		FtpStreamBase Quatezo_WQD;                        // current data stream
 		Quatezo_YU Quatezo_UQI;                        // its speed-limited wrapper
 		RemoteFileSystemState Quatezo_P1B;
 		TransferState Quatezo_V7E;
@@ -60,7 +58,7 @@ namespace Quatezo.Net
 		FtpServerType Quatezo_GRI;
 		SecurityMode Quatezo_JCH;
 		ICryptoTransform Quatezo_BOE, Quatezo_COE;
-		Quatezo_NV Quatezo_L8E;
+		TlsDebugCertificatValidationHandler Quatezo_L8E;
 		long Quatezo_PRI;                              // REST offset sent
 		FtpListItemReceivedEventHandler Quatezo_XWI;
 		object[] Quatezo_G4I;                          // credentials given

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using Quatezo.IO;
-using Quatezo_XV = Quatezo.Net.FtpStreamBase;
 
 namespace Quatezo.Net
 {
@@ -18,7 +17,7 @@ namespace Quatezo.Net
 		/// The session stays locked until <see cref="Quatezo_YTI(Quatezo_XV,FtpResponse,string,long,string,bool,bool)"/>
 		/// or <see cref="Quatezo_GTI"/> ends the transfer.
 		/// </summary>
-		internal void Quatezo_OTI(bool download, bool listing, string command, Quatezo_XV stream, FileSystem otherFileSystem, string otherPath, long remoteOffset, long localOffset, TransferState state, string remotePath, Stream source, long length, Stream destination)
+		internal void Quatezo_OTI(bool download, bool listing, string command, FtpStreamBase stream, FileSystem otherFileSystem, string otherPath, long remoteOffset, long localOffset, TransferState state, string remotePath, Stream source, long length, Stream destination)
 		{
 			FileTransferType type = listing ? FileTransferType.ASCII : Quatezo_XQI;
 			if (Quatezo_YQI != (int)type)
@@ -73,7 +72,7 @@ namespace Quatezo.Net
 		/// Ends a transfer whose data connection closed: reads the final reply unless it came already, and unlocks
 		/// the session. A reply other than 2xx is thrown.
 		/// </summary>
-		internal void Quatezo_YTI(Quatezo_XV stream, FtpResponse response, string remotePath, long transferred, string command, bool lost, bool download)
+		internal void Quatezo_YTI(FtpStreamBase stream, FtpResponse response, string remotePath, long transferred, string command, bool lost, bool download)
 		{
 			try
 			{
@@ -117,7 +116,7 @@ namespace Quatezo.Net
 		/// Aborts a download that is still running (ABOR), closes its data connection, reads the replies to the
 		/// transfer and to ABOR, and unlocks the session, which stays usable.
 		/// </summary>
-		internal void Quatezo_GTI(Quatezo_XV stream, long transferred)
+		internal void Quatezo_GTI(FtpStreamBase stream, long transferred)
 		{
 			try
 			{

@@ -6,17 +6,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using Quatezo.IO;
-using CommandClient = Quatezo.Net.Internal.FtpClient;
-using Channel = Quatezo.Net.Internal.FtpClient;
-using ResponseReader = Quatezo.Net.Internal.FtpClient;
-using ListParser = global::Quatezo_TV;
-using SocketWrapper = global::Quatezo_Y;
-using Timer = System.Threading.Timer;
-using ProgressTimer = System.Threading.Timer;
-using IdleTimer = System.Threading.Timer;
-using SyncEvent = System.Threading.ManualResetEvent;
-using FtpDataTransferBuffer = byte[];
-using ComponentContext = System.Object;
+using Quatezo.Net.Internal;
+using System.Threading;
 
 namespace Quatezo.Net {
     [ToolboxItem(true)]
@@ -40,15 +31,15 @@ namespace Quatezo.Net {
         /// 65536 bytes, that is 64 KiB, per transfer buffer.
         /// </summary>
         const Int32 DefaultBufferSize = 65536;
-        ComponentContext context;
+        object context;
         Int32 timeout;
         Int32 transferTimeout;
-        CommandClient commandClient;
-        ResponseReader responseReader;
-        ListParser listParser;
+        FtpClient commandClient;
+        FtpClient responseReader;
+        Quatezo_TV listParser;
         RemoteFileSystemState state;
         TransferState transferState;
-        Channel controlChannel;
+        FtpClient controlChannel;
         Boolean authenticated;
         Boolean busy;
         Boolean aborting;
@@ -76,11 +67,11 @@ namespace Quatezo.Net {
         Timer timeoutTimer;
         Boolean timedOut;
         Boolean transferring;
-        FtpDataTransferBuffer dataBuffer;
-        ProgressTimer progressTimer;
-        SyncEvent syncEvent;
-        IdleTimer idleTimer;
-        SocketWrapper socket;
+        byte[] dataBuffer;
+        Timer progressTimer;
+        ManualResetEvent syncEvent;
+        Timer idleTimer;
+        Quatezo_Y socket;
         SecurityMode securityMode;
         ICryptoTransform encryptor;
         ICryptoTransform decryptor;

@@ -1,5 +1,3 @@
-using FtpAsyncMethods = global::Quatezo_QV;
-using TraceType = global::Quatezo_YQ;
 
 namespace Quatezo.Net
 {
@@ -217,7 +215,7 @@ namespace Quatezo.Net
 			// The arguments are packed in this order and tagged UploadFilesFromPath, and the
 			// worker unpacks them by that tag. Changing the order or the tag breaks the call. The
 			// completion event is raised only if the callback passed in raises it.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.UploadFilesFromPath, new object[] {localPath, remoteDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesFromPath, new object[] {localPath, remoteDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -263,7 +261,7 @@ namespace Quatezo.Net
 		{
 			// The tag UploadFilesFromNames tells the worker that the second slot holds a string
 			// array of names.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.UploadFilesFromNames, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesFromNames, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -310,7 +308,7 @@ namespace Quatezo.Net
 		{
 			// The tag UploadFilesFromInfos tells the worker that the second slot holds IFileInfo
 			// objects instead of names.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.UploadFilesFromInfos, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesFromInfos, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -355,7 +353,7 @@ namespace Quatezo.Net
 		{
 			// This overload takes no TransferOptions, so only three values are packed, and the
 			// worker reads them by the UploadFilesByPattern tag.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.UploadFilesByPattern, new object[] {localDirectoryPath, remoteDirectoryPath, searchPattern});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesByPattern, new object[] {localDirectoryPath, remoteDirectoryPath, searchPattern});
 		}
 
 		/// <summary>
@@ -391,7 +389,7 @@ namespace Quatezo.Net
 		{
 			// Every upload overload ends through this one method, which always passes
 			// UploadFilesFromPath as the key, whatever tag the matching Begin call used.
-			EndInvokeMethod(asyncResult, FtpAsyncMethods.UploadFilesFromPath);
+			EndInvokeMethod(asyncResult, Quatezo_QV.UploadFilesFromPath);
 		}
 
 		#endregion
@@ -411,7 +409,7 @@ namespace Quatezo.Net
 		{
 			// The packed order is remote path, local directory, then options, matched by the
 			// DownloadFilesFromPath tag.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.DownloadFilesFromPath, new object[] {remotePath, localDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesFromPath, new object[] {remotePath, localDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -454,7 +452,7 @@ namespace Quatezo.Net
         public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, string[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, AsyncCallback callback, object state)
 		{
 			// The tag DownloadFilesFromNames marks the second slot as a string array.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.DownloadFilesFromNames, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesFromNames, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -497,7 +495,7 @@ namespace Quatezo.Net
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, IFileInfo[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, AsyncCallback callback, object state)
 		{
 			// The tag DownloadFilesFromInfos marks the second slot as IFileInfo objects.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.DownloadFilesFromInfos, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesFromInfos, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -540,7 +538,7 @@ namespace Quatezo.Net
 		{
 			// No options are packed for the pattern form, so the worker reads three values by the
 			// DownloadFilesByPattern tag.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.DownloadFilesByPattern, new object[] {remoteDirectoryPath, localDirectoryPath, searchPattern});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesByPattern, new object[] {remoteDirectoryPath, localDirectoryPath, searchPattern});
 		}
 
 		/// <summary>
@@ -575,7 +573,7 @@ namespace Quatezo.Net
 		public void EndDownloadFiles(IAsyncResult asyncResult)
 		{
 			// Every download overload ends here with DownloadFilesFromPath as the key.
-			EndInvokeMethod(asyncResult, FtpAsyncMethods.DownloadFilesFromPath);
+			EndInvokeMethod(asyncResult, Quatezo_QV.DownloadFilesFromPath);
 		}
 
 		#endregion
@@ -587,7 +585,7 @@ namespace Quatezo.Net
 		{
 			// The options object is handed to the worker as is. Whether it gets the move flag
 			// depends on the worker, not this method.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, TransferOptions options, object state)
@@ -595,86 +593,86 @@ namespace Quatezo.Net
 			// This calls BeginInvokeMethod directly with OnMoveFilesCompleted rather than chaining
 			// through the callback overload, and the effect is the same: MoveFilesCompleted fires
 			// on completion.
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpAsyncMethods.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, TransferOptions options)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpAsyncMethods.MoveFilesWithOptions, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, options });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesWithOptions, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, options });
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, string searchPattern, AsyncCallback callback, object state)
 		{
 			// Pattern moves pack the pattern string in place of options, under the
 			// MoveFilesByPattern tag.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, string searchPattern, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpAsyncMethods.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, string searchPattern)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpAsyncMethods.MoveFilesByPattern, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesByPattern, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern });
 		}
 
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, IFileInfo[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, AsyncCallback callback, object state)
 		{
 			// The tag MoveFilesFromInfos marks the second slot as IFileInfo objects.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, IFileInfo[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpAsyncMethods.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, IFileInfo[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpAsyncMethods.MoveFilesFromInfos, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesFromInfos, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
 		}
 
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, AsyncCallback callback, object state)
 		{
 			// The tag MoveFilesFromNames marks the second slot as a string array.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpAsyncMethods.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpAsyncMethods.MoveFilesFromNames, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesFromNames, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, AsyncCallback callback, object state)
 		{
 			// Only two values are packed. MoveAllFiles carries no filter and no options.
-			return BeginInvokeMethod(callback, state, FtpAsyncMethods.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
+			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpAsyncMethods.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpAsyncMethods.MoveAllFiles, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveAllFiles, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath });
 		}
 
 		public void EndMoveFiles(IAsyncResult asyncResult)
 		{
 			// Every move overload ends here with MoveFilesWithOptions as the key, whatever tag the
 			// Begin call used.
-			EndInvokeMethod(asyncResult, FtpAsyncMethods.MoveFilesWithOptions);
+			EndInvokeMethod(asyncResult, Quatezo_QV.MoveFilesWithOptions);
 		}
 
 		#endregion
@@ -703,7 +701,7 @@ namespace Quatezo.Net
         {
             // The trace is written before handlers run, so the log keeps the command even if a
             // CommandResponse handler throws.
-            Trace(TraceEventType.Information, TraceType.Command, command);
+            Trace(TraceEventType.Information, Quatezo_YQ.Command, command);
 			// Response is null on purpose. Handlers tell a sent command from a received reply by
 			// which of the two fields is set.
 			OnCommandResponse(new CommandResponseEventArgs(command, null));
@@ -711,13 +709,13 @@ namespace Quatezo.Net
 
         internal void OnResponseReceived(string response)
         {
-            Trace(TraceEventType.Information, TraceType.Response, response);
+            Trace(TraceEventType.Information, Quatezo_YQ.Response, response);
 			// Command is null here, the mirror of OnCommandSent, so exactly one of the two fields
 			// is set in each event.
 			OnCommandResponse(new CommandResponseEventArgs(null, response));
         }
 
-        internal void Trace(TraceEventType type, TraceType traceType, string message)
+        internal void Trace(TraceEventType type, Quatezo_YQ traceType, string message)
         {
             // The enum name from ToString, such as Command or Response, is the category string, so
             // renaming an enum member changes what appears in the trace. UniqueId ties each line

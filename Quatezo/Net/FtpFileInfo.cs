@@ -1,9 +1,8 @@
 using System;
+using Quatezo.IO;
 
 namespace Quatezo.Net
 {
-    using FtpItemParser = global::FtpListingParser;
-    using WildcardMatcher = Quatezo.IO.FileSystemHelper;
 
     /// <summary>
     /// Remote file infromation.
@@ -322,7 +321,7 @@ namespace Quatezo.Net
         {
             // The built-in parser runs first, and its result, possibly null, is passed to handlers
             // so they can accept, replace or discard it.
-            FtpFileInfo file = FtpItemParser.ParseItem(fileSystem, rawLine, listingType);
+            FtpFileInfo file = FtpListingParser.ParseItem(fileSystem, rawLine, listingType);
             // The delegate field is read twice, so a handler removed on another thread between the
             // check and the call could leave it null.
             if (_itemParse != null)
@@ -365,7 +364,7 @@ namespace Quatezo.Net
         /// <returns><b>true</b> if file name matches specified pattern; otherwise <b>false</b>.</returns>
         public bool Matches(string pattern)
         {
-            return WildcardMatcher.IsMatch(pattern, Name, true);
+            return FileSystemHelper.IsMatch(pattern, Name, true);
         }
 
         /// <summary>
@@ -377,7 +376,7 @@ namespace Quatezo.Net
         /// <returns><b>true</b> if file name matches specified pattern; otherwise <b>false</b>.</returns>
         public bool Matches(string pattern, bool ignoreCase)
         {
-            return WildcardMatcher.IsMatch(pattern, Name, ignoreCase);
+            return FileSystemHelper.IsMatch(pattern, Name, ignoreCase);
         }
 
         /// <summary>

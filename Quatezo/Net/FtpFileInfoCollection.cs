@@ -1,11 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Quatezo.IO;
 
 namespace Quatezo.Net
 {
-    using FtpListingParser = global::Quatezo_UV;
-    using EnumeratorAdapter = Quatezo.IO.DiskFileInfoCollection;
 
     /// <summary>
     /// List of <see cref="FtpFileInfo"/>.
@@ -73,7 +72,7 @@ namespace Quatezo.Net
 
         System.Collections.Generic.IEnumerator<Quatezo.IO.IFileInfo> System.Collections.Generic.IEnumerable<Quatezo.IO.IFileInfo>.GetEnumerator()
         {
-            return EnumeratorAdapter.Create<Quatezo.IO.IFileInfo>(GetEnumerator());
+            return DiskFileInfoCollection.Create<Quatezo.IO.IFileInfo>(GetEnumerator());
         }
 
         /// <summary>
@@ -161,7 +160,7 @@ namespace Quatezo.Net
             {
                 throw new ArgumentNullException("rawList");
             }
-            FtpListingParser parser = new FtpListingParser(this, listingType);
+            Quatezo_UV parser = new Quatezo_UV(this, listingType);
             for (int i = 0; i < rawList.Length; i++)
             {
                 parser.ParseLine(rawList[i]);
@@ -246,7 +245,7 @@ namespace Quatezo.Net
         /// <returns>An enumerator that can iterate the collection.</returns>
         public System.Collections.Generic.IEnumerator<FtpFileInfo> GetEnumerator()
         {
-            return EnumeratorAdapter.Create<FtpFileInfo>(_items.GetEnumerator());
+            return DiskFileInfoCollection.Create<FtpFileInfo>(_items.GetEnumerator());
         }
 
         /// <summary>

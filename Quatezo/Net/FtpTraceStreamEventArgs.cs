@@ -1,13 +1,12 @@
 using System;
 using Quatezo.NetworkSecure;
-using NetworkTraceStreamEventArgs = global::Quatezo_FI;
 
 #pragma warning disable 1591
 
 namespace Quatezo.Net
 {
 	[Serializable]
-	internal class FtpTraceStreamEventArgs : NetworkTraceStreamEventArgs
+	internal class FtpTraceStreamEventArgs : Quatezo_FI
 	{
 		private readonly NetworkSecureTunnelMode _tunnelMode;
 
@@ -16,7 +15,7 @@ namespace Quatezo.Net
 			get { return _tunnelMode; }
 		}
 
-		public FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, NetworkTraceStreamEventArgs binaryInfo)
+		public FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, Quatezo_FI binaryInfo)
 			: base(binaryInfo.TunnelType, binaryInfo.TraceFormat, binaryInfo.TraceDirection)
 		{
 			_tunnelMode = tunnelMode;
@@ -25,7 +24,7 @@ namespace Quatezo.Net
 		/// <summary>
 		/// The whole buffer, from 0 to its length, is passed as the trace payload.
 		/// </summary>
-		internal FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, NetworkTraceStreamEventArgs binaryInfo, byte[] buffer)
+		internal FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, Quatezo_FI binaryInfo, byte[] buffer)
 			: base(binaryInfo.TunnelType, binaryInfo.TraceFormat, binaryInfo.TraceDirection, buffer, 0, buffer.Length)
 		{
 			_tunnelMode = tunnelMode;

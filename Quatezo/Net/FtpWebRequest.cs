@@ -6,7 +6,6 @@ using Quatezo.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Event = Quatezo.Net.FtpWebRequestAsyncResult.Event;
-using TlsDebugCertificatValidationInformationEventArgs = Quatezo.Net.FtpTraceStreamEventArgs;
 using System.Security.Authentication;
 namespace Quatezo.Net {
     /// <summary>
@@ -369,7 +368,7 @@ namespace Quatezo.Net {
         /// <summary>
         /// Re-raises the session's TLS debug event with this request as the sender.
         /// </summary>
-        private void HandleTlsDebug(object sender, TlsDebugCertificatValidationInformationEventArgs e) {
+        private void HandleTlsDebug(object sender, FtpTraceStreamEventArgs e) {
             if (TlsDebug != null)
                 TlsDebug(this, e);
         }

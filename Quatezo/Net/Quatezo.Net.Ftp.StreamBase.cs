@@ -3,26 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Quatezo.IO;
-using ISocket = global::Quatezo_Y;
-using ISocketFactory = global::Quatezo_X;
-using SocketFactory = Quatezo.Net.WebProxyEx;
-using ProxySocket = global::Quatezo_MA;
-using SecureSocket = global::Quatezo_UJ;
-using SocketState = global::Quatezo_V;
-using SocketLogLevel = global::Quatezo_JI;
-using FtpLogEventHandler = Quatezo.Net.TlsDebugCertificatValidationHandler;
-using FtpLogEventArgs = Quatezo.Net.FtpTraceStreamEventArgs;
-using FtpLogSource = Quatezo.NetworkSecure.NetworkSecureTunnelMode;
-using ProxySocketDebugEventHandler = global::Quatezo_KI;
-using ProxySocketDebugEventArgs = global::Quatezo_FI;
-using ValidateServerCertificateCallback = System.Net.Security.RemoteCertificateValidationCallback;
-using FtpSecurableStreamParameters = global::Quatezo_SJ;
-using SecurableStreamFlags = global::Quatezo_IK;
-using FtpEncryptionMode = global::Quatezo_EV;
-using FtpDataConnectionProtection = global::Quatezo_EV;
-using FtpDiagnostics = global::Quatezo_RV;
-using ForceReleaseReasons = global::Quatezo_GV;
-using FtpTraceLevel = global::Quatezo_YQ;
+using Quatezo.NetworkSecure;
+using System.Net.Security;
 
 namespace Quatezo.Net
 {
@@ -84,7 +66,7 @@ namespace Quatezo.Net
 		{
 		}
 
-		public bool ReuseDataSocket(FtpTransferMode mode, ISocketFactory socketFactory, FtpEncryptionMode encryptionMode)
+		public bool ReuseDataSocket(FtpTransferMode mode, Quatezo_X socketFactory, Quatezo_EV encryptionMode)
 		{
 			// Only an open block-mode connection with the same mode and encryption can carry
 			// another transfer.
@@ -94,7 +76,7 @@ namespace Quatezo.Net
 				// right elapsed time across the wrap.
 				int timebase = unchecked(Environment.TickCount - m_lastOpenTick); // in case of wrap-around
 				// Reuse is allowed for under 300000 ms, which is 5 minutes after the last open.
-				if (m_socket.GetState() == SocketState.Connected && timebase < 300000)
+				if (m_socket.GetState() == Quatezo_V.Connected && timebase < 300000)
 				{
 					return true;
 				}
@@ -127,9 +109,9 @@ namespace Quatezo.Net
 				m_socket = m_control.m_socketFactory.CreateSocket(m_control.m_proxy);
 			}
 
-			if ((m_control.Diagnostics & FtpDiagnostics.DebugInterceptStream2) != 0)
+			if ((m_control.Diagnostics & Quatezo_RV.DebugInterceptStream2) != 0)
 			{
-				ProxySocket proxySocket = m_socket as ProxySocket;
+				Quatezo_MA proxySocket = m_socket as Quatezo_MA;
 				if (proxySocket != null)
 				{
 					proxySocket.SendBufferSize = (256*1024);
@@ -150,9 +132,9 @@ namespace Quatezo.Net
 			return false;
 		}
 
-		private SocketLogLevel m_logLevel = SocketLogLevel.Info;
+		private Quatezo_JI m_logLevel = Quatezo_JI.Info;
 
-		public void SetLogCallback(SocketLogLevel logLevel, FtpLogEventHandler logCallback)
+		public void SetLogCallback(Quatezo_JI logLevel, TlsDebugCertificatValidationHandler logCallback)
 		{
 			m_logCallback = logCallback;
 			m_logLevel = logLevel;
@@ -173,7 +155,7 @@ namespace Quatezo.Net
 					return;
 				}
 
-				m_debugHandler = new ProxySocketDebugEventHandler(OnSocketDebug);
+				m_debugHandler = new Quatezo_KI(OnSocketDebug);
 				m_secureSocket.LogLevel = logLevel;
 				m_secureSocket.Debug += m_debugHandler;
 				return;
@@ -187,51 +169,51 @@ namespace Quatezo.Net
 
 			// A null callback turns logging off and detaches the handler so the socket stops
 			// raising events.
-			m_secureSocket.LogLevel = SocketLogLevel.Off;
+			m_secureSocket.LogLevel = Quatezo_JI.Off;
 			m_secureSocket.Debug -= m_debugHandler;
 			m_debugHandler = null;
 		}
 
-		private void OnSocketDebug(object sender, ProxySocketDebugEventArgs e)
+		private void OnSocketDebug(object sender, Quatezo_FI e)
 		{
 			// Copied into a local so a concurrent SetLogCallback(null) cannot null it between the
 			// check and the call.
-			FtpLogEventHandler logCallback = m_logCallback;
+			TlsDebugCertificatValidationHandler logCallback = m_logCallback;
 			if (logCallback == null)
 			{
 				return;
 			}
 
 			byte[] rawData = e.GetRawData();
-			FtpLogEventArgs args;
+			FtpTraceStreamEventArgs args;
 			if (rawData == null)
 			{
-				args = new FtpLogEventArgs(FtpLogSource.DataConnection, e);
+				args = new FtpTraceStreamEventArgs(NetworkSecureTunnelMode.DataConnection, e);
 			}
 			else
 			{
-				args = new FtpLogEventArgs(FtpLogSource.DataConnection, e, rawData);
+				args = new FtpTraceStreamEventArgs(NetworkSecureTunnelMode.DataConnection, e, rawData);
 			}
 
 			logCallback(m_control, args);
 		}
 
-		public ValidateServerCertificateCallback ValidateCertificate
+		public RemoteCertificateValidationCallback ValidateCertificate
 		{
 			get { return m_validateCertificate; }
 		}
 
-		public virtual void BeginSecurePendingDataConnection(FtpSecurableStreamParameters parameters, ValidateServerCertificateCallback validateCertificate, TransferState transferState, bool client)
+		public virtual void BeginSecurePendingDataConnection(Quatezo_SJ parameters, RemoteCertificateValidationCallback validateCertificate, TransferState transferState, bool client)
 		{
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceLevel.Info, "Securing data connection.");
-			m_secureSocket = new SecureSocket(m_socket);
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Securing data connection.");
+			m_secureSocket = new Quatezo_UJ(m_socket);
 			// Re-applies any stored log settings now that a secure socket exists to attach them
 			// to.
 			SetLogCallback(m_logLevel, m_logCallback);
 
 			m_secureSocket.SecureSocketStreamParameters = parameters;
 			// A resumed TLS session keeps its earlier validation callback.
-			if ((parameters.Flags & SecurableStreamFlags.Resumed) == 0)
+			if ((parameters.Flags & Quatezo_IK.Resumed) == 0)
 			{
 				m_secureSocket.SecureSocketStreamParameters.ValidateCertificate = validateCertificate;
 			}
@@ -241,12 +223,12 @@ namespace Quatezo.Net
 			switch (m_control.ServerType)
 			{
 				case FtpServerType.Servu:
-					m_secureSocket.SecureSocketStreamParameters.Flags |= SecurableStreamFlags.DeferTlsSessionClose;
+					m_secureSocket.SecureSocketStreamParameters.Flags |= Quatezo_IK.DeferTlsSessionClose;
 					break;
 
 				case FtpServerType.VsFtpd:
 					// vsFTPd fails if CCC was issued
-					if (m_control.Protection <= FtpDataConnectionProtection.Clear)
+					if (m_control.Protection <= Quatezo_EV.Clear)
 					{
 						forceNoCloseNotifyReceive = false;
 					}
@@ -279,7 +261,7 @@ namespace Quatezo.Net
 			}
 
 			// Authentication done.
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceLevel.Info, "Data connection secured.");
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection secured.");
 		}
 
 		protected void WaitForAsyncResult(IAsyncResult ar, int interval)
@@ -315,9 +297,9 @@ namespace Quatezo.Net
 			}
 		}
 
-		public EndPoint BeginAcceptData(ISocket socket)
+		public EndPoint BeginAcceptData(Quatezo_Y socket)
 		{
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceLevel.Info, "Accepting data connection.");
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Accepting data connection.");
 			m_control.CheckConnected();
 				
 			IAsyncResult ar = m_socket.BeginAccept(socket, null, null);
@@ -351,16 +333,16 @@ namespace Quatezo.Net
 				{
 					// Closing the listener cancels a pending accept.
 					m_socket.Close();
-					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceLevel.Info, "Data connection not accepted.");
+					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection not accepted.");
 				}
 				else
 				{
-					ISocket remote = m_socket.EndListenOneConnection(result);
+					Quatezo_Y remote = m_socket.EndListenOneConnection(result);
 					// The listening socket is no longer needed once the one connection has been
 					// accepted; the accepted socket takes its place.
 					m_socket.Close();
 					m_socket = remote;
-					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceLevel.Info, "Data connection accepted from {0}.", m_socket.RemoteEndPoint);
+					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection accepted from {0}.", m_socket.RemoteEndPoint);
 				}
 			}
 			catch
@@ -380,7 +362,7 @@ namespace Quatezo.Net
 			m_clonedResponse = response;
 		}
 
-		internal void ForceClose(ForceReleaseReasons reason)
+		internal void ForceClose(Quatezo_GV reason)
 		{
 			// Makes closing idempotent; a stream whose socket was passed to a successor is marked
 			// closed as well.
@@ -393,36 +375,36 @@ namespace Quatezo.Net
 
 			switch (reason)
 			{
-				case ForceReleaseReasons.ControlConnectionClosed:
+				case Quatezo_GV.ControlConnectionClosed:
 					description = "Control connection was closed, closing current data connection as well.";
 					break;
 
-				case ForceReleaseReasons.ControlConnectionFailed:
-				case ForceReleaseReasons.ControlConnectionReuse:
+				case Quatezo_GV.ControlConnectionFailed:
+				case Quatezo_GV.ControlConnectionReuse:
 					description = "Control connection failed, closing current data connection.";
 					break;
 
-				case ForceReleaseReasons.UnableToAbort:
+				case Quatezo_GV.UnableToAbort:
 					description = "Unable to abort, closing data connection instead.";
 					break;
 
-				case ForceReleaseReasons.LocalIntervention:
+				case Quatezo_GV.LocalIntervention:
 					description = "Error while initializing data connection.";
 					break;
 
-				case ForceReleaseReasons.ReadModeFinalGet:
+				case Quatezo_GV.ReadModeFinalGet:
 					description = "Closing currently open block mode data connection.";
 					break;
 
-				case ForceReleaseReasons.WriteModePrematureReply:
+				case Quatezo_GV.WriteModePrematureReply:
 					description = "Premature server response while transfering data. Closing data connection.";
 					break; 
 
-				case ForceReleaseReasons.WriteModeUnexpectedReply:
+				case Quatezo_GV.WriteModeUnexpectedReply:
 					description = "Unexpected server response while transfering data. Closing data connection.";
 					break;
 
-				case ForceReleaseReasons.WriteModeServerError:
+				case Quatezo_GV.WriteModeServerError:
 					description = "Error received from the server while transfering data. Closing data connection.";
 					break;
 				
@@ -431,7 +413,7 @@ namespace Quatezo.Net
 					break;
 			}
 
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceLevel.Info, description);
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, description);
 			
 			try
 			{
@@ -457,7 +439,7 @@ namespace Quatezo.Net
 
 		protected bool m_isTransferClosed;
 		protected Ftp m_control;
-		protected ISocket m_socket;
+		protected Quatezo_Y m_socket;
 		protected FtpResponse m_clonedResponse;
 		protected long m_transferred;
 		protected string m_ftpPath;
@@ -465,19 +447,19 @@ namespace Quatezo.Net
 		protected long m_position;
 		protected string m_remoteFile;
 		protected FtpTransferMode m_transferMode;
-		protected FtpEncryptionMode m_encryptionMode;
+		protected Quatezo_EV m_encryptionMode;
 		protected int m_lastOpenTick;
 		protected byte[] m_buffer;
-		protected SecureSocket m_secureSocket;
+		protected Quatezo_UJ m_secureSocket;
 
-		private ValidateServerCertificateCallback m_validateCertificate;
-		private FtpLogEventHandler m_logCallback;
-		private ProxySocketDebugEventHandler m_debugHandler;
+		private RemoteCertificateValidationCallback m_validateCertificate;
+		private TlsDebugCertificatValidationHandler m_logCallback;
+		private Quatezo_KI m_debugHandler;
 
 		// The names the upload and download streams and the Ftp partials use.
 		internal Ftp Quatezo_DXI { get { return m_control; } }
-		protected ISocket Quatezo_KSC { get { return m_socket; } set { m_socket = value; } }
-		protected SecureSocket Quatezo_PPF { get { return m_secureSocket; } set { m_secureSocket = value; } }
+		protected Quatezo_Y Quatezo_KSC { get { return m_socket; } set { m_socket = value; } }
+		protected Quatezo_UJ Quatezo_PPF { get { return m_secureSocket; } set { m_secureSocket = value; } }
 		protected FtpResponse Quatezo_AKC { get { return m_clonedResponse; } set { m_clonedResponse = value; } }
 		internal FtpResponse Quatezo_NWI { get { return m_clonedResponse; } }
 		protected long Quatezo_K6G { get { return m_transferred; } set { m_transferred = value; } }
@@ -489,9 +471,9 @@ namespace Quatezo.Net
 		protected long Quatezo_S2I { get { return m_position; } }
 		protected string Quatezo_T2I { get { return m_remoteFile; } }
 		protected string Quatezo_ZJC { get { return m_ftpPath; } }
-		internal void Quatezo_FOC(ForceReleaseReasons reason) { ForceClose(reason); }
-		internal void Quatezo_LBF(SocketLogLevel level, FtpLogEventHandler callback) { SetLogCallback(level, callback); }
-		public virtual void Quatezo_NBF(FtpSecurableStreamParameters parameters, ValidateServerCertificateCallback validateCertificate, TransferState transferState, bool client) { BeginSecurePendingDataConnection(parameters, validateCertificate, transferState, client); }
+		internal void Quatezo_FOC(Quatezo_GV reason) { ForceClose(reason); }
+		internal void Quatezo_LBF(Quatezo_JI level, TlsDebugCertificatValidationHandler callback) { SetLogCallback(level, callback); }
+		public virtual void Quatezo_NBF(Quatezo_SJ parameters, RemoteCertificateValidationCallback validateCertificate, TransferState transferState, bool client) { BeginSecurePendingDataConnection(parameters, validateCertificate, transferState, client); }
 
 		protected FtpStreamBase(Ftp session, FtpStreamBase previousStream, string remoteFile, long index, long length, string remotePath)
 		{
@@ -502,7 +484,7 @@ namespace Quatezo.Net
 				// A still-connected socket is handed over, and the old stream gives up its
 				// references and is marked closed so its disposal can't close the shared
 				// connection.
-				if (previousStream.m_socket != null && previousStream.m_socket.GetState() == SocketState.Connected)
+				if (previousStream.m_socket != null && previousStream.m_socket.GetState() == Quatezo_V.Connected)
 				{
 					m_lastOpenTick = previousStream.m_lastOpenTick;
 					m_transferMode = previousStream.m_transferMode;
@@ -517,7 +499,7 @@ namespace Quatezo.Net
 				else
 				{
 					// A dead connection from the previous stream is closed rather than reused.
-					previousStream.ForceClose(ForceReleaseReasons.ReadModeFinalGet);
+					previousStream.ForceClose(Quatezo_GV.ReadModeFinalGet);
 				}
 			}
 			
@@ -534,7 +516,7 @@ namespace Quatezo.Net
 			{
 				// Releases the data connection unless it was already closed or handed to a
 				// following stream.
-				ForceClose(ForceReleaseReasons.StreamClosed);
+				ForceClose(Quatezo_GV.StreamClosed);
 			}
 		}
 	}

@@ -5,10 +5,6 @@ using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Security;
 using System.Text;
-using ISocket = global::Quatezo_Y;
-using ISocketFactory = global::Quatezo_X;
-using SocketFactory = Quatezo.Net.WebProxyEx;
-using ProxySocket = global::Quatezo_MA;
 
 namespace Quatezo.Net
 {
@@ -309,7 +305,7 @@ namespace Quatezo.Net
 					break;
 			}
 
-			ipEndPoint = ProxySocket.ParseEndPoint(m_server, m_port);
+			ipEndPoint = Quatezo_MA.ParseEndPoint(m_server, m_port);
 
 			// An IPv6 literal must be wrapped in brackets, or its colons would be taken as the
 			// port separator by Uri; a host name (null end point) or IPv4 address goes in as is.
@@ -389,7 +385,7 @@ namespace Quatezo.Net
 			Uri uri;
 			// Builds an ftp URI for the host using the same IPv6 bracket rule as RefreshProxy,
 			// then defers to the Uri overload.
-			IPEndPoint ipEndPoint = ProxySocket.ParseEndPoint(hostName, port);
+			IPEndPoint ipEndPoint = Quatezo_MA.ParseEndPoint(hostName, port);
 
 			if (ipEndPoint == null || ipEndPoint.AddressFamily == AddressFamily.InterNetwork)
 			{
@@ -566,11 +562,11 @@ namespace Quatezo.Net
 		/// socket-level proxy, since for them the proxy is addressed through FTP commands rather
 		/// than at the socket.
 		/// </summary>
-		internal ISocket Core(SocketFactory socketFactory) { return CreateSocket(socketFactory); }
+		internal Quatezo_Y Core(WebProxyEx socketFactory) { return CreateSocket(socketFactory); }
 
-		internal ISocket Core() { return CreateSocket(null); }
+		internal Quatezo_Y Core() { return CreateSocket(null); }
 
-		internal ISocket CreateSocket(SocketFactory socketFactory)
+		internal Quatezo_Y CreateSocket(WebProxyEx socketFactory)
 		{
 			ProxyKind type;
 
@@ -612,7 +608,7 @@ namespace Quatezo.Net
 			p.SocketFactory = socketFactory;
 			p.Encoding = m_encoding;
 
-			ISocketFactory factory = p;
+			Quatezo_X factory = p;
 			return factory.CreateSocket();
 		}
 	}

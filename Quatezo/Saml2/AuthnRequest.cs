@@ -8,7 +8,6 @@ using System.Xml;
 using Quatezo.Diagnostics;
 using Quatezo.Saml;
 using Quatezo.Saml.Binding;
-using HttpPostFormData = Quatezo.Saml.Binding.HtmlPost;
 
 namespace Quatezo.Saml2 {
     /// <summary>
@@ -419,7 +418,7 @@ namespace Quatezo.Saml2 {
                 // Encoded the same way CreateFromHttpPost decodes it: UTF-8 bytes turned into base
                 // 64, with no compression.
                 XmlElement xmlElement = GetXml();
-            HttpPostFormData formData = new HttpPostFormData {
+            HtmlPost formData = new HtmlPost {
                 Url = baseUrl,
             };
             formData.Add("SAMLRequest",

@@ -5,17 +5,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Quatezo.Net;
 using Quatezo.NetworkSecure;
-using NetworkCore = global::Quatezo_Y;
-using NetworkSocket = Quatezo.Net.FtpProxy;
-using NtlsProtocol = global::Quatezo_UJ;
-using NtlsDebugMode = global::Quatezo_JI;
-using SecureProtocol = global::Quatezo_SJ;
-using NetworkSelectMode = global::Quatezo_W;
-using NetworkTraceStreamHandler = global::Quatezo_KI;
-using NetworkTraceStreamEventArgs = global::Quatezo_FI;
-using NetworkSecureTraceStreamHandler = Quatezo.Net.TlsDebugCertificatValidationHandler;
-using FtpOptions = global::Quatezo_RV;
-using TraceLevel = global::Quatezo_YQ;
 
 #pragma warning disable 1591
 
@@ -46,7 +35,7 @@ namespace Quatezo.Net.Internal
 		private readonly FtpResponse _response = new FtpResponse();
 		private readonly byte[] _readBuffer = new byte[ReadBufferLength];
 		private readonly Ftp _ultimateFtp;
-		private readonly NetworkCore _networkCore;
+		private readonly Quatezo_Y _networkCore;
 		private bool _disposed;
 		/// <summary>
 		/// Text that has been received but not yet split into lines. It may end in the middle of a
@@ -55,7 +44,7 @@ namespace Quatezo.Net.Internal
 		private string _controlReadBuffer = "";
 		private string _readResponseString;
 		private bool _isSecured;
-		private NtlsProtocol _secureProtocol;
+		private Quatezo_UJ _secureProtocol;
 		private string _readControlCommand;
 		private int _readControlResponseRawLength;
 		/// <summary>
@@ -64,9 +53,9 @@ namespace Quatezo.Net.Internal
 		/// </summary>
 		private int _readControlState;
 		private bool _hasBeenWelcomed;
-		private NetworkSecureTraceStreamHandler _traceHandler;
-		private NtlsDebugMode _traceFlags = NtlsDebugMode.Errors;
-		private NetworkTraceStreamHandler _traceStreamHandler;
+		private TlsDebugCertificatValidationHandler _traceHandler;
+		private Quatezo_JI _traceFlags = Quatezo_JI.Errors;
+		private Quatezo_KI _traceStreamHandler;
 
 		#region Public Properties
 
@@ -76,12 +65,12 @@ namespace Quatezo.Net.Internal
 		internal bool Quatezo_FSI(int microSeconds) { return PollRead(microSeconds); }
 		internal void Quatezo_FTI(bool sendBreakCommand) { SendAbortCommand(sendBreakCommand); }
 		internal void Quatezo_RFF() { SendNoopCommand(); }
-		internal NetworkCore Quatezo_VSI { get { return CoreSocket; } }
-		internal NtlsProtocol Quatezo_XPF { get { return SecureSocket; } }
+		internal Quatezo_Y Quatezo_VSI { get { return CoreSocket; } }
+		internal Quatezo_UJ Quatezo_XPF { get { return SecureSocket; } }
 		internal void Quatezo_H9E() { Close(); }
 		internal void Quatezo_JXI() { Downgrade(); }
 		internal void Quatezo_IAG() { Reset(); }
-		internal void Quatezo_LBF(NtlsDebugMode level, NetworkSecureTraceStreamHandler handler) { AttachDebug(level, handler); }
+		internal void Quatezo_LBF(Quatezo_JI level, TlsDebugCertificatValidationHandler handler) { AttachDebug(level, handler); }
 
 		public FtpResponse ReadResponse()
 		{
@@ -109,12 +98,12 @@ namespace Quatezo.Net.Internal
 			get { return _networkCore.LocalEndPoint; }
 		}
 
-		public NetworkCore CoreSocket
+		public Quatezo_Y CoreSocket
 		{
 			get { return _networkCore; }
 		}
 
-		public NtlsProtocol SecureSocket
+		public Quatezo_UJ SecureSocket
 		{
 			get { return _secureProtocol; }
 		}
@@ -123,7 +112,7 @@ namespace Quatezo.Net.Internal
 
 		#region Constructors
 
-		public FtpClient(Ftp ultimateFtp, NetworkSocket socket, string server, int port)
+		public FtpClient(Ftp ultimateFtp, FtpProxy socket, string server, int port)
 		{
 			// An already created socket is reused when one is given. Otherwise a new core is
 			// created from the component's network stream.
@@ -180,7 +169,7 @@ namespace Quatezo.Net.Internal
 				throw;
 			}
 
-			_ultimateFtp.Trace(TraceEventType.Verbose, TraceLevel.Info, "Connection established.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Connection established.");
 		}
 
 		#endregion
@@ -217,7 +206,7 @@ namespace Quatezo.Net.Internal
 		/// The handler and flags are always stored, so that a later Secure call can apply them.
 		/// They only take effect on the secure layer while the connection is secured.
 		/// </summary>
-		public void AttachDebug(NtlsDebugMode archiveDebugFlags, NetworkSecureTraceStreamHandler handler)
+		public void AttachDebug(Quatezo_JI archiveDebugFlags, TlsDebugCertificatValidationHandler handler)
 		{
 			_traceHandler = handler;
 			_traceFlags = archiveDebugFlags;
@@ -253,16 +242,16 @@ namespace Quatezo.Net.Internal
 			}
 
 			// A null handler turns tracing off and unsubscribes the relay.
-			_secureProtocol.SecureDebugFlags = NtlsDebugMode.None;
+			_secureProtocol.SecureDebugFlags = Quatezo_JI.None;
 			_secureProtocol.Debug -= _traceStreamHandler;
 			_traceStreamHandler = null;
 		}
 
-		private void GetTraceHandler(object sender, NetworkTraceStreamEventArgs e)
+		private void GetTraceHandler(object sender, Quatezo_FI e)
 		{
 			// The handler is copied to a local first, so a concurrent AttachDebug(null) cannot
 			// null it between the check and the call.
-			NetworkSecureTraceStreamHandler handler = _traceHandler;
+			TlsDebugCertificatValidationHandler handler = _traceHandler;
 			if (handler == null)
 			{
 				return;
@@ -283,11 +272,11 @@ namespace Quatezo.Net.Internal
 			handler(_ultimateFtp, arguments);
 		}
 
-		public void Secure(SecureProtocol protocol)
+		public void Secure(Quatezo_SJ protocol)
 		{
-			_ultimateFtp.Trace(TraceEventType.Verbose, TraceLevel.Info, "Securing control connection.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Securing control connection.");
 
-			_secureProtocol = new NtlsProtocol(_networkCore);
+			_secureProtocol = new Quatezo_UJ(_networkCore);
 			// The flag is set before AttachDebug, because AttachDebug only wires up the relay
 			// while the connection is marked secured.
 			_isSecured = true;
@@ -311,12 +300,12 @@ namespace Quatezo.Net.Internal
 				throw;
 			}
 
-			_ultimateFtp.Trace(TraceEventType.Verbose, TraceLevel.Info, "Control connection secured.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Control connection secured.");
 		}
 
 		public void Downgrade()
 		{
-			_ultimateFtp.Trace(TraceEventType.Verbose, TraceLevel.Info, "Downgrading control connection from TLS/SSL.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Downgrading control connection from TLS/SSL.");
 
 			// The flag is cleared first, so all later sends and receives use the raw socket. The
 			// secure object is dropped after StopSecure.
@@ -325,7 +314,7 @@ namespace Quatezo.Net.Internal
 			_secureProtocol.StopSecure();
 			_secureProtocol = null;
 
-			_ultimateFtp.Trace(TraceEventType.Verbose, TraceLevel.Info, "Control connection downgraded.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Control connection downgraded.");
 		}
 
 		private void WaitForCompletion(IAsyncResult asyncResult)
@@ -355,7 +344,7 @@ namespace Quatezo.Net.Internal
 			if (_isSecured)
 			{
 				_secureProtocol.Send(BreakCommand, 4, 6, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data sent: ", BreakCommand, 4, 6);
+				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", BreakCommand, 4, 6);
 			}
 			else
 			{
@@ -364,11 +353,11 @@ namespace Quatezo.Net.Internal
 					// In plain mode the prefix goes out as urgent data, and only when the caller
 					// asks for it.
 					_networkCore.Send(BreakCommand, 0, 4, SocketFlags.OutOfBand);
-					_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data sent: ", BreakCommand, 0, 4);
+					_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", BreakCommand, 0, 4);
 				}
 
 				_networkCore.Send(BreakCommand, 4, 6, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data sent: ", BreakCommand, 4, 6);
+				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", BreakCommand, 4, 6);
 			}
 		}
 
@@ -377,13 +366,13 @@ namespace Quatezo.Net.Internal
 			if (_isSecured)
 			{
 				_secureProtocol.Send(NoopCommand, 0, 6, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data sent: ", NoopCommand, 0, 6);
+				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", NoopCommand, 0, 6);
 
 				return;
 			}
 
 			_networkCore.Send(NoopCommand, 0, 6, SocketFlags.None);
-			_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data sent: ", NoopCommand, 0, 6);
+			_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", NoopCommand, 0, 6);
 		}
 
 		#endregion
@@ -400,7 +389,7 @@ namespace Quatezo.Net.Internal
 		{
 			// With ReadPendingResponses set, any reply still waiting is read first, with a 50000
 			// timeout, so that it is not mistaken for the reply to this request.
-			if ((_ultimateFtp.Options & FtpOptions.ReadPendingResponses) != 0)
+			if ((_ultimateFtp.Options & Quatezo_RV.ReadPendingResponses) != 0)
 			{
 				ReadControlResponse(50000);
 			}
@@ -408,12 +397,12 @@ namespace Quatezo.Net.Internal
 			if (_isSecured)
 			{
 				_secureProtocol.Send(requestBuffer);
-				_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
+				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
 			}
 			else
 			{
 				_networkCore.Send(requestBuffer, 0, requestBuffer.Length, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
+				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
 			}
 		}
 
@@ -442,19 +431,19 @@ namespace Quatezo.Net.Internal
 			// A zero-byte receive after a successful poll means the peer closed the connection.
 			if (bytesRead == 0)
 			{
-				_ultimateFtp.Trace(TraceEventType.Verbose, TraceLevel.Info, "Control connection closed.");
+				_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Control connection closed.");
 
 				throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 			}
 
-			_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "Data received: ", _readBuffer, 0, bytesRead);
+			_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data received: ", _readBuffer, 0, bytesRead);
 
 			return bytesRead;
 		}
 
 		public bool Poll(int timeout)
 		{
-			return (_isSecured ? _secureProtocol : _networkCore).Poll(timeout, NetworkSelectMode.Read);
+			return (_isSecured ? _secureProtocol : _networkCore).Poll(timeout, Quatezo_W.Read);
 		}
 
 		public bool PollRead(int timeout)
@@ -532,7 +521,7 @@ namespace Quatezo.Net.Internal
 				int bytesRead = ReadResponseStream(_readBuffer, timeout);
 				if (bytesRead == 0)
 				{
-					_ultimateFtp.Trace(TraceEventType.Transfer, TraceLevel.Info, "No response available on control connection.");
+					_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "No response available on control connection.");
 
 					return false;
 				}

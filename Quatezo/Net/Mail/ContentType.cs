@@ -25,7 +25,7 @@ namespace Quatezo.Net.Mail
 		public ContentType(string contentType)
 		{
 			if (contentType == null) throw new ArgumentNullException("contentType");
-			PString reader = new PString(contentType);
+			Quatezo_WM reader = new Quatezo_WM(contentType);
 			reader.ParseCharacter();
 			string type = ReadToken(reader, "/;");
 			reader.ParseCharacter();
@@ -123,7 +123,7 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// Reads up to white space, '(', '"' or one of the stop characters.
 		/// </summary>
-		private static string ReadToken(PString reader, string stops)
+		private static string ReadToken(Quatezo_WM reader, string stops)
 		{
 			StringBuilder token = new StringBuilder();
 			while (!reader.Eof && " \t\r\n(\"".IndexOf(reader.Quatezo_CRF) < 0 && stops.IndexOf(reader.Quatezo_CRF) < 0)

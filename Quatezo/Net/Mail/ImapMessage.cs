@@ -100,7 +100,7 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		internal void Quatezo_KAF(string name, object value, bool parseHeaders)
 		{
-			Quatezo_JM _Collection = value as Quatezo_JM;
+			ImapList _Collection = value as ImapList;
 			byte[] _Array = value as byte[];
 	
 			switch (name)
@@ -137,7 +137,7 @@ namespace Quatezo.Net.Mail
 				}
 				case "RFC822.SIZE":
 				{
-					size = Quatezo_MM.Quatezo_ILF(Quatezo_JM.Quatezo_MDD(value, System.Text.Encoding.ASCII), 0);
+					size = ImapUtils.Quatezo_ILF(ImapList.Quatezo_MDD(value, System.Text.Encoding.ASCII), 0);
 					break;
 				}
 				case "ENVELOPE":
@@ -149,8 +149,8 @@ namespace Quatezo.Net.Mail
 				{
 					if (_Collection != null)
 					{
-						flags = Quatezo_MM.Quatezo_IAF(_Collection);
-						keywords = Quatezo_MM.Quatezo_JLF(_Collection);
+						flags = ImapUtils.Quatezo_IAF(_Collection);
+						keywords = ImapUtils.Quatezo_JLF(_Collection);
 						// The Keywords flag tracks whether any keyword was returned, so it is set
 						// or cleared on every FLAGS item.
 						if (keywords != null) flags |= ImapMessageFlags.Keywords;
@@ -165,7 +165,7 @@ namespace Quatezo.Net.Mail
 				}
 				case "INTERNALDATE":
 				{
-					string _Value = Quatezo_JM.Quatezo_MDD(value, System.Text.Encoding.ASCII);
+					string _Value = ImapList.Quatezo_MDD(value, System.Text.Encoding.ASCII);
 					// INTERNALDATE is parsed through a Date header so it uses the same date format
 					// rules; a value that does not parse leaves receivedDate null.
 					if (_Value != null) receivedDate = new MailHeader("Date", _Value).Value as MailDateTime;
@@ -245,7 +245,7 @@ namespace Quatezo.Net.Mail
 		/// Envelope fields are read by position: 0 date, 1 subject, 2 to 7 address lists, 8
 		/// In-Reply-To, 9 Message-ID. Fewer than ten fields counts as a parse error.
 		/// </summary>
-		private void ParseEnvelope(Quatezo_JM envelope)
+		private void ParseEnvelope(ImapList envelope)
 		{
 			try
 			{
@@ -301,7 +301,7 @@ namespace Quatezo.Net.Mail
 		/// Walks a BODYSTRUCTURE tree. Section is the dotted path with a trailing dot, so "1.2."
 		/// becomes section "1.2" at a leaf; the top leaf of a single-part message is "TEXT".
 		/// </summary>
-		private void ParseBodyStructure(Quatezo_JM structure, string section, ImapMessagePartKind kind)
+		private void ParseBodyStructure(ImapList structure, string section, ImapMessagePartKind kind)
 		{
 			if (structure.Quatezo_MAD < 2) return;
 
@@ -314,7 +314,7 @@ namespace Quatezo.Net.Mail
 				int _Length = 0;
 				for (int i = 0; i < structure.Quatezo_MAD; i++)
 				{
-					if (structure.Quatezo_HAF(i) is Quatezo_JM)
+					if (structure.Quatezo_HAF(i) is ImapList)
 					{
 						_Length = i + 1;
 					}
@@ -331,7 +331,7 @@ namespace Quatezo.Net.Mail
 					{
 						isSignedOrEncrypted = true;
 	
-						Quatezo_JM _SubCollection = structure.Quatezo_HAF(0) as Quatezo_JM;
+						ImapList _SubCollection = structure.Quatezo_HAF(0) as ImapList;
 						// For signed content only the first child, the signed body, is walked; the
 						// signature part is not listed.
 						if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + "1.", kind);
@@ -342,7 +342,7 @@ namespace Quatezo.Net.Mail
 						// body is listed the same way.
 						for(int i = 0; i < _Length; i++)
 						{
-							Quatezo_JM _SubCollection = structure.Quatezo_HAF(i) as Quatezo_JM;
+							ImapList _SubCollection = structure.Quatezo_HAF(i) as ImapList;
 							if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + (i + 1) + ".", kind);
 						}
 					}
@@ -351,7 +351,7 @@ namespace Quatezo.Net.Mail
 						// The first child of a mixed or related container keeps the parent kind;
 						// the rest become linked resources for "related" and attachments for
 						// anything else.
-						Quatezo_JM _SubCollection = structure.Quatezo_HAF(0) as Quatezo_JM;
+						ImapList _SubCollection = structure.Quatezo_HAF(0) as ImapList;
 						if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + "1.", kind);
 	
 						if (string.Compare(_Sub, "related", true, System.Globalization.CultureInfo.InvariantCulture) == 0)
@@ -365,7 +365,7 @@ namespace Quatezo.Net.Mail
 	
 						for(int i = 1; i < _Length; i++)
 						{
-							_SubCollection = structure.Quatezo_HAF(i) as Quatezo_JM;
+							_SubCollection = structure.Quatezo_HAF(i) as ImapList;
 							if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + (i + 1) + ".", kind);
 						}
 					}
@@ -409,9 +409,9 @@ namespace Quatezo.Net.Mail
 				string _ContentTransferEncoding = structure.Quatezo_ODF(5);
 				if (_ContentTransferEncoding == null) _ContentTransferEncoding = "7bit";
 				else _ContentTransferEncoding = _ContentTransferEncoding.ToLower(System.Globalization.CultureInfo.InvariantCulture);
-				uint _Length = Quatezo_MM.Quatezo_SDF(structure.Quatezo_ODF(6), 0);
+				uint _Length = ImapUtils.Quatezo_SDF(structure.Quatezo_ODF(6), 0);
 
-				Quatezo_JM _Parameters = structure.Quatezo_HAF(2) as Quatezo_JM;
+				ImapList _Parameters = structure.Quatezo_HAF(2) as ImapList;
 				string _Charset = null;
 				string _FileName = null;
 				if (_Parameters != null)
@@ -461,12 +461,12 @@ namespace Quatezo.Net.Mail
 		{
 			MailAddressCollection _Result = new MailAddressCollection();
 
-			Quatezo_JM _List = addresses as Quatezo_JM;
+			ImapList _List = addresses as ImapList;
 			if (_List == null) return _Result;
 
 			for(int i = 0; i < _List.Quatezo_MAD; i++)
 			{
-				Quatezo_JM _Item = _List.Quatezo_HAF(i) as Quatezo_JM;
+				ImapList _Item = _List.Quatezo_HAF(i) as ImapList;
 				if (_Item != null && _Item.Quatezo_MAD >= 4)
 				{
 					string _DisplayName = _Item.Quatezo_ODF(0, true);

@@ -105,7 +105,7 @@ namespace Quatezo.Net.Mail
 			section = _SectionParts[0];
 
 			int _Encoding;
-			if (_SectionParts.Length == 2) 	_Encoding = Quatezo_MM.Quatezo_M3C(_SectionParts[1], 0);
+			if (_SectionParts.Length == 2) 	_Encoding = ImapUtils.Quatezo_M3C(_SectionParts[1], 0);
 			else 							_Encoding = (int)TransferEncoding.Binary;
 			transferEncoding = new Quatezo_UM((TransferEncoding)_Encoding);
 			if (!transferEncoding.Quatezo_NNF) throw new ArgumentException("Specified section ID is invalid.", "sectionId");

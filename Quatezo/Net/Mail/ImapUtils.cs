@@ -1,4 +1,3 @@
-global using Quatezo_MM = Quatezo.Net.Mail.ImapUtils;
 namespace Quatezo.Net.Mail
 {
 	using System;
@@ -158,7 +157,7 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		internal static string[] GetKeywords(Quatezo_JM list)
+		internal static string[] GetKeywords(ImapList list)
 		{
 			System.Collections.ArrayList keywords = null;
 			for (int index=0; index < list.Quatezo_MAD; ++index)
@@ -247,7 +246,7 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		internal static ImapMessageFlags ParseFlags(Quatezo_JM list)
+		internal static ImapMessageFlags ParseFlags(ImapList list)
 		{
 			ImapMessageFlags flags = ImapMessageFlags.None;
 			for (int index=0; index < list.Quatezo_MAD; ++index)
@@ -343,8 +342,8 @@ namespace Quatezo.Net.Mail
 		internal static long Quatezo_ILF(string text, long defaultValue) { return ParseLong(text, defaultValue); }
 		internal static uint Quatezo_SDF(string text, uint defaultValue) { return ParseUInt(text, defaultValue); }
 		internal static int Quatezo_M3C(string text, int defaultValue) { return ParseInt(text, defaultValue); }
-		internal static ImapMessageFlags Quatezo_IAF(Quatezo_JM list) { return ParseFlags(list); }
-		internal static string[] Quatezo_JLF(Quatezo_JM list) { return GetKeywords(list); }
+		internal static ImapMessageFlags Quatezo_IAF(ImapList list) { return ParseFlags(list); }
+		internal static string[] Quatezo_JLF(ImapList list) { return GetKeywords(list); }
 		internal static string Quote(string value) { return QuoteIfNeeded(value) ?? QuoteString(value); }
 		internal static void EnsureCorrectCustomFlags(string[] keywords) { ValidateKeywords(keywords); }
 

@@ -61,7 +61,7 @@ namespace Quatezo.Net.Mail
 
 		IEnumerator<MailAddress> IEnumerable<MailAddress>.GetEnumerator()
 		{
-			return EnumerableHelper.As<MailAddress>(GetEnumerator());
+			return Quatezo_D.As<MailAddress>(GetEnumerator());
 		}
 
 		internal static MailAddressCollection Parse(string text)
@@ -69,7 +69,7 @@ namespace Quatezo.Net.Mail
 			MailAddressCollection result = new MailAddressCollection();
 			foreach (string item in Split(text))
 			{
-				MailAddress address = ParseMailbox(new PString(item));
+				MailAddress address = ParseMailbox(new Quatezo_WM(item));
 				if (address != null) result._Add_(address);
 			}
 			return result;
@@ -108,7 +108,7 @@ namespace Quatezo.Net.Mail
 		/// Reads one mailbox: [group-name ":"] [phrase] "&lt;" addr-spec "&gt;", or an addr-spec
 		/// with an optional comment after it. Null when the item holds no address.
 		/// </summary>
-		private static MailAddress ParseMailbox(PString reader)
+		private static MailAddress ParseMailbox(Quatezo_WM reader)
 		{
 			reader.ParseCharacter();
 			int start = reader.Quatezo_U2C;
@@ -139,7 +139,7 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// Reads atoms, quoted strings and dots up to any other character, joined by single spaces.
 		/// </summary>
-		private static string ReadPhrase(PString reader)
+		private static string ReadPhrase(Quatezo_WM reader)
 		{
 			StringBuilder phrase = new StringBuilder();
 			while (!reader.Eof)

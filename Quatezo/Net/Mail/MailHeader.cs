@@ -67,10 +67,10 @@ namespace Quatezo.Net.Mail
 					case "message-id":
 					case "resent-message-id":
 					case "content-id":
-						return MessageIdentifier.Parse(new PString(text), true);
+						return MessageIdentifier.Parse(new Quatezo_WM(text), true);
 					case "in-reply-to":
 					case "references":
-						return MessageIdentifierCollection.Parse(new PString(text));
+						return MessageIdentifierCollection.Parse(new Quatezo_WM(text));
 					case "content-type":
 						return new ContentType(text);
 					case "content-transfer-encoding":

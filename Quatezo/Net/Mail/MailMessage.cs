@@ -346,7 +346,7 @@ namespace Quatezo.Net.Mail
 			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_L8F);
 			if (IsSigned()) throw new MailException(Quatezo_SL.Quatezo_N8F);
 			byte[] content = BodyBytes();
-			Quatezo_AH signedData = new Quatezo_AH(new Quatezo_LF(content), true);
+			Quatezo_AH signedData = new Quatezo_AH(new ContentInfo(content), true);
 			foreach (Quatezo_XB certificate in certificates)
 				signedData.Quatezo_BFE.Quatezo_L5C(new Quatezo_CH(certificate, algorithm));
 			signedData.Quatezo_SBD();
@@ -369,7 +369,7 @@ namespace Quatezo.Net.Mail
 			string smimeType = SmimeType();
 			if (smimeType == "signed" && message.Parts != null && message.Parts.Count == 2)
 			{
-				signedData = new Quatezo_AH(new Quatezo_LF(Bytes(message.Parts[0])), true);
+				signedData = new Quatezo_AH(new ContentInfo(Bytes(message.Parts[0])), true);
 				signedData.Quatezo_A2C(message.Parts[1].GetContent());
 			}
 			else if (smimeType == "signed-data")
@@ -410,7 +410,7 @@ namespace Quatezo.Net.Mail
 			}
 			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_H8F);
 			if (SmimeType() == "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_I8F);
-			Quatezo_VF envelope = new Quatezo_VF(new Quatezo_LF(BodyBytes()), new Quatezo_GE(oid), keyLength);
+			Quatezo_VF envelope = new Quatezo_VF(new ContentInfo(BodyBytes()), new Quatezo_GE(oid), keyLength);
 			foreach (Quatezo_XB certificate in certificates)
 				envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(certificate));
 			envelope.Quatezo_F9C();

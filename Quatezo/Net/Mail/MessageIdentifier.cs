@@ -20,7 +20,7 @@ namespace Quatezo.Net.Mail
 		public MessageIdentifier(string messageId)
 		{
 			if (messageId == null) throw new ArgumentNullException("messageId");
-			id = ((MessageIdentifier) Parse(new PString(messageId), false)).id;
+			id = ((MessageIdentifier) Parse(new Quatezo_WM(messageId), false)).id;
 		}
 
 		private MessageIdentifier(StringBuilder id)
@@ -42,7 +42,7 @@ namespace Quatezo.Net.Mail
 		/// Reads one identifier: "&lt;id&gt;", or (obsolete form) a word without brackets. White
 		/// space inside the brackets is dropped. With whole set, only CFWS may follow it.
 		/// </summary>
-		internal static IMailHeader Parse(PString reader, bool whole)
+		internal static IMailHeader Parse(Quatezo_WM reader, bool whole)
 		{
 			reader.ParseCharacter();
 			if (reader.Eof) throw new MimeException("Message identifier expected.");

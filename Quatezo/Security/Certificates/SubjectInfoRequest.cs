@@ -1,4 +1,5 @@
 using System;
+using Quatezo.Security.Cms;
 
 namespace Quatezo.Security.Certificates
 {
@@ -8,13 +9,13 @@ namespace Quatezo.Security.Certificates
 	internal class SubjectInfoRequest : Quatezo_GB
 	{
 		private Quatezo_NB version;
-		private Quatezo_RF subject;
+		private AlgorithmIdentifier subject;
 		private Quatezo_JG publicKeyInfo;
 		/// <summary>
 		/// Attributes start empty, so a request without them still exposes an empty collection
 		/// rather than null.
 		/// </summary>
-		private Quatezo_XE attributes = new Quatezo_XE();
+		private SetOfSignerAttributes attributes = new SetOfSignerAttributes();
 
 		internal SubjectInfoRequest()
 		{
@@ -28,7 +29,7 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		public Quatezo_XE Attributes
+		public SetOfSignerAttributes Attributes
 		{
 			get
 			{
@@ -48,7 +49,7 @@ namespace Quatezo.Security.Certificates
 
 		public Quatezo_JG Quatezo_C4D => PublicKeyInfo;
 
-		public Quatezo_XE Quatezo_C6D => Attributes;
+		public SetOfSignerAttributes Quatezo_C6D => Attributes;
 
 		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
 		{
@@ -65,7 +66,7 @@ namespace Quatezo.Security.Certificates
 					return version;
 
 				case 1:
-					subject = new Quatezo_RF();
+					subject = new AlgorithmIdentifier();
 					return subject;
 
 				case 2:

@@ -8,6 +8,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	using System.Text;
 	using Quatezo;
 	using Quatezo.Security.Certificates;
+	using Quatezo.Security.Cms;
 
 	/// <summary>
 	/// SignerInfo: one signer of a signed message (Quatezo_AH), its certificate, digest and
@@ -24,11 +25,11 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private Quatezo_MH signerId;
 		private Quatezo_SE digestAlgorithm;
 		private Quatezo_DB signedAttributesRead;
-		private Quatezo_XE signedAttributes;
+		private SetOfSignerAttributes signedAttributes;
 		private byte[] signedAttributesEncoding;
 		private Quatezo_SE signatureAlgorithm;
 		private Quatezo_RB signature;
-		private Quatezo_XE unsignedAttributes = new Quatezo_XE();
+		private SetOfSignerAttributes unsignedAttributes = new SetOfSignerAttributes();
 		private Quatezo_XB certificate;
 		private Quatezo_CC chain;
 
@@ -108,14 +109,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			return copy;
 		}
 
-		private static Quatezo_XE Copy(Quatezo_XE attributes)
+		private static SetOfSignerAttributes Copy(SetOfSignerAttributes attributes)
 		{
 			if (attributes == null)
 			{
 				return null;
 			}
-			Quatezo_XE copy = new Quatezo_XE();
-			foreach (Quatezo_WE attribute in attributes)
+			SetOfSignerAttributes copy = new SetOfSignerAttributes();
+			foreach (SignerAttribute attribute in attributes)
 			{
 				copy.Quatezo_L5C(attribute.Quatezo_K1C());
 			}
@@ -136,7 +137,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			HashAlgorithmType hashAlgorithm = digestAlgorithm.Quatezo_ACD();
 			byte[] digest = owner.Quatezo_EFE(digestAlgorithm);
 
-			signedAttributes = new Quatezo_XE();
+			signedAttributes = new SetOfSignerAttributes();
 			AddAttribute(ContentTypeAttribute, new Quatezo_RG(owner.Quatezo_M6D));
 			DateTime now = DateTime.UtcNow;
 			AddAttribute(SigningTimeAttribute, now.Year < 2050
@@ -185,7 +186,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		private void AddAttribute(string oid, Quatezo_GB value)
 		{
-			signedAttributes.Quatezo_L5C(new Quatezo_WE(new Quatezo_GE(oid), Quatezo_LB.Quatezo_U2C(value)));
+			signedAttributes.Quatezo_L5C(new SignerAttribute(new Quatezo_GE(oid), Quatezo_LB.Quatezo_U2C(value)));
 		}
 
 		/// <summary>
@@ -240,8 +241,8 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			{
 				// The attributes must name the content's type and hold its digest; the signature
 				// is over their encoding.
-				Quatezo_WE messageDigest = signedAttributes[MessageDigestAttribute];
-				Quatezo_WE contentType = signedAttributes[ContentTypeAttribute];
+				SignerAttribute messageDigest = signedAttributes[MessageDigestAttribute];
+				SignerAttribute contentType = signedAttributes[ContentTypeAttribute];
 				if (messageDigest == null || contentType == null)
 				{
 					return false;
@@ -386,7 +387,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			{
 				signedAttributesEncoding = (byte[])signedAttributesRead.Quatezo_J1C.Clone();
 				signedAttributesEncoding[0] = 0x31;
-				signedAttributes = new Quatezo_XE();
+				signedAttributes = new SetOfSignerAttributes();
 				Quatezo_JB.Quatezo_A2C(signedAttributes, signedAttributesEncoding);
 				signedAttributesRead = null;
 			}

@@ -10,6 +10,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	using System.Runtime.Serialization;
 	using Quatezo.Security.Certificates;
 	using Quatezo.Security.Cryptography.X509Certificates;
+	using Quatezo.Security.Cms;
 
     /// <summary>
     /// Envelope for enveloped messages: holds the content in plain or encrypted form, tracked by
@@ -23,25 +24,25 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    private Quatezo_WG /* RecipientInfoCollection */ recipientInfos;
 	    private Quatezo_PF /* EncryptedContentInfo */ encryptedContentInfo;
 	    private Quatezo_SE contentEncryptionAlgorithm;
-		private Quatezo_XE /* AttributeCollection */ unprotectedAttributes;
+		private SetOfSignerAttributes /* AttributeCollection */ unprotectedAttributes;
 
 	    private byte[] key;
 	    private bool isEncrypted;
-		private Quatezo_LF decryptedContent;
+		private ContentInfo decryptedContent;
 		private Quatezo_SG outerContentInfo;
 		private Quatezo_AG certificateResolver;
 		private bool silent;
 
 	    public Quatezo_VF()
-	        : this((Quatezo_LF)null, (Quatezo_GE)null) {
+	        : this((ContentInfo)null, (Quatezo_GE)null) {
 	    }
 
-	    public Quatezo_VF(Quatezo_LF content)
+	    public Quatezo_VF(ContentInfo content)
 	        : this(content, new Quatezo_GE("1.2.840.113549.3.7"))
 	    {
 	    }
 
-	    public Quatezo_VF(Quatezo_LF content, Quatezo_GE encryptionAlgorithm)
+	    public Quatezo_VF(ContentInfo content, Quatezo_GE encryptionAlgorithm)
 	        : this(content, encryptionAlgorithm, 0)
 	    {
 	    }
@@ -50,7 +51,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// The content key is taken from a freshly generated algorithm, then the algorithm is
 	    /// cleared, so only the raw key bytes stay on this instance.
 	    /// </summary>
-	    public Quatezo_VF(Quatezo_LF content, Quatezo_GE encryptionAlgorithm, int keyLength) {
+	    public Quatezo_VF(ContentInfo content, Quatezo_GE encryptionAlgorithm, int keyLength) {
 	        silent = true;
 	        certificateResolver = Quatezo_XF.Quatezo_K7D;
 		    
@@ -61,7 +62,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	        // Null content becomes an empty payload, so encryptedContentInfo is never built around
 	        // a null.
 	        if (content == null)
-	            content = new Quatezo_LF(new byte[0]);
+	            content = new ContentInfo(new byte[0]);
 
 	        if (encryptionAlgorithm == null)
 	            encryptionAlgorithm = new Quatezo_GE("1.2.840.113549.3.7");
@@ -126,7 +127,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			recipientInfos = new Quatezo_WG(this);
 			encryptedContentInfo = null;
 			contentEncryptionAlgorithm = null;
-			unprotectedAttributes = new Quatezo_XE();
+			unprotectedAttributes = new SetOfSignerAttributes();
 			key = null;
 			isEncrypted = false;
 			decryptedContent = null;
@@ -163,8 +164,8 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			}
 	        if (source.encryptedContentInfo != null)
 	            encryptedContentInfo = source.encryptedContentInfo.Quatezo_K1C();
-			unprotectedAttributes = new Quatezo_XE();
-			foreach (Quatezo_WE attribute in source.unprotectedAttributes) {
+			unprotectedAttributes = new SetOfSignerAttributes();
+			foreach (SignerAttribute attribute in source.unprotectedAttributes) {
 				unprotectedAttributes.Quatezo_L5C(attribute.Quatezo_K1C());
 			}
 			if (source.key != null)
@@ -206,7 +207,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			}
 	    }
 
-	    public Quatezo_XE Quatezo_Q7D
+	    public SetOfSignerAttributes Quatezo_Q7D
 	    {
 		    get { return unprotectedAttributes; }
 	    }
@@ -229,14 +230,14 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// Built lazily from the content info and cached until an encrypt or decrypt clears the
 	    /// cache. While encrypted, it wraps the ciphertext bytes.
 	    /// </summary>
-	    public Quatezo_LF Quatezo_LF
+	    public ContentInfo Quatezo_LF
 	    {
 		    get {
 				if (encryptedContentInfo == null) {
 					return null;
 				}
 			    if (decryptedContent == null) {
-				    decryptedContent = new Quatezo_LF(encryptedContentInfo.Quatezo_M6D.Quatezo_U4C, encryptedContentInfo.Quatezo_L6D);
+				    decryptedContent = new ContentInfo(encryptedContentInfo.Quatezo_M6D.Quatezo_U4C, encryptedContentInfo.Quatezo_L6D);
 			    }
 			    return decryptedContent;
 		    }
