@@ -1,39 +1,39 @@
-internal class X509Attribute : Quatezo_QF, Quatezo_GB {
-    internal X509Attribute() : base(Quatezo_FB.L) {
+internal class X509Attribute : SetOf, IAsnSerializable {
+    internal X509Attribute() : base(AsnTag.L) {
     }
 
-    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) {
-        Quatezo_GB element = new AttributeValueContainer();
-        Quatezo_L5C(element);
+    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) {
+        IAsnSerializable element = new AttributeValueContainer();
+        Add(element);
         return element;
     }
 }
 
-internal class AttributeValueContainer : Quatezo_GB {
-    public Quatezo_GE Oid {
+internal class AttributeValueContainer : IAsnSerializable {
+    public PkcsObjectIdentifier Oid {
         get {
-            return oid.Quatezo_U4C;
+            return oid.Oid;
         }
     }
 
     public byte[] Value {
         get {
-            return octs.Quatezo_J1C;
+            return octs.Value;
         }
     }
 
-    public Quatezo_GE Quatezo_JAA => Oid;
+    public PkcsObjectIdentifier Quatezo_JAA => Oid;
 
     public byte[] Quatezo_J1C => Value;
 
-    private readonly Quatezo_RG oid = new Quatezo_RG();
-    private readonly Quatezo_DB octs = new Quatezo_DB();
+    private readonly AsnObjectIdentifier oid = new AsnObjectIdentifier();
+    private readonly AsnRawElement octs = new AsnRawElement();
 
-    void Quatezo_GB.Quatezo_CTC(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) {
-        Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, antecedent, explicitTagging); // Decode
+    void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) {
+        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging); // Decode
     }
 
-    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) {
+    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) {
         switch (tagNumber) {
             case 0:
                 return oid;
@@ -46,13 +46,13 @@ internal class AttributeValueContainer : Quatezo_GB {
         }
     }
 
-    void Quatezo_GB.Quatezo_D1C(byte[] buffer, int valueOff, int length) {
+    void IAsnSerializable.Decode(byte[] buffer, int valueOff, int length) {
     }
 
-    void Quatezo_GB.Quatezo_I2B() {
+    void IAsnSerializable.ProcessElements() {
     }
 
-    void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer) {
-        writer.Quatezo_P2C(oid, octs);
+    void IAsnSerializable.Encode(AsnEncodingContext writer) {
+        writer.EncodeValues(oid, octs);
     }
 }

@@ -1,19 +1,19 @@
 using System.Security.Cryptography;
 
-internal class AlgorithmIdentifier : Quatezo_DB
+internal class AlgorithmIdentifier : AsnRawElement
 {
-    private Quatezo_OE algId;
+    private DistinguishedName algId;
 
     public AlgorithmIdentifier()
     {
     }
 
-    public AlgorithmIdentifier(Quatezo_OE algorithm) : base(algorithm.Quatezo_Y2C())
+    public AlgorithmIdentifier(DistinguishedName algorithm) : base(algorithm.GetRawData())
     {
         algId = algorithm;
     }
 
-    public Quatezo_OE Algorithm
+    public DistinguishedName Algorithm
     {
         get
         {
@@ -21,11 +21,9 @@ internal class AlgorithmIdentifier : Quatezo_DB
         }
     }
 
-    public new Quatezo_OE Quatezo_J1C => Algorithm;
-
-    public override void Quatezo_I2B()
+    public override void ProcessElements()
     {
-        base.Quatezo_I2B();
-        algId = new Quatezo_OE(base.Quatezo_J1C);
+        base.ProcessElements();
+        algId = new DistinguishedName(base.Value);
     }
 }

@@ -9,30 +9,30 @@ namespace Quatezo
     /// hash value under tag 1. In the tagged layout the nested structure sits under tag 65536 and
     /// is followed by the hash value under tag 0.
     /// </summary>
-    internal class Quatezo_YG : Quatezo_GB
+    internal class Quatezo_YG : IAsnSerializable
     {
-        Quatezo_MH algorithm;
+        SubjectIdentifier algorithm;
 
         TaggedHash taggedHash;
 
-        Quatezo_RB hashValue;
+        AsnOctetString hashValue;
 
-        public Quatezo_MH Quatezo_Y7D
+        public SubjectIdentifier Quatezo_Y7D
         {
             get { return algorithm; }
         }
 
         public byte[] Quatezo_A8D
         {
-            get { return hashValue.Quatezo_J1C; }
+            get { return hashValue.Value; }
         }
 
-        void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+        void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
         {
-            Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+            AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
         }
 
-        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+        IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
         {
             switch (tag)
             {
@@ -41,21 +41,21 @@ namespace Quatezo
                     // it is the hash value.
                     if (taggedHash == null)
                     {
-                        algorithm = new Quatezo_MH(Quatezo_QH.B);
-                        return algorithm.Quatezo_EEE();
+                        algorithm = new SubjectIdentifier(SubjectIdentifierType.B);
+                        return algorithm.GetElement();
                     }
                     else
                     {
-                        hashValue = new Quatezo_RB();
+                        hashValue = new AsnOctetString();
                         return hashValue;
                     }
                 case 65536:
                     taggedHash = new TaggedHash();
-                    return new Quatezo_BB(taggedHash, 0, Quatezo_FB.M);
+                    return new AsnImplicitTaggedValue(taggedHash, 0, AsnTag.M);
                 case 1:
                     if (taggedHash == null)
                     {
-                        hashValue = new Quatezo_RB();
+                        hashValue = new AsnOctetString();
                         return hashValue;
                     }
                     break;
@@ -65,11 +65,11 @@ namespace Quatezo
             return null;
         }
 
-        void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+        void IAsnSerializable.Decode(byte[] data, int offset, int count)
         {
         }
 
-        void Quatezo_GB.Quatezo_I2B()
+        void IAsnSerializable.ProcessElements()
         {
             // In the tagged layout the algorithm is derived after decoding, from the value inside
             // the nested structure.
@@ -77,38 +77,38 @@ namespace Quatezo
                 algorithm = taggedHash.ToAlgorithm();
         }
 
-        void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+        void IAsnSerializable.Encode(AsnEncodingContext writer)
         {
-            Quatezo_GB[] elements;
+            IAsnSerializable[] elements;
             // Encoding mirrors decoding, so a value read in the tagged layout is written back in
             // the tagged layout.
             if (taggedHash == null)
-                elements = new Quatezo_GB[] { algorithm.Quatezo_EEE(), hashValue };
+                elements = new IAsnSerializable[] { algorithm.GetElement(), hashValue };
             else
-                elements = new Quatezo_GB[] { new Quatezo_BB(taggedHash, 0, Quatezo_FB.M), hashValue };
+                elements = new IAsnSerializable[] { new AsnImplicitTaggedValue(taggedHash, 0, AsnTag.M), hashValue };
 
-            writer.Quatezo_P2C(elements);
+            writer.EncodeValues(elements);
         }
 
-        class TaggedHash : Quatezo_GB
+        class TaggedHash : IAsnSerializable
         {
-            readonly Quatezo_RB value = new Quatezo_RB();
+            readonly AsnOctetString value = new AsnOctetString();
 
-            Quatezo_OB optionalElement;
+            AsnGeneralizedTime optionalElement;
 
-            Quatezo_DB trailingElement;
+            AsnRawElement trailingElement;
 
-            public Quatezo_MH ToAlgorithm()
+            public SubjectIdentifier ToAlgorithm()
             {
-                return new Quatezo_MH(value);
+                return new SubjectIdentifier(value);
             }
 
-            void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+            void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
             {
-                Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+                AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
             }
 
-            Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+            IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
             {
                 switch (tag)
                 {
@@ -117,23 +117,23 @@ namespace Quatezo
                     case 1:
                         // Tag 1 is the optional element when its class is R and the trailing
                         // element when its class is M.
-                        if (tagClass == Quatezo_FB.R)
+                        if (tagClass == AsnTag.R)
                         {
-                            optionalElement = new Quatezo_OB();
+                            optionalElement = new AsnGeneralizedTime();
                             return optionalElement;
                         }
-                        else if (tagClass == Quatezo_FB.M)
+                        else if (tagClass == AsnTag.M)
                         {
-                            trailingElement = new Quatezo_DB();
+                            trailingElement = new AsnRawElement();
                             return trailingElement;
                         }
                         break;
                     case 2:
                         // Tag 2 is accepted as the trailing element only after the optional
                         // element has been read.
-                        if (optionalElement != null && tagClass == Quatezo_FB.M)
+                        if (optionalElement != null && tagClass == AsnTag.M)
                         {
-                            trailingElement = new Quatezo_DB();
+                            trailingElement = new AsnRawElement();
                             return trailingElement;
                         }
                         break;
@@ -143,15 +143,15 @@ namespace Quatezo
                 return null;
             }
 
-            void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+            void IAsnSerializable.Decode(byte[] data, int offset, int count)
             {
             }
 
-            void Quatezo_GB.Quatezo_I2B()
+            void IAsnSerializable.ProcessElements()
             {
             }
 
-            void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+            void IAsnSerializable.Encode(AsnEncodingContext writer)
             {
                 System.Collections.ArrayList elements = new System.Collections.ArrayList();
 
@@ -165,16 +165,16 @@ namespace Quatezo
                 if (trailingElement != null)
                     elements.Add(trailingElement);
 
-                writer.Quatezo_R2C(Quatezo_FB.M, elements);
+                writer.EncodeValues(AsnTag.M, elements);
             }
         }
     }
 
     [Serializable()]
-    internal class Quatezo_AH : Quatezo_GB, System.Runtime.Serialization.ISerializable
+    internal class Quatezo_AH : IAsnSerializable, System.Runtime.Serialization.ISerializable
     {
-        Quatezo_NB version;
-        Quatezo_TE digestAlgorithms;
+        AsnInteger version;
+        DigestAlgorithmIdentifiers digestAlgorithms;
         System.Collections.ArrayList digests;
         ContentInfoContainer encapsulatedContent;
         Quatezo_EC certificates;
@@ -189,15 +189,15 @@ namespace Quatezo
 
         bool isDetached;
 
-        Quatezo_SG outerContentInfo;
+        OuterContentInfo outerContentInfo;
 
         Quatezo_AG verifier;
 
         bool silent;
 
-        internal Quatezo_GE Quatezo_M6D
+        internal PkcsObjectIdentifier Quatezo_M6D
         {
-            get { return encapsulatedContent.Quatezo_M6D.Quatezo_U4C; }
+            get { return encapsulatedContent.Quatezo_M6D.Oid; }
         }
 
         public Quatezo_BH Quatezo_AFE
@@ -270,7 +270,7 @@ namespace Quatezo
 
                 // Cached digests belong to the previous content, so both lists are cleared
                 // together to stay aligned.
-                digestAlgorithms.Quatezo_V6D.Clear();
+                digestAlgorithms.InnerList.Clear();
                 digests.Clear();
             }
         }
@@ -288,7 +288,7 @@ namespace Quatezo
             {
                 // Algorithms are matched by identifier string. A repeated request for the same
                 // algorithm reuses the cached digest instead of hashing the content again.
-                if (digestAlgorithm.Quatezo_U4C.Quatezo_J1C == digestAlgorithms[i].Quatezo_U4C.Quatezo_J1C)
+                if (digestAlgorithm.Quatezo_U4C.Value == digestAlgorithms[i].Quatezo_U4C.Value)
                     return (byte[])digests[i];
             }
 
@@ -302,7 +302,7 @@ namespace Quatezo
 
             // The algorithm and its digest are appended together to keep the two lists
             // index-aligned.
-            digestAlgorithms.Quatezo_L5C(digestAlgorithm);
+            digestAlgorithms.Add(digestAlgorithm);
             digests.Add(digest);
 
             return digest;
@@ -349,33 +349,33 @@ namespace Quatezo
             return combinedResult;
         }
 
-        void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+        void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
         {
-            Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+            AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
         }
 
-        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+        IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
         {
             switch (tag)
             {
                 case 0:		return version;
                 case 1:		return digestAlgorithms;
                 case 2:		encapsulatedContent = new ContentInfoContainer(); return encapsulatedContent;
-                case 65536:	return new Quatezo_BB(certificates, 0, Quatezo_FB.L);
+                case 65536:	return new AsnImplicitTaggedValue(certificates, 0, AsnTag.L);
                 case 65537:
                     crls = new Quatezo_LC();
-                    return new Quatezo_BB(crls, 1, Quatezo_FB.L);
+                    return new AsnImplicitTaggedValue(crls, 1, AsnTag.L);
                 case 3:		return signerInfos;
                 default:	break;
             }
             return null;
         }
 
-        void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+        void IAsnSerializable.Decode(byte[] data, int offset, int count)
         {
         }
 
-        void Quatezo_GB.Quatezo_I2B()
+        void IAsnSerializable.ProcessElements()
         {
             // Inline content is absent after decoding, so the message is treated as detached. The
             // caller must already have supplied matching content, otherwise an empty payload is
@@ -386,7 +386,7 @@ namespace Quatezo
                     content = new ContentInfo(new byte[] { });
 
                 // detached
-                if (content.Quatezo_M6D.Quatezo_J1C != encapsulatedContent.Quatezo_M6D.Quatezo_U4C.Quatezo_J1C)
+                if (content.Quatezo_M6D.Value != encapsulatedContent.Quatezo_M6D.Oid.Value)
                     throw new System.Security.Cryptography.CryptographicException("Detached content type does not correspond to encapsulated content type.");
 
                 isDetached = true;
@@ -394,7 +394,7 @@ namespace Quatezo
             else
             {
                 isDetached = false;
-                content = new ContentInfo(encapsulatedContent.Quatezo_M6D.Quatezo_U4C, encapsulatedContent.Quatezo_L6D);
+                content = new ContentInfo(encapsulatedContent.Quatezo_M6D.Oid, encapsulatedContent.Quatezo_L6D);
             }
 
             // One digest is added per declared algorithm, in the same order, so digests[i] always
@@ -423,13 +423,13 @@ namespace Quatezo
             }
         }
 
-        void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+        void IAsnSerializable.Encode(AsnEncodingContext writer)
         {
             int versionNumber;
 
             // Any encapsulated content type other than plain data (1.2.840.113549.1.7.1) forces
             // version 3. With plain data the version is 1 unless some signer reports version 3.
-            if (encapsulatedContent.Quatezo_M6D.Quatezo_U4C.Quatezo_J1C != "1.2.840.113549.1.7.1")
+            if (encapsulatedContent.Quatezo_M6D.Oid.Value != "1.2.840.113549.1.7.1")
                 versionNumber = 3;
             else
             {
@@ -445,7 +445,7 @@ namespace Quatezo
                 }
             }
 
-            version = new Quatezo_NB(versionNumber);
+            version = new AsnInteger(versionNumber);
 
             // A detached message, or one with no content, is written with an empty encapsulated
             // content field, so the payload never goes out inline.
@@ -460,14 +460,14 @@ namespace Quatezo
             elements.Add(encapsulatedContent);
 
             if (certificates != null && certificates.Count > 0)
-                elements.Add(new Quatezo_BB(certificates, 0, Quatezo_FB.L));
+                elements.Add(new AsnImplicitTaggedValue(certificates, 0, AsnTag.L));
 
             if (crls != null && crls.Count > 0)
-                elements.Add(new Quatezo_BB(crls, 1, Quatezo_FB.L));
+                elements.Add(new AsnImplicitTaggedValue(crls, 1, AsnTag.L));
 
             elements.Add(signerInfos);
 
-            writer.Quatezo_R2C(Quatezo_FB.M, elements);
+            writer.EncodeValues(AsnTag.M, elements);
         }
 
         System.IO.Stream CreateDecodingStream()
@@ -475,7 +475,7 @@ namespace Quatezo
             // Decoding always starts from empty collections, so nothing from a previous message
             // survives.
             Reset();
-            return new Quatezo_JB(outerContentInfo);
+            return new AsnSerializer(outerContentInfo);
         }
 
         public void Quatezo_A2C(byte[] encodedMessage)
@@ -499,11 +499,11 @@ namespace Quatezo
 
         public static bool Quatezo_IFE(byte[] data, int offset, int count)
         {
-            Quatezo_SG contentInfo = new Quatezo_SG();
-            Quatezo_JB.Quatezo_A2C(contentInfo, data, offset, count);
+            OuterContentInfo contentInfo = new OuterContentInfo();
+            AsnSerializer.Deserialize(contentInfo, data, offset, count);
 
             // Returns true only when the outer content type is signed data (1.2.840.113549.1.7.2).
-            return contentInfo.Quatezo_M6D.Quatezo_J1C == "1.2.840.113549.1.7.2";
+            return contentInfo.ContentType.Value == "1.2.840.113549.1.7.2";
         }
 
         public void Quatezo_K4C(System.IO.Stream input)
@@ -580,18 +580,18 @@ namespace Quatezo
 
                 if (!used)
                 {
-                    digestAlgorithms.Quatezo_E3D(i);
+                    digestAlgorithms.RemoveAt(i);
                     digests.RemoveAt(i);
                     i--;
                 }
             }
 
-            Quatezo_LB writer = new Quatezo_LB(output);
+            AsnEncodingContext writer = new AsnEncodingContext(output);
 
             // The whole message is written wrapped in the outer content info of type
             // 1.2.840.113549.1.7.2.
-            writer.Quatezo_WKC(outerContentInfo);
-            writer.Quatezo_QKC();
+            writer.Encode(outerContentInfo);
+            writer.Flush();
         }
 
         Quatezo_AH(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
@@ -611,7 +611,7 @@ namespace Quatezo
                 oid = info.GetString("oid");
                 contentBytes = (byte[])info.GetValue("content", typeof(byte[]));
 
-                content = new ContentInfo(new Quatezo_GE(oid), contentBytes);
+                content = new ContentInfo(new PkcsObjectIdentifier(oid), contentBytes);
 
                 encapsulatedContent = new ContentInfoContainer(content, isDetached);
             }
@@ -629,9 +629,9 @@ namespace Quatezo
             info.AddValue("includeOption", includeOption);
 
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
-            Quatezo_LB writer = new Quatezo_LB(stream);
-            writer.Quatezo_WKC(outerContentInfo);
-            writer.Quatezo_QKC();
+            AsnEncodingContext writer = new AsnEncodingContext(stream);
+            writer.Encode(outerContentInfo);
+            writer.Flush();
 
             byte[] data = stream.ToArray();
 
@@ -641,7 +641,7 @@ namespace Quatezo
             // separately for deserialization.
             if (isDetached)
             {
-                info.AddValue("oid", content.Quatezo_M6D.Quatezo_J1C);
+                info.AddValue("oid", content.Quatezo_M6D.Value);
                 info.AddValue("content", content.Quatezo_L6D);
             }
         }
@@ -658,17 +658,17 @@ namespace Quatezo
                     signerInfos[i].Quatezo_D8D(null);
             }
 
-            version = new Quatezo_NB(0);
+            version = new AsnInteger(0);
 
             signerInfos = new Quatezo.Security.Cryptography.Pkcs.Quatezo_DH(this);
 
-            digestAlgorithms = new Quatezo_TE();
+            digestAlgorithms = new DigestAlgorithmIdentifiers();
             digests = new System.Collections.ArrayList();
 
             crls = new Quatezo_LC();
             certificates = new Quatezo_EC();
 
-            outerContentInfo = new Quatezo_SG(this, new Quatezo_GE("1.2.840.113549.1.7.2"));
+            outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.2"));
         }
 
         public Quatezo_AH Quatezo_K1C()
@@ -676,7 +676,7 @@ namespace Quatezo
             Quatezo_AH copy = new Quatezo_AH();
 
             foreach (Quatezo.Security.Certificates.Quatezo_XB certificate in certificates)
-                copy.certificates.Quatezo_L5C(certificate);
+                copy.certificates.Add(certificate);
 
             copy.includeOption = includeOption;
             copy.crls = crls.Quatezo_K1C();
@@ -694,7 +694,7 @@ namespace Quatezo
             }
 
             foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
-                copy.signerInfos.Quatezo_V6D.Add(signer.Quatezo_K1C(copy));
+                copy.signerInfos.InnerList.Add(signer.Quatezo_K1C(copy));
 
             copy.isDetached = isDetached;
 
@@ -702,7 +702,7 @@ namespace Quatezo
             copy.silent = silent;
 
             foreach (Quatezo_SE digestAlgorithm in digestAlgorithms)
-                copy.digestAlgorithms.Quatezo_L5C(digestAlgorithm);
+                copy.digestAlgorithms.Add(digestAlgorithm);
 
             foreach (byte[] digest in digests)
                 copy.digests.Add(digest);

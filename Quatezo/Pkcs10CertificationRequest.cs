@@ -5,13 +5,13 @@ using Quatezo.Security;
 using Quatezo.Security.Certificates;
 using Quatezo.Security.Cms;
 
-internal class Pkcs10CertificationRequest : Quatezo_GB
+internal class Pkcs10CertificationRequest : IAsnSerializable
 {
-    private Quatezo_DB certificationRequestInfoSeq;
+    private AsnRawElement certificationRequestInfoSeq;
     private Quatezo_SE signatureAlgorithm;
-    private Quatezo_UB signature;
+    private AsnBitString signature;
     private SubjectInfoRequest reqInfo;
-    private Quatezo_OE algorithm;
+    private DistinguishedName algorithm;
     public Pkcs10CertificationRequest(byte[] request)
     {
         if (request == null)
@@ -26,7 +26,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
         {
             request = ReadBase64Request(request);
         }
-        Quatezo_JB.Quatezo_A2C(this, request);
+        AsnSerializer.Deserialize(this, request);
     }
     private static byte[] ReadBase64Request(byte[] data)
     {
@@ -69,7 +69,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
             throw new CryptographicException("Invalid Base-64 encoding of a certification request.", exception);
         }
     }
-    public bool Verify(Quatezo_OE expected)
+    public bool Verify(DistinguishedName expected)
     {
         System.Security.Cryptography.HashAlgorithm hash;
         switch (signatureAlgorithm.Quatezo_ACD())
@@ -106,7 +106,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
                 {
                     Quatezo_KE rsa = new Quatezo_KE();
                     rsa.ImportParameters(rsaParameters);
-                    if (!rsa.Quatezo_TVD(certificationRequestInfoSeq.Quatezo_J1C, hash, signature.Quatezo_J1C))
+                    if (!rsa.Quatezo_TVD(certificationRequestInfoSeq.Value, hash, signature.Value))
                     {
                         return false;
                     }
@@ -115,7 +115,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
                 {
                     RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
                     rsa.ImportParameters(rsaParameters);
-                    if (!rsa.VerifyData(certificationRequestInfoSeq.Quatezo_J1C, hash, signature.Quatezo_J1C))
+                    if (!rsa.VerifyData(certificationRequestInfoSeq.Value, hash, signature.Value))
                     {
                         return false;
                     }
@@ -128,7 +128,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
                 {
                     Quatezo_WD dsa = new Quatezo_WD();
                     dsa.ImportParameters(dsaParameters);
-                    if (!dsa.Quatezo_TVD(certificationRequestInfoSeq.Quatezo_J1C, hash, signature.Quatezo_J1C))
+                    if (!dsa.Quatezo_TVD(certificationRequestInfoSeq.Value, hash, signature.Value))
                     {
                         return false;
                     }
@@ -137,7 +137,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
                 {
                     DSACryptoServiceProvider dsa = new DSACryptoServiceProvider();
                     dsa.ImportParameters(dsaParameters);
-                    if (!dsa.VerifyData(certificationRequestInfoSeq.Quatezo_J1C, signature.Quatezo_J1C))
+                    if (!dsa.VerifyData(certificationRequestInfoSeq.Value, signature.Value))
                     {
                         return false;
                     }
@@ -163,7 +163,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
         }
     }
 
-    public Quatezo_OE Algorithm
+    public DistinguishedName Algorithm
     {
         get
         {
@@ -177,7 +177,7 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
 
         foreach (SignerAttribute extAttr in reqInfo.Quatezo_C6D)
         {
-            if (extAttr.Quatezo_U4C.Quatezo_J1C == "1.2.840.113549.1.9.14" &&
+            if (extAttr.Quatezo_U4C.Value == "1.2.840.113549.1.9.14" &&
                 extAttr.Quatezo_J3D.Count > 0)
             {
                 byte[] bytes = extAttr.Quatezo_J3D[0];
@@ -204,10 +204,10 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
             return null;
         }
 
-        Quatezo_JH altNames = new Quatezo_JH();
-        Quatezo_JB.Quatezo_A2C(altNames, extension.Quatezo_J1C);
+        GeneralNames altNames = new GeneralNames();
+        AsnSerializer.Deserialize(altNames, extension.Quatezo_J1C);
         System.Collections.ArrayList namesList = new System.Collections.ArrayList();
-        foreach (string str in altNames.Quatezo_H6C(Quatezo_KH.B))
+        foreach (string str in altNames.GetNames(GeneralNameType.B))
         {
             namesList.Add(str);
         }
@@ -225,16 +225,16 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
             return reqInfo.Quatezo_C6D;
         }
     }
-    void Quatezo_GB.Quatezo_CTC(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Decode
+    void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Decode
     {
-        Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, antecedent, explicitTagging);
+        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging);
     }
-    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Create child Element
+    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Create child Element
     {
         switch (tagNumber)
         {
             case 0:
-                certificationRequestInfoSeq = new Quatezo_DB();
+                certificationRequestInfoSeq = new AsnRawElement();
                 return certificationRequestInfoSeq;
 
             case 1:
@@ -242,17 +242,17 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
                 return signatureAlgorithm;
 
             case 2:
-                signature = new Quatezo_UB();
+                signature = new AsnBitString();
                 return signature;
 
             default:
                 return null;
         }
     }
-    void Quatezo_GB.Quatezo_D1C(byte[] buffer, int valueOff, int length)
+    void IAsnSerializable.Decode(byte[] buffer, int valueOff, int length)
     {
     }
-    void Quatezo_GB.Quatezo_I2B()
+    void IAsnSerializable.ProcessElements()
     {
         if (certificationRequestInfoSeq == null)
         {
@@ -271,13 +271,13 @@ internal class Pkcs10CertificationRequest : Quatezo_GB
 
         // Parse the certification request info
         reqInfo = new SubjectInfoRequest();
-        Quatezo_JB.Quatezo_A2C(reqInfo, certificationRequestInfoSeq.Quatezo_J1C);
+        AsnSerializer.Deserialize(reqInfo, certificationRequestInfoSeq.Value);
 
-        algorithm = reqInfo.Quatezo_A4D.Quatezo_E2D();
+        algorithm = reqInfo.Quatezo_A4D.WithoutUnstructuredName();
     }
 
-    void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+    void IAsnSerializable.Encode(AsnEncodingContext writer)
     {
-        writer.Quatezo_P2C(certificationRequestInfoSeq, signatureAlgorithm, signature);
+        writer.EncodeValues(certificationRequestInfoSeq, signatureAlgorithm, signature);
     }
 }

@@ -1,10 +1,10 @@
-internal class X509AttributeSet : Quatezo_QF, Quatezo_GB {
-    internal X509AttributeSet() : base(Quatezo_FB.M) {
+internal class X509AttributeSet : SetOf, IAsnSerializable {
+    internal X509AttributeSet() : base(AsnTag.M) {
     }
 
-    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) {
-        Quatezo_GB element = new X509Attribute();
-        Quatezo_L5C(element);
+    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) {
+        IAsnSerializable element = new X509Attribute();
+        Add(element);
         return element;
     }
 

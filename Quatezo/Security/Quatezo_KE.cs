@@ -23,10 +23,10 @@ namespace Quatezo.Security
 		public bool Quatezo_TVD(byte[] data, HashAlgorithm hash, byte[] signature)
 		{
 			byte[] digest = hash.ComputeHash(data);
-			Quatezo_RB digestValue = new Quatezo_RB(digest, false);
+			AsnOctetString digestValue = new AsnOctetString(digest, false);
 			Quatezo_SE digestAlgorithm = new Quatezo_SE(Quatezo_SE.GetDigestOid(DigestOf(hash)), new byte[] { 5, 0 });
 			System.IO.MemoryStream digestInfo = new System.IO.MemoryStream();
-			new Quatezo_LB(digestInfo).Quatezo_P2C(digestAlgorithm, digestValue);
+			new AsnEncodingContext(digestInfo).EncodeValues(digestAlgorithm, digestValue);
 			byte[] expected = digestInfo.ToArray();
 
 			int length = key.Modulus.Length;

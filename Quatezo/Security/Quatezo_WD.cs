@@ -23,7 +23,7 @@ namespace Quatezo.Security
 		public bool Quatezo_TVD(byte[] data, HashAlgorithm hash, byte[] signature)
 		{
 			Quatezo_EH value = new Quatezo_EH();
-			Quatezo_JB.Quatezo_A2C(value, signature);
+			AsnSerializer.Deserialize(value, signature);
 			byte[] raw = value.Quatezo_DCD();
 			int half = raw.Length / 2;
 			byte[] rBytes = new byte[half];

@@ -71,7 +71,7 @@ namespace Quatezo.Tests
 		{
 			// OpenSSL 3 keeps RC2 and DES in its legacy provider.
 			const string providers = " -provider legacy -provider default";
-			var envelope = new Quatezo_VF(new ContentInfo(CmsCertificates.Body), new Quatezo_GE(oid), keyLength);
+			var envelope = new Quatezo_VF(new ContentInfo(CmsCertificates.Body), new PkcsObjectIdentifier(oid), keyLength);
 			envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(_peer.Certificate("alice")));
 			envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(_peer.Certificate("bob")));
 			envelope.Quatezo_F9C();
@@ -86,7 +86,7 @@ namespace Quatezo.Tests
 			var opened = new Quatezo_VF();
 			opened.Quatezo_A2C(Read("openssl.p7m"));
 			opened.Quatezo_I9C();
-			Assert.Equal(oid, opened.Quatezo_ZOD.Quatezo_U4C.Quatezo_J1C);
+			Assert.Equal(oid, opened.Quatezo_ZOD.Quatezo_U4C.Value);
 			Assert.Equal(CmsCertificates.Body, opened.Quatezo_LF.Content);
 		}
 

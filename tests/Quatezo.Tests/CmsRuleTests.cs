@@ -40,12 +40,12 @@ namespace Quatezo.Tests
 		public void LengthsAreWrittenInTheShortestFormAndReadBack(int length, string header)
 		{
 			byte[] value = Enumerable.Range(0, length).Select(i => (byte)i).ToArray();
-			byte[] encoded = Quatezo_LB.Quatezo_U2C(new Quatezo_RB(value, false));
+			byte[] encoded = AsnEncodingContext.GetEncoded(new AsnOctetString(value, false));
 			Assert.Equal(header, Hex(encoded.Take(header.Length / 2).ToArray()));
 			Assert.Equal(header.Length / 2 + length, encoded.Length);
-			var read = new Quatezo_RB();
-			Quatezo_JB.Quatezo_A2C(read, encoded);
-			Assert.Equal(value, read.Quatezo_J1C);
+			var read = new AsnOctetString();
+			AsnSerializer.Deserialize(read, encoded);
+			Assert.Equal(value, read.Value);
 		}
 
 		// EncapsulatedContentInfo {data, [0] EXPLICIT OCTET STRING "ABCD"}, in BER as a streaming writer makes it.
@@ -56,10 +56,10 @@ namespace Quatezo.Tests
 		public void BerWithIndefiniteLengthsAndConstructedStringsIsRead(string ber)
 		{
 			var content = new ContentInfoContainer();
-			Quatezo_JB.Quatezo_A2C(content, Hex(ber));
-			Assert.Equal("1.2.840.113549.1.7.1", content.Quatezo_M6D.Quatezo_U4C.Quatezo_J1C);
+			AsnSerializer.Deserialize(content, Hex(ber));
+			Assert.Equal("1.2.840.113549.1.7.1", content.Quatezo_M6D.Oid.Value);
 			Assert.Equal("ABCD", System.Text.Encoding.ASCII.GetString(content.Quatezo_L6D));
-			Assert.Equal("301306092A864886F70D010701A006040441424344", Hex(Quatezo_LB.Quatezo_U2C(content)));
+			Assert.Equal("301306092A864886F70D010701A006040441424344", Hex(AsnEncodingContext.GetEncoded(content)));
 		}
 
 		[Fact]
@@ -67,7 +67,7 @@ namespace Quatezo.Tests
 		{
 			foreach (string bad in new[] { "", "04", "0405414243", "2480040141", "04850100000000", "0480" })
 			{
-				Assert.Throws<CryptographicException>(() => Quatezo_JB.Quatezo_A2C(new Quatezo_RB(), Hex(bad)));
+				Assert.Throws<CryptographicException>(() => AsnSerializer.Deserialize(new AsnOctetString(), Hex(bad)));
 			}
 		}
 
@@ -77,10 +77,10 @@ namespace Quatezo.Tests
 		[InlineData("2.25.329800735698586629295641978511506172918", "06146983F09DA7EBCFDEE0C7A1A7B2C0948CC8F9D776")]
 		public void ObjectIdentifiersWithLargeArcsRoundTrip(string oid, string der)
 		{
-			Assert.Equal(der, Hex(Quatezo_LB.Quatezo_U2C(new Quatezo_RG(oid))));
-			var read = new Quatezo_RG();
-			Quatezo_JB.Quatezo_A2C(read, Hex(der));
-			Assert.Equal(oid, read.Quatezo_U4C.Quatezo_J1C);
+			Assert.Equal(der, Hex(AsnEncodingContext.GetEncoded(new AsnObjectIdentifier(oid))));
+			var read = new AsnObjectIdentifier();
+			AsnSerializer.Deserialize(read, Hex(der));
+			Assert.Equal(oid, read.Oid.Value);
 		}
 
 		[Theory]
@@ -94,19 +94,19 @@ namespace Quatezo.Tests
 		[InlineData(int.MinValue, "020480000000")]
 		public void IntegersCarryTheirSignByte(int value, string der)
 		{
-			Assert.Equal(der, Hex(Quatezo_LB.Quatezo_U2C(new Quatezo_NB(value))));
-			var read = new Quatezo_NB();
-			Quatezo_JB.Quatezo_A2C(read, Hex(der));
-			Assert.Equal(value, read.Quatezo_Z2C());
+			Assert.Equal(der, Hex(AsnEncodingContext.GetEncoded(new AsnInteger(value))));
+			var read = new AsnInteger();
+			AsnSerializer.Deserialize(read, Hex(der));
+			Assert.Equal(value, read.ToInt32());
 		}
 
 		[Fact]
 		public void SetElementsAreWrittenInDerOrder()
 		{
-			var digests = new Quatezo_TE();
-			digests.Quatezo_L5C(new Quatezo_SE(new Quatezo_GE("2.16.840.1.101.3.4.2.1")));
-			digests.Quatezo_L5C(new Quatezo_SE(new Quatezo_GE("1.3.14.3.2.26")));
-			Assert.Equal("3116" + "300706052B0E03021A" + "300B0609608648016503040201", Hex(Quatezo_LB.Quatezo_U2C(digests)));
+			var digests = new DigestAlgorithmIdentifiers();
+			digests.Add(new Quatezo_SE(new PkcsObjectIdentifier("2.16.840.1.101.3.4.2.1")));
+			digests.Add(new Quatezo_SE(new PkcsObjectIdentifier("1.3.14.3.2.26")));
+			Assert.Equal("3116" + "300706052B0E03021A" + "300B0609608648016503040201", Hex(AsnEncodingContext.GetEncoded(digests)));
 		}
 
 		// The identifier made for a new content key carries the IV (and for RC2 the version that stands for the key
@@ -122,14 +122,14 @@ namespace Quatezo.Tests
 		{
 			SymmetricAlgorithm cipher;
 			Quatezo_SE identifier;
-			Quatezo_SE.Quatezo_TSC(new Quatezo_GE(oid), keyLength, out cipher, out identifier);
+			Quatezo_SE.Quatezo_TSC(new PkcsObjectIdentifier(oid), keyLength, out cipher, out identifier);
 			Assert.Equal(keySize, cipher.KeySize);
 			Assert.Equal(ivLength, cipher.IV.Length);
 			string parameters = Hex(identifier.Parameters);
 			Assert.Equal(rc2Version == null ? "04" + ivLength.ToString("X2") + Hex(cipher.IV) : "30" + (ivLength + 2 + rc2Version.Length / 2).ToString("X2") + rc2Version + "0408" + Hex(cipher.IV), parameters);
 
 			var read = new Quatezo_SE();
-			Quatezo_JB.Quatezo_A2C(read, Quatezo_LB.Quatezo_U2C(identifier));
+			AsnSerializer.Deserialize(read, AsnEncodingContext.GetEncoded(identifier));
 			SymmetricAlgorithm again = read.Quatezo_S2D(keySize);
 			Assert.Equal(cipher.GetType(), again.GetType());
 			Assert.Equal(cipher.IV, again.IV);
@@ -149,12 +149,12 @@ namespace Quatezo.Tests
 		[InlineData("1.2.840.10040.4.3", HashAlgorithmType.SHA1, "C")]
 		public void AlgorithmIdentifiersNameTheirHashAndKey(string oid, HashAlgorithmType hash, string key)
 		{
-			var identifier = new Quatezo_SE(new Quatezo_GE(oid));
+			var identifier = new Quatezo_SE(new PkcsObjectIdentifier(oid));
 			Assert.Equal(hash, identifier.Quatezo_ACD());
 			Assert.Equal(key, identifier.Quatezo_YBD().ToString());
 			Assert.Equal(hash, Quatezo.Security.Quatezo_KE.DigestOf(identifier.Quatezo_R2D()));
-			Assert.Throws<CryptographicException>(() => new Quatezo_SE(new Quatezo_GE("1.2.840.113549.1.1.1")).Quatezo_ACD());
-			Assert.Null(new Quatezo_SE(new Quatezo_GE("1.2.840.113549.1.1.1")).Quatezo_R2D());
+			Assert.Throws<CryptographicException>(() => new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).Quatezo_ACD());
+			Assert.Null(new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).Quatezo_R2D());
 		}
 
 		[Fact]
@@ -163,8 +163,8 @@ namespace Quatezo.Tests
 			Quatezo_XB alice = _peer.Certificate("alice"), bob = _peer.Certificate("bob");
 			Assert.Equal(new byte[] { 0x00, 0x8A, 0x01 }, alice.Quatezo_L6C());
 			var certificates = new Quatezo_EC();
-			certificates.Quatezo_L5C(bob);
-			certificates.Quatezo_L5C(alice);
+			certificates.Add(bob);
+			certificates.Add(alice);
 			using (var store = new Quatezo_OC(certificates))
 			{
 				Assert.Same(alice, store.Quatezo_C5C(alice.Quatezo_R5C(), new byte[] { 0x00, 0x8A, 0x01 }, 0).Single());
@@ -177,7 +177,7 @@ namespace Quatezo.Tests
 			_peer.OpenSsl("cms -encrypt -binary -keyid -in body.txt -outform DER -out keyid.p7m -aes128 alice.pem");
 			var opened = new Quatezo_VF();
 			opened.Quatezo_A2C(File.ReadAllBytes(_peer.PathOf("keyid.p7m")));
-			Assert.Equal(Quatezo_QH.C, ((Quatezo_TG)opened.Quatezo_R7D[0]).Quatezo_Y7D.Quatezo_JAA);
+			Assert.Equal(SubjectIdentifierType.C, ((Quatezo_TG)opened.Quatezo_R7D[0]).Quatezo_Y7D.Type);
 			opened.Quatezo_I9C();
 			Assert.Equal(CmsCertificates.Body, opened.Quatezo_LF.Content);
 		}

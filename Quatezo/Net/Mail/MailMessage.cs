@@ -410,7 +410,7 @@ namespace Quatezo.Net.Mail
 			}
 			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_H8F);
 			if (SmimeType() == "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_I8F);
-			Quatezo_VF envelope = new Quatezo_VF(new ContentInfo(BodyBytes()), new Quatezo_GE(oid), keyLength);
+			Quatezo_VF envelope = new Quatezo_VF(new ContentInfo(BodyBytes()), new PkcsObjectIdentifier(oid), keyLength);
 			foreach (Quatezo_XB certificate in certificates)
 				envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(certificate));
 			envelope.Quatezo_F9C();

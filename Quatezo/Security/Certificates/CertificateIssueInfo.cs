@@ -27,7 +27,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// Starts null; the Subject setter rejects null, so once assigned it cannot be cleared.
 		/// </summary>
-		private Quatezo_OE subject;
+		private DistinguishedName subject;
 
 		/// <summary>
 		/// Returns the serial number to use for the certificate being issued, or 
@@ -74,13 +74,13 @@ namespace Quatezo.Security.Certificates
 		/// </summary>
 		public void SetSerialNumber(int serialNumber)
 		{
-			SetSerialNumber(new Quatezo_NB(serialNumber).Quatezo_J1C);
+			SetSerialNumber(new AsnInteger(serialNumber).Value);
 		}
 
 		/// <summary>
 		/// Gets or sets the subject information for the X.509 certificate being issued.
 		/// </summary>
-		public Quatezo_OE Subject
+		public DistinguishedName Subject
 		{
 			get
 			{
@@ -206,12 +206,12 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		private Quatezo_PE extendedKeyUsages = new Quatezo_PE();
+		private CrlDistributionPoints extendedKeyUsages = new CrlDistributionPoints();
 
 		/// <summary>
 		/// Gets the set of X.509 extended key usages that will be included in the certificate that is being issued.
 		/// </summary>
-		public Quatezo_PE ExtendedKeyUsages
+		public CrlDistributionPoints ExtendedKeyUsages
 		{
 			get
 			{

@@ -3,10 +3,10 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Represents public key with the challenge for SPKAC including public key info and challenge fields.
 	/// </summary>
-	internal class PublicKeyAndChallenge : Quatezo_GB
+	internal class PublicKeyAndChallenge : IAsnSerializable
 	{
 		private Quatezo_JG publicKeyInfo;
-		private Quatezo_PB challenge;
+		private AsnCharacterString challenge;
 
 		internal PublicKeyAndChallenge()
 		{
@@ -33,14 +33,14 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+		void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
 		{
 			// The tag number is not checked here; only the tag class and constructed flag are
 			// passed on for validation.
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
 		{
 			int selector = tag;
 			// Tag 0 creates the public key info and tag 1 the challenge. Any other tag returns
@@ -52,7 +52,7 @@ namespace Quatezo.Security.Certificates
 					return publicKeyInfo;
 
 				case 1:
-					challenge = new Quatezo_PB();
+					challenge = new AsnCharacterString();
 					return challenge;
 
 				default:
@@ -60,11 +60,11 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			// Both parts are required. Throwing here keeps Challenge and GetRsaParameters from
 			// reaching a null field.
@@ -78,9 +78,9 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
-			writer.Quatezo_P2C(publicKeyInfo, challenge);
+			writer.EncodeValues(publicKeyInfo, challenge);
 		}
 
 	}

@@ -8,6 +8,6 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The chain of the identified certificate, or null when it is not found.
 		/// </summary>
-		Quatezo_CC Quatezo_Z2B(Quatezo_MH identifier, Quatezo_OC extraStore);
+		Quatezo_CC Quatezo_Z2B(SubjectIdentifier identifier, Quatezo_OC extraStore);
 	}
 }

@@ -4,27 +4,27 @@ namespace Quatezo.Security.Certificates
 	/// The certificates of a message: SET OF Certificate. Other kinds of certificate
 	/// (tagged choices) are skipped.
 	/// </summary>
-	internal class Quatezo_EC : Quatezo_QF, Quatezo_GB
+	internal class Quatezo_EC : SetOf, IAsnSerializable
 	{
 		public Quatezo_EC()
-			: base(Quatezo_FB.L)
+			: base(AsnTag.L)
 		{
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			if (tag != Quatezo_FB.M)
+			if (tag != AsnTag.M)
 			{
 				return null;
 			}
 			Quatezo_XB certificate = new Quatezo_XB();
-			Quatezo_L5C(certificate);
+			Add(certificate);
 			return certificate;
 		}
 
 		public void Quatezo_UAD()
 		{
-			Quatezo_VAD();
+			Clear();
 		}
 	}
 }

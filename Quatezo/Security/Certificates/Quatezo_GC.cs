@@ -3,17 +3,17 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Certificate extensions: SEQUENCE OF Extension.
 	/// </summary>
-	internal class Quatezo_GC : Quatezo_QF, Quatezo_GB
+	internal class Quatezo_GC : SetOf, IAsnSerializable
 	{
 		public Quatezo_GC()
-			: base(Quatezo_FB.M)
+			: base(AsnTag.M)
 		{
 		}
 
 		public Quatezo_GC(byte[] encoded)
 			: this()
 		{
-			Quatezo_JB.Quatezo_A2C(this, encoded);
+			AsnSerializer.Deserialize(this, encoded);
 		}
 
 		public new Quatezo_HC this[int index]
@@ -21,10 +21,10 @@ namespace Quatezo.Security.Certificates
 			get { return (Quatezo_HC)base[index]; }
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			Quatezo_HC extension = new Quatezo_HC();
-			Quatezo_L5C(extension);
+			Add(extension);
 			return extension;
 		}
 	}

@@ -5,11 +5,11 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Certificate extension: {extnID, critical DEFAULT FALSE, extnValue}.
 	/// </summary>
-	internal class Quatezo_HC : Quatezo_GB
+	internal class Quatezo_HC : IAsnSerializable
 	{
-		private Quatezo_RG oid;
-		private Quatezo_DB critical;
-		private Quatezo_RB value;
+		private AsnObjectIdentifier oid;
+		private AsnRawElement critical;
+		private AsnOctetString value;
 
 		internal Quatezo_HC()
 		{
@@ -17,7 +17,7 @@ namespace Quatezo.Security.Certificates
 
 		public string Quatezo_U4C
 		{
-			get { return oid.Quatezo_U4C.Quatezo_J1C; }
+			get { return oid.Oid.Value; }
 		}
 
 		/// <summary>
@@ -25,39 +25,39 @@ namespace Quatezo.Security.Certificates
 		/// </summary>
 		public byte[] Quatezo_J1C
 		{
-			get { return value.Quatezo_J1C; }
+			get { return value.Value; }
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			if (index == 0)
 			{
-				oid = new Quatezo_RG();
+				oid = new AsnObjectIdentifier();
 				return oid;
 			}
-			if (tag == Quatezo_FB.B)
+			if (tag == AsnTag.B)
 			{
-				critical = new Quatezo_DB();
+				critical = new AsnRawElement();
 				return critical;
 			}
-			if (tag == Quatezo_FB.H)
+			if (tag == AsnTag.H)
 			{
-				value = new Quatezo_RB();
+				value = new AsnOctetString();
 				return value;
 			}
 			return null;
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (oid == null || value == null)
 			{
@@ -65,15 +65,15 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
 			if (critical == null)
 			{
-				writer.Quatezo_P2C(oid, value);
+				writer.EncodeValues(oid, value);
 			}
 			else
 			{
-				writer.Quatezo_P2C(oid, critical, value);
+				writer.EncodeValues(oid, critical, value);
 			}
 		}
 	}

@@ -6,10 +6,10 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// SubjectPublicKeyInfo: the key algorithm and the key as a BIT STRING.
 	/// </summary>
-	internal class Quatezo_JG : Quatezo_GB
+	internal class Quatezo_JG : IAsnSerializable
 	{
 		private Quatezo_SE algorithm;
-		private Quatezo_UB publicKey;
+		private AsnBitString publicKey;
 
 		public Quatezo_JG()
 		{
@@ -17,11 +17,11 @@ namespace Quatezo.Security.Certificates
 
 		public Quatezo_JG(RSAParameters parameters)
 		{
-			algorithm = new Quatezo_SE(new Quatezo_GE("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
+			algorithm = new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
 			Integers key = new Integers();
-			key.Quatezo_L5C(new Quatezo_NB(Signed(parameters.Modulus)));
-			key.Quatezo_L5C(new Quatezo_NB(Signed(parameters.Exponent)));
-			publicKey = new Quatezo_UB(Quatezo_LB.Quatezo_U2C(key), 0);
+			key.Add(new AsnInteger(Signed(parameters.Modulus)));
+			key.Add(new AsnInteger(Signed(parameters.Exponent)));
+			publicKey = new AsnBitString(AsnEncodingContext.GetEncoded(key), 0);
 		}
 
 		/// <summary>
@@ -30,7 +30,7 @@ namespace Quatezo.Security.Certificates
 		public RSAParameters Quatezo_P4C()
 		{
 			Integers key = new Integers();
-			Quatezo_JB.Quatezo_A2C(key, publicKey.Quatezo_J1C);
+			AsnSerializer.Deserialize(key, publicKey.Value);
 			if (key.Count != 2)
 			{
 				throw new CryptographicException("Invalid RSA public key.");
@@ -51,13 +51,13 @@ namespace Quatezo.Security.Certificates
 				throw new CryptographicException("DSA public key without domain parameters.");
 			}
 			Integers domain = new Integers();
-			Quatezo_JB.Quatezo_A2C(domain, algorithm.Parameters);
+			AsnSerializer.Deserialize(domain, algorithm.Parameters);
 			if (domain.Count != 3)
 			{
 				throw new CryptographicException("Invalid DSA domain parameters.");
 			}
-			Quatezo_NB y = new Quatezo_NB();
-			Quatezo_JB.Quatezo_A2C(y, publicKey.Quatezo_J1C);
+			AsnInteger y = new AsnInteger();
+			AsnSerializer.Deserialize(y, publicKey.Value);
 			DSAParameters parameters = new DSAParameters();
 			parameters.P = Unsigned(domain[0], 0);
 			parameters.Q = Unsigned(domain[1], 0);
@@ -68,7 +68,7 @@ namespace Quatezo.Security.Certificates
 
 		public byte[] Quatezo_U2C()
 		{
-			return Quatezo_LB.Quatezo_U2C(this);
+			return AsnEncodingContext.GetEncoded(this);
 		}
 
 		/// <summary>
@@ -94,9 +94,9 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The magnitude of a positive INTEGER, left-padded with zeros to the length given.
 		/// </summary>
-		private static byte[] Unsigned(Quatezo_NB number, int length)
+		private static byte[] Unsigned(AsnInteger number, int length)
 		{
-			byte[] value = number.Quatezo_J1C;
+			byte[] value = number.Value;
 			int start = 0;
 			while (start < value.Length - 1 && value[start] == 0)
 			{
@@ -118,12 +118,12 @@ namespace Quatezo.Security.Certificates
 			return value;
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			switch (index)
 			{
@@ -131,18 +131,18 @@ namespace Quatezo.Security.Certificates
 					algorithm = new Quatezo_SE();
 					return algorithm;
 				case 1:
-					publicKey = new Quatezo_UB();
+					publicKey = new AsnBitString();
 					return publicKey;
 				default:
 					return null;
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (algorithm == null || publicKey == null)
 			{
@@ -150,30 +150,30 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
-			writer.Quatezo_P2C(algorithm, publicKey);
+			writer.EncodeValues(algorithm, publicKey);
 		}
 
 		/// <summary>
 		/// SEQUENCE OF INTEGER.
 		/// </summary>
-		private class Integers : Quatezo_QF, Quatezo_GB
+		private class Integers : SetOf, IAsnSerializable
 		{
 			public Integers()
-				: base(Quatezo_FB.M)
+				: base(AsnTag.M)
 			{
 			}
 
-			public new Quatezo_NB this[int index]
+			public new AsnInteger this[int index]
 			{
-				get { return (Quatezo_NB)base[index]; }
+				get { return (AsnInteger)base[index]; }
 			}
 
-			Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+			IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 			{
-				Quatezo_NB number = new Quatezo_NB();
-				Quatezo_L5C(number);
+				AsnInteger number = new AsnInteger();
+				Add(number);
 				return number;
 			}
 		}

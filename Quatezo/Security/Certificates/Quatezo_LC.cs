@@ -3,21 +3,21 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// The CRLs of a message: SET OF CertificateList.
 	/// </summary>
-	internal class Quatezo_LC : Quatezo_QF, Quatezo_GB
+	internal class Quatezo_LC : SetOf, IAsnSerializable
 	{
 		public Quatezo_LC()
-			: base(Quatezo_FB.L)
+			: base(AsnTag.L)
 		{
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			if (tag != Quatezo_FB.M)
+			if (tag != AsnTag.M)
 			{
 				return null;
 			}
 			Quatezo_IC crl = new Quatezo_IC();
-			Quatezo_L5C(crl);
+			Add(crl);
 			return crl;
 		}
 
@@ -29,7 +29,7 @@ namespace Quatezo.Security.Certificates
 			Quatezo_LC copy = new Quatezo_LC();
 			foreach (Quatezo_IC crl in this)
 			{
-				copy.Quatezo_L5C(crl);
+				copy.Add(crl);
 			}
 			return copy;
 		}

@@ -116,12 +116,12 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The certificates of this issuer (compared as names) with this serial number.
 		/// </summary>
-		public Quatezo_XB[] Quatezo_C5C(Quatezo_OE issuer, byte[] serialNumber, Quatezo_PC flags)
+		public Quatezo_XB[] Quatezo_C5C(DistinguishedName issuer, byte[] serialNumber, Quatezo_PC flags)
 		{
 			string issuerName = issuer.ToString();
 			return entries.FindAll(delegate(Quatezo_XB entry)
 			{
-				return Quatezo_NB.Quatezo_E3C(serialNumber, entry.Quatezo_L6C()) && entry.Quatezo_S5C() == issuerName;
+				return AsnInteger.AreEqual(serialNumber, entry.Quatezo_L6C()) && entry.Quatezo_S5C() == issuerName;
 			}).ToArray();
 		}
 
@@ -132,7 +132,7 @@ namespace Quatezo.Security.Certificates
 		{
 			return entries.FindAll(delegate(Quatezo_XB entry)
 			{
-				return Quatezo_NB.Quatezo_E3C(value, entry.Quatezo_X5C());
+				return AsnInteger.AreEqual(value, entry.Quatezo_X5C());
 			}).ToArray();
 		}
 

@@ -9,7 +9,7 @@ namespace Quatezo.Security.Certificates
 	/// An X.509 certificate; as an ASN.1 element it is its DER encoding. A certificate found in a
 	/// store (Quatezo_OC) has the store's private key, if there is one.
 	/// </summary>
-	internal class Quatezo_XB : Quatezo_DB
+	internal class Quatezo_XB : AsnRawElement
 	{
 		private X509Certificate2 certificate;
 		private Quatezo_OC store;
@@ -34,9 +34,9 @@ namespace Quatezo.Security.Certificates
 			this.store = store;
 		}
 
-		public override void Quatezo_I2B()
+		public override void ProcessElements()
 		{
-			certificate = new X509Certificate2(Quatezo_J1C);
+			certificate = new X509Certificate2(Value);
 		}
 
 		internal X509Certificate2 Certificate
@@ -64,7 +64,7 @@ namespace Quatezo.Security.Certificates
 
 		public Quatezo_ZB Quatezo_ZB
 		{
-			get { return new Quatezo_SE(new Quatezo_GE(certificate.PublicKey.Oid.Value)).Quatezo_YBD(); }
+			get { return new Quatezo_SE(new PkcsObjectIdentifier(certificate.PublicKey.Oid.Value)).Quatezo_YBD(); }
 		}
 
 		public RSAParameters Quatezo_P4C()
@@ -85,9 +85,9 @@ namespace Quatezo.Security.Certificates
 			return certificate.PublicKey.Key.KeySize;
 		}
 
-		public Quatezo_OE Quatezo_R5C()
+		public DistinguishedName Quatezo_R5C()
 		{
-			return new Quatezo_OE(certificate.IssuerName.RawData);
+			return new DistinguishedName(certificate.IssuerName.RawData);
 		}
 
 		/// <summary>
@@ -110,9 +110,9 @@ namespace Quatezo.Security.Certificates
 			{
 				return null;
 			}
-			Quatezo_RB keyIdentifier = new Quatezo_RB();
-			Quatezo_JB.Quatezo_A2C(keyIdentifier, extension.RawData);
-			return keyIdentifier.Quatezo_J1C;
+			AsnOctetString keyIdentifier = new AsnOctetString();
+			AsnSerializer.Deserialize(keyIdentifier, extension.RawData);
+			return keyIdentifier.Value;
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace Quatezo.Security.Certificates
 
 		public string Quatezo_U5C()
 		{
-			return new Quatezo_OE(certificate.SubjectName.RawData).ToString();
+			return new DistinguishedName(certificate.SubjectName.RawData).ToString();
 		}
 
 		/// <summary>
@@ -138,7 +138,7 @@ namespace Quatezo.Security.Certificates
 		/// </summary>
 		public string Quatezo_Z5C()
 		{
-			return new Quatezo_OE(certificate.SubjectName.RawData).Quatezo_Z5C();
+			return new DistinguishedName(certificate.SubjectName.RawData).GetCommonName();
 		}
 
 		/// <summary>

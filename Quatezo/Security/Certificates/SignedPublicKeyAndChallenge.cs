@@ -5,11 +5,11 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Represents Signed Public Key And Challenge.
 	/// </summary>
-	internal class SignedPublicKeyAndChallenge : Quatezo_GB
+	internal class SignedPublicKeyAndChallenge : IAsnSerializable
 	{
-		private Quatezo_DB publicKeyAndChallengeData;
+		private AsnRawElement publicKeyAndChallengeData;
 		private Quatezo_SE signatureAlgorithm;
-		private Quatezo_UB signature;
+		private AsnBitString signature;
 
 		private PublicKeyAndChallenge publicKeyAndChallenge;
 
@@ -21,7 +21,7 @@ namespace Quatezo.Security.Certificates
 		{
 			// Decoding runs in the constructor, so a missing part throws CryptographicException
 			// before the instance exists.
-			Quatezo_JB.Quatezo_A2C(this, encoded);
+			AsnSerializer.Deserialize(this, encoded);
 		}
 
 		/// <summary>
@@ -80,7 +80,7 @@ namespace Quatezo.Security.Certificates
 						// These are the same bytes that are decoded into publicKeyAndChallenge, so
 						// the signature covers exactly what the public key and challenge were read
 						// from.
-						if (!rsa.Quatezo_TVD(publicKeyAndChallengeData.Quatezo_J1C, hashAlgorithm, signature.Quatezo_J1C))
+						if (!rsa.Quatezo_TVD(publicKeyAndChallengeData.Value, hashAlgorithm, signature.Value))
 						{
 							return false;
 						}
@@ -92,7 +92,7 @@ namespace Quatezo.Security.Certificates
 						rsaProvider = new System.Security.Cryptography.RSACryptoServiceProvider();
 						rsaProvider.ImportParameters(rsaParameters);
 
-						if (!rsaProvider.VerifyData(publicKeyAndChallengeData.Quatezo_J1C, hashAlgorithm, signature.Quatezo_J1C))
+						if (!rsaProvider.VerifyData(publicKeyAndChallengeData.Value, hashAlgorithm, signature.Value))
 						{
 							return false;
 						}
@@ -111,7 +111,7 @@ namespace Quatezo.Security.Certificates
 							dsa = new Quatezo_WD();
 							dsa.ImportParameters(dsaParameters);
 
-							if (!dsa.Quatezo_TVD(publicKeyAndChallengeData.Quatezo_J1C, hashAlgorithm, signature.Quatezo_J1C))
+							if (!dsa.Quatezo_TVD(publicKeyAndChallengeData.Value, hashAlgorithm, signature.Value))
 							{
 								return false;
 							}
@@ -123,7 +123,7 @@ namespace Quatezo.Security.Certificates
 							dsaProvider = new System.Security.Cryptography.DSACryptoServiceProvider();
 							dsaProvider.ImportParameters(dsaParameters);
 
-							if (!dsaProvider.VerifyData(publicKeyAndChallengeData.Quatezo_J1C, signature.Quatezo_J1C))
+							if (!dsaProvider.VerifyData(publicKeyAndChallengeData.Value, signature.Value))
 							{
 								return false;
 							}
@@ -153,12 +153,12 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+		void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
 		{
 			int selector = tag;
 			// Tag 0 is the signed data, tag 1 the signature algorithm and tag 2 the signature. Any
@@ -166,7 +166,7 @@ namespace Quatezo.Security.Certificates
 			switch (selector)
 			{
 				case 0:
-					publicKeyAndChallengeData = new Quatezo_DB();
+					publicKeyAndChallengeData = new AsnRawElement();
 					return publicKeyAndChallengeData;
 
 				case 1:
@@ -174,7 +174,7 @@ namespace Quatezo.Security.Certificates
 					return signatureAlgorithm;
 
 				case 2:
-					signature = new Quatezo_UB();
+					signature = new AsnBitString();
 					return signature;
 
 				default:
@@ -182,11 +182,11 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (publicKeyAndChallengeData == null)
 			{
@@ -204,14 +204,14 @@ namespace Quatezo.Security.Certificates
 			// The inner structure is decoded only after the outer checks pass, so Verify and
 			// PublicKeyInfo can rely on publicKeyAndChallenge being set.
 			publicKeyAndChallenge = new PublicKeyAndChallenge();
-			Quatezo_JB.Quatezo_A2C(publicKeyAndChallenge, publicKeyAndChallengeData.Quatezo_J1C);
+			AsnSerializer.Deserialize(publicKeyAndChallenge, publicKeyAndChallengeData.Value);
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
 			// Writes the stored data element rather than re-encoding publicKeyAndChallenge, so the
 			// signed bytes are kept as held.
-			writer.Quatezo_P2C(publicKeyAndChallengeData, signatureAlgorithm, signature);
+			writer.EncodeValues(publicKeyAndChallengeData, signatureAlgorithm, signature);
 		}
 	}
 }

@@ -6,9 +6,9 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Represents Subject Info Request.
 	/// </summary>
-	internal class SubjectInfoRequest : Quatezo_GB
+	internal class SubjectInfoRequest : IAsnSerializable
 	{
-		private Quatezo_NB version;
+		private AsnInteger version;
 		private AlgorithmIdentifier subject;
 		private Quatezo_JG publicKeyInfo;
 		/// <summary>
@@ -21,11 +21,11 @@ namespace Quatezo.Security.Certificates
 		{
 		}
 
-		public Quatezo_OE Subject
+		public DistinguishedName Subject
 		{
 			get
 			{
-				return subject.Quatezo_J1C;
+				return subject.Algorithm;
 			}
 		}
 
@@ -45,24 +45,24 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		public Quatezo_OE Quatezo_A4D => Subject;
+		public DistinguishedName Quatezo_A4D => Subject;
 
 		public Quatezo_JG Quatezo_C4D => PublicKeyInfo;
 
 		public SetOfSignerAttributes Quatezo_C6D => Attributes;
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tagClass, bool constructed, int tag)
+		void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tagClass, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tagClass, bool constructed, int tag)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
 		{
 			int selector = tag;
 			switch (selector)
 			{
 				case 0:
-					version = new Quatezo_NB();
+					version = new AsnInteger();
 					return version;
 
 				case 1:
@@ -73,22 +73,22 @@ namespace Quatezo.Security.Certificates
 					publicKeyInfo = new Quatezo_JG();
 					return publicKeyInfo;
 
-				// Tag 65536 routes the attributes through an Quatezo_BB wrapper with 0 and
-				// Quatezo_FB.L. The encoder builds the same wrapper, so decoding and encoding
+				// Tag 65536 routes the attributes through an AsnImplicitTaggedValue wrapper with 0 and
+				// AsnTag.L. The encoder builds the same wrapper, so decoding and encoding
 				// match.
 				case 65536:
-					return new Quatezo_BB(attributes, 0, Quatezo_FB.L);
+					return new AsnImplicitTaggedValue(attributes, 0, AsnTag.L);
 
 				default:
 					return null;
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (version == null)
 			{
@@ -107,9 +107,9 @@ namespace Quatezo.Security.Certificates
 			publicKeyInfo.Quatezo_N5C();
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
-			writer.Quatezo_P2C(version, subject, publicKeyInfo, new Quatezo_BB(attributes, 0, Quatezo_FB.L));
+			writer.EncodeValues(version, subject, publicKeyInfo, new AsnImplicitTaggedValue(attributes, 0, AsnTag.L));
 		}
 	}
 }

@@ -4,50 +4,50 @@ namespace Quatezo.Security.Cms
     /// Represents a certificate revocation list.
     /// </summary>
     internal class CertificateRevocationList
-        : Quatezo_GB
+        : IAsnSerializable
     {
         /// <summary>
         /// The content is kept as raw encoded bytes inside a tag-0 wrapper, not parsed into fields.
         /// </summary>
-        private Quatezo_DB _value;
+        private AsnRawElement _value;
 
         public CertificateRevocationList(byte[] value)
         {
-            _value = new Quatezo_DB(value);
+            _value = new AsnRawElement(value);
         }
 
         internal CertificateRevocationList() { }
 
-        void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool popTagValue, int parsingMetaID)
+        void IAsnSerializable.Parse(AsnTag tag, bool popTagValue, int parsingMetaID)
         {
-            Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, popTagValue);
+            AsnSerializer.CheckTag(AsnTag.M, tag, popTagValue);
         }
 
-        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool popTagValue, int parsingMetaID)
+        IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool popTagValue, int parsingMetaID)
         {
             // Only this meta id yields an element; any other returns null.
             if (parsingMetaID == 65536)
             {
-                _value = new Quatezo_DB();
-                return new Quatezo_BB(_value, 0, Quatezo_FB.D);
+                _value = new AsnRawElement();
+                return new AsnImplicitTaggedValue(_value, 0, AsnTag.D);
             }
 
             return null;
         }
 
-        void Quatezo_GB.Quatezo_D1C(byte[] encoded, int index, int length)
+        void IAsnSerializable.Decode(byte[] encoded, int index, int length)
         {
         }
 
-        void Quatezo_GB.Quatezo_I2B()
+        void IAsnSerializable.ProcessElements()
         {
         }
 
-        void Quatezo_GB.Quatezo_E1C(Quatezo_LB encodingContext)
+        void IAsnSerializable.Encode(AsnEncodingContext encodingContext)
         {
-            Quatezo_LB context = encodingContext;
+            AsnEncodingContext context = encodingContext;
             // Same wrapper as in GetElementToParse, so encoding mirrors parsing.
-            context.Quatezo_P2C(new Quatezo_BB(_value, 0, Quatezo_FB.D));
+            context.EncodeValues(new AsnImplicitTaggedValue(_value, 0, AsnTag.D));
         }
     }
 }

@@ -7,10 +7,10 @@ namespace Quatezo.Security.Cms
 	/// CryptographicAttribute in a SignerInfo.
 	/// </summary>
 	internal class SignerAttribute
-		: Quatezo_GB
+		: IAsnSerializable
 	{
-	    private Quatezo_RG		_oid;
-	    private readonly Quatezo_VE	_values = new Quatezo_VE();
+	    private AsnObjectIdentifier		_oid;
+	    private readonly SetOfAttributeValues	_values = new SetOfAttributeValues();
 
 		internal SignerAttribute()
 		{
@@ -20,7 +20,7 @@ namespace Quatezo.Security.Cms
 		// "values" is a collection of byte[].
 		//
 		public SignerAttribute(
-			Quatezo_GE oid,
+			PkcsObjectIdentifier oid,
 			ICollection values) : this(oid, CreateArray(values))
 		{
 		}
@@ -47,7 +47,7 @@ namespace Quatezo.Security.Cms
 		}
 
 		public SignerAttribute(
-			Quatezo_GE	oid,
+			PkcsObjectIdentifier	oid,
 			params byte[][]			values)
 		{
 			if (oid == null)
@@ -60,24 +60,24 @@ namespace Quatezo.Security.Cms
 				throw new ArgumentNullException("values");
 			}
 
-			_oid = new Quatezo_RG(oid);
+			_oid = new AsnObjectIdentifier(oid);
 
 			for (int i = 0; i < values.Length; i++)
 			{
-				var val = new Quatezo_DB();
+				var val = new AsnRawElement();
 				// Each value must be one complete encoding, since it is parsed here rather than
 				// stored as given.
-				Quatezo_JB.Quatezo_A2C(val, values[i]);
-				_values.Quatezo_L5C(val);
+				AsnSerializer.Deserialize(val, values[i]);
+				_values.Add(val);
 			}
 		}
 
-		public Quatezo_GE Oid
+		public PkcsObjectIdentifier Oid
 		{
-			get { return _oid == null ? null : _oid.Quatezo_U4C; }
+			get { return _oid == null ? null : _oid.Oid; }
 		}
 
-		public Quatezo_VE Values
+		public SetOfAttributeValues Values
 		{
 		    get { return _values; }
 		}
@@ -99,9 +99,9 @@ namespace Quatezo.Security.Cms
 			}
 		}
 
-		public Quatezo_GE Quatezo_U4C => Oid;
+		public PkcsObjectIdentifier Quatezo_U4C => Oid;
 
-		public Quatezo_VE Quatezo_J3D => Values;
+		public SetOfAttributeValues Quatezo_J3D => Values;
 
 		internal SignerAttribute Quatezo_K1C() => Copy();
 
@@ -115,22 +115,22 @@ namespace Quatezo.Security.Cms
 			{
 				byte[] val = _values[i];
 
-				copy._values.Quatezo_L5C(new Quatezo_DB(val));
+				copy._values.Add(new AsnRawElement(val));
 			}
 
 			return copy;
 		}
 
-		void Quatezo_GB.Quatezo_CTC(
-			Quatezo_FB	tag,
+		void IAsnSerializable.Parse(
+			AsnTag	tag,
 			bool	popTagValue,
 			int		parsingMetaID)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, popTagValue);
+			AsnSerializer.CheckTag(AsnTag.M, tag, popTagValue);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(
-			Quatezo_FB	tag,
+		IAsnSerializable IAsnSerializable.GetElementToParse(
+			AsnTag	tag,
 			bool	popTagValue,
 			int		parsingMetaID)
 		{
@@ -138,7 +138,7 @@ namespace Quatezo.Security.Cms
 		    switch (id)
 		    {
 		        case 0:
-		            this._oid = new Quatezo_RG();
+		            this._oid = new AsnObjectIdentifier();
 		            return this._oid;
 		        case 1:
 		            return this._values;
@@ -146,7 +146,7 @@ namespace Quatezo.Security.Cms
 		    return null;
 		}
 
-		void Quatezo_GB.Quatezo_D1C(
+		void IAsnSerializable.Decode(
 			byte[]	encoded,
 			int		index,
 			int		length)
@@ -156,7 +156,7 @@ namespace Quatezo.Security.Cms
 		/// <summary>
 		/// An empty value set is accepted; only a missing type is rejected.
 		/// </summary>
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (_oid == null)
 			{
@@ -164,11 +164,11 @@ namespace Quatezo.Security.Cms
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(
-			Quatezo_LB encodingContext)
+		void IAsnSerializable.Encode(
+			AsnEncodingContext encodingContext)
 		{
-		    Quatezo_LB context = encodingContext;
-		    context.Quatezo_P2C(this._oid, this._values);
+		    AsnEncodingContext context = encodingContext;
+		    context.EncodeValues(this._oid, this._values);
 		}
 	}
 }

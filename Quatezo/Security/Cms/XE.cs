@@ -6,24 +6,24 @@ namespace Quatezo.Security.Cms
 	/// Represents a collection of cryptographic attribute objects that are associated with a signer.
 	/// </summary>
 	internal class SetOfSignerAttributes
-		: Quatezo_QF
-		, Quatezo_GB
+		: SetOf
+		, IAsnSerializable
 	{
 		internal SetOfSignerAttributes()
-			: base(Quatezo_FB.L)
+			: base(AsnTag.L)
 		{
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(
-			Quatezo_FB tag,
+		IAsnSerializable IAsnSerializable.GetElementToParse(
+			AsnTag tag,
 			bool popTagValue,
 			int parsingMetaID)
 		{
 			// Each element is appended before it is parsed, so the set holds attributes in encoded
 			// order.
-			Quatezo_GB elementToParse = new SignerAttribute();
+			IAsnSerializable elementToParse = new SignerAttribute();
 
-			base.Quatezo_L5C(elementToParse);
+			base.Add(elementToParse);
 
 			return elementToParse;
 		}
@@ -57,7 +57,7 @@ namespace Quatezo.Security.Cms
 				// none does.
 				foreach (SignerAttribute item in this)
 				{
-					if (item.Oid.Quatezo_J1C == oid)
+					if (item.Oid.Value == oid)
 					{
 						retVal = item;
 						break;
@@ -77,7 +77,7 @@ namespace Quatezo.Security.Cms
 				throw new ArgumentNullException("attribute");
 			}
 
-			base.Quatezo_L5C(attribute);
+			base.Add(attribute);
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace Quatezo.Security.Cms
 			{
 				throw new ArgumentNullException("attribute");
 			}
-			base.Quatezo_TAD(attribute);
+			base.Remove(attribute);
 		}
 
 		internal void Remove(string oid)
@@ -102,9 +102,9 @@ namespace Quatezo.Security.Cms
 
 			for (int index = 0; index < this.Count; index++)
 			{
-				if (((SignerAttribute)this[index]).Oid.Quatezo_J1C == oid)
+				if (((SignerAttribute)this[index]).Oid.Value == oid)
 				{
-					this.Quatezo_WAD(index);
+					this.RemoveAt(index);
 					// Step back so the element that slid into the removed slot is checked as well.
 					// With matches at 1 and 2, removing 1 moves the second match to 1, which is
 					// then tested again. Every match is removed, not just the first.

@@ -4,14 +4,14 @@ using Quatezo.Security.Cryptography.Pkcs;
 
 internal class ContentInfo
 {
-    private readonly Quatezo_GE contentType;
+    private readonly PkcsObjectIdentifier contentType;
     private byte[] content;
 
-    public ContentInfo(byte[] content) : this(new Quatezo_GE("1.2.840.113549.1.7.1"), content)
+    public ContentInfo(byte[] content) : this(new PkcsObjectIdentifier("1.2.840.113549.1.7.1"), content)
     {
     }
 
-    public ContentInfo(Quatezo_GE contentType, byte[] content)
+    public ContentInfo(PkcsObjectIdentifier contentType, byte[] content)
     {
         if (contentType == null)
         {
@@ -28,7 +28,7 @@ internal class ContentInfo
     }
 
 
-    public Quatezo_GE ContentType
+    public PkcsObjectIdentifier ContentType
     {
         get
         {
@@ -49,15 +49,15 @@ internal class ContentInfo
         content = value;
     }
 
-    public Quatezo_GE Quatezo_M6D => ContentType;
+    public PkcsObjectIdentifier Quatezo_M6D => ContentType;
 
     public byte[] Quatezo_L6D => Content;
 }
 
-internal class ContentInfoContainer : Quatezo_GB
+internal class ContentInfoContainer : IAsnSerializable
 {
-    private Quatezo_RG contentType;
-    private Quatezo_RB content;
+    private AsnObjectIdentifier contentType;
+    private AsnOctetString content;
 
     public ContentInfoContainer()
     {
@@ -67,22 +67,22 @@ internal class ContentInfoContainer : Quatezo_GB
     {
         if (contentInfo == null)
         {
-            contentType = new Quatezo_RG("1.2.840.113549.1.7.1");
+            contentType = new AsnObjectIdentifier("1.2.840.113549.1.7.1");
             return;
         }
 
-        contentType = new Quatezo_RG(contentInfo.ContentType);
+        contentType = new AsnObjectIdentifier(contentInfo.ContentType);
         if (!deep)
         {
-            content = new Quatezo_RB(contentInfo.Content, false);
+            content = new AsnOctetString(contentInfo.Content, false);
         }
         else
         {
-            content = new Quatezo_RB(contentInfo.Content, true);
+            content = new AsnOctetString(contentInfo.Content, true);
         }
     }
 
-    public Quatezo_RG ContentType
+    public AsnObjectIdentifier ContentType
     {
         get
         {
@@ -98,7 +98,7 @@ internal class ContentInfoContainer : Quatezo_GB
             {
                 return null;
             }
-            return content.Quatezo_J1C;
+            return content.Value;
         }
         set
         {
@@ -107,11 +107,11 @@ internal class ContentInfoContainer : Quatezo_GB
                 content = null;
                 return;
             }
-            content = new Quatezo_RB(value, false);
+            content = new AsnOctetString(value, false);
         }
     }
 
-    public Quatezo_RG Quatezo_M6D => ContentType;
+    public AsnObjectIdentifier Quatezo_M6D => ContentType;
 
     public byte[] Quatezo_L6D
     {
@@ -127,93 +127,93 @@ internal class ContentInfoContainer : Quatezo_GB
         dest.contentType = contentType;
         if (content != null)
         {
-            dest.content = new Quatezo_RB(content.Quatezo_J1C, true);
+            dest.content = new AsnOctetString(content.Value, true);
         }
         return dest;
     }
-    void Quatezo_GB.Quatezo_CTC(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Decode
+    void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Decode
     {
-        Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, antecedent, explicitTagging);
+        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging);
     }
-    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Create child Element
+    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Create child Element
     {
         switch (tagNumber)
         {
             case 0:
-                contentType = new Quatezo_RG();
+                contentType = new AsnObjectIdentifier();
                 return this.contentType;
 
             case 65536:
-                content = new Quatezo_RB();
-                return new Quatezo_CB(content, 0);
+                content = new AsnOctetString();
+                return new AsnExplicitTaggedValue(content, 0);
 
             default:
                 return null;
         }
     }
-    void Quatezo_GB.Quatezo_D1C(byte[] buffer, int valueOff, int length)
+    void IAsnSerializable.Decode(byte[] buffer, int valueOff, int length)
     {
     }
-    void Quatezo_GB.Quatezo_I2B()
+    void IAsnSerializable.ProcessElements()
     {
         if (contentType == null)
         {
             throw new CryptographicException("Content info does not contain a type.");
         }
     }
-    void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+    void IAsnSerializable.Encode(AsnEncodingContext writer)
     {
         if (content == null)
         {
-            writer.Quatezo_P2C(contentType);
+            writer.EncodeValues(contentType);
             return;
         }
-        writer.Quatezo_P2C(contentType, new Quatezo_CB(content, 0));
+        writer.EncodeValues(contentType, new AsnExplicitTaggedValue(content, 0));
     }
 }
 
-internal class SignatureAlgorithmIdentifierContainer : Quatezo_GB
+internal class SignatureAlgorithmIdentifierContainer : IAsnSerializable
 {
-    private readonly Quatezo_RB seq;
+    private readonly AsnOctetString seq;
 
-    public SignatureAlgorithmIdentifierContainer(Quatezo_RB seq)
+    public SignatureAlgorithmIdentifierContainer(AsnOctetString seq)
     {
         this.seq = seq;
     }
 
-    void Quatezo_GB.Quatezo_CTC(Quatezo_FB antecedent, bool explicitTagging, int tagNumber)
+    void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber)
     {
         throw new NotSupportedException();
     }
 
-    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber)
+    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber)
     {
         throw new NotSupportedException();
     }
 
-    void Quatezo_GB.Quatezo_D1C(byte[] buffer, int valueOff, int length)
+    void IAsnSerializable.Decode(byte[] buffer, int valueOff, int length)
     {
         throw new NotSupportedException();
     }
 
-    void Quatezo_GB.Quatezo_I2B()
+    void IAsnSerializable.ProcessElements()
     {
         throw new NotSupportedException();
     }
 
-    void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+    void IAsnSerializable.Encode(AsnEncodingContext writer)
     {
-        writer.Quatezo_P2C(seq);
+        writer.EncodeValues(seq);
     }
 }
 
 namespace Quatezo.Security.Cryptography.Pkcs
 {
-internal class Quatezo_PF : Quatezo_GB
+internal class Quatezo_PF : IAsnSerializable
 {
-    private Quatezo_RG contentType;   // Content Type
+    private AsnObjectIdentifier contentType;   // Content Type
     private Quatezo_SE contentEncryptionAlgorithm;   // Content Encryption Algorithm
-    private Quatezo_RB encryptedContent;    // OPTIONAL Encrypted Contents
+    private AsnOctetString encryptedContent;    // OPTIONAL Encrypted Contents
 
     public Quatezo_PF() // ctor for decode
     {
@@ -221,8 +221,8 @@ internal class Quatezo_PF : Quatezo_GB
 
     public Quatezo_PF(ContentInfo contentInfo, Quatezo_SE cea)
     {
-        contentType = new Quatezo_RG(contentInfo.ContentType);
-        encryptedContent = new Quatezo_RB(contentInfo.Content, false);
+        contentType = new AsnObjectIdentifier(contentInfo.ContentType);
+        encryptedContent = new AsnOctetString(contentInfo.Content, false);
         contentEncryptionAlgorithm = cea;
     }
 
@@ -233,12 +233,12 @@ internal class Quatezo_PF : Quatezo_GB
         dest.contentEncryptionAlgorithm = contentEncryptionAlgorithm;
         if (encryptedContent != null)
         {
-            dest.encryptedContent = new Quatezo_RB(encryptedContent.Quatezo_J1C, true);
+            dest.encryptedContent = new AsnOctetString(encryptedContent.Value, true);
         }
         return dest;
     }
 
-    public Quatezo_RG Quatezo_M6D => ContentType;
+    public AsnObjectIdentifier Quatezo_M6D => ContentType;
 
     public byte[] Quatezo_L6D
     {
@@ -252,7 +252,7 @@ internal class Quatezo_PF : Quatezo_GB
 
     internal SymmetricAlgorithm Quatezo_S2D(byte[] key) => CreateSymmetricAlgorithm(key);
 
-    public Quatezo_RG ContentType
+    public AsnObjectIdentifier ContentType
     {
         get
         {
@@ -276,24 +276,24 @@ internal class Quatezo_PF : Quatezo_GB
             {
                 return null;
             }
-            return encryptedContent.Quatezo_J1C;
+            return encryptedContent.Value;
         }
         set
         {
-            encryptedContent = new Quatezo_RB(value, false);
+            encryptedContent = new AsnOctetString(value, false);
         }
     }
 
-    void Quatezo_GB.Quatezo_CTC(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Decode
+    void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Decode
     {
-        Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, antecedent, explicitTagging);
+        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging);
     }
-    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB antecedent, bool explicitTagging, int tagNumber) // Create child Element
+    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Create child Element
     {
         switch (tagNumber)
         {
             case 0:
-                contentType = new Quatezo_RG();
+                contentType = new AsnObjectIdentifier();
                 return this.contentType;
 
             case 1:
@@ -301,17 +301,17 @@ internal class Quatezo_PF : Quatezo_GB
                 return this.contentEncryptionAlgorithm;
 
             case 65536:
-                encryptedContent = new Quatezo_RB();
-                return new Quatezo_BB(encryptedContent, 0, Quatezo_FB.H);
+                encryptedContent = new AsnOctetString();
+                return new AsnImplicitTaggedValue(encryptedContent, 0, AsnTag.H);
 
             default:
                 return null;
         }
     }
-    void Quatezo_GB.Quatezo_D1C(byte[] buffer, int valueOff, int length)
+    void IAsnSerializable.Decode(byte[] buffer, int valueOff, int length)
     {
     }
-    void Quatezo_GB.Quatezo_I2B()
+    void IAsnSerializable.ProcessElements()
     {
         if (contentType == null)
         {
@@ -322,14 +322,14 @@ internal class Quatezo_PF : Quatezo_GB
             throw new CryptographicException("Content info does not contain an encryption algorithm.");
         }
     }
-    void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+    void IAsnSerializable.Encode(AsnEncodingContext writer)
     {
         if (encryptedContent == null)
         {
-            writer.Quatezo_P2C(contentType, contentEncryptionAlgorithm);
+            writer.EncodeValues(contentType, contentEncryptionAlgorithm);
             return;
         }
-        writer.Quatezo_P2C(contentType, contentEncryptionAlgorithm, new Quatezo_BB(new SignatureAlgorithmIdentifierContainer(encryptedContent), 0, Quatezo_FB.M));
+        writer.EncodeValues(contentType, contentEncryptionAlgorithm, new AsnImplicitTaggedValue(new SignatureAlgorithmIdentifierContainer(encryptedContent), 0, AsnTag.M));
     }
 
     internal SymmetricAlgorithm CreateSymmetricAlgorithm(byte[] cek)

@@ -16,7 +16,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 					return encoded;
 				case Quatezo_ZB.C:
 					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH();
-					Quatezo_JB.Quatezo_A2C(sequence, encoded);
+					AsnSerializer.Deserialize(sequence, encoded);
 					return sequence.Quatezo_DCD();
 				default:
 					throw new System.Security.Cryptography.CryptographicException("Unsupported signature algorithm.");
@@ -35,7 +35,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 					return raw;
 				case Quatezo_ZB.C:
 					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH(raw);
-					return Quatezo_LB.Quatezo_U2C(sequence);
+					return AsnEncodingContext.GetEncoded(sequence);
 				default:
 					throw new System.Security.Cryptography.CryptographicException("Unsupported signature algorithm.");
 			}

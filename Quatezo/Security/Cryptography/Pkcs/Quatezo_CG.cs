@@ -3,7 +3,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	/// PBES2 parameters: a key derivation algorithm followed by an encryption scheme, and both are
 	/// required after decoding.
 	/// </summary>
-	internal class Quatezo_CG : Quatezo_GB /* AsnEncodedData */
+	internal class Quatezo_CG : IAsnSerializable /* AsnEncodedData */
 	{
 		private Quatezo_SE /* AlgorithmIdentifier */ keyDerivationFunc;
 		private Quatezo_SE /* AlgorithmIdentifier */ encryptionScheme;
@@ -24,15 +24,15 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			encryptionScheme = encryption;
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index) {
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index) {
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
 		/// <summary>
 		/// Index 0 is the key derivation function and index 1 is the encryption scheme. Any other
 		/// field is ignored.
 		/// </summary>
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index) {
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index) {
 			switch (index) {
 			case 0x00:
 				keyDerivationFunc = new Quatezo_SE();
@@ -44,10 +44,10 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			return null;
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] buffer, int offset, int count) {
+		void IAsnSerializable.Decode(byte[] buffer, int offset, int count) {
 		}
 
-		void Quatezo_GB.Quatezo_I2B() {
+		void IAsnSerializable.ProcessElements() {
 			if (keyDerivationFunc == null) {
 throw new System.Security.Cryptography.CryptographicException("Key derivation algorithm not found in PBES2Parameters.");
 			}
@@ -56,9 +56,9 @@ throw new System.Security.Cryptography.CryptographicException("Key encryption al
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer) {
-			Quatezo_LB target = writer;
-			target.Quatezo_P2C(new Quatezo_GB[] { keyDerivationFunc, encryptionScheme });
+		void IAsnSerializable.Encode(AsnEncodingContext writer) {
+			AsnEncodingContext target = writer;
+			target.EncodeValues(new IAsnSerializable[] { keyDerivationFunc, encryptionScheme });
 		}
 	}
 }

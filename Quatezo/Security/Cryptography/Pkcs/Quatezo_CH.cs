@@ -14,7 +14,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// SignerInfo: one signer of a signed message (Quatezo_AH), its certificate, digest and
 	/// signature algorithms, signed attributes and signature.
 	/// </summary>
-	internal class Quatezo_CH : Quatezo_GB
+	internal class Quatezo_CH : IAsnSerializable
 	{
 		private const string ContentTypeAttribute = "1.2.840.113549.1.9.3";
 		private const string MessageDigestAttribute = "1.2.840.113549.1.9.4";
@@ -22,13 +22,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private const string CapabilitiesAttribute = "1.2.840.113549.1.9.15";
 
 		private Quatezo_AH owner;
-		private Quatezo_MH signerId;
+		private SubjectIdentifier signerId;
 		private Quatezo_SE digestAlgorithm;
-		private Quatezo_DB signedAttributesRead;
+		private AsnRawElement signedAttributesRead;
 		private SetOfSignerAttributes signedAttributes;
 		private byte[] signedAttributesEncoding;
 		private Quatezo_SE signatureAlgorithm;
-		private Quatezo_RB signature;
+		private AsnOctetString signature;
 		private SetOfSignerAttributes unsignedAttributes = new SetOfSignerAttributes();
 		private Quatezo_XB certificate;
 		private Quatezo_CC chain;
@@ -51,7 +51,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				throw new ArgumentNullException("certificate");
 			}
 			this.certificate = certificate;
-			signerId = new Quatezo_MH(new Quatezo_LH(certificate.Quatezo_R5C(), certificate.Quatezo_L6C()));
+			signerId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.Quatezo_R5C(), certificate.Quatezo_L6C()));
 			digestAlgorithm = new Quatezo_SE(Quatezo_SE.GetDigestOid(hashAlgorithm));
 		}
 
@@ -70,7 +70,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		public int Quatezo_G8D
 		{
-			get { return signerId.Quatezo_JAA == Quatezo_QH.C ? 3 : 1; }
+			get { return signerId.Type == SubjectIdentifierType.C ? 3 : 1; }
 		}
 
 		public void Quatezo_D8D(Quatezo_AH message)
@@ -97,7 +97,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		public bool Quatezo_MFE(Quatezo_SE digest)
 		{
-			return digestAlgorithm.Quatezo_U4C.Quatezo_J1C == digest.Quatezo_U4C.Quatezo_J1C;
+			return digestAlgorithm.Quatezo_U4C.Value == digest.Quatezo_U4C.Value;
 		}
 
 		public Quatezo_CH Quatezo_K1C(Quatezo_AH message)
@@ -118,7 +118,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			SetOfSignerAttributes copy = new SetOfSignerAttributes();
 			foreach (SignerAttribute attribute in attributes)
 			{
-				copy.Quatezo_L5C(attribute.Quatezo_K1C());
+				copy.Add((IAsnSerializable)attribute.Quatezo_K1C());
 			}
 			return copy;
 		}
@@ -138,27 +138,27 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			byte[] digest = owner.Quatezo_EFE(digestAlgorithm);
 
 			signedAttributes = new SetOfSignerAttributes();
-			AddAttribute(ContentTypeAttribute, new Quatezo_RG(owner.Quatezo_M6D));
+			AddAttribute(ContentTypeAttribute, new AsnObjectIdentifier(owner.Quatezo_M6D));
 			DateTime now = DateTime.UtcNow;
 			AddAttribute(SigningTimeAttribute, now.Year < 2050
-				? new Quatezo_PB(Quatezo_FB.Q, Encoding.ASCII.GetBytes(now.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z"))
-				: new Quatezo_PB(Quatezo_FB.R, Encoding.ASCII.GetBytes(now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "Z")));
-			AddAttribute(MessageDigestAttribute, new Quatezo_RB(digest, false));
+				? new AsnCharacterString(AsnTag.Q, Encoding.ASCII.GetBytes(now.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z"))
+				: new AsnCharacterString(AsnTag.R, Encoding.ASCII.GetBytes(now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "Z")));
+			AddAttribute(MessageDigestAttribute, new AsnOctetString(digest, false));
 			AddAttribute(CapabilitiesAttribute, Capabilities());
-			signedAttributesEncoding = Quatezo_LB.Quatezo_U2C(signedAttributes);
+			signedAttributesEncoding = AsnEncodingContext.GetEncoded(signedAttributes);
 
 			byte[] hash = digestAlgorithm.Quatezo_R2D().ComputeHash(signedAttributesEncoding);
 			Quatezo_ZB keyAlgorithm = signer.Quatezo_ZB;
 			byte[] value = Quatezo_BG.Quatezo_TBD(signer.Quatezo_G8C(hash, hashAlgorithm, owner.Quatezo_O7D), keyAlgorithm);
 			if (keyAlgorithm == Quatezo_ZB.C)
 			{
-				signatureAlgorithm = new Quatezo_SE(new Quatezo_GE(hashAlgorithm == HashAlgorithmType.SHA256 ? "2.16.840.1.101.3.4.3.2" : "1.2.840.10040.4.3"));
+				signatureAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier(hashAlgorithm == HashAlgorithmType.SHA256 ? "2.16.840.1.101.3.4.3.2" : "1.2.840.10040.4.3"));
 			}
 			else
 			{
-				signatureAlgorithm = new Quatezo_SE(new Quatezo_GE("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
+				signatureAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
 			}
-			signature = new Quatezo_RB(value, false);
+			signature = new AsnOctetString(value, false);
 			certificate = signer;
 		}
 
@@ -184,9 +184,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			throw new CryptographicException("The private key of the signer's certificate was not found.");
 		}
 
-		private void AddAttribute(string oid, Quatezo_GB value)
+		private void AddAttribute(string oid, IAsnSerializable value)
 		{
-			signedAttributes.Quatezo_L5C(new SignerAttribute(new Quatezo_GE(oid), Quatezo_LB.Quatezo_U2C(value)));
+            signedAttributes.Add((IAsnSerializable)new SignerAttribute(new PkcsObjectIdentifier(oid), AsnEncodingContext.GetEncoded(value)));
 		}
 
 		/// <summary>
@@ -195,14 +195,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private static Quatezo_IH Capabilities()
 		{
 			Quatezo_IH capabilities = new Quatezo_IH();
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("2.16.840.1.101.3.4.1.42")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("2.16.840.1.101.3.4.1.22")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("2.16.840.1.101.3.4.1.2")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("1.2.840.113549.3.7")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("1.2.840.113549.3.2"), Quatezo_LB.Quatezo_U2C(new Quatezo_NB(128))));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("1.2.840.113549.3.2"), Quatezo_LB.Quatezo_U2C(new Quatezo_NB(64))));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("1.3.14.3.2.7")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new Quatezo_GE("1.2.840.113549.3.2"), Quatezo_LB.Quatezo_U2C(new Quatezo_NB(40))));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.42")));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.22")));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.2")));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.7")));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(128))));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(64))));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.3.14.3.2.7")));
+			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(40))));
 			return capabilities;
 		}
 
@@ -247,11 +247,11 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				{
 					return false;
 				}
-				Quatezo_RB digestValue = new Quatezo_RB();
-				Quatezo_JB.Quatezo_A2C(digestValue, messageDigest.Value);
-				Quatezo_RG type = new Quatezo_RG();
-				Quatezo_JB.Quatezo_A2C(type, contentType.Value);
-				if (!Quatezo_NB.Quatezo_E3C(digestValue.Quatezo_J1C, digest) || type.Quatezo_U4C.Quatezo_J1C != owner.Quatezo_M6D.Quatezo_J1C)
+				AsnOctetString digestValue = new AsnOctetString();
+				AsnSerializer.Deserialize(digestValue, messageDigest.Value);
+				AsnObjectIdentifier type = new AsnObjectIdentifier();
+				AsnSerializer.Deserialize(type, contentType.Value);
+				if (!AsnInteger.AreEqual(digestValue.Value, digest) || type.Oid.Value != owner.Quatezo_M6D.Value)
 				{
 					return false;
 				}
@@ -260,7 +260,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			Quatezo_ZB keyAlgorithm = certificate.Quatezo_ZB;
 			try
 			{
-				return certificate.Quatezo_U7C(signedHash, digestAlgorithm.Quatezo_ACD(), Quatezo_BG.Quatezo_X8D(signature.Quatezo_J1C, keyAlgorithm));
+				return certificate.Quatezo_U7C(signedHash, digestAlgorithm.Quatezo_ACD(), Quatezo_BG.Quatezo_X8D(signature.Value, keyAlgorithm));
 			}
 			catch (CryptographicException)
 			{
@@ -307,40 +307,40 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				bool present = false;
 				foreach (Quatezo_XB included in certificates)
 				{
-					present |= Quatezo_NB.Quatezo_E3C(included.Quatezo_J1C, chain[i].Quatezo_J1C);
+					present |= AsnInteger.AreEqual(included.Value, chain[i].Value);
 				}
 				if (!present)
 				{
-					certificates.Quatezo_L5C(chain[i]);
+					certificates.Add(chain[i]);
 				}
 			}
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
 		/// <summary>
 		/// version, sid (issuer and serial, or [0] key identifier), digestAlgorithm,
 		/// [0] signedAttrs, signatureAlgorithm, signature, [1] unsignedAttrs.
 		/// </summary>
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			if (index == 0)
 			{
-				return new Quatezo_NB();
+				return new AsnInteger();
 			}
 			if (signerId == null)
 			{
 				switch (index)
 				{
 					case 1:
-						signerId = new Quatezo_MH(Quatezo_QH.B);
-						return signerId.Quatezo_EEE();
+						signerId = new SubjectIdentifier(SubjectIdentifierType.B);
+						return signerId.GetElement();
 					case 0x10000:
-						signerId = new Quatezo_MH(Quatezo_QH.C);
-						return signerId.Quatezo_EEE();
+						signerId = new SubjectIdentifier(SubjectIdentifierType.C);
+						return signerId.GetElement();
 					default:
 						return null;
 				}
@@ -348,12 +348,12 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			switch (index)
 			{
 				case 0x10000:
-					signedAttributesRead = new Quatezo_DB();
+					signedAttributesRead = new AsnRawElement();
 					return signedAttributesRead;
 				case 0x10001:
-					return new Quatezo_BB(unsignedAttributes, 1, Quatezo_FB.L);
+					return new AsnImplicitTaggedValue(unsignedAttributes, 1, AsnTag.L);
 			}
-			switch (index - (signerId.Quatezo_JAA == Quatezo_QH.B ? 2 : 1))
+			switch (index - (signerId.Type == SubjectIdentifierType.B ? 2 : 1))
 			{
 				case 0:
 					digestAlgorithm = new Quatezo_SE();
@@ -362,14 +362,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 					signatureAlgorithm = new Quatezo_SE();
 					return signatureAlgorithm;
 				case 2:
-					signature = new Quatezo_RB();
+					signature = new AsnOctetString();
 					return signature;
 				default:
 					return null;
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
@@ -377,7 +377,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// The signed attributes are kept as read: their encoding, with the SET tag for [0], is
 		/// what was signed.
 		/// </summary>
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (signerId == null || digestAlgorithm == null || signatureAlgorithm == null || signature == null)
 			{
@@ -385,31 +385,31 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 			if (signedAttributesRead != null)
 			{
-				signedAttributesEncoding = (byte[])signedAttributesRead.Quatezo_J1C.Clone();
+				signedAttributesEncoding = (byte[])signedAttributesRead.Value.Clone();
 				signedAttributesEncoding[0] = 0x31;
 				signedAttributes = new SetOfSignerAttributes();
-				Quatezo_JB.Quatezo_A2C(signedAttributes, signedAttributesEncoding);
+				AsnSerializer.Deserialize(signedAttributes, signedAttributesEncoding);
 				signedAttributesRead = null;
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
 			ArrayList elements = new ArrayList();
-			elements.Add(new Quatezo_NB(Quatezo_G8D));
-			elements.Add(signerId.Quatezo_EEE());
+			elements.Add(new AsnInteger(Quatezo_G8D));
+			elements.Add(signerId.GetElement());
 			elements.Add(digestAlgorithm);
 			if (signedAttributesEncoding != null)
 			{
-				elements.Add(new Quatezo_BB(new Quatezo_DB(signedAttributesEncoding), 0, Quatezo_FB.L));
+				elements.Add(new AsnImplicitTaggedValue(new AsnRawElement(signedAttributesEncoding), 0, AsnTag.L));
 			}
 			elements.Add(signatureAlgorithm);
 			elements.Add(signature);
 			if (unsignedAttributes.Count > 0)
 			{
-				elements.Add(new Quatezo_BB(unsignedAttributes, 1, Quatezo_FB.L));
+				elements.Add(new AsnImplicitTaggedValue(unsignedAttributes, 1, AsnTag.L));
 			}
-			writer.Quatezo_R2C(Quatezo_FB.M, elements);
+			writer.EncodeValues(AsnTag.M, elements);
 		}
 	}
 }

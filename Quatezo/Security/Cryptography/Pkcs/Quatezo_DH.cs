@@ -5,12 +5,12 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// <summary>
 	/// SignerInfos: SET OF SignerInfo.
 	/// </summary>
-	internal class Quatezo_DH : Quatezo_QF, Quatezo_GB
+	internal class Quatezo_DH : SetOf, IAsnSerializable
 	{
 		private readonly Quatezo_AH owner;
 
 		public Quatezo_DH(Quatezo_AH owner)
-			: base(Quatezo_FB.L)
+			: base(AsnTag.L)
 		{
 			this.owner = owner;
 		}
@@ -26,13 +26,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		public void Quatezo_L5C(Quatezo_CH signer)
 		{
 			signer.Quatezo_D8D(owner);
-			base.Quatezo_L5C(signer);
+			base.Add(signer);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			Quatezo_CH signer = new Quatezo_CH();
-			base.Quatezo_L5C(signer);
+			base.Add(signer);
 			return signer;
 		}
 	}

@@ -6,10 +6,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// <summary>
 	/// DSA signature value: SEQUENCE {r INTEGER, s INTEGER}, and its raw form r || s.
 	/// </summary>
-	internal class Quatezo_EH : Quatezo_GB
+	internal class Quatezo_EH : IAsnSerializable
 	{
-		private Quatezo_NB r;
-		private Quatezo_NB s;
+		private AsnInteger r;
+		private AsnInteger s;
 
 		public Quatezo_EH()
 		{
@@ -25,8 +25,8 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				throw new CryptographicException("Invalid DSA signature.");
 			}
 			int half = raw.Length / 2;
-			r = new Quatezo_NB(Signed(raw, 0, half));
-			s = new Quatezo_NB(Signed(raw, half, half));
+			r = new AsnInteger(Signed(raw, 0, half));
+			s = new AsnInteger(Signed(raw, half, half));
 		}
 
 		/// <summary>
@@ -34,8 +34,8 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// </summary>
 		public byte[] Quatezo_DCD()
 		{
-			byte[] first = Magnitude(r.Quatezo_J1C);
-			byte[] second = Magnitude(s.Quatezo_J1C);
+			byte[] first = Magnitude(r.Value);
+			byte[] second = Magnitude(s.Value);
 			int half = Math.Max(20, Math.Max(first.Length, second.Length));
 			byte[] raw = new byte[2 * half];
 			first.CopyTo(raw, half - first.Length);
@@ -62,31 +62,31 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			return magnitude;
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			switch (index)
 			{
 				case 0:
-					r = new Quatezo_NB();
+					r = new AsnInteger();
 					return r;
 				case 1:
-					s = new Quatezo_NB();
+					s = new AsnInteger();
 					return s;
 				default:
 					return null;
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (r == null || s == null)
 			{
@@ -94,9 +94,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
-			writer.Quatezo_P2C(r, s);
+			writer.EncodeValues(r, s);
 		}
 	}
 }

@@ -4,33 +4,33 @@ namespace Quatezo.Security.Cryptography.Pkcs
                         /// Parameter sets for a signature. The constructor fills in all three, so
                         /// an element that is absent during decoding keeps its default.
                         /// </summary>
-                        internal class Quatezo_FH : Quatezo_GB
+                        internal class Quatezo_FH : IAsnSerializable
     {
-        Quatezo_RG publicKeyParamSet;
-        Quatezo_RG digestParamSet;
-        Quatezo_RG encryptionParamSet;
+        AsnObjectIdentifier publicKeyParamSet;
+        AsnObjectIdentifier digestParamSet;
+        AsnObjectIdentifier encryptionParamSet;
 
-                                        public Quatezo_GE Quatezo_MGE
+                                        public PkcsObjectIdentifier Quatezo_MGE
         {
             get
             {
-                return publicKeyParamSet.Quatezo_U4C;
+                return publicKeyParamSet.Oid;
             }
         }
 
-        public Quatezo_GE Quatezo_NGE
+        public PkcsObjectIdentifier Quatezo_NGE
         {
             get
             {
-                return digestParamSet.Quatezo_U4C;
+                return digestParamSet.Oid;
             }
         }
 
-        public Quatezo_GE Quatezo_QHE
+        public PkcsObjectIdentifier Quatezo_QHE
         {
             get
             {
-                return encryptionParamSet.Quatezo_U4C;
+                return encryptionParamSet.Oid;
             }
         }
 
@@ -38,39 +38,39 @@ namespace Quatezo.Security.Cryptography.Pkcs
         {
             // These defaults hold until decoding replaces a set. Writing compares the encryption
             // set against the same string used here.
-            publicKeyParamSet = new Quatezo_RG("1.2.643.2.2.36.0");
-            digestParamSet = new Quatezo_RG("1.2.643.2.2.30.1");
-            encryptionParamSet = new Quatezo_RG("1.2.643.2.2.31.1");
+            publicKeyParamSet = new AsnObjectIdentifier("1.2.643.2.2.36.0");
+            digestParamSet = new AsnObjectIdentifier("1.2.643.2.2.30.1");
+            encryptionParamSet = new AsnObjectIdentifier("1.2.643.2.2.31.1");
         }
 
-                        void Quatezo_GB.Quatezo_CTC (Quatezo_FB tag, bool constructed, int index)
+                        void IAsnSerializable.Parse (AsnTag tag, bool constructed, int index)
         {
-            Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+            AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
         }
 
                         /// <summary>
                         /// Child elements map to fields by position: 0 is the public key set, 1 the
                         /// digest set and 2 the encryption set. Any other index returns null.
                         /// </summary>
-                        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+                        IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
         {
             switch (index)
             {
                 case 0:
-                    publicKeyParamSet = new Quatezo_RG();
+                    publicKeyParamSet = new AsnObjectIdentifier();
                     return publicKeyParamSet;
                 case 1:
-                    digestParamSet = new Quatezo_RG();
+                    digestParamSet = new AsnObjectIdentifier();
                     return digestParamSet;
                 case 2:
-                    encryptionParamSet = new Quatezo_RG();
+                    encryptionParamSet = new AsnObjectIdentifier();
                     return encryptionParamSet;
                 default:
                     return null;
             }
         }
 
-                        void Quatezo_GB.Quatezo_D1C (byte[] data, int offset, int count)
+                        void IAsnSerializable.Decode (byte[] data, int offset, int count)
         {
             // nothing to do
         }
@@ -79,7 +79,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
                         /// Public key and digest sets are required. The encryption set is not
                         /// checked here.
                         /// </summary>
-                        void Quatezo_GB.Quatezo_I2B ()
+                        void IAsnSerializable.ProcessElements ()
         {
             if (publicKeyParamSet == null)
             {
@@ -91,12 +91,12 @@ namespace Quatezo.Security.Cryptography.Pkcs
             }
         }
 
-                        void Quatezo_GB.Quatezo_E1C (Quatezo_LB writer)
+                        void IAsnSerializable.Encode (AsnEncodingContext writer)
         {
             // Write out elements in correct order.
-            if (encryptionParamSet.Quatezo_U4C.Quatezo_J1C == "1.2.643.2.2.31.1")
+            if (encryptionParamSet.Oid.Value == "1.2.643.2.2.31.1")
             {
-                writer.Quatezo_P2C
+                writer.EncodeValues
                 (
                     publicKeyParamSet, 
                     digestParamSet
@@ -104,7 +104,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
             }
             else
             {
-                writer.Quatezo_P2C
+                writer.EncodeValues
                 (
                     publicKeyParamSet, 
                     digestParamSet, 

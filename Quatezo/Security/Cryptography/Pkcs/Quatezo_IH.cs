@@ -4,18 +4,18 @@ namespace Quatezo.Security.Cryptography.Pkcs
     /// <summary>
     /// List of capabilities. Every element is added as a SecureMimeCapability.
     /// </summary>
-    internal class Quatezo_IH : Quatezo_QF, Quatezo_GB
+    internal class Quatezo_IH : SetOf, IAsnSerializable
     {
-        internal Quatezo_IH() : base(Quatezo_FB.M) {
+        internal Quatezo_IH() : base(AsnTag.M) {
         }
 
         /// <summary>
         /// Every child becomes a new capability, whatever its index. It is appended before its
         /// contents are parsed.
         /// </summary>
-        Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index) {
-            Quatezo_GB capability = new SecureMimeCapability();
-            base.Quatezo_L5C(capability);
+        IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index) {
+            IAsnSerializable capability = new SecureMimeCapability();
+            base.Add(capability);
             return capability;
         }
 
@@ -40,7 +40,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
                     throw new ArgumentNullException("oid");
 
                 foreach (SecureMimeCapability capability in this) {
-                    if (capability.Quatezo_U4C.Quatezo_J1C == oid)
+                    if (capability.Quatezo_U4C.Value == oid)
                         return capability;
                 }
 
@@ -51,13 +51,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
         public void Quatezo_L5C(SecureMimeCapability capability) {
             if (capability == null)
                 throw new ArgumentNullException("capability");
-            base.Quatezo_L5C(capability);
+            base.Add(capability);
         }
 
         public void Quatezo_TAD(SecureMimeCapability capability) {
             if (capability == null)
                 throw new ArgumentNullException("capability");
-            base.Quatezo_TAD(capability);
+            base.Remove(capability);
         }
 
         /// <summary>

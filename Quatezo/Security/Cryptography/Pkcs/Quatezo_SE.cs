@@ -8,7 +8,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// AlgorithmIdentifier: an algorithm OID and its optional parameters, with the tables that
 	/// map OIDs to hash, key and content-encryption algorithms.
 	/// </summary>
-	internal class Quatezo_SE : Quatezo_GB
+	internal class Quatezo_SE : IAsnSerializable
 	{
 		private const string Md5 = "1.2.840.113549.2.5";
 		private const string Sha1 = "1.3.14.3.2.26";
@@ -23,14 +23,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private const string Aes256Cbc = "2.16.840.1.101.3.4.1.42";
 		private const string Gost28147 = "1.2.643.2.2.21";
 
-		private Quatezo_RG algorithm;
-		private Quatezo_DB parameters;
+		private AsnObjectIdentifier algorithm;
+		private AsnRawElement parameters;
 
 		public Quatezo_SE()
 		{
 		}
 
-		public Quatezo_SE(Quatezo_GE oid)
+		public Quatezo_SE(PkcsObjectIdentifier oid)
 			: this(oid, null)
 		{
 		}
@@ -38,19 +38,19 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The parameters, when given, are one whole encoding (NULL is 05 00).
 		/// </summary>
-		public Quatezo_SE(Quatezo_GE oid, byte[] encodedParameters)
+		public Quatezo_SE(PkcsObjectIdentifier oid, byte[] encodedParameters)
 		{
-			algorithm = new Quatezo_RG(oid);
+			algorithm = new AsnObjectIdentifier(oid);
 			if (encodedParameters != null)
 			{
-				parameters = new Quatezo_DB();
-				Quatezo_JB.Quatezo_A2C(parameters, encodedParameters);
+				parameters = new AsnRawElement();
+				AsnSerializer.Deserialize(parameters, encodedParameters);
 			}
 		}
 
-		public Quatezo_GE Quatezo_U4C
+		public PkcsObjectIdentifier Quatezo_U4C
 		{
-			get { return algorithm.Quatezo_U4C; }
+			get { return algorithm.Oid; }
 		}
 
 		/// <summary>
@@ -58,7 +58,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// </summary>
 		internal byte[] Parameters
 		{
-			get { return parameters == null ? null : parameters.Quatezo_J1C; }
+			get { return parameters == null ? null : parameters.Value; }
 		}
 
 		public Quatezo_SE Quatezo_K1C()
@@ -67,7 +67,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			copy.algorithm = algorithm;
 			if (parameters != null)
 			{
-				copy.parameters = parameters.Quatezo_K1C();
+				copy.parameters = parameters.Clone();
 			}
 			return copy;
 		}
@@ -78,9 +78,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		public HashAlgorithmType Quatezo_ACD()
 		{
 			HashAlgorithmType hash;
-			if (!TryGetHash(Quatezo_U4C.Quatezo_J1C, out hash))
+			if (!TryGetHash(Quatezo_U4C.Value, out hash))
 			{
-				throw new CryptographicException("Unsupported hash algorithm (" + Quatezo_U4C.Quatezo_J1C + ").");
+				throw new CryptographicException("Unsupported hash algorithm (" + Quatezo_U4C.Value + ").");
 			}
 			return hash;
 		}
@@ -90,7 +90,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// </summary>
 		public Quatezo_ZB Quatezo_YBD()
 		{
-			switch (Quatezo_U4C.Quatezo_J1C)
+			switch (Quatezo_U4C.Value)
 			{
 				case "1.2.840.113549.1.1.1":
 				case "1.2.840.113549.1.1.4":
@@ -118,7 +118,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		public HashAlgorithm Quatezo_R2D()
 		{
 			HashAlgorithmType hash;
-			if (!TryGetHash(Quatezo_U4C.Quatezo_J1C, out hash))
+			if (!TryGetHash(Quatezo_U4C.Value, out hash))
 			{
 				return null;
 			}
@@ -172,20 +172,20 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The digest algorithm OID of a hash.
 		/// </summary>
-		internal static Quatezo_GE GetDigestOid(HashAlgorithmType hash)
+		internal static PkcsObjectIdentifier GetDigestOid(HashAlgorithmType hash)
 		{
 			switch (hash)
 			{
 				case HashAlgorithmType.MD5:
-					return new Quatezo_GE(Md5);
+					return new PkcsObjectIdentifier(Md5);
 				case HashAlgorithmType.SHA1:
-					return new Quatezo_GE(Sha1);
+					return new PkcsObjectIdentifier(Sha1);
 				case HashAlgorithmType.SHA256:
-					return new Quatezo_GE(Sha256);
+					return new PkcsObjectIdentifier(Sha256);
 				case HashAlgorithmType.SHA384:
-					return new Quatezo_GE(Sha384);
+					return new PkcsObjectIdentifier(Sha384);
 				case HashAlgorithmType.SHA512:
-					return new Quatezo_GE(Sha512);
+					return new PkcsObjectIdentifier(Sha512);
 				default:
 					throw new CryptographicException("Unsupported hash algorithm.");
 			}
@@ -197,7 +197,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// </summary>
 		public SymmetricAlgorithm Quatezo_S2D(int keyBits)
 		{
-			SymmetricAlgorithm cipher = CreateCipher(Quatezo_U4C.Quatezo_J1C);
+			SymmetricAlgorithm cipher = CreateCipher(Quatezo_U4C.Value);
 			if (cipher == null || parameters == null)
 			{
 				return null;
@@ -205,16 +205,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			cipher.KeySize = keyBits;
 			if (cipher is RC2)
 			{
-				Quatezo_UE rc2Parameters = new Quatezo_UE();
-				Quatezo_JB.Quatezo_A2C(rc2Parameters, parameters.Quatezo_J1C);
-				((RC2)cipher).EffectiveKeySize = rc2Parameters.Quatezo_U2D;
-				cipher.IV = rc2Parameters.Quatezo_W2D;
+				Rc2CbcParameter rc2Parameters = new Rc2CbcParameter();
+				AsnSerializer.Deserialize(rc2Parameters, parameters.Value);
+				((RC2)cipher).EffectiveKeySize = rc2Parameters.EffectiveKeySize;
+				cipher.IV = rc2Parameters.IV;
 			}
 			else
 			{
-				Quatezo_RB iv = new Quatezo_RB();
-				Quatezo_JB.Quatezo_A2C(iv, parameters.Quatezo_J1C);
-				cipher.IV = iv.Quatezo_J1C;
+				AsnOctetString iv = new AsnOctetString();
+				AsnSerializer.Deserialize(iv, parameters.Value);
+				cipher.IV = iv.Value;
 			}
 			return cipher;
 		}
@@ -251,10 +251,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// length of 0 takes the algorithm's usual one. GOST is left to the platform: no algorithm
 		/// is made for it.
 		/// </summary>
-		public static void Quatezo_TSC(Quatezo_GE oid, int keyLength, out SymmetricAlgorithm algorithm, out Quatezo_SE identifier)
+		public static void Quatezo_TSC(PkcsObjectIdentifier oid, int keyLength, out SymmetricAlgorithm algorithm, out Quatezo_SE identifier)
 		{
 			int defaultLength;
-			switch (oid.Quatezo_J1C)
+			switch (oid.Value)
 			{
 				case Gost28147:
 					algorithm = null;
@@ -279,61 +279,61 @@ namespace Quatezo.Security.Cryptography.Pkcs
 					defaultLength = 256;
 					break;
 				default:
-					throw new CryptographicException("Unsupported encryption algorithm (" + oid.Quatezo_J1C + ").");
+					throw new CryptographicException("Unsupported encryption algorithm (" + oid.Value + ").");
 			}
 			if (keyLength == 0)
 			{
 				keyLength = defaultLength;
 			}
-			else if (keyLength != defaultLength && oid.Quatezo_J1C != Rc2Cbc)
+			else if (keyLength != defaultLength && oid.Value != Rc2Cbc)
 			{
 				throw new CryptographicException("Invalid key length for the encryption algorithm.");
 			}
 
-			algorithm = CreateCipher(oid.Quatezo_J1C);
+			algorithm = CreateCipher(oid.Value);
 			algorithm.KeySize = keyLength;
 			algorithm.GenerateKey();
 			algorithm.GenerateIV();
-			Quatezo_GB algorithmParameters;
+			IAsnSerializable algorithmParameters;
 			if (algorithm is RC2)
 			{
-				algorithmParameters = new Quatezo_UE(keyLength, algorithm.IV);
+				algorithmParameters = new Rc2CbcParameter(keyLength, algorithm.IV);
 			}
 			else
 			{
-				algorithmParameters = new Quatezo_RB(algorithm.IV, true);
+				algorithmParameters = new AsnOctetString(algorithm.IV, true);
 			}
-			identifier = new Quatezo_SE(oid, Quatezo_LB.Quatezo_U2C(algorithmParameters));
+			identifier = new Quatezo_SE(oid, AsnEncodingContext.GetEncoded(algorithmParameters));
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
 		/// <summary>
 		/// Child 0 is the algorithm, child 1 the parameters (of any kind).
 		/// </summary>
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			switch (index)
 			{
 				case 0:
-					algorithm = new Quatezo_RG();
+					algorithm = new AsnObjectIdentifier();
 					return algorithm;
 				case 1:
-					parameters = new Quatezo_DB();
+					parameters = new AsnRawElement();
 					return parameters;
 				default:
 					return null;
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (algorithm == null)
 			{
@@ -341,15 +341,15 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
 			if (parameters == null)
 			{
-				writer.Quatezo_P2C(algorithm);
+				writer.EncodeValues(algorithm);
 			}
 			else
 			{
-				writer.Quatezo_P2C(algorithm, parameters);
+				writer.EncodeValues(algorithm, parameters);
 			}
 		}
 	}

@@ -66,7 +66,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		public abstract Quatezo_MH Quatezo_Y7D { get; }
+		public abstract SubjectIdentifier Quatezo_Y7D { get; }
 
 		public abstract int Quatezo_G8D { get; }
 

@@ -7,15 +7,15 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// KeyTransRecipientInfo: the content-encryption key encrypted with the recipient's RSA key
 	/// (PKCS #1 v1.5, or OAEP when the message says so).
 	/// </summary>
-	internal class Quatezo_UG : Quatezo_TG, Quatezo_GB
+	internal class Quatezo_UG : Quatezo_TG, IAsnSerializable
 	{
 		private const string RsaEncryption = "1.2.840.113549.1.1.1";
 		private const string RsaOaep = "1.2.840.113549.1.1.7";
 
-		private Quatezo_NB version;
-		private Quatezo_MH recipientId;
+		private AsnInteger version;
+		private SubjectIdentifier recipientId;
 		private Quatezo_SE keyEncryptionAlgorithm;
-		private Quatezo_RB encryptedKey;
+		private AsnOctetString encryptedKey;
 
 		internal Quatezo_UG()
 		{
@@ -27,18 +27,18 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		public Quatezo_UG(Quatezo_XB certificate)
 			: base(certificate)
 		{
-			recipientId = new Quatezo_MH(new Quatezo_LH(certificate.Quatezo_R5C(), certificate.Quatezo_L6C()));
-			keyEncryptionAlgorithm = new Quatezo_SE(new Quatezo_GE(RsaEncryption), new byte[] { 5, 0 });
+			recipientId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.Quatezo_R5C(), certificate.Quatezo_L6C()));
+			keyEncryptionAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier(RsaEncryption), new byte[] { 5, 0 });
 		}
 
-		public override Quatezo_MH Quatezo_Y7D
+		public override SubjectIdentifier Quatezo_Y7D
 		{
 			get { return recipientId; }
 		}
 
 		public override int Quatezo_G8D
 		{
-			get { return recipientId.Quatezo_JAA == Quatezo_QH.C ? 2 : 0; }
+			get { return recipientId.Type == SubjectIdentifierType.C ? 2 : 0; }
 		}
 
 		/// <summary>
@@ -55,9 +55,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 					{
 						throw new CryptographicException("The content-encryption key cannot be encrypted for this recipient.");
 					}
-					encryptedKey = new Quatezo_RB(Quatezo_XB.Encrypt(key, Padding), false);
+					encryptedKey = new AsnOctetString(Quatezo_XB.Encrypt(key, Padding), false);
 				}
-				return encryptedKey.Quatezo_J1C;
+				return encryptedKey.Value;
 			}
 		}
 
@@ -66,24 +66,24 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// </summary>
 		public void Quatezo_Z7D(byte[] value)
 		{
-			encryptedKey = new Quatezo_RB(value, true);
+			encryptedKey = new AsnOctetString(value, true);
 		}
 
 		private RSAEncryptionPadding Padding
 		{
-			get { return keyEncryptionAlgorithm.Quatezo_U4C.Quatezo_J1C == RsaOaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1; }
+			get { return keyEncryptionAlgorithm.Quatezo_U4C.Value == RsaOaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1; }
 		}
 
 		public override byte[] Quatezo_K7C(bool silent)
 		{
-			string algorithm = keyEncryptionAlgorithm.Quatezo_U4C.Quatezo_J1C;
+			string algorithm = keyEncryptionAlgorithm.Quatezo_U4C.Value;
 			if (!Quatezo_R6C || encryptedKey == null || (algorithm != RsaEncryption && algorithm != RsaOaep))
 			{
 				return null;
 			}
 			try
 			{
-				return Quatezo_XB.Decrypt(encryptedKey.Quatezo_J1C, Padding);
+				return Quatezo_XB.Decrypt(encryptedKey.Value, Padding);
 			}
 			catch (CryptographicException)
 			{
@@ -98,20 +98,20 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			return copy;
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
 		/// <summary>
 		/// version, rid (issuer and serial, or [0] key identifier), keyEncryptionAlgorithm,
 		/// encryptedKey.
 		/// </summary>
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
 			if (index == 0)
 			{
-				version = new Quatezo_NB();
+				version = new AsnInteger();
 				return version;
 			}
 			if (recipientId == null)
@@ -119,33 +119,33 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				switch (index)
 				{
 					case 1:
-						recipientId = new Quatezo_MH(Quatezo_QH.B);
-						return recipientId.Quatezo_EEE();
+						recipientId = new SubjectIdentifier(SubjectIdentifierType.B);
+						return recipientId.GetElement();
 					case 0x10000:
-						recipientId = new Quatezo_MH(Quatezo_QH.C);
-						return recipientId.Quatezo_EEE();
+						recipientId = new SubjectIdentifier(SubjectIdentifierType.C);
+						return recipientId.GetElement();
 					default:
 						return null;
 				}
 			}
-			switch (index - (recipientId.Quatezo_JAA == Quatezo_QH.B ? 2 : 1))
+			switch (index - (recipientId.Type == SubjectIdentifierType.B ? 2 : 1))
 			{
 				case 0:
 					keyEncryptionAlgorithm = new Quatezo_SE();
 					return keyEncryptionAlgorithm;
 				case 1:
-					encryptedKey = new Quatezo_RB();
+					encryptedKey = new AsnOctetString();
 					return encryptedKey;
 				default:
 					return null;
 			}
 		}
 
-		void Quatezo_GB.Quatezo_D1C(byte[] data, int offset, int count)
+		void IAsnSerializable.Decode(byte[] data, int offset, int count)
 		{
 		}
 
-		void Quatezo_GB.Quatezo_I2B()
+		void IAsnSerializable.ProcessElements()
 		{
 			if (recipientId == null || keyEncryptionAlgorithm == null || encryptedKey == null)
 			{
@@ -153,9 +153,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
-			writer.Quatezo_P2C(new Quatezo_NB(Quatezo_G8D), recipientId.Quatezo_EEE(), keyEncryptionAlgorithm, new Quatezo_RB(Quatezo_A8D, false));
+			writer.EncodeValues(new AsnInteger(Quatezo_G8D), recipientId.GetElement(), keyEncryptionAlgorithm, new AsnOctetString(Quatezo_A8D, false));
 		}
 	}
 }

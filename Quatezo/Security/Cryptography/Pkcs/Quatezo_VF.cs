@@ -17,9 +17,9 @@ namespace Quatezo.Security.Cryptography.Pkcs {
     /// isEncrypted, and writes or reads the whole message through outerContentInfo.
     /// </summary>
     [Serializable]
-    internal class /* EnvelopedCms */ Quatezo_VF : /* AsnEncodedData */ Quatezo_GB, ISerializable
+    internal class /* EnvelopedCms */ Quatezo_VF : /* AsnEncodedData */ IAsnSerializable, ISerializable
     {
-	    private Quatezo_NB /* int */ version;
+	    private AsnInteger /* int */ version;
 	    private Quatezo_WF /* OriginatorInfo */ originatorInfo;
 	    private Quatezo_WG /* RecipientInfoCollection */ recipientInfos;
 	    private Quatezo_PF /* EncryptedContentInfo */ encryptedContentInfo;
@@ -29,20 +29,20 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    private byte[] key;
 	    private bool isEncrypted;
 		private ContentInfo decryptedContent;
-		private Quatezo_SG outerContentInfo;
+		private OuterContentInfo outerContentInfo;
 		private Quatezo_AG certificateResolver;
 		private bool silent;
 
 	    public Quatezo_VF()
-	        : this((ContentInfo)null, (Quatezo_GE)null) {
+	        : this((ContentInfo)null, (PkcsObjectIdentifier)null) {
 	    }
 
 	    public Quatezo_VF(ContentInfo content)
-	        : this(content, new Quatezo_GE("1.2.840.113549.3.7"))
+	        : this(content, new PkcsObjectIdentifier("1.2.840.113549.3.7"))
 	    {
 	    }
 
-	    public Quatezo_VF(ContentInfo content, Quatezo_GE encryptionAlgorithm)
+	    public Quatezo_VF(ContentInfo content, PkcsObjectIdentifier encryptionAlgorithm)
 	        : this(content, encryptionAlgorithm, 0)
 	    {
 	    }
@@ -51,7 +51,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// The content key is taken from a freshly generated algorithm, then the algorithm is
 	    /// cleared, so only the raw key bytes stay on this instance.
 	    /// </summary>
-	    public Quatezo_VF(ContentInfo content, Quatezo_GE encryptionAlgorithm, int keyLength) {
+	    public Quatezo_VF(ContentInfo content, PkcsObjectIdentifier encryptionAlgorithm, int keyLength) {
 	        silent = true;
 	        certificateResolver = Quatezo_XF.Quatezo_K7D;
 		    
@@ -65,7 +65,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	            content = new ContentInfo(new byte[0]);
 
 	        if (encryptionAlgorithm == null)
-	            encryptionAlgorithm = new Quatezo_GE("1.2.840.113549.3.7");
+	            encryptionAlgorithm = new PkcsObjectIdentifier("1.2.840.113549.3.7");
 
 		    SymmetricAlgorithm algorithm;
 		    Quatezo.Security.Cryptography.Pkcs.Quatezo_SE algorithmIdentifier;
@@ -102,9 +102,9 @@ namespace Quatezo.Security.Cryptography.Pkcs {
             info.AddValue("silent", silent);
 
 			System.IO.MemoryStream stream = new System.IO.MemoryStream();
-		    Quatezo_LB writer = new Quatezo_LB(stream);
-			writer.Quatezo_WKC(outerContentInfo);
-			writer.Quatezo_QKC();
+		    AsnEncodingContext writer = new AsnEncodingContext(stream);
+			writer.Encode(outerContentInfo);
+			writer.Flush();
 		    Byte[] data = stream.ToArray();
 
 		    info.AddValue("data", data);
@@ -122,7 +122,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 				}
 			}
 			
-			version = new Quatezo_NB(0);
+			version = new AsnInteger(0);
 			originatorInfo = new Quatezo_WF();
 			recipientInfos = new Quatezo_WG(this);
 			encryptedContentInfo = null;
@@ -134,7 +134,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			
 			// The outer wrapper is bound to this instance, so encoding or decoding it writes to
 			// and reads from these same fields.
-			outerContentInfo = new Quatezo_SG(this, new Quatezo_GE("1.2.840.113549.1.7.3"));
+			outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.3"));
 		}
 		
 		public Quatezo_VF Quatezo_K1C() /* Clone */
@@ -149,14 +149,14 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		/// </summary>
 		private Quatezo_VF(Quatezo_VF source)
 		{
-			version = new Quatezo_NB(0);
-			outerContentInfo = new Quatezo_SG(this, new Quatezo_GE("1.2.840.113549.1.7.3"));
+			version = new AsnInteger(0);
+			outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.3"));
 			originatorInfo = new Quatezo_WF();
 			foreach (Quatezo.Security.Certificates.Quatezo_XB certificate in source.originatorInfo.Quatezo_HAD) {
-				originatorInfo.Quatezo_HAD.Quatezo_L5C(certificate);
+				originatorInfo.Quatezo_HAD.Add(certificate);
 			}
 			foreach (Quatezo_IC crl in source.originatorInfo.Quatezo_I7D) {
-				originatorInfo.Quatezo_I7D.Quatezo_L5C(crl);
+				originatorInfo.Quatezo_I7D.Add(crl);
 			}
 			recipientInfos = new Quatezo_WG(this);
 			foreach (Quatezo_TG recipient in source.recipientInfos) {
@@ -166,7 +166,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	            encryptedContentInfo = source.encryptedContentInfo.Quatezo_K1C();
 			unprotectedAttributes = new SetOfSignerAttributes();
 			foreach (SignerAttribute attribute in source.unprotectedAttributes) {
-				unprotectedAttributes.Quatezo_L5C(attribute.Quatezo_K1C());
+                unprotectedAttributes.Add((IAsnSerializable)attribute.Quatezo_K1C());
 			}
 			if (source.key != null)
 				key = (byte[])source.key.Clone();
@@ -237,7 +237,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 					return null;
 				}
 			    if (decryptedContent == null) {
-				    decryptedContent = new ContentInfo(encryptedContentInfo.Quatezo_M6D.Quatezo_U4C, encryptedContentInfo.Quatezo_L6D);
+				    decryptedContent = new ContentInfo(encryptedContentInfo.Quatezo_M6D.Oid, encryptedContentInfo.Quatezo_L6D);
 			    }
 			    return decryptedContent;
 		    }
@@ -325,7 +325,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			if (isEncrypted) {
 				throw new CryptographicException("The message is already encrypted.");
 			}
-			if (encryptedContentInfo.Quatezo_ZOD.Quatezo_U4C.Quatezo_J1C == "1.2.643.2.2.21") {
+			if (encryptedContentInfo.Quatezo_ZOD.Quatezo_U4C.Value == "1.2.643.2.2.21") {
 				EncryptGost();
 				return;
 			}
@@ -397,8 +397,8 @@ throw new System.Security.Cryptography.CryptographicException("The selected cont
 					if (!(recipient is Quatezo_UG)) {
 throw new System.Security.Cryptography.CryptographicException("Encrypted message uses an unsupported format.");
 					}
-					if (recipient.Quatezo_Y7D.Quatezo_VBD.ToString() == target.Quatezo_XB.Quatezo_S5C() &&
-							Quatezo_NB.Quatezo_E3C(recipient.Quatezo_Y7D.Quatezo_Z3D, target.Quatezo_XB.Quatezo_L6C())) {
+					if (recipient.Quatezo_Y7D.Issuer.ToString() == target.Quatezo_XB.Quatezo_S5C() &&
+							AsnInteger.AreEqual(recipient.Quatezo_Y7D.SerialNumber, target.Quatezo_XB.Quatezo_L6C())) {
 						found = true;
 						target.Quatezo_Z7D(recipient.Quatezo_A8D);
 						break;
@@ -522,16 +522,16 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 			isEncrypted = false;
 	    }
 
-	    void /* AsnEncodedData */ Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index)
+	    void /* AsnEncodedData */ IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	    {
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 	    }
 
 	    /// <summary>
 	    /// Field order follows the sequence: 0x10000 and 0x10001 look like context tags [0] and
 	    /// [1], and the other indexes are positions. A new content info is made on each decode.
 	    /// </summary>
-	    Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+	    IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 	    {
 		    int position = index;
 			switch (position) {
@@ -545,27 +545,27 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 			    encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.Quatezo_PF();
 			    return encryptedContentInfo;
 		    case 0x10001:
-			    return new Quatezo_BB(unprotectedAttributes, 1, Quatezo_FB.L);
+			    return new AsnImplicitTaggedValue(unprotectedAttributes, 1, AsnTag.L);
 			default:
 				return null;
 			}
 	    }
 
-		void Quatezo_GB.Quatezo_D1C(Byte[] buffer, Int32 offset, Int32 count) {
+		void IAsnSerializable.Decode(Byte[] buffer, Int32 offset, Int32 count) {
 		}
 
 		/// <summary>
 		/// Plaintext messages are written with a negative version, -1 - v, so decoding restores the
 		/// flag. For example, v=2 is stored as -3, and -3 decodes back to 2 with isEncrypted false.
 		/// </summary>
-		void Quatezo_GB.Quatezo_I2B() {
+		void IAsnSerializable.ProcessElements() {
 			if (encryptedContentInfo == null) {
 				throw new System.Security.Cryptography.CryptographicException("Enveloped data does not contain an encrypted content info.");
 			}
-		    int versionNumber = version.Quatezo_Z2C();
+		    int versionNumber = version.ToInt32();
 		    if (versionNumber < 0) {
 			    versionNumber = -1 - versionNumber;
-			    version = new Quatezo_NB(versionNumber);
+			    version = new AsnInteger(versionNumber);
 			    isEncrypted = false;
 		    } else {
 			    isEncrypted = true;
@@ -580,7 +580,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 			}
 	    }
 
-	    void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer)
+	    void IAsnSerializable.Encode(AsnEncodingContext writer)
 	    {
 		    int versionNumber;
 		    // The version is derived from the recipients, the originator info and the attributes,
@@ -601,19 +601,19 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		    if (!isEncrypted) {
 			    versionNumber = -1 - versionNumber;
 		    }
-		    version = new Quatezo_NB(versionNumber);
+		    version = new AsnInteger(versionNumber);
 
 			ArrayList elements = new ArrayList();
 			elements.Add(version);
 			if (!originatorInfo.Quatezo_F8D) {
-				elements.Add(new Quatezo_BB(originatorInfo, 0, Quatezo_FB.M));
+				elements.Add(new AsnImplicitTaggedValue(originatorInfo, 0, AsnTag.M));
 			}
 			elements.Add(recipientInfos);
 			elements.Add(encryptedContentInfo);
 			if (unprotectedAttributes.Count > 0) {
-				elements.Add(new Quatezo_BB(unprotectedAttributes, 1, Quatezo_FB.L));
+				elements.Add(new AsnImplicitTaggedValue(unprotectedAttributes, 1, AsnTag.L));
 			}
-			writer.Quatezo_R2C(Quatezo_FB.M, elements);
+			writer.EncodeValues(AsnTag.M, elements);
 	    }
 
 		/// <summary>
@@ -623,7 +623,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		private System.IO.Stream CreateDecoderStream()
 		{
 			Reset();
-			return new Quatezo_JB(outerContentInfo);
+			return new AsnSerializer(outerContentInfo);
 		}
 
 	    // Used for decoding incomming messages
@@ -648,9 +648,9 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		/// </summary>
 		public static bool Quatezo_J8D(byte[] data, int offset, int count)
 		{
-		    Quatezo_SG info = new Quatezo_SG();
-		    Quatezo_JB.Quatezo_A2C(info, data, offset, count);
-		    return info.Quatezo_M6D.Quatezo_J1C == "1.2.840.113549.1.7.3";
+		    OuterContentInfo info = new OuterContentInfo();
+		    AsnSerializer.Deserialize(info, data, offset, count);
+		    return info.ContentType.Value == "1.2.840.113549.1.7.3";
 		}
 
 	    /// <summary>
@@ -686,9 +686,9 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 				throw new CryptographicException("The message is not encrypted. Call the Encrypt method first.");
 			}
 
-			Quatezo_LB writer = new Quatezo_LB(output);
-			writer.Quatezo_WKC(outerContentInfo);
-			writer.Quatezo_QKC();
+			AsnEncodingContext writer = new AsnEncodingContext(output);
+			writer.Encode(outerContentInfo);
+			writer.Flush();
 	    }
     }
 }

@@ -2,7 +2,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	using System;
 	using Quatezo.Security.Certificates;
 
-	internal class /* OriginatorInfo */ Quatezo_WF : Quatezo_GB /* AsnEncodedData */
+	internal class /* OriginatorInfo */ Quatezo_WF : IAsnSerializable /* AsnEncodedData */
 	{
 		public Quatezo_EC Quatezo_HAD {
 			get { return certificates; }
@@ -29,41 +29,41 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			}
 		}
 
-		void Quatezo_GB.Quatezo_CTC(Quatezo_FB tag, bool constructed, int index) {
-			Quatezo_JB.Quatezo_B1C(Quatezo_FB.M, tag, constructed);
+		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index) {
+			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index) {
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index) {
 			switch (index) {
 			case 0x10000:
-				return new Quatezo_BB(certificates, 0, Quatezo_FB.L);
+				return new AsnImplicitTaggedValue(certificates, 0, AsnTag.L);
 			case 0x10001:
-				return new Quatezo_BB(crls, 1, Quatezo_FB.L);
+				return new AsnImplicitTaggedValue(crls, 1, AsnTag.L);
 			}
 			return null;
 		}
 
-		void Quatezo_GB.Quatezo_D1C(Byte[] buffer, Int32 offset, Int32 count) {
+		void IAsnSerializable.Decode(Byte[] buffer, Int32 offset, Int32 count) {
 		}
 		
-		void Quatezo_GB.Quatezo_I2B() {
+		void IAsnSerializable.ProcessElements() {
 		}
 
 		/// <summary>
 		/// Each collection is written only when it is non-empty, under context tags 0 and 1.
 		/// </summary>
-		void Quatezo_GB.Quatezo_E1C(Quatezo_LB writer) {
+		void IAsnSerializable.Encode(AsnEncodingContext writer) {
 			System.Collections.ArrayList elements = new System.Collections.ArrayList();
 
 			if (certificates != null && certificates.Count > 0) {
-				elements.Add(new Quatezo_BB(certificates, 0, Quatezo_FB.L));
+				elements.Add(new AsnImplicitTaggedValue(certificates, 0, AsnTag.L));
 			}
 
 			if (crls != null && crls.Count > 0) {
-				elements.Add(new Quatezo_BB(crls, 1, Quatezo_FB.L));
+				elements.Add(new AsnImplicitTaggedValue(crls, 1, AsnTag.L));
 			}
 
-			writer.Quatezo_R2C(Quatezo_FB.M, elements);
+			writer.EncodeValues(AsnTag.M, elements);
 		}
 	}
 }

@@ -4,12 +4,12 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// RecipientInfos: SET OF RecipientInfo. Key transport recipients are read; the other kinds
 	/// (tagged choices) are skipped.
 	/// </summary>
-	internal class Quatezo_WG : Quatezo_QF, Quatezo_GB
+	internal class Quatezo_WG : SetOf, IAsnSerializable
 	{
 		private readonly Quatezo_VF owner;
 
 		public Quatezo_WG(Quatezo_VF owner)
-			: base(Quatezo_FB.L)
+			: base(AsnTag.L)
 		{
 			this.owner = owner;
 		}
@@ -20,7 +20,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		public void Quatezo_L5C(Quatezo_TG recipient)
 		{
 			recipient.Quatezo_D8D(owner);
-			base.Quatezo_L5C((Quatezo_GB)recipient);
+			base.Add((IAsnSerializable)recipient);
 		}
 
 		/// <summary>
@@ -42,14 +42,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		Quatezo_GB Quatezo_GB.Quatezo_C1C(Quatezo_FB tag, bool constructed, int index)
+		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			if (tag != Quatezo_FB.M)
+			if (tag != AsnTag.M)
 			{
 				return null;
 			}
 			Quatezo_UG recipient = new Quatezo_UG();
-			base.Quatezo_L5C(recipient);
+			base.Add(recipient);
 			return recipient;
 		}
 	}

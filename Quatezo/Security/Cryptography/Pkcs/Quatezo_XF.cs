@@ -26,21 +26,21 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			/// <summary>
 			/// Checks the given certificates first, then falls back to the default store resolver.
 			/// </summary>
-			public Quatezo_CC /* X509Certificate2 */ Quatezo_Z2B(Quatezo_MH recipientId, Quatezo_OC /* StoreFacade */ extraStore) {
+			public Quatezo_CC /* X509Certificate2 */ Quatezo_Z2B(SubjectIdentifier recipientId, Quatezo_OC /* StoreFacade */ extraStore) {
 					if (certificates != null) {
 						for (int i = 0; i < certificates.Length; i++) {
 							for (int j = 0; j < certificates[i].Quatezo_Z9C; j++) {
-								switch (recipientId.Quatezo_JAA) {
-									case Quatezo_QH.B:
-										if (recipientId.Quatezo_VBD.ToString() == certificates[i][j].Quatezo_R5C().ToString() &&
-											Quatezo_NB.Quatezo_E3C(recipientId.Quatezo_Z3D, certificates[i][j].Quatezo_L6C())) {
+								switch (recipientId.Type) {
+									case SubjectIdentifierType.B:
+										if (recipientId.Issuer.ToString() == certificates[i][j].Quatezo_R5C().ToString() &&
+											AsnInteger.AreEqual(recipientId.SerialNumber, certificates[i][j].Quatezo_L6C())) {
 											return certificates[i];
 										}
 										break;
-									case Quatezo_QH.C: {
+									case SubjectIdentifierType.C: {
 										byte[] keyId = certificates[i][j].Quatezo_X5C();
-										byte[] wantedKeyId = recipientId.Quatezo_S8D;
-										if (Quatezo_NB.Quatezo_E3C(wantedKeyId, keyId)) {
+										byte[] wantedKeyId = recipientId.SubjectKeyIdentifier;
+										if (AsnInteger.AreEqual(wantedKeyId, keyId)) {
 											return certificates[i];
 										}
 										// With no stored key identifier, two SHA-1 candidates are
@@ -51,14 +51,14 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 											System.Security.Cryptography.SHA1 sha1;
 											sha1 = System.Security.Cryptography.SHA1.Create();
 											keyId = sha1.ComputeHash(certificates[i][j].Quatezo_V5C());
-											if (Quatezo_NB.Quatezo_E3C(wantedKeyId, keyId)) {
+											if (AsnInteger.AreEqual(wantedKeyId, keyId)) {
 												return certificates[i];
 											}
 											System.Security.Cryptography.RSAParameters rsaParameters = certificates[i][j].Quatezo_P4C(false, true);
 											Quatezo_JG publicKey = new Quatezo_JG(rsaParameters);
 
 											keyId = sha1.ComputeHash(publicKey.Quatezo_U2C());
-											if (Quatezo_NB.Quatezo_E3C(wantedKeyId, keyId)) {
+											if (AsnInteger.AreEqual(wantedKeyId, keyId)) {
 												return certificates[i];
 											}
 										}
@@ -77,7 +77,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			public StoreResolver(bool givenStoreOnly) {
 				searchGivenStoreOnly = givenStoreOnly;
 			}
-			public Quatezo_CC /* X509Certificate2 */ Quatezo_Z2B(Quatezo_MH recipientId, Quatezo_OC /* StoreFacade */ extraStore) {
+			public Quatezo_CC /* X509Certificate2 */ Quatezo_Z2B(SubjectIdentifier recipientId, Quatezo_OC /* StoreFacade */ extraStore) {
 				Quatezo_CC result;
 				// The extra store is searched first, so embedded originator certificates take
 				// priority over the system stores.
@@ -110,12 +110,12 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 				return null;
 			}
 
-			private static Quatezo_CC FindInStore(Quatezo_OC /* StoreFacade */ store, Quatezo_PC flags, Quatezo_MH recipientId, Quatezo_OC /* StoreFacade */ extraStore) {
-				Quatezo_OE issuer = recipientId.Quatezo_VBD;
-				byte[] serialNumber = recipientId.Quatezo_Z3D;
-				byte[] subjectKeyId = recipientId.Quatezo_S8D;
+			private static Quatezo_CC FindInStore(Quatezo_OC /* StoreFacade */ store, Quatezo_PC flags, SubjectIdentifier recipientId, Quatezo_OC /* StoreFacade */ extraStore) {
+				DistinguishedName issuer = recipientId.Issuer;
+				byte[] serialNumber = recipientId.SerialNumber;
+				byte[] subjectKeyId = recipientId.SubjectKeyIdentifier;
 				Quatezo_XB[] matches;
-				if (recipientId.Quatezo_JAA == Quatezo_QH.B) {
+				if (recipientId.Type == SubjectIdentifierType.B) {
 					matches = store.Quatezo_C5C(issuer, serialNumber, flags);
 				} else {
 					matches = store.Quatezo_C5C(Quatezo_QC.A, subjectKeyId, flags);
