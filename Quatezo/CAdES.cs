@@ -177,11 +177,11 @@ namespace Quatezo
         DigestAlgorithmIdentifiers digestAlgorithms;
         System.Collections.ArrayList digests;
         ContentInfoContainer encapsulatedContent;
-        Quatezo_EC certificates;
+        CertificateCollection certificates;
 
         Quatezo_BH includeOption;
 
-        Quatezo_LC crls;
+        RevocationListCollection crls;
 
         Quatezo.Security.Cryptography.Pkcs.Quatezo_DH signerInfos;
 
@@ -191,7 +191,7 @@ namespace Quatezo
 
         OuterContentInfo outerContentInfo;
 
-        Quatezo_AG verifier;
+        ICertificateResolver verifier;
 
         bool silent;
 
@@ -209,7 +209,7 @@ namespace Quatezo
             }
         }
 
-        public Quatezo_AG Quatezo_M7D
+        public ICertificateResolver Quatezo_M7D
         {
             // Assigning the same verifier again does nothing. A new one is pushed to every
             // existing signer together with a store built from the current certificates.
@@ -221,7 +221,7 @@ namespace Quatezo
                     verifier = value;
 
                     // update every individual signer
-                    using (Quatezo_OC certificateStore = new Quatezo_OC(certificates))
+                    using (CertificateStore certificateStore = new CertificateStore(certificates))
                     {
                         foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
                             signer.Quatezo_N7D(certificateStore, verifier);
@@ -236,12 +236,12 @@ namespace Quatezo
             set { silent = value; }
         }
 
-        public Quatezo_EC Quatezo_HAD
+        public CertificateCollection Quatezo_HAD
         {
             get { return certificates; }
         }
 
-        public Quatezo_LC Quatezo_I7D
+        public RevocationListCollection Quatezo_I7D
         {
             get { return crls; }
         }
@@ -326,10 +326,10 @@ namespace Quatezo
 
         public Quatezo.Security.Cryptography.Pkcs.Quatezo_GH Quatezo_Q9C()
         {
-            return Quatezo_Q9C(false, Quatezo.Security.Certificates.Quatezo_MK.A);
+            return Quatezo_Q9C(false, Quatezo.Security.Certificates.CertificateVerificationOptions.A);
         }
 
-        public Quatezo.Security.Cryptography.Pkcs.Quatezo_GH Quatezo_Q9C(bool verifySignatureOnly, Quatezo.Security.Certificates.Quatezo_MK options)
+        public Quatezo.Security.Cryptography.Pkcs.Quatezo_GH Quatezo_Q9C(bool verifySignatureOnly, Quatezo.Security.Certificates.CertificateVerificationOptions options)
         {
             // An unsigned message has nothing to verify, so it is an error rather than a success.
             if (signerInfos.Count == 0)
@@ -363,7 +363,7 @@ namespace Quatezo
                 case 2:		encapsulatedContent = new ContentInfoContainer(); return encapsulatedContent;
                 case 65536:	return new AsnImplicitTaggedValue(certificates, 0, AsnTag.L);
                 case 65537:
-                    crls = new Quatezo_LC();
+                    crls = new RevocationListCollection();
                     return new AsnImplicitTaggedValue(crls, 1, AsnTag.L);
                 case 3:		return signerInfos;
                 default:	break;
@@ -412,7 +412,7 @@ namespace Quatezo
             // Signers are bound to this message before they receive the certificate store and
             // verifier. Each signer resolves its certificate from the certificates decoded in this
             // message.
-            using (Quatezo_OC certificateStore = new Quatezo_OC(certificates))
+            using (CertificateStore certificateStore = new CertificateStore(certificates))
             {
                 foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
                 {
@@ -550,7 +550,7 @@ namespace Quatezo
             // option then has each signer add its own certificates and CRLs.
             if (includeOption != Quatezo_BH.A && signerInfos.Count > 0)
             {
-                certificates.Quatezo_UAD();
+                certificates.Clear();
 
                 if (includeOption != Quatezo_BH.B)
                 {
@@ -665,8 +665,8 @@ namespace Quatezo
             digestAlgorithms = new DigestAlgorithmIdentifiers();
             digests = new System.Collections.ArrayList();
 
-            crls = new Quatezo_LC();
-            certificates = new Quatezo_EC();
+            crls = new RevocationListCollection();
+            certificates = new CertificateCollection();
 
             outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.2"));
         }
@@ -675,11 +675,11 @@ namespace Quatezo
         {
             Quatezo_AH copy = new Quatezo_AH();
 
-            foreach (Quatezo.Security.Certificates.Quatezo_XB certificate in certificates)
+            foreach (Quatezo.Security.Certificates.CertificateWrapper certificate in certificates)
                 copy.certificates.Add(certificate);
 
             copy.includeOption = includeOption;
-            copy.crls = crls.Quatezo_K1C();
+            copy.crls = crls.Clone();
 
             copy.encapsulatedContent = encapsulatedContent.Quatezo_K1C();
 

@@ -83,15 +83,15 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
                 break;
 
             case HashAlgorithmType.SHA256:
-                hash = (HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA256", true);
+                hash = (HashAlgorithm)CryptoFactory.CreateFromName("SHA256", true);
                 break;
 
             case HashAlgorithmType.SHA384:
-                hash = (HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA384", true);
+                hash = (HashAlgorithm)CryptoFactory.CreateFromName("SHA384", true);
                 break;
 
             case HashAlgorithmType.SHA512:
-                hash = (HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA512", true);
+                hash = (HashAlgorithm)CryptoFactory.CreateFromName("SHA512", true);
                 break;
 
             default:
@@ -100,13 +100,13 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
 
         switch (signatureAlgorithm.Quatezo_YBD())
         {
-            case Quatezo_ZB.B:
-                RSAParameters rsaParameters = reqInfo.Quatezo_C4D.Quatezo_P4C();
+            case KeyAlgorithm.B:
+                RSAParameters rsaParameters = reqInfo.PublicKeyInfo.GetRsaParameters();
                 if (!SecuritySettings.FipsAlgorithmsOnly)
                 {
-                    Quatezo_KE rsa = new Quatezo_KE();
+                    ManagedRsa rsa = new ManagedRsa();
                     rsa.ImportParameters(rsaParameters);
-                    if (!rsa.Quatezo_TVD(certificationRequestInfoSeq.Value, hash, signature.Value))
+                    if (!rsa.VerifyData(certificationRequestInfoSeq.Value, hash, signature.Value))
                     {
                         return false;
                     }
@@ -122,13 +122,13 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
                 }
                 break;
 
-            case Quatezo_ZB.C:
-                DSAParameters dsaParameters = reqInfo.Quatezo_C4D.Quatezo_S4C();
+            case KeyAlgorithm.C:
+                DSAParameters dsaParameters = reqInfo.PublicKeyInfo.GetDsaParameters();
                 if (!SecuritySettings.FipsAlgorithmsOnly)
                 {
-                    Quatezo_WD dsa = new Quatezo_WD();
+                    ManagedDsa dsa = new ManagedDsa();
                     dsa.ImportParameters(dsaParameters);
-                    if (!dsa.Quatezo_TVD(certificationRequestInfoSeq.Value, hash, signature.Value))
+                    if (!dsa.VerifyData(certificationRequestInfoSeq.Value, hash, signature.Value))
                     {
                         return false;
                     }
@@ -148,18 +148,18 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
                 throw new CryptographicException("Unsupported signature algorithm.");
         }
 
-        if (reqInfo.Quatezo_A4D.ToString() != expected.ToString())
+        if (reqInfo.Subject.ToString() != expected.ToString())
         {
             return false;
         }
         return true;
     }
 
-    public Quatezo_JG PublicKey
+    public SubjectPublicKeyInfo PublicKey
     {
         get
         {
-            return reqInfo.Quatezo_C4D;
+            return reqInfo.PublicKeyInfo;
         }
     }
 
@@ -173,19 +173,19 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
 
     public string[] GetSubjectAltNames()
     {
-        Quatezo_HC extension = null;
+        CertificateExtension extension = null;
 
-        foreach (SignerAttribute extAttr in reqInfo.Quatezo_C6D)
+        foreach (SignerAttribute extAttr in reqInfo.Attributes)
         {
             if (extAttr.Quatezo_U4C.Value == "1.2.840.113549.1.9.14" &&
                 extAttr.Quatezo_J3D.Count > 0)
             {
                 byte[] bytes = extAttr.Quatezo_J3D[0];
-                Quatezo_GC extensions = new Quatezo_GC(bytes);
+                CertificateExtensions extensions = new CertificateExtensions(bytes);
 
                 for (int i = 0; i < extensions.Count; i++)
                 {
-                    if (extensions[i].Quatezo_U4C == "2.5.29.17")
+                    if (extensions[i].Oid == "2.5.29.17")
                     {
                         extension = extensions[i];
                         break;
@@ -205,7 +205,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
         }
 
         GeneralNames altNames = new GeneralNames();
-        AsnSerializer.Deserialize(altNames, extension.Quatezo_J1C);
+        AsnSerializer.Deserialize(altNames, extension.Value);
         System.Collections.ArrayList namesList = new System.Collections.ArrayList();
         foreach (string str in altNames.GetNames(GeneralNameType.B))
         {
@@ -222,7 +222,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
     {
         get
         {
-            return reqInfo.Quatezo_C6D;
+            return reqInfo.Attributes;
         }
     }
     void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Decode
@@ -273,7 +273,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
         reqInfo = new SubjectInfoRequest();
         AsnSerializer.Deserialize(reqInfo, certificationRequestInfoSeq.Value);
 
-        algorithm = reqInfo.Quatezo_A4D.WithoutUnstructuredName();
+        algorithm = reqInfo.Subject.WithoutUnstructuredName();
     }
 
     void IAsnSerializable.Encode(AsnEncodingContext writer)

@@ -76,9 +76,9 @@ namespace Quatezo.Tests
 		}
 
 		// The certificate alone, as Smime hands it on.
-		internal Quatezo_XB Certificate(string name)
+		internal CertificateWrapper Certificate(string name)
 		{
-			return new Quatezo_XB(File.ReadAllBytes(PathOf(name + ".cer")));
+			return new CertificateWrapper(File.ReadAllBytes(PathOf(name + ".cer")));
 		}
 
 		private void Make(string name, string options)

@@ -42,20 +42,20 @@ namespace Quatezo.Tests
 			var attached = new Quatezo_AH();
 			attached.Quatezo_A2C(Read("bob.p7s"));
 			Assert.Equal(CmsCertificates.Body, attached.Quatezo_LF.Content);
-			Assert.True(attached.Quatezo_Q9C(true, Quatezo_MK.A).Quatezo_UHE);
+			Assert.True(attached.Quatezo_Q9C(true, CertificateVerificationOptions.A).Quatezo_UHE);
 			Quatezo_GH full = attached.Quatezo_Q9C();
 			Assert.Equal(SignatureValidationStatus.CertificateNotValid, full.Quatezo_SHE);
 			Assert.Equal(CertificateVerificationStatus.UntrustedRoot, full.Quatezo_THE);
 
 			var separate = new Quatezo_AH(new ContentInfo(CmsCertificates.Body), true);
 			separate.Quatezo_A2C(Read("bob-detached.p7s"));
-			Assert.True(separate.Quatezo_Q9C(true, Quatezo_MK.A).Quatezo_UHE);
+			Assert.True(separate.Quatezo_Q9C(true, CertificateVerificationOptions.A).Quatezo_UHE);
 
 			byte[] changed = (byte[])CmsCertificates.Body.Clone();
 			changed[changed.Length - 3] ^= 1;
 			var forged = new Quatezo_AH(new ContentInfo(changed), true);
 			forged.Quatezo_A2C(Read("bob-detached.p7s"));
-			Assert.Equal(SignatureValidationStatus.SignatureNotValid, forged.Quatezo_Q9C(true, Quatezo_MK.A).Quatezo_SHE);
+			Assert.Equal(SignatureValidationStatus.SignatureNotValid, forged.Quatezo_Q9C(true, CertificateVerificationOptions.A).Quatezo_SHE);
 		}
 
 		[Theory]

@@ -152,7 +152,7 @@ namespace Quatezo.Tests
 			var identifier = new Quatezo_SE(new PkcsObjectIdentifier(oid));
 			Assert.Equal(hash, identifier.Quatezo_ACD());
 			Assert.Equal(key, identifier.Quatezo_YBD().ToString());
-			Assert.Equal(hash, Quatezo.Security.Quatezo_KE.DigestOf(identifier.Quatezo_R2D()));
+			Assert.Equal(hash, Quatezo.Security.ManagedRsa.DigestOf(identifier.Quatezo_R2D()));
 			Assert.Throws<CryptographicException>(() => new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).Quatezo_ACD());
 			Assert.Null(new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).Quatezo_R2D());
 		}
@@ -160,17 +160,17 @@ namespace Quatezo.Tests
 		[Fact]
 		public void CertificatesAreMatchedByIssuerAndSerialNumberOrKeyIdentifier()
 		{
-			Quatezo_XB alice = _peer.Certificate("alice"), bob = _peer.Certificate("bob");
-			Assert.Equal(new byte[] { 0x00, 0x8A, 0x01 }, alice.Quatezo_L6C());
-			var certificates = new Quatezo_EC();
+			CertificateWrapper alice = _peer.Certificate("alice"), bob = _peer.Certificate("bob");
+			Assert.Equal(new byte[] { 0x00, 0x8A, 0x01 }, alice.GetSerialNumber());
+			var certificates = new CertificateCollection();
 			certificates.Add(bob);
 			certificates.Add(alice);
-			using (var store = new Quatezo_OC(certificates))
+			using (var store = new CertificateStore(certificates))
 			{
-				Assert.Same(alice, store.Quatezo_C5C(alice.Quatezo_R5C(), new byte[] { 0x00, 0x8A, 0x01 }, 0).Single());
-				Assert.Empty(store.Quatezo_C5C(alice.Quatezo_R5C(), new byte[] { 0x8A, 0x01 }, 0));
-				Assert.Empty(store.Quatezo_C5C(bob.Quatezo_R5C(), alice.Quatezo_L6C(), 0));
-				Assert.Same(bob, store.Quatezo_C5C(Quatezo_QC.A, bob.Quatezo_X5C(), 0).Single());
+				Assert.Same(alice, store.FindCertificates(alice.GetIssuerName(), new byte[] { 0x00, 0x8A, 0x01 }, 0).Single());
+				Assert.Empty(store.FindCertificates(alice.GetIssuerName(), new byte[] { 0x8A, 0x01 }, 0));
+				Assert.Empty(store.FindCertificates(bob.GetIssuerName(), alice.GetSerialNumber(), 0));
+				Assert.Same(bob, store.FindCertificates(CertificateFindType.A, bob.GetSubjectKeyIdentifier(), 0).Single());
 			}
 
 			// openssl names the recipient by key identifier: the store search by key identifier finds alice's key.

@@ -341,13 +341,13 @@ namespace Quatezo.Net.Mail
 		/// puts it with the signature in a multipart/signed body (RFC 8551 3.5.3); the other
 		/// fields stay.
 		/// </summary>
-		internal void Quatezo_ECD(HashAlgorithmType algorithm, Quatezo_XB[] certificates)
+		internal void Quatezo_ECD(HashAlgorithmType algorithm, CertificateWrapper[] certificates)
 		{
 			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_L8F);
 			if (IsSigned()) throw new MailException(Quatezo_SL.Quatezo_N8F);
 			byte[] content = BodyBytes();
 			Quatezo_AH signedData = new Quatezo_AH(new ContentInfo(content), true);
-			foreach (Quatezo_XB certificate in certificates)
+			foreach (CertificateWrapper certificate in certificates)
 				signedData.Quatezo_BFE.Quatezo_L5C(new Quatezo_CH(certificate, algorithm));
 			signedData.Quatezo_SBD();
 			MimeEntity signature = new MimeEntity();
@@ -392,7 +392,7 @@ namespace Quatezo.Net.Mail
 		/// Encrypts the body for the certificates into an application/pkcs7-mime enveloped-data
 		/// body (RFC 8551 3.3); the other fields stay.
 		/// </summary>
-		internal void Quatezo_R9C(MessageEncryptionAlgorithm algorithm, Quatezo_XB[] certificates)
+		internal void Quatezo_R9C(MessageEncryptionAlgorithm algorithm, CertificateWrapper[] certificates)
 		{
 			string oid;
 			int keyLength = 0;
@@ -411,7 +411,7 @@ namespace Quatezo.Net.Mail
 			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_H8F);
 			if (SmimeType() == "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_I8F);
 			Quatezo_VF envelope = new Quatezo_VF(new ContentInfo(BodyBytes()), new PkcsObjectIdentifier(oid), keyLength);
-			foreach (Quatezo_XB certificate in certificates)
+			foreach (CertificateWrapper certificate in certificates)
 				envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(certificate));
 			envelope.Quatezo_F9C();
 			MimeEntity body = new MimeEntity();

@@ -9,11 +9,11 @@ namespace Quatezo.Net.Mail
     /// </summary>
     public static class Smime
     {
-        private static Quatezo.Security.Certificates.Quatezo_XB[] ConvertCertificates(params X509Certificate2[] inputCerts)
+        private static Quatezo.Security.Certificates.CertificateWrapper[] ConvertCertificates(params X509Certificate2[] inputCerts)
         {
             // The result has one entry per input certificate, in the same order. An empty array
             // gives an empty result.
-            Quatezo_XB[] certificates = new Quatezo_XB[inputCerts.Length];
+            CertificateWrapper[] certificates = new CertificateWrapper[inputCerts.Length];
 
             for (int i = 0; i < inputCerts.Length; i++) {
                 // Any null entry fails the whole call before the message is changed.
@@ -23,7 +23,7 @@ namespace Quatezo.Net.Mail
                 }
                 // Only the raw certificate bytes are passed on, so the private key from the
                 // X509Certificate2 is not taken over.
-                certificates[i] = new Quatezo_XB(inputCerts[i].RawData);
+                certificates[i] = new CertificateWrapper(inputCerts[i].RawData);
             }
 
             return certificates;
@@ -78,7 +78,7 @@ namespace Quatezo.Net.Mail
             // ArgumentNullException even when the certificates are also invalid.
             if (message == null) { throw new ArgumentNullException("message"); }
 
-            Quatezo_XB[] certificates = ConvertCertificates(inputCerts);
+            CertificateWrapper[] certificates = ConvertCertificates(inputCerts);
 
             // Encryption changes the message in place and replaces its body with the encrypted
             // form.
@@ -103,7 +103,7 @@ namespace Quatezo.Net.Mail
         {
             if (message == null) { throw new ArgumentNullException("message"); }
 
-            Quatezo_XB[] certificates = ConvertCertificates(inputCerts);
+            CertificateWrapper[] certificates = ConvertCertificates(inputCerts);
 
             message.Quatezo_ECD(algorithm, certificates);
         }

@@ -100,12 +100,12 @@ namespace Quatezo.Security.Certificates
 
 		#region ========== 证书内容 ==========
 
-		private Quatezo_AC usage = Quatezo_AC.A | Quatezo_AC.C;
+		private KeyUsageFlags usage = KeyUsageFlags.A | KeyUsageFlags.C;
 
 		/// <summary>
 		/// Gets or sets the certificate usage flags for the X.509 certificate being issued.
 		/// </summary>
-		public Quatezo_AC Usage
+		public KeyUsageFlags Usage
 		{
 			get
 			{
@@ -193,12 +193,12 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// No setter; callers add extensions to this one instance in place.
 		/// </summary>
-		private Quatezo_GC extensions = new Quatezo_GC();
+		private CertificateExtensions extensions = new CertificateExtensions();
 
 		/// <summary>
 		/// Gets the set of certificate extensions that will be included in the certificate that is being issued.
 		/// </summary>
-		public Quatezo_GC Extensions
+		public CertificateExtensions Extensions
 		{
 			get
 			{

@@ -5,7 +5,7 @@ namespace Quatezo.Security.Certificates
 	/// </summary>
 	internal class PublicKeyAndChallenge : IAsnSerializable
 	{
-		private Quatezo_JG publicKeyInfo;
+		private SubjectPublicKeyInfo publicKeyInfo;
 		private AsnCharacterString challenge;
 
 		internal PublicKeyAndChallenge()
@@ -22,10 +22,10 @@ namespace Quatezo.Security.Certificates
 
 		public System.Security.Cryptography.RSAParameters GetRsaParameters()
 		{
-			return publicKeyInfo.Quatezo_P4C();
+			return publicKeyInfo.GetRsaParameters();
 		}
 
-		public Quatezo_JG PublicKeyInfo
+		public SubjectPublicKeyInfo PublicKeyInfo
 		{
 			get
 			{
@@ -48,7 +48,7 @@ namespace Quatezo.Security.Certificates
 			switch (selector)
 			{
 				case 0:
-					publicKeyInfo = new Quatezo_JG();
+					publicKeyInfo = new SubjectPublicKeyInfo();
 					return publicKeyInfo;
 
 				case 1:

@@ -48,13 +48,13 @@ namespace Quatezo.Security.Certificates
 					hashAlgorithm = System.Security.Cryptography.SHA1.Create();
 					break;
 				case HashAlgorithmType.SHA256:
-					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA256", true);
+					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)CryptoFactory.CreateFromName("SHA256", true);
 					break;
 				case HashAlgorithmType.SHA384:
-					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA384", true);
+					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)CryptoFactory.CreateFromName("SHA384", true);
 					break;
 				case HashAlgorithmType.SHA512:
-					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)Quatezo_SD.Quatezo_CCD("SHA512", true);
+					hashAlgorithm = (System.Security.Cryptography.HashAlgorithm)CryptoFactory.CreateFromName("SHA512", true);
 					break;
 				default:
 					throw new System.Security.Cryptography.CryptographicException("Unsupported hash algorithm.");
@@ -63,24 +63,24 @@ namespace Quatezo.Security.Certificates
 			// Verify signature.
 			switch (signatureAlgorithm.Quatezo_YBD())
 			{
-				case Quatezo_ZB.B:
+				case KeyAlgorithm.B:
 					// RSA
 					System.Security.Cryptography.RSAParameters rsaParameters;
-					rsaParameters = publicKeyAndChallenge.PublicKeyInfo.Quatezo_P4C();
+					rsaParameters = publicKeyAndChallenge.PublicKeyInfo.GetRsaParameters();
 
 					// FipsAlgorithmsOnly switches to the framework's CryptoServiceProvider
-					// classes; otherwise Quatezo_KE performs the check.
+					// classes; otherwise ManagedRsa performs the check.
 					if (!Quatezo.Security.SecuritySettings.FipsAlgorithmsOnly)
 					{
 						// Not FIPS
-						Quatezo_KE rsa;
-						rsa = new Quatezo_KE();
+						ManagedRsa rsa;
+						rsa = new ManagedRsa();
 						rsa.ImportParameters(rsaParameters);
 
 						// These are the same bytes that are decoded into publicKeyAndChallenge, so
 						// the signature covers exactly what the public key and challenge were read
 						// from.
-						if (!rsa.Quatezo_TVD(publicKeyAndChallengeData.Value, hashAlgorithm, signature.Value))
+						if (!rsa.VerifyData(publicKeyAndChallengeData.Value, hashAlgorithm, signature.Value))
 						{
 							return false;
 						}
@@ -98,20 +98,20 @@ namespace Quatezo.Security.Certificates
 						}
 					}
 					break;
-				case Quatezo_ZB.C:
+				case KeyAlgorithm.C:
 					{
 						// DSA
 						System.Security.Cryptography.DSAParameters dsaParameters;
-						dsaParameters = publicKeyAndChallenge.PublicKeyInfo.Quatezo_S4C();
+						dsaParameters = publicKeyAndChallenge.PublicKeyInfo.GetDsaParameters();
 
 						if (!Quatezo.Security.SecuritySettings.FipsAlgorithmsOnly)
 						{
 							// Not FIPS
-							Quatezo_WD dsa;
-							dsa = new Quatezo_WD();
+							ManagedDsa dsa;
+							dsa = new ManagedDsa();
 							dsa.ImportParameters(dsaParameters);
 
-							if (!dsa.Quatezo_TVD(publicKeyAndChallengeData.Value, hashAlgorithm, signature.Value))
+							if (!dsa.VerifyData(publicKeyAndChallengeData.Value, hashAlgorithm, signature.Value))
 							{
 								return false;
 							}
@@ -143,7 +143,7 @@ namespace Quatezo.Security.Certificates
 			return true;
 		}
 
-		public Quatezo_JG PublicKeyInfo
+		public SubjectPublicKeyInfo PublicKeyInfo
 		{
 			get
 			{

@@ -10,7 +10,7 @@ namespace Quatezo.Security.Certificates
 	{
 		private AsnInteger version;
 		private AlgorithmIdentifier subject;
-		private Quatezo_JG publicKeyInfo;
+		private SubjectPublicKeyInfo publicKeyInfo;
 		/// <summary>
 		/// Attributes start empty, so a request without them still exposes an empty collection
 		/// rather than null.
@@ -37,19 +37,13 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		public Quatezo_JG PublicKeyInfo
+		public SubjectPublicKeyInfo PublicKeyInfo
 		{
 			get
 			{
 				return publicKeyInfo;
 			}
 		}
-
-		public DistinguishedName Quatezo_A4D => Subject;
-
-		public Quatezo_JG Quatezo_C4D => PublicKeyInfo;
-
-		public SetOfSignerAttributes Quatezo_C6D => Attributes;
 
 		void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
 		{
@@ -70,7 +64,7 @@ namespace Quatezo.Security.Certificates
 					return subject;
 
 				case 2:
-					publicKeyInfo = new Quatezo_JG();
+					publicKeyInfo = new SubjectPublicKeyInfo();
 					return publicKeyInfo;
 
 				// Tag 65536 routes the attributes through an AsnImplicitTaggedValue wrapper with 0 and
@@ -104,7 +98,7 @@ namespace Quatezo.Security.Certificates
 			}
 
 			// Called only after version, subject and public key info are all confirmed present.
-			publicKeyInfo.Quatezo_N5C();
+			publicKeyInfo.CheckKey();
 		}
 
 		void IAsnSerializable.Encode(AsnEncodingContext writer)

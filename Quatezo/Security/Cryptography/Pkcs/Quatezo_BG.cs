@@ -7,14 +7,14 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		/// Keys of types B and D pass through unchanged. Type C is decoded as a sequence and
 		/// flattened.
 		/// </summary>
-		public static byte[] Quatezo_X8D(byte[] encoded, Quatezo_ZB algorithm) {
+		public static byte[] Quatezo_X8D(byte[] encoded, KeyAlgorithm algorithm) {
 			Quatezo.Security.Cryptography.Pkcs.Quatezo_EH sequence;
-			Quatezo.Security.Certificates.Quatezo_ZB keyType = algorithm;
+			Quatezo.Security.Certificates.KeyAlgorithm keyType = algorithm;
 			switch (keyType) {
-				case Quatezo_ZB.B:
-				case Quatezo_ZB.D:
+				case KeyAlgorithm.B:
+				case KeyAlgorithm.D:
 					return encoded;
-				case Quatezo_ZB.C:
+				case KeyAlgorithm.C:
 					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH();
 					AsnSerializer.Deserialize(sequence, encoded);
 					return sequence.Quatezo_DCD();
@@ -26,14 +26,14 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		/// <summary>
 		/// The inverse of Quatezo_X8D: type C raw bytes are wrapped back into an encoded sequence.
 		/// </summary>
-		public static byte[] Quatezo_TBD(byte[] raw, Quatezo_ZB algorithm) {
+		public static byte[] Quatezo_TBD(byte[] raw, KeyAlgorithm algorithm) {
 			Quatezo.Security.Cryptography.Pkcs.Quatezo_EH sequence;
-			Quatezo.Security.Certificates.Quatezo_ZB keyType = algorithm;
+			Quatezo.Security.Certificates.KeyAlgorithm keyType = algorithm;
 			switch (keyType) {
-				case Quatezo_ZB.B:
-				case Quatezo_ZB.D:
+				case KeyAlgorithm.B:
+				case KeyAlgorithm.D:
 					return raw;
-				case Quatezo_ZB.C:
+				case KeyAlgorithm.C:
 					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH(raw);
 					return AsnEncodingContext.GetEncoded(sequence);
 				default:

@@ -30,8 +30,8 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private Quatezo_SE signatureAlgorithm;
 		private AsnOctetString signature;
 		private SetOfSignerAttributes unsignedAttributes = new SetOfSignerAttributes();
-		private Quatezo_XB certificate;
-		private Quatezo_CC chain;
+		private CertificateWrapper certificate;
+		private CertificateChain chain;
 
 		/// <summary>
 		/// For the decoder.
@@ -44,21 +44,21 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// A signer by the certificate (named by issuer and serial number) with the hash. Its
 		/// private key is the certificate's, or that of the same certificate in a store.
 		/// </summary>
-		public Quatezo_CH(Quatezo_XB certificate, HashAlgorithmType hashAlgorithm)
+		public Quatezo_CH(CertificateWrapper certificate, HashAlgorithmType hashAlgorithm)
 		{
 			if (certificate == null)
 			{
 				throw new ArgumentNullException("certificate");
 			}
 			this.certificate = certificate;
-			signerId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.Quatezo_R5C(), certificate.Quatezo_L6C()));
+			signerId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.GetIssuerName(), certificate.GetSerialNumber()));
 			digestAlgorithm = new Quatezo_SE(Quatezo_SE.GetDigestOid(hashAlgorithm));
 		}
 
 		/// <summary>
 		/// The signer's certificate, or null when it was not found.
 		/// </summary>
-		public Quatezo_XB Quatezo_XB
+		public CertificateWrapper Quatezo_XB
 		{
 			get { return certificate; }
 		}
@@ -81,14 +81,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// Looks the signer's certificate up.
 		/// </summary>
-		public void Quatezo_N7D(Quatezo_OC extraStore, Quatezo_AG resolver)
+		public void Quatezo_N7D(CertificateStore extraStore, ICertificateResolver resolver)
 		{
 			if (resolver == null)
 			{
 				return;
 			}
-			Quatezo_CC found = resolver.Quatezo_Z2B(signerId, extraStore);
-			if (found != null && found.Quatezo_Z9C > 0)
+			CertificateChain found = resolver.Resolve(signerId, extraStore);
+			if (found != null && found.Count > 0)
 			{
 				chain = found;
 				certificate = found[0];
@@ -133,7 +133,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			{
 				throw new CryptographicException("The signer is not part of a message.");
 			}
-			Quatezo_XB signer = FindPrivateKey();
+			CertificateWrapper signer = FindPrivateKey();
 			HashAlgorithmType hashAlgorithm = digestAlgorithm.Quatezo_ACD();
 			byte[] digest = owner.Quatezo_EFE(digestAlgorithm);
 
@@ -148,9 +148,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			signedAttributesEncoding = AsnEncodingContext.GetEncoded(signedAttributes);
 
 			byte[] hash = digestAlgorithm.Quatezo_R2D().ComputeHash(signedAttributesEncoding);
-			Quatezo_ZB keyAlgorithm = signer.Quatezo_ZB;
-			byte[] value = Quatezo_BG.Quatezo_TBD(signer.Quatezo_G8C(hash, hashAlgorithm, owner.Quatezo_O7D), keyAlgorithm);
-			if (keyAlgorithm == Quatezo_ZB.C)
+			KeyAlgorithm keyAlgorithm = signer.KeyAlgorithm;
+			byte[] value = Quatezo_BG.Quatezo_TBD(signer.SignHash(hash, hashAlgorithm, owner.Quatezo_O7D), keyAlgorithm);
+			if (keyAlgorithm == KeyAlgorithm.C)
 			{
 				signatureAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier(hashAlgorithm == HashAlgorithmType.SHA256 ? "2.16.840.1.101.3.4.3.2" : "1.2.840.10040.4.3"));
 			}
@@ -166,7 +166,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// The certificate if it has its private key, else the same certificate from the stores
 		/// the message's resolver searches.
 		/// </summary>
-		private Quatezo_XB FindPrivateKey()
+		private CertificateWrapper FindPrivateKey()
 		{
 			if (certificate != null && certificate.HasPrivateKey)
 			{
@@ -174,8 +174,8 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 			if (owner.Quatezo_M7D != null)
 			{
-				Quatezo_CC found = owner.Quatezo_M7D.Quatezo_Z2B(signerId, null);
-				if (found != null && found.Quatezo_Z9C > 0 && found[0].HasPrivateKey)
+				CertificateChain found = owner.Quatezo_M7D.Resolve(signerId, null);
+				if (found != null && found.Count > 0 && found[0].HasPrivateKey)
 				{
 					chain = found;
 					return found[0];
@@ -210,7 +210,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// Checks the signature over the message's content and, unless told not to, the signer's
 		/// certificate chain.
 		/// </summary>
-		public Quatezo_GH Quatezo_Q9C(bool verifySignatureOnly, Quatezo_MK options)
+		public Quatezo_GH Quatezo_Q9C(bool verifySignatureOnly, CertificateVerificationOptions options)
 		{
 			Quatezo_GH result = new Quatezo_GH();
 			if (certificate == null)
@@ -257,10 +257,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				}
 				signedHash = digestAlgorithm.Quatezo_R2D().ComputeHash(signedAttributesEncoding);
 			}
-			Quatezo_ZB keyAlgorithm = certificate.Quatezo_ZB;
+			KeyAlgorithm keyAlgorithm = certificate.KeyAlgorithm;
 			try
 			{
-				return certificate.Quatezo_U7C(signedHash, digestAlgorithm.Quatezo_ACD(), Quatezo_BG.Quatezo_X8D(signature.Value, keyAlgorithm));
+				return certificate.VerifyHash(signedHash, digestAlgorithm.Quatezo_ACD(), Quatezo_BG.Quatezo_X8D(signature.Value, keyAlgorithm));
 			}
 			catch (CryptographicException)
 			{
@@ -271,11 +271,11 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// Builds the chain of the signer's certificate, with the message's certificates at hand.
 		/// </summary>
-		private Quatezo_KK VerifyCertificate()
+		private CertificateVerificationResult VerifyCertificate()
 		{
 			X509Chain builder = new X509Chain();
 			builder.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-			foreach (Quatezo_XB included in owner.Quatezo_HAD)
+			foreach (CertificateWrapper included in owner.Quatezo_HAD)
 			{
 				builder.ChainPolicy.ExtraStore.Add(included.Certificate);
 			}
@@ -285,13 +285,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			{
 				status |= (CertificateVerificationStatus)element.Status;
 			}
-			return new Quatezo_KK(status);
+			return new CertificateVerificationResult(status);
 		}
 
 		/// <summary>
 		/// Adds the signer's certificate chain, without its root, to the message's certificates.
 		/// </summary>
-		public void Quatezo_JFE(Quatezo_EC certificates, Quatezo_BH option)
+		public void Quatezo_JFE(CertificateCollection certificates, Quatezo_BH option)
 		{
 			if (certificate == null)
 			{
@@ -299,13 +299,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 			if (chain == null)
 			{
-				chain = Quatezo_CC.Quatezo_DAD(certificate, null);
+				chain = CertificateChain.BuildFrom(certificate, null);
 			}
-			int count = chain.Quatezo_Z9C > 1 ? chain.Quatezo_Z9C - 1 : 1;
+			int count = chain.Count > 1 ? chain.Count - 1 : 1;
 			for (int i = 0; i < count; i++)
 			{
 				bool present = false;
-				foreach (Quatezo_XB included in certificates)
+				foreach (CertificateWrapper included in certificates)
 				{
 					present |= AsnInteger.AreEqual(included.Value, chain[i].Value);
 				}

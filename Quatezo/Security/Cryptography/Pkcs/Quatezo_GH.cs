@@ -28,12 +28,12 @@ namespace Quatezo.Security.Cryptography.Pkcs
                                     status |= value;
         }
 
-                        internal void Quatezo_QGE(Quatezo_KK certificateResult) {
+                        internal void Quatezo_QGE(CertificateVerificationResult certificateResult) {
                 // Append flags and errors.
-                certificateStatus |= certificateResult.Quatezo_SHE;
+                certificateStatus |= certificateResult.Status;
             
             // A failed certificate check also marks the signature itself with CertificateNotValid.
-            if (!certificateResult.Quatezo_UHE)
+            if (!certificateResult.IsValid)
                 status |= SignatureValidationStatus.CertificateNotValid;
         }
 

@@ -88,7 +88,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The key algorithm of a public key or signature algorithm; A when unknown.
 		/// </summary>
-		public Quatezo_ZB Quatezo_YBD()
+		public KeyAlgorithm Quatezo_YBD()
 		{
 			switch (Quatezo_U4C.Value)
 			{
@@ -99,16 +99,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				case "1.2.840.113549.1.1.11":
 				case "1.2.840.113549.1.1.12":
 				case "1.2.840.113549.1.1.13":
-					return Quatezo_ZB.B;
+					return KeyAlgorithm.B;
 				case "1.2.840.10040.4.1":
 				case "1.2.840.10040.4.3":
 				case "2.16.840.1.101.3.4.3.2":
-					return Quatezo_ZB.C;
+					return KeyAlgorithm.C;
 				case "1.2.643.2.2.19":
 				case "1.2.643.2.2.3":
-					return Quatezo_ZB.D;
+					return KeyAlgorithm.D;
 				default:
-					return Quatezo_ZB.A;
+					return KeyAlgorithm.A;
 			}
 		}
 

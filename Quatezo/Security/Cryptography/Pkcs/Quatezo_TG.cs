@@ -9,13 +9,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	internal abstract class Quatezo_TG
 	{
 		private Quatezo_VF owner;
-		private Quatezo_XB certificate;
+		private CertificateWrapper certificate;
 
 		protected Quatezo_TG()
 		{
 		}
 
-		protected Quatezo_TG(Quatezo_XB certificate)
+		protected Quatezo_TG(CertificateWrapper certificate)
 		{
 			this.certificate = certificate;
 		}
@@ -36,7 +36,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The recipient's certificate, or null when it was not found.
 		/// </summary>
-		public Quatezo_XB Quatezo_XB
+		public CertificateWrapper Quatezo_XB
 		{
 			get { return certificate; }
 		}
@@ -53,14 +53,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// Looks the recipient's certificate up; a certificate found (in a store, with its key)
 		/// replaces the one held.
 		/// </summary>
-		public void Quatezo_N7D(Quatezo_OC extraStore, Quatezo_AG resolver)
+		public void Quatezo_N7D(CertificateStore extraStore, ICertificateResolver resolver)
 		{
 			if (resolver == null)
 			{
 				return;
 			}
-			Quatezo_CC chain = resolver.Quatezo_Z2B(Quatezo_Y7D, extraStore);
-			if (chain != null && chain.Quatezo_Z9C > 0)
+			CertificateChain chain = resolver.Resolve(Quatezo_Y7D, extraStore);
+			if (chain != null && chain.Count > 0)
 			{
 				certificate = chain[0];
 			}

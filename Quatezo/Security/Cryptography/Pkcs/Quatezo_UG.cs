@@ -24,10 +24,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// A recipient named by the issuer and serial number of its certificate.
 		/// </summary>
-		public Quatezo_UG(Quatezo_XB certificate)
+		public Quatezo_UG(CertificateWrapper certificate)
 			: base(certificate)
 		{
-			recipientId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.Quatezo_R5C(), certificate.Quatezo_L6C()));
+			recipientId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.GetIssuerName(), certificate.GetSerialNumber()));
 			keyEncryptionAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier(RsaEncryption), new byte[] { 5, 0 });
 		}
 

@@ -30,7 +30,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    private bool isEncrypted;
 		private ContentInfo decryptedContent;
 		private OuterContentInfo outerContentInfo;
-		private Quatezo_AG certificateResolver;
+		private ICertificateResolver certificateResolver;
 		private bool silent;
 
 	    public Quatezo_VF()
@@ -152,10 +152,10 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			version = new AsnInteger(0);
 			outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.3"));
 			originatorInfo = new Quatezo_WF();
-			foreach (Quatezo.Security.Certificates.Quatezo_XB certificate in source.originatorInfo.Quatezo_HAD) {
+			foreach (Quatezo.Security.Certificates.CertificateWrapper certificate in source.originatorInfo.Quatezo_HAD) {
 				originatorInfo.Quatezo_HAD.Add(certificate);
 			}
-			foreach (Quatezo_IC crl in source.originatorInfo.Quatezo_I7D) {
+			foreach (RevocationList crl in source.originatorInfo.Quatezo_I7D) {
 				originatorInfo.Quatezo_I7D.Add(crl);
 			}
 			recipientInfos = new Quatezo_WG(this);
@@ -175,7 +175,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			silent = source.silent;
 		}
 
-	    public Quatezo_AG Quatezo_M7D
+	    public ICertificateResolver Quatezo_M7D
 	    {
 	        get { return certificateResolver; }
 	        // Setting the same resolver again is a no-op. Otherwise every recipient searches
@@ -187,7 +187,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 				}
 	            certificateResolver = value;
 
-				using (Quatezo.Security.Certificates.Quatezo_OC store = new Quatezo_OC(originatorInfo.Quatezo_HAD)) {
+				using (Quatezo.Security.Certificates.CertificateStore store = new CertificateStore(originatorInfo.Quatezo_HAD)) {
 					foreach (Quatezo_TG recipient in recipientInfos) {
 						recipient.Quatezo_N7D(store, certificateResolver);
 					}
@@ -212,12 +212,12 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		    get { return unprotectedAttributes; }
 	    }
 
-	    public Quatezo_EC Quatezo_HAD
+	    public CertificateCollection Quatezo_HAD
 	    {
 		    get { return originatorInfo.Quatezo_HAD; }
 	    }
 
-	    public Quatezo_LC Quatezo_I7D {
+	    public RevocationListCollection Quatezo_I7D {
 		    get { return originatorInfo.Quatezo_I7D; }
 	    }
 
@@ -332,8 +332,8 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 
 			for (int i = 0; i < recipientInfos.Count; i++) {
 				Quatezo_TG recipient = (Quatezo_TG)recipientInfos[i];
-				Quatezo.Security.Certificates.Quatezo_XB certificate = recipient.Quatezo_XB;
-				if (certificate != null && certificate.Quatezo_ZB == Quatezo.Security.Certificates.Quatezo_ZB.D) {
+				Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
+				if (certificate != null && certificate.KeyAlgorithm == Quatezo.Security.Certificates.KeyAlgorithm.D) {
 					throw new System.Security.Cryptography.CryptographicException("Cannot use the selected content encryption algorithm with GOST certificates.");
 				}
 			}
@@ -356,30 +356,30 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			IntPtr[] certificateHandles = new IntPtr[recipientInfos.Count];
 			for (int i = 0; i < recipientInfos.Count; i++) {
 				Quatezo_TG recipient = (Quatezo_TG)recipientInfos[i];
-				Quatezo.Security.Certificates.Quatezo_XB certificate = recipient.Quatezo_XB;
+				Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
 				if (certificate == null) {
 throw new System.Security.Cryptography.CryptographicException("The selected content encryption algorithm requires all recipient certificates to be present.");
 				}
-				if (certificate.Quatezo_ZB != Quatezo.Security.Certificates.Quatezo_ZB.D) {
+				if (certificate.KeyAlgorithm != Quatezo.Security.Certificates.KeyAlgorithm.D) {
 throw new System.Security.Cryptography.CryptographicException("The selected content encryption algorithm can only be used with GOST certificates.");
 				}
-				certificateHandles[i] = certificate.Quatezo_JVC;
+				certificateHandles[i] = certificate.Handle;
 			}
 			byte[] data = encryptedContentInfo.Quatezo_L6D;
-			Quatezo_TC.Quatezo_DD encryptParams;
-			encryptParams = new Quatezo_TC.Quatezo_DD();
+			Crypt32NativeMethods.CRYPT_ENCRYPT_MESSAGE_PARA encryptParams;
+			encryptParams = new Crypt32NativeMethods.CRYPT_ENCRYPT_MESSAGE_PARA();
 			// The native struct must carry its own marshalled size in the first field.
-			encryptParams.Quatezo_JOD = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Quatezo_TC.Quatezo_DD));
-			encryptParams.Quatezo_XOD = 65537; // X509_ASN_ENCODING | PKCS_7_ASN_ENCODING
-			encryptParams.Quatezo_YOD = Quatezo_FD.Quatezo_VPD();
-			encryptParams.Quatezo_ZOD.Quatezo_VOD = "1.2.643.2.2.21";
+			encryptParams.cbSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Crypt32NativeMethods.CRYPT_ENCRYPT_MESSAGE_PARA));
+			encryptParams.dwMsgEncodingType = 65537; // X509_ASN_ENCODING | PKCS_7_ASN_ENCODING
+			encryptParams.hCryptProv = GostCryptoProvider.AcquireContext();
+			encryptParams.ContentEncryptionAlgorithm.pszObjId = "1.2.643.2.2.21";
 			int encryptedLength = 0;
 			// The first call, with a null buffer, only asks for the size. The second call fills
 			// the buffer and may report a smaller length, which is trimmed below.
-			if (Quatezo_TC.CryptEncryptMessage(ref encryptParams, certificateHandles.Length, certificateHandles, data, data.Length, null, ref encryptedLength) == 0)
+			if (Crypt32NativeMethods.CryptEncryptMessage(ref encryptParams, certificateHandles.Length, certificateHandles, data, data.Length, null, ref encryptedLength) == 0)
 			    throw new CryptographicException(String.Format("Unable to encrypt message ({0}).", Marshal.GetLastWin32Error()));
 			byte[] encrypted = new byte[encryptedLength];
-			if (Quatezo_TC.CryptEncryptMessage(ref encryptParams, certificateHandles.Length, certificateHandles, data, data.Length, encrypted, ref encryptedLength) == 0)
+			if (Crypt32NativeMethods.CryptEncryptMessage(ref encryptParams, certificateHandles.Length, certificateHandles, data, data.Length, encrypted, ref encryptedLength) == 0)
 			    throw new CryptographicException(String.Format("Unable to encrypt message ({0}).", Marshal.GetLastWin32Error()));
 			if (encryptedLength < encrypted.Length) {
 				byte[] trimmed = new byte[encryptedLength];
@@ -397,8 +397,8 @@ throw new System.Security.Cryptography.CryptographicException("The selected cont
 					if (!(recipient is Quatezo_UG)) {
 throw new System.Security.Cryptography.CryptographicException("Encrypted message uses an unsupported format.");
 					}
-					if (recipient.Quatezo_Y7D.Issuer.ToString() == target.Quatezo_XB.Quatezo_S5C() &&
-							AsnInteger.AreEqual(recipient.Quatezo_Y7D.SerialNumber, target.Quatezo_XB.Quatezo_L6C())) {
+					if (recipient.Quatezo_Y7D.Issuer.ToString() == target.Quatezo_XB.GetIssuer() &&
+							AsnInteger.AreEqual(recipient.Quatezo_Y7D.SerialNumber, target.Quatezo_XB.GetSerialNumber())) {
 						found = true;
 						target.Quatezo_Z7D(recipient.Quatezo_A8D);
 						break;
@@ -417,13 +417,13 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		private bool HasGostRecipientKey() {
 			foreach (Quatezo_TG recipient in recipientInfos) {
 				if (recipient.Quatezo_R6C) {
-					Quatezo.Security.Certificates.Quatezo_XB certificate = recipient.Quatezo_XB;
+					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
 					if (certificate != null) {
-						Quatezo.Security.Certificates.Quatezo_ZB keyType = certificate.Quatezo_ZB;
-						if (Quatezo_ZB.D == keyType) {
-							Quatezo_OC store = certificate.Quatezo_C4C;
+						Quatezo.Security.Certificates.KeyAlgorithm keyType = certificate.KeyAlgorithm;
+						if (KeyAlgorithm.D == keyType) {
+							CertificateStore store = certificate.Store;
 							if (store != null) {
-								if (store.Quatezo_RS != null && store.Quatezo_BDD != IntPtr.Zero) {
+								if (store.Name != null && store.Handle != IntPtr.Zero) {
 									return true;
 								}
 							}
@@ -442,37 +442,37 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		private byte[] DecryptGost() {
 			foreach (Quatezo_TG recipient in recipientInfos) {
 				if (recipient.Quatezo_R6C) {
-					Quatezo.Security.Certificates.Quatezo_XB certificate = recipient.Quatezo_XB;
+					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
 					if (certificate != null) {
-						Quatezo.Security.Certificates.Quatezo_ZB keyType = certificate.Quatezo_ZB;
-						if (Quatezo_ZB.D == keyType) {
-							Quatezo_OC store = certificate.Quatezo_C4C;
+						Quatezo.Security.Certificates.KeyAlgorithm keyType = certificate.KeyAlgorithm;
+						if (KeyAlgorithm.D == keyType) {
+							CertificateStore store = certificate.Store;
 							if (store != null) {
-								if (store.Quatezo_RS != null && store.Quatezo_BDD != IntPtr.Zero) {
+								if (store.Name != null && store.Handle != IntPtr.Zero) {
 									byte[] encoded = Quatezo_U2C();
-									Quatezo_TC.Quatezo_ED decryptParams;
-									decryptParams = new Quatezo_TC.Quatezo_ED();
-									decryptParams.Quatezo_JOD = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Quatezo_TC.Quatezo_ED));
-									decryptParams.Quatezo_CPD = 65537; // X509_ASN_ENCODING | PKCS_7_ASN_ENCODING
-									decryptParams.Quatezo_DPD = 1; // one certificate store
+									Crypt32NativeMethods.CRYPT_DECRYPT_MESSAGE_PARA decryptParams;
+									decryptParams = new Crypt32NativeMethods.CRYPT_DECRYPT_MESSAGE_PARA();
+									decryptParams.cbSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Crypt32NativeMethods.CRYPT_DECRYPT_MESSAGE_PARA));
+									decryptParams.dwMsgAndCertEncodingType = 65537; // X509_ASN_ENCODING | PKCS_7_ASN_ENCODING
+									decryptParams.cCertStore = 1; // one certificate store
 									// With silent set, the flag is passed through so the provider
 									// is asked not to show a UI during private key access.
-									decryptParams.Quatezo_P7C = silent ? 64 : 0;
-									store = new Quatezo_OC(store.Quatezo_RS, store.Quatezo_BDD);
+									decryptParams.dwFlags = silent ? 64 : 0;
+									store = new CertificateStore(store.Name, store.Handle);
 									// The store handle is pinned because the native params hold
 									// its address during both calls. It is released in the finally
 									// block.
-									System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(store.Quatezo_JVC, System.Runtime.InteropServices.GCHandleType.Pinned);
+									System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.Alloc(store.Handle, System.Runtime.InteropServices.GCHandleType.Pinned);
 									try {
-										decryptParams.Quatezo_EPD = handle.AddrOfPinnedObject();
+										decryptParams.rghCertStore = handle.AddrOfPinnedObject();
 										Int32 decryptedLength = 0;
 										// Two calls as with encryption: the first gets the size,
 										// the second gets the plaintext.
-										if (Quatezo_TC.CryptDecryptMessage(ref decryptParams, encoded, encoded.Length, null, ref decryptedLength, IntPtr.Zero) == 0) {
+										if (Crypt32NativeMethods.CryptDecryptMessage(ref decryptParams, encoded, encoded.Length, null, ref decryptedLength, IntPtr.Zero) == 0) {
 											throw new System.Security.Cryptography.CryptographicException(String.Format("Unable to decrypt message ({0}).", Marshal.GetLastWin32Error()));
 										}
 										byte[] decrypted = new byte[decryptedLength];
-										if (Quatezo_TC.CryptDecryptMessage(ref decryptParams, encoded, encoded.Length, decrypted, ref decryptedLength, IntPtr.Zero) == 0) {
+										if (Crypt32NativeMethods.CryptDecryptMessage(ref decryptParams, encoded, encoded.Length, decrypted, ref decryptedLength, IntPtr.Zero) == 0) {
 											throw new System.Security.Cryptography.CryptographicException(String.Format("Unable to decrypt message ({0}).", Marshal.GetLastWin32Error()));
 										}
 										if (decryptedLength < decrypted.Length) {
@@ -572,7 +572,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		    }
 			// After decoding, recipients are linked to this envelope and look up their
 			// certificates, with the embedded originator certificates also searched.
-			using (Quatezo.Security.Certificates.Quatezo_OC store = new Quatezo.Security.Certificates.Quatezo_OC(originatorInfo.Quatezo_HAD)) {
+			using (Quatezo.Security.Certificates.CertificateStore store = new Quatezo.Security.Certificates.CertificateStore(originatorInfo.Quatezo_HAD)) {
 				foreach (Quatezo_TG recipient in recipientInfos) {
 					recipient.Quatezo_D8D(this);
 					recipient.Quatezo_N7D(store, certificateResolver);

@@ -4,17 +4,17 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 
 	internal class /* OriginatorInfo */ Quatezo_WF : IAsnSerializable /* AsnEncodedData */
 	{
-		public Quatezo_EC Quatezo_HAD {
+		public CertificateCollection Quatezo_HAD {
 			get { return certificates; }
 		}
 		
-		private Quatezo_EC certificates = new Quatezo_EC();
+		private CertificateCollection certificates = new CertificateCollection();
 
 		// CRLs
-		public Quatezo_LC Quatezo_I7D {
+		public RevocationListCollection Quatezo_I7D {
 			get { return crls; }
 		}
-		private Quatezo_LC crls = new Quatezo_LC();
+		private RevocationListCollection crls = new RevocationListCollection();
 
 		/// <summary>
 		/// True only when there are no certificates and no CRLs. The encoder then leaves out the

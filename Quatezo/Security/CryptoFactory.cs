@@ -3,13 +3,13 @@ namespace Quatezo.Security
 	/// <summary>
 	/// Creates cryptographic objects by name.
 	/// </summary>
-	internal static class Quatezo_SD
+	internal static class CryptoFactory
 	{
 		/// <summary>
 		/// The object CryptoConfig makes for the name; when there is none, null, or with
 		/// throwOnError an exception.
 		/// </summary>
-		public static object Quatezo_CCD(string name, bool throwOnError)
+		public static object CreateFromName(string name, bool throwOnError)
 		{
 			object created = System.Security.Cryptography.CryptoConfig.CreateFromName(name);
 			if (created == null && throwOnError)

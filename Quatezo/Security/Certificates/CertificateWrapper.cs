@@ -7,27 +7,27 @@ namespace Quatezo.Security.Certificates
 
 	/// <summary>
 	/// An X.509 certificate; as an ASN.1 element it is its DER encoding. A certificate found in a
-	/// store (Quatezo_OC) has the store's private key, if there is one.
+	/// store (CertificateStore) has the store's private key, if there is one.
 	/// </summary>
-	internal class Quatezo_XB : AsnRawElement
+	internal class CertificateWrapper : AsnRawElement
 	{
 		private X509Certificate2 certificate;
-		private Quatezo_OC store;
+		private CertificateStore store;
 
 		/// <summary>
 		/// For the decoder.
 		/// </summary>
-		internal Quatezo_XB()
+		internal CertificateWrapper()
 		{
 		}
 
-		public Quatezo_XB(byte[] rawData)
+		public CertificateWrapper(byte[] rawData)
 			: base(rawData)
 		{
 			certificate = new X509Certificate2(rawData);
 		}
 
-		internal Quatezo_XB(X509Certificate2 certificate, Quatezo_OC store)
+		internal CertificateWrapper(X509Certificate2 certificate, CertificateStore store)
 			: base(certificate.RawData)
 		{
 			this.certificate = certificate;
@@ -47,12 +47,12 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The store the certificate was found in, or null.
 		/// </summary>
-		public Quatezo_OC Quatezo_C4C
+		public CertificateStore Store
 		{
 			get { return store; }
 		}
 
-		public IntPtr Quatezo_JVC
+		public IntPtr Handle
 		{
 			get { return certificate.Handle; }
 		}
@@ -62,17 +62,17 @@ namespace Quatezo.Security.Certificates
 			get { return certificate.HasPrivateKey; }
 		}
 
-		public Quatezo_ZB Quatezo_ZB
+		public KeyAlgorithm KeyAlgorithm
 		{
 			get { return new Quatezo_SE(new PkcsObjectIdentifier(certificate.PublicKey.Oid.Value)).Quatezo_YBD(); }
 		}
 
-		public RSAParameters Quatezo_P4C()
+		public RSAParameters GetRsaParameters()
 		{
-			return Quatezo_P4C(false, true);
+			return GetRsaParameters(false, true);
 		}
 
-		public RSAParameters Quatezo_P4C(bool includePrivateParameters, bool silent)
+		public RSAParameters GetRsaParameters(bool includePrivateParameters, bool silent)
 		{
 			return GetRsa(includePrivateParameters).ExportParameters(includePrivateParameters);
 		}
@@ -80,12 +80,12 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The key size in bits.
 		/// </summary>
-		public int Quatezo_T7C()
+		public int GetKeySize()
 		{
 			return certificate.PublicKey.Key.KeySize;
 		}
 
-		public DistinguishedName Quatezo_R5C()
+		public DistinguishedName GetIssuerName()
 		{
 			return new DistinguishedName(certificate.IssuerName.RawData);
 		}
@@ -93,7 +93,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The serial number as in the certificate: big-endian INTEGER contents.
 		/// </summary>
-		public byte[] Quatezo_L6C()
+		public byte[] GetSerialNumber()
 		{
 			byte[] serial = certificate.GetSerialNumber();
 			Array.Reverse(serial);
@@ -103,7 +103,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The subject key identifier, or null when the certificate has none.
 		/// </summary>
-		public byte[] Quatezo_X5C()
+		public byte[] GetSubjectKeyIdentifier()
 		{
 			X509Extension extension = certificate.Extensions["2.5.29.14"];
 			if (extension == null)
@@ -118,17 +118,17 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The subjectPublicKey bits.
 		/// </summary>
-		public byte[] Quatezo_V5C()
+		public byte[] GetPublicKey()
 		{
 			return certificate.GetPublicKey();
 		}
 
-		public string Quatezo_S5C()
+		public string GetIssuer()
 		{
-			return Quatezo_R5C().ToString();
+			return GetIssuerName().ToString();
 		}
 
-		public string Quatezo_U5C()
+		public string GetSubject()
 		{
 			return new DistinguishedName(certificate.SubjectName.RawData).ToString();
 		}
@@ -136,7 +136,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The subject's common name, or null.
 		/// </summary>
-		public string Quatezo_Z5C()
+		public string GetCommonName()
 		{
 			return new DistinguishedName(certificate.SubjectName.RawData).GetCommonName();
 		}
@@ -144,13 +144,13 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// Checks a signature of a hash with the public key (for DSA, r || s).
 		/// </summary>
-		public bool Quatezo_U7C(byte[] hash, HashAlgorithmType hashAlgorithm, byte[] signature)
+		public bool VerifyHash(byte[] hash, HashAlgorithmType hashAlgorithm, byte[] signature)
 		{
-			switch (Quatezo_ZB)
+			switch (KeyAlgorithm)
 			{
-				case Quatezo_ZB.B:
+				case KeyAlgorithm.B:
 					return GetRsa(false).VerifyHash(hash, signature, GetHashName(hashAlgorithm), RSASignaturePadding.Pkcs1);
-				case Quatezo_ZB.C:
+				case KeyAlgorithm.C:
 					return ((DSA)certificate.PublicKey.Key).VerifySignature(hash, signature);
 				default:
 					throw new CryptographicException("Unsupported public key algorithm.");
@@ -160,13 +160,13 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// Signs a hash with the private key (for DSA, the result is r || s).
 		/// </summary>
-		public byte[] Quatezo_G8C(byte[] hash, HashAlgorithmType hashAlgorithm, bool silent)
+		public byte[] SignHash(byte[] hash, HashAlgorithmType hashAlgorithm, bool silent)
 		{
-			switch (Quatezo_ZB)
+			switch (KeyAlgorithm)
 			{
-				case Quatezo_ZB.B:
+				case KeyAlgorithm.B:
 					return GetRsa(true).SignHash(hash, GetHashName(hashAlgorithm), RSASignaturePadding.Pkcs1);
-				case Quatezo_ZB.C:
+				case KeyAlgorithm.C:
 					DSA dsa = certificate.HasPrivateKey ? certificate.PrivateKey as DSA : null;
 					if (dsa == null)
 					{

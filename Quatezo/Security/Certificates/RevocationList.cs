@@ -3,9 +3,9 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// A certificate revocation list, kept as its DER encoding.
 	/// </summary>
-	internal class Quatezo_IC : AsnRawElement
+	internal class RevocationList : AsnRawElement
 	{
-		public Quatezo_IC()
+		public RevocationList()
 		{
 		}
 	}

@@ -5,17 +5,17 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Certificate extension: {extnID, critical DEFAULT FALSE, extnValue}.
 	/// </summary>
-	internal class Quatezo_HC : IAsnSerializable
+	internal class CertificateExtension : IAsnSerializable
 	{
 		private AsnObjectIdentifier oid;
 		private AsnRawElement critical;
 		private AsnOctetString value;
 
-		internal Quatezo_HC()
+		internal CertificateExtension()
 		{
 		}
 
-		public string Quatezo_U4C
+		public string Oid
 		{
 			get { return oid.Oid.Value; }
 		}
@@ -23,7 +23,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The DER encoding that extnValue holds.
 		/// </summary>
-		public byte[] Quatezo_J1C
+		public byte[] Value
 		{
 			get { return value.Value; }
 		}

@@ -6,16 +6,16 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// SubjectPublicKeyInfo: the key algorithm and the key as a BIT STRING.
 	/// </summary>
-	internal class Quatezo_JG : IAsnSerializable
+	internal class SubjectPublicKeyInfo : IAsnSerializable
 	{
 		private Quatezo_SE algorithm;
 		private AsnBitString publicKey;
 
-		public Quatezo_JG()
+		public SubjectPublicKeyInfo()
 		{
 		}
 
-		public Quatezo_JG(RSAParameters parameters)
+		public SubjectPublicKeyInfo(RSAParameters parameters)
 		{
 			algorithm = new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
 			Integers key = new Integers();
@@ -27,7 +27,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The RSA key: RSAPublicKey {modulus, publicExponent}.
 		/// </summary>
-		public RSAParameters Quatezo_P4C()
+		public RSAParameters GetRsaParameters()
 		{
 			Integers key = new Integers();
 			AsnSerializer.Deserialize(key, publicKey.Value);
@@ -44,7 +44,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The DSA key: the domain {p, q, g} in the algorithm parameters, y in the BIT STRING.
 		/// </summary>
-		public DSAParameters Quatezo_S4C()
+		public DSAParameters GetDsaParameters()
 		{
 			if (algorithm.Parameters == null)
 			{
@@ -66,7 +66,7 @@ namespace Quatezo.Security.Certificates
 			return parameters;
 		}
 
-		public byte[] Quatezo_U2C()
+		public byte[] GetEncoded()
 		{
 			return AsnEncodingContext.GetEncoded(this);
 		}
@@ -74,17 +74,17 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// Throws unless the key is one of a known algorithm that reads.
 		/// </summary>
-		public void Quatezo_N5C()
+		public void CheckKey()
 		{
 			switch (algorithm.Quatezo_YBD())
 			{
-				case Quatezo_ZB.B:
-					Quatezo_P4C();
+				case KeyAlgorithm.B:
+					GetRsaParameters();
 					break;
-				case Quatezo_ZB.C:
-					Quatezo_S4C();
+				case KeyAlgorithm.C:
+					GetDsaParameters();
 					break;
-				case Quatezo_ZB.D:
+				case KeyAlgorithm.D:
 					break;
 				default:
 					throw new CryptographicException("Unsupported public key algorithm (" + algorithm.Quatezo_U4C + ").");

@@ -3,7 +3,7 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Public key algorithms.
 	/// </summary>
-	internal enum Quatezo_ZB
+	internal enum KeyAlgorithm
 	{
 		/// <summary>Unknown.</summary>
 		A,

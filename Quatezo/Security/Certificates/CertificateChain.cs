@@ -6,31 +6,31 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// A certificate chain: the certificate first, then its issuers.
 	/// </summary>
-	internal class Quatezo_CC
+	internal class CertificateChain
 	{
 		private readonly ArrayList certificates = new ArrayList();
 
-		public Quatezo_CC()
+		public CertificateChain()
 		{
 		}
 
-		public int Quatezo_Z9C
+		public int Count
 		{
 			get { return certificates.Count; }
 		}
 
-		public Quatezo_XB this[int index]
+		public CertificateWrapper this[int index]
 		{
-			get { return (Quatezo_XB)certificates[index]; }
+			get { return (CertificateWrapper)certificates[index]; }
 		}
 
 		/// <summary>
 		/// The chain of the certificate, its issuers taken from the extra store and the system's
 		/// stores. The certificate itself stays first, as given (with its private key).
 		/// </summary>
-		public static Quatezo_CC Quatezo_DAD(Quatezo_XB certificate, Quatezo_OC extraStore)
+		public static CertificateChain BuildFrom(CertificateWrapper certificate, CertificateStore extraStore)
 		{
-			Quatezo_CC chain = new Quatezo_CC();
+			CertificateChain chain = new CertificateChain();
 			chain.certificates.Add(certificate);
 			X509Chain builder = new X509Chain();
 			builder.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
@@ -41,7 +41,7 @@ namespace Quatezo.Security.Certificates
 			builder.Build(certificate.Certificate);
 			for (int i = 1; i < builder.ChainElements.Count; i++)
 			{
-				chain.certificates.Add(new Quatezo_XB(builder.ChainElements[i].Certificate, null));
+				chain.certificates.Add(new CertificateWrapper(builder.ChainElements[i].Certificate, null));
 			}
 			return chain;
 		}

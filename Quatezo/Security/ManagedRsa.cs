@@ -8,7 +8,7 @@ namespace Quatezo.Security
 	/// <summary>
 	/// Managed RSA signature check (PKCS #1 v1.5) with a public key.
 	/// </summary>
-	internal class Quatezo_KE
+	internal class ManagedRsa
 	{
 		private RSAParameters key;
 
@@ -20,7 +20,7 @@ namespace Quatezo.Security
 		/// <summary>
 		/// True when the signature is the key's PKCS #1 v1.5 signature of the hash of the data.
 		/// </summary>
-		public bool Quatezo_TVD(byte[] data, HashAlgorithm hash, byte[] signature)
+		public bool VerifyData(byte[] data, HashAlgorithm hash, byte[] signature)
 		{
 			byte[] digest = hash.ComputeHash(data);
 			AsnOctetString digestValue = new AsnOctetString(digest, false);

@@ -7,7 +7,7 @@ namespace Quatezo.Security.Cryptography.X509Certificates
 	/// <summary>
 	/// The GOST R 34.10-2001 provider of the system (Windows only).
 	/// </summary>
-	internal static class Quatezo_FD
+	internal static class GostCryptoProvider
 	{
 		private const int ProvGost2001 = 75;
 		private const uint VerifyContext = 0xF0000000;
@@ -15,7 +15,7 @@ namespace Quatezo.Security.Cryptography.X509Certificates
 		/// <summary>
 		/// A handle of the default provider of type PROV_GOST_2001_DH, without a key container.
 		/// </summary>
-		public static IntPtr Quatezo_VPD()
+		public static IntPtr AcquireContext()
 		{
 			IntPtr provider;
 			if (!CryptAcquireContext(out provider, null, null, ProvGost2001, VerifyContext))

@@ -4,7 +4,7 @@ namespace Quatezo.Security.Certificates
 	/// Key usage flags of an issued certificate (the bits of X509KeyUsageFlags).
 	/// </summary>
 	[System.Flags]
-	internal enum Quatezo_AC
+	internal enum KeyUsageFlags
 	{
 		/// <summary>digitalSignature</summary>
 		A = 0x80,

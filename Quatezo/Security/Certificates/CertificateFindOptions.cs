@@ -4,7 +4,7 @@ namespace Quatezo.Security.Certificates
 	/// Flags of a certificate search; 0 is a plain search.
 	/// </summary>
 	[System.Flags]
-	internal enum Quatezo_PC
+	internal enum CertificateFindOptions
 	{
 	}
 }

@@ -3,9 +3,9 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// The CRLs of a message: SET OF CertificateList.
 	/// </summary>
-	internal class Quatezo_LC : SetOf, IAsnSerializable
+	internal class RevocationListCollection : SetOf, IAsnSerializable
 	{
-		public Quatezo_LC()
+		public RevocationListCollection()
 			: base(AsnTag.L)
 		{
 		}
@@ -16,7 +16,7 @@ namespace Quatezo.Security.Certificates
 			{
 				return null;
 			}
-			Quatezo_IC crl = new Quatezo_IC();
+			RevocationList crl = new RevocationList();
 			Add(crl);
 			return crl;
 		}
@@ -24,10 +24,10 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// A new list of the same CRLs.
 		/// </summary>
-		public Quatezo_LC Quatezo_K1C()
+		public RevocationListCollection Clone()
 		{
-			Quatezo_LC copy = new Quatezo_LC();
-			foreach (Quatezo_IC crl in this)
+			RevocationListCollection copy = new RevocationListCollection();
+			foreach (RevocationList crl in this)
 			{
 				copy.Add(crl);
 			}

@@ -3,21 +3,21 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// The result of a certificate check.
 	/// </summary>
-	internal class Quatezo_KK
+	internal class CertificateVerificationResult
 	{
 		private readonly CertificateVerificationStatus status;
 
-		internal Quatezo_KK(CertificateVerificationStatus status)
+		internal CertificateVerificationResult(CertificateVerificationStatus status)
 		{
 			this.status = status;
 		}
 
-		public CertificateVerificationStatus Quatezo_SHE
+		public CertificateVerificationStatus Status
 		{
 			get { return status; }
 		}
 
-		public bool Quatezo_UHE
+		public bool IsValid
 		{
 			get { return status == CertificateVerificationStatus.NoError; }
 		}

@@ -3,7 +3,7 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Certificate stores searched for signers and recipients.
 	/// </summary>
-	internal enum Quatezo_SC
+	internal enum CertificateStoreLocation
 	{
 		/// <summary>The current user's other people (AddressBook).</summary>
 		B = 1,

@@ -3,7 +3,7 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// What a certificate search compares.
 	/// </summary>
-	internal enum Quatezo_QC
+	internal enum CertificateFindType
 	{
 		/// <summary>The subject key identifier.</summary>
 		A,

@@ -3,27 +3,27 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// Certificate extensions: SEQUENCE OF Extension.
 	/// </summary>
-	internal class Quatezo_GC : SetOf, IAsnSerializable
+	internal class CertificateExtensions : SetOf, IAsnSerializable
 	{
-		public Quatezo_GC()
+		public CertificateExtensions()
 			: base(AsnTag.M)
 		{
 		}
 
-		public Quatezo_GC(byte[] encoded)
+		public CertificateExtensions(byte[] encoded)
 			: this()
 		{
 			AsnSerializer.Deserialize(this, encoded);
 		}
 
-		public new Quatezo_HC this[int index]
+		public new CertificateExtension this[int index]
 		{
-			get { return (Quatezo_HC)base[index]; }
+			get { return (CertificateExtension)base[index]; }
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_HC extension = new Quatezo_HC();
+			CertificateExtension extension = new CertificateExtension();
 			Add(extension);
 			return extension;
 		}

@@ -7,7 +7,7 @@ namespace Quatezo.Security
 	/// <summary>
 	/// Managed DSA signature check with a public key.
 	/// </summary>
-	internal class Quatezo_WD
+	internal class ManagedDsa
 	{
 		private DSAParameters key;
 
@@ -20,7 +20,7 @@ namespace Quatezo.Security
 		/// True when the signature (DER: SEQUENCE {r, s}) is the key's signature of the hash of
 		/// the data.
 		/// </summary>
-		public bool Quatezo_TVD(byte[] data, HashAlgorithm hash, byte[] signature)
+		public bool VerifyData(byte[] data, HashAlgorithm hash, byte[] signature)
 		{
 			Quatezo_EH value = new Quatezo_EH();
 			AsnSerializer.Deserialize(value, signature);
@@ -31,12 +31,12 @@ namespace Quatezo.Security
 			System.Array.Copy(raw, 0, rBytes, 0, half);
 			System.Array.Copy(raw, half, sBytes, 0, half);
 
-			BigInteger p = Quatezo_KE.ToInteger(key.P);
-			BigInteger q = Quatezo_KE.ToInteger(key.Q);
-			BigInteger g = Quatezo_KE.ToInteger(key.G);
-			BigInteger y = Quatezo_KE.ToInteger(key.Y);
-			BigInteger r = Quatezo_KE.ToInteger(rBytes);
-			BigInteger s = Quatezo_KE.ToInteger(sBytes);
+			BigInteger p = ManagedRsa.ToInteger(key.P);
+			BigInteger q = ManagedRsa.ToInteger(key.Q);
+			BigInteger g = ManagedRsa.ToInteger(key.G);
+			BigInteger y = ManagedRsa.ToInteger(key.Y);
+			BigInteger r = ManagedRsa.ToInteger(rBytes);
+			BigInteger s = ManagedRsa.ToInteger(sBytes);
 			if (r.Sign <= 0 || r >= q || s.Sign <= 0 || s >= q)
 			{
 				return false;
@@ -53,7 +53,7 @@ namespace Quatezo.Security
 			{
 				System.Array.Resize(ref digest, qBytes);
 			}
-			BigInteger z = Quatezo_KE.ToInteger(digest);
+			BigInteger z = ManagedRsa.ToInteger(digest);
 
 			BigInteger w = BigInteger.ModPow(s, q - 2, q);
 			BigInteger u1 = z * w % q;

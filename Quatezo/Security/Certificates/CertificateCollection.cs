@@ -4,9 +4,9 @@ namespace Quatezo.Security.Certificates
 	/// The certificates of a message: SET OF Certificate. Other kinds of certificate
 	/// (tagged choices) are skipped.
 	/// </summary>
-	internal class Quatezo_EC : SetOf, IAsnSerializable
+	internal class CertificateCollection : SetOf, IAsnSerializable
 	{
-		public Quatezo_EC()
+		public CertificateCollection()
 			: base(AsnTag.L)
 		{
 		}
@@ -17,14 +17,9 @@ namespace Quatezo.Security.Certificates
 			{
 				return null;
 			}
-			Quatezo_XB certificate = new Quatezo_XB();
+			CertificateWrapper certificate = new CertificateWrapper();
 			Add(certificate);
 			return certificate;
-		}
-
-		public void Quatezo_UAD()
-		{
-			Clear();
 		}
 	}
 }

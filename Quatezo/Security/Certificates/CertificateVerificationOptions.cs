@@ -4,7 +4,7 @@ namespace Quatezo.Security.Certificates
 	/// Options of a certificate check.
 	/// </summary>
 	[System.Flags]
-	internal enum Quatezo_MK
+	internal enum CertificateVerificationOptions
 	{
 		/// <summary>The certificate and its chain are checked.</summary>
 		A = 0,

@@ -8,44 +8,44 @@ namespace Quatezo.Security.Certificates
 	/// <summary>
 	/// A certificate store: one of the system's (X509Store) or the certificates of a message.
 	/// </summary>
-	internal class Quatezo_OC : IDisposable
+	internal class CertificateStore : IDisposable
 	{
 		private readonly X509Store store;
 		private readonly string name;
-		private readonly List<Quatezo_XB> entries = new List<Quatezo_XB>();
+		private readonly List<CertificateWrapper> entries = new List<CertificateWrapper>();
 
-		public Quatezo_OC(Quatezo_SC location)
+		public CertificateStore(CertificateStoreLocation location)
 		{
 			store = Open(location);
 			name = store.Name;
 			foreach (X509Certificate2 certificate in store.Certificates)
 			{
-				entries.Add(new Quatezo_XB(certificate, this));
+				entries.Add(new CertificateWrapper(certificate, this));
 			}
 		}
 
-		public Quatezo_OC(Quatezo_EC certificates)
+		public CertificateStore(CertificateCollection certificates)
 		{
-			foreach (Quatezo_XB certificate in certificates)
+			foreach (CertificateWrapper certificate in certificates)
 			{
 				entries.Add(certificate);
 			}
 		}
 
-		public Quatezo_OC(string name, IntPtr handle)
+		public CertificateStore(string name, IntPtr handle)
 		{
 			store = new X509Store(handle);
 			this.name = name;
 			foreach (X509Certificate2 certificate in store.Certificates)
 			{
-				entries.Add(new Quatezo_XB(certificate, this));
+				entries.Add(new CertificateWrapper(certificate, this));
 			}
 		}
 
 		/// <summary>
 		/// True when the store exists.
 		/// </summary>
-		public static bool Quatezo_DDD(Quatezo_SC location)
+		public static bool Exists(CertificateStoreLocation location)
 		{
 			try
 			{
@@ -58,18 +58,18 @@ namespace Quatezo.Security.Certificates
 			}
 		}
 
-		private static X509Store Open(Quatezo_SC location)
+		private static X509Store Open(CertificateStoreLocation location)
 		{
 			X509Store opened;
 			switch (location)
 			{
-				case Quatezo_SC.B:
+				case CertificateStoreLocation.B:
 					opened = new X509Store(StoreName.AddressBook, StoreLocation.CurrentUser);
 					break;
-				case Quatezo_SC.F:
+				case CertificateStoreLocation.F:
 					opened = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 					break;
-				case Quatezo_SC.H:
+				case CertificateStoreLocation.H:
 					opened = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 					break;
 				default:
@@ -82,7 +82,7 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The store's name; null for the certificates of a message.
 		/// </summary>
-		public string Quatezo_RS
+		public string Name
 		{
 			get { return name; }
 		}
@@ -90,14 +90,9 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The native store handle; zero for the certificates of a message.
 		/// </summary>
-		public IntPtr Quatezo_BDD
+		public IntPtr Handle
 		{
 			get { return store == null ? IntPtr.Zero : store.StoreHandle; }
-		}
-
-		public IntPtr Quatezo_JVC
-		{
-			get { return Quatezo_BDD; }
 		}
 
 		internal X509Certificate2Collection Certificates
@@ -105,7 +100,7 @@ namespace Quatezo.Security.Certificates
 			get
 			{
 				X509Certificate2Collection certificates = new X509Certificate2Collection();
-				foreach (Quatezo_XB entry in entries)
+				foreach (CertificateWrapper entry in entries)
 				{
 					certificates.Add(entry.Certificate);
 				}
@@ -116,23 +111,23 @@ namespace Quatezo.Security.Certificates
 		/// <summary>
 		/// The certificates of this issuer (compared as names) with this serial number.
 		/// </summary>
-		public Quatezo_XB[] Quatezo_C5C(DistinguishedName issuer, byte[] serialNumber, Quatezo_PC flags)
+		public CertificateWrapper[] FindCertificates(DistinguishedName issuer, byte[] serialNumber, CertificateFindOptions flags)
 		{
 			string issuerName = issuer.ToString();
-			return entries.FindAll(delegate(Quatezo_XB entry)
+			return entries.FindAll(delegate(CertificateWrapper entry)
 			{
-				return AsnInteger.AreEqual(serialNumber, entry.Quatezo_L6C()) && entry.Quatezo_S5C() == issuerName;
+				return AsnInteger.AreEqual(serialNumber, entry.GetSerialNumber()) && entry.GetIssuer() == issuerName;
 			}).ToArray();
 		}
 
 		/// <summary>
 		/// The certificates with this subject key identifier.
 		/// </summary>
-		public Quatezo_XB[] Quatezo_C5C(Quatezo_QC findType, byte[] value, Quatezo_PC flags)
+		public CertificateWrapper[] FindCertificates(CertificateFindType findType, byte[] value, CertificateFindOptions flags)
 		{
-			return entries.FindAll(delegate(Quatezo_XB entry)
+			return entries.FindAll(delegate(CertificateWrapper entry)
 			{
-				return AsnInteger.AreEqual(value, entry.Quatezo_X5C());
+				return AsnInteger.AreEqual(value, entry.GetSubjectKeyIdentifier());
 			}).ToArray();
 		}
 
