@@ -22,10 +22,6 @@ internal class AttributeValueContainer : IAsnSerializable {
         }
     }
 
-    public PkcsObjectIdentifier Quatezo_JAA => Oid;
-
-    public byte[] Quatezo_J1C => Value;
-
     private readonly AsnObjectIdentifier oid = new AsnObjectIdentifier();
     private readonly AsnRawElement octs = new AsnRawElement();
 

@@ -9,7 +9,7 @@ namespace Quatezo
     /// hash value under tag 1. In the tagged layout the nested structure sits under tag 65536 and
     /// is followed by the hash value under tag 0.
     /// </summary>
-    internal class Quatezo_YG : IAsnSerializable
+    internal class RecipientEncryptedKey : IAsnSerializable
     {
         SubjectIdentifier algorithm;
 
@@ -17,12 +17,12 @@ namespace Quatezo
 
         AsnOctetString hashValue;
 
-        public SubjectIdentifier Quatezo_Y7D
+        public SubjectIdentifier RecipientIdentifier
         {
             get { return algorithm; }
         }
 
-        public byte[] Quatezo_A8D
+        public byte[] EncryptedKey
         {
             get { return hashValue.Value; }
         }
@@ -171,7 +171,7 @@ namespace Quatezo
     }
 
     [Serializable()]
-    internal class Quatezo_AH : IAsnSerializable, System.Runtime.Serialization.ISerializable
+    internal class SignedData : IAsnSerializable, System.Runtime.Serialization.ISerializable
     {
         AsnInteger version;
         DigestAlgorithmIdentifiers digestAlgorithms;
@@ -179,11 +179,11 @@ namespace Quatezo
         ContentInfoContainer encapsulatedContent;
         CertificateCollection certificates;
 
-        Quatezo_BH includeOption;
+        CertificateIncludeOption includeOption;
 
         RevocationListCollection crls;
 
-        Quatezo.Security.Cryptography.Pkcs.Quatezo_DH signerInfos;
+        Quatezo.Security.Cryptography.Pkcs.SignerInfoCollection signerInfos;
 
         ContentInfo content;
 
@@ -195,12 +195,12 @@ namespace Quatezo
 
         bool silent;
 
-        internal PkcsObjectIdentifier Quatezo_M6D
+        internal PkcsObjectIdentifier ContentType
         {
-            get { return encapsulatedContent.Quatezo_M6D.Oid; }
+            get { return encapsulatedContent.ContentType.Oid; }
         }
 
-        public Quatezo_BH Quatezo_AFE
+        public CertificateIncludeOption IncludeOption
         {
             get { return includeOption; }
             set
@@ -209,7 +209,7 @@ namespace Quatezo
             }
         }
 
-        public ICertificateResolver Quatezo_M7D
+        public ICertificateResolver CertificateResolver
         {
             // Assigning the same verifier again does nothing. A new one is pushed to every
             // existing signer together with a store built from the current certificates.
@@ -223,35 +223,35 @@ namespace Quatezo
                     // update every individual signer
                     using (CertificateStore certificateStore = new CertificateStore(certificates))
                     {
-                        foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
-                            signer.Quatezo_N7D(certificateStore, verifier);
+                        foreach (Quatezo.Security.Cryptography.Pkcs.SignerInfo signer in signerInfos)
+                            signer.ResolveCertificate(certificateStore, verifier);
                     }
                 }
             }
         }
 
-        public bool Quatezo_O7D
+        public bool Silent
         {
             get { return silent; }
             set { silent = value; }
         }
 
-        public CertificateCollection Quatezo_HAD
+        public CertificateCollection Certificates
         {
             get { return certificates; }
         }
 
-        public RevocationListCollection Quatezo_I7D
+        public RevocationListCollection Crls
         {
             get { return crls; }
         }
 
-        public Quatezo.Security.Cryptography.Pkcs.Quatezo_DH Quatezo_BFE
+        public Quatezo.Security.Cryptography.Pkcs.SignerInfoCollection SignerInfos
         {
             get { return signerInfos; }
         }
 
-        public ContentInfo Quatezo_LF
+        public ContentInfo ContentInfo
         {
             get { return content; }
             // Content cannot be replaced once any signer holds a signature, because that signature
@@ -260,7 +260,7 @@ namespace Quatezo
             {
                 for (int i = 0; i < signerInfos.Count; i++)
                 {
-                    if (signerInfos[i].Quatezo_CFE)
+                    if (signerInfos[i].HasSignature)
                         throw new System.Security.Cryptography.CryptographicException("Cannot change content of a message that was already signed.");
                 }
 
@@ -275,30 +275,30 @@ namespace Quatezo
             }
         }
 
-        public bool Quatezo_DFE
+        public bool Detached
         {
             get { return isDetached; }
             set { isDetached = value; }
         }
 
-        internal byte[] Quatezo_EFE(Quatezo_SE digestAlgorithm)
+        internal byte[] GetContentDigest(PkcsAlgorithmIdentifier digestAlgorithm)
         {
             int i;
             for (i = 0; i < digestAlgorithms.Count; i++)
             {
                 // Algorithms are matched by identifier string. A repeated request for the same
                 // algorithm reuses the cached digest instead of hashing the content again.
-                if (digestAlgorithm.Quatezo_U4C.Value == digestAlgorithms[i].Quatezo_U4C.Value)
+                if (digestAlgorithm.Oid.Value == digestAlgorithms[i].Oid.Value)
                     return (byte[])digests[i];
             }
 
             // A fresh algorithm object is built from the identifier alone, so any parameters on
             // the caller's instance are not stored in the message.
-            digestAlgorithm = new Quatezo_SE(digestAlgorithm.Quatezo_U4C);
+            digestAlgorithm = new PkcsAlgorithmIdentifier(digestAlgorithm.Oid);
 
-            System.Security.Cryptography.HashAlgorithm hashAlgorithm = digestAlgorithm.Quatezo_R2D();
+            System.Security.Cryptography.HashAlgorithm hashAlgorithm = digestAlgorithm.CreateHashAlgorithm();
 
-            byte[] digest = (hashAlgorithm == null) ? null : hashAlgorithm.ComputeHash(content.Quatezo_L6D, 0, content.Quatezo_L6D.Length);
+            byte[] digest = (hashAlgorithm == null) ? null : hashAlgorithm.ComputeHash(content.Content, 0, content.Content.Length);
 
             // The algorithm and its digest are appended together to keep the two lists
             // index-aligned.
@@ -308,28 +308,28 @@ namespace Quatezo
             return digest;
         }
 
-        public void Quatezo_SBD()
+        public void Sign()
         {
-            Quatezo_SBD(Quatezo.Security.Cryptography.Pkcs.Quatezo_HH.A);
+            Sign(Quatezo.Security.Cryptography.Pkcs.SigningOptions.A);
         }
 
-        public void Quatezo_SBD(Quatezo.Security.Cryptography.Pkcs.Quatezo_HH options)
+        public void Sign(Quatezo.Security.Cryptography.Pkcs.SigningOptions options)
         {
             for (int i = 0; i < signerInfos.Count; i++)
             {
-                if (signerInfos[i].Quatezo_CFE)
+                if (signerInfos[i].HasSignature)
                     continue;
 
-                signerInfos[i].Quatezo_SBD(options);
+                signerInfos[i].Sign(options);
             }
         }
 
-        public Quatezo.Security.Cryptography.Pkcs.Quatezo_GH Quatezo_Q9C()
+        public Quatezo.Security.Cryptography.Pkcs.SignatureValidationResult Validate()
         {
-            return Quatezo_Q9C(false, Quatezo.Security.Certificates.CertificateVerificationOptions.A);
+            return Validate(false, Quatezo.Security.Certificates.CertificateVerificationOptions.A);
         }
 
-        public Quatezo.Security.Cryptography.Pkcs.Quatezo_GH Quatezo_Q9C(bool verifySignatureOnly, Quatezo.Security.Certificates.CertificateVerificationOptions options)
+        public Quatezo.Security.Cryptography.Pkcs.SignatureValidationResult Validate(bool verifySignatureOnly, Quatezo.Security.Certificates.CertificateVerificationOptions options)
         {
             // An unsigned message has nothing to verify, so it is an error rather than a success.
             if (signerInfos.Count == 0)
@@ -338,12 +338,12 @@ namespace Quatezo
             // if there are several signers, we may need to combine their reports into a single report
             // otherwise, verification status for some signers will spoil the status for others
 
-            Quatezo.Security.Cryptography.Pkcs.Quatezo_GH combinedResult = new Quatezo.Security.Cryptography.Pkcs.Quatezo_GH();
+            Quatezo.Security.Cryptography.Pkcs.SignatureValidationResult combinedResult = new Quatezo.Security.Cryptography.Pkcs.SignatureValidationResult();
 
-            foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+            foreach (Quatezo.Security.Cryptography.Pkcs.SignerInfo signer in signerInfos)
             {
-                Quatezo.Security.Cryptography.Pkcs.Quatezo_GH result = signer.Quatezo_Q9C(verifySignatureOnly, options);
-                combinedResult.Quatezo_HFE(result);
+                Quatezo.Security.Cryptography.Pkcs.SignatureValidationResult result = signer.Validate(verifySignatureOnly, options);
+                combinedResult.Merge(result);
             }
 
             return combinedResult;
@@ -380,13 +380,13 @@ namespace Quatezo
             // Inline content is absent after decoding, so the message is treated as detached. The
             // caller must already have supplied matching content, otherwise an empty payload is
             // used and the digests below are over zero bytes.
-            if (encapsulatedContent.Quatezo_L6D == null)
+            if (encapsulatedContent.Content == null)
             {
                 if (content == null)
                     content = new ContentInfo(new byte[] { });
 
                 // detached
-                if (content.Quatezo_M6D.Value != encapsulatedContent.Quatezo_M6D.Oid.Value)
+                if (content.ContentType.Value != encapsulatedContent.ContentType.Oid.Value)
                     throw new System.Security.Cryptography.CryptographicException("Detached content type does not correspond to encapsulated content type.");
 
                 isDetached = true;
@@ -394,7 +394,7 @@ namespace Quatezo
             else
             {
                 isDetached = false;
-                content = new ContentInfo(encapsulatedContent.Quatezo_M6D.Oid, encapsulatedContent.Quatezo_L6D);
+                content = new ContentInfo(encapsulatedContent.ContentType.Oid, encapsulatedContent.Content);
             }
 
             // One digest is added per declared algorithm, in the same order, so digests[i] always
@@ -402,9 +402,9 @@ namespace Quatezo
             // be instantiated.
             for (int i = 0; i < digestAlgorithms.Count; i++)
             {
-                System.Security.Cryptography.HashAlgorithm hashAlgorithm = digestAlgorithms[i].Quatezo_R2D();
+                System.Security.Cryptography.HashAlgorithm hashAlgorithm = digestAlgorithms[i].CreateHashAlgorithm();
 
-                byte[] digest = (hashAlgorithm == null) ? null : hashAlgorithm.ComputeHash(content.Quatezo_L6D, 0, content.Quatezo_L6D.Length);
+                byte[] digest = (hashAlgorithm == null) ? null : hashAlgorithm.ComputeHash(content.Content, 0, content.Content.Length);
 
                 digests.Add(digest);
             }
@@ -414,11 +414,11 @@ namespace Quatezo
             // message.
             using (CertificateStore certificateStore = new CertificateStore(certificates))
             {
-                foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+                foreach (Quatezo.Security.Cryptography.Pkcs.SignerInfo signer in signerInfos)
                 {
-                    signer.Quatezo_D8D(this);
+                    signer.SetOwner(this);
 
-                    signer.Quatezo_N7D(certificateStore, verifier);
+                    signer.ResolveCertificate(certificateStore, verifier);
                 }
             }
         }
@@ -429,15 +429,15 @@ namespace Quatezo
 
             // Any encapsulated content type other than plain data (1.2.840.113549.1.7.1) forces
             // version 3. With plain data the version is 1 unless some signer reports version 3.
-            if (encapsulatedContent.Quatezo_M6D.Oid.Value != "1.2.840.113549.1.7.1")
+            if (encapsulatedContent.ContentType.Oid.Value != "1.2.840.113549.1.7.1")
                 versionNumber = 3;
             else
             {
                 versionNumber = 1;
 
-                foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
+                foreach (Quatezo.Security.Cryptography.Pkcs.SignerInfo signer in signerInfos)
                 {
-                    if (signer.Quatezo_G8D == 3)
+                    if (signer.Version == 3)
                     {
                         versionNumber = 3;
                         break;
@@ -450,9 +450,9 @@ namespace Quatezo
             // A detached message, or one with no content, is written with an empty encapsulated
             // content field, so the payload never goes out inline.
             if (isDetached || content == null)
-                encapsulatedContent.Quatezo_L6D = null;
+                encapsulatedContent.Content = null;
             else
-                encapsulatedContent.Quatezo_L6D = content.Quatezo_L6D;
+                encapsulatedContent.Content = content.Content;
 
             System.Collections.ArrayList elements = new System.Collections.ArrayList();
             elements.Add(version);
@@ -478,7 +478,7 @@ namespace Quatezo
             return new AsnSerializer(outerContentInfo);
         }
 
-        public void Quatezo_A2C(byte[] encodedMessage)
+        public void Decode(byte[] encodedMessage)
         {
             if (encodedMessage == null)
                 throw new System.ArgumentNullException("encodedMessage");
@@ -490,14 +490,14 @@ namespace Quatezo
             decoder.Close();
         }
 
-        public byte[] Quatezo_U2C()
+        public byte[] Encode()
         {
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
-            Quatezo_E1C(stream);
+            Encode(stream);
             return stream.ToArray();
         }
 
-        public static bool Quatezo_IFE(byte[] data, int offset, int count)
+        public static bool IsSignedData(byte[] data, int offset, int count)
         {
             OuterContentInfo contentInfo = new OuterContentInfo();
             AsnSerializer.Deserialize(contentInfo, data, offset, count);
@@ -506,7 +506,7 @@ namespace Quatezo
             return contentInfo.ContentType.Value == "1.2.840.113549.1.7.2";
         }
 
-        public void Quatezo_K4C(System.IO.Stream input)
+        public void Decode(System.IO.Stream input)
         {
             if (input == null)
                 throw new System.ArgumentNullException("input");
@@ -533,7 +533,7 @@ namespace Quatezo
             input.Close();
         }
 
-        public void Quatezo_E1C(System.IO.Stream output)
+        public void Encode(System.IO.Stream output)
         {
             if (output == null)
                 throw new System.ArgumentNullException("output");
@@ -541,23 +541,23 @@ namespace Quatezo
             // Encoding is refused while any signer still lacks a signature.
             for (int i = 0; i < signerInfos.Count; i++)
             {
-                if (!signerInfos[i].Quatezo_CFE)
+                if (!signerInfos[i].HasSignature)
                     throw new System.Security.Cryptography.CryptographicException("Some of the signers don't have a signature. Please call the Sign method prior to encoding the data.");
             }
 
             // With option A the certificate collection is left untouched. Any other option first
             // calls Quatezo_UAD on the collection. Option B goes no further, while every other
             // option then has each signer add its own certificates and CRLs.
-            if (includeOption != Quatezo_BH.A && signerInfos.Count > 0)
+            if (includeOption != CertificateIncludeOption.A && signerInfos.Count > 0)
             {
                 certificates.Clear();
 
-                if (includeOption != Quatezo_BH.B)
+                if (includeOption != CertificateIncludeOption.B)
                 {
                     // include the certificates and CRLs of each signer
 
                     for (int i = 0; i < signerInfos.Count; i++)
-                        signerInfos[i].Quatezo_JFE(certificates, includeOption);
+                        signerInfos[i].AddCertificates(certificates, includeOption);
                 }
             }
 
@@ -565,13 +565,13 @@ namespace Quatezo
 
             for (int i = 0; i < digestAlgorithms.Count; i++)
             {
-                Quatezo_SE digestAlgorithm = digestAlgorithms[i];
+                PkcsAlgorithmIdentifier digestAlgorithm = digestAlgorithms[i];
 
                 bool used = false;
 
                 for (int j = 0; j < signerInfos.Count; j++)
                 {
-                    if (signerInfos[j].Quatezo_MFE(digestAlgorithm))
+                    if (signerInfos[j].UsesDigestAlgorithm(digestAlgorithm))
                     {
                         used = true;
                         break;
@@ -594,12 +594,12 @@ namespace Quatezo
             writer.Flush();
         }
 
-        Quatezo_AH(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        SignedData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
             : this(null, false)
         {
             silent = info.GetBoolean("silent");
 
-            includeOption = (Quatezo_BH)info.GetValue("includeOption", typeof(Quatezo_BH));
+            includeOption = (CertificateIncludeOption)info.GetValue("includeOption", typeof(CertificateIncludeOption));
 
             isDetached = info.GetBoolean("detached");
 
@@ -618,7 +618,7 @@ namespace Quatezo
 
             byte[] data = (byte[])info.GetValue("data", typeof(byte[]));
 
-            Quatezo_A2C(data);
+            Decode(data);
         }
 
         [System.Security.SecurityCritical]
@@ -641,8 +641,8 @@ namespace Quatezo
             // separately for deserialization.
             if (isDetached)
             {
-                info.AddValue("oid", content.Quatezo_M6D.Value);
-                info.AddValue("content", content.Quatezo_L6D);
+                info.AddValue("oid", content.ContentType.Value);
+                info.AddValue("content", content.Content);
             }
         }
 
@@ -655,12 +655,12 @@ namespace Quatezo
             if (signerInfos != null)
             {
                 for (int i = 0; i < signerInfos.Count; i++)
-                    signerInfos[i].Quatezo_D8D(null);
+                    signerInfos[i].SetOwner(null);
             }
 
             version = new AsnInteger(0);
 
-            signerInfos = new Quatezo.Security.Cryptography.Pkcs.Quatezo_DH(this);
+            signerInfos = new Quatezo.Security.Cryptography.Pkcs.SignerInfoCollection(this);
 
             digestAlgorithms = new DigestAlgorithmIdentifiers();
             digests = new System.Collections.ArrayList();
@@ -671,9 +671,9 @@ namespace Quatezo
             outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.2"));
         }
 
-        public Quatezo_AH Quatezo_K1C()
+        public SignedData Clone()
         {
-            Quatezo_AH copy = new Quatezo_AH();
+            SignedData copy = new SignedData();
 
             foreach (Quatezo.Security.Certificates.CertificateWrapper certificate in certificates)
                 copy.certificates.Add(certificate);
@@ -681,27 +681,27 @@ namespace Quatezo
             copy.includeOption = includeOption;
             copy.crls = crls.Clone();
 
-            copy.encapsulatedContent = encapsulatedContent.Quatezo_K1C();
+            copy.encapsulatedContent = encapsulatedContent.DeepCopy();
 
             if (content != null)
             {
                 // For inline content, the copy's content shares the byte array of the copied
                 // encapsulated content. Detached bytes are cloned instead.
-                if (encapsulatedContent.Quatezo_L6D != null)
-                    copy.content = new ContentInfo(content.Quatezo_M6D, copy.encapsulatedContent.Quatezo_L6D);
+                if (encapsulatedContent.Content != null)
+                    copy.content = new ContentInfo(content.ContentType, copy.encapsulatedContent.Content);
                 else
-                    copy.content = new ContentInfo(content.Quatezo_M6D, (byte[])content.Quatezo_L6D.Clone());
+                    copy.content = new ContentInfo(content.ContentType, (byte[])content.Content.Clone());
             }
 
-            foreach (Quatezo.Security.Cryptography.Pkcs.Quatezo_CH signer in signerInfos)
-                copy.signerInfos.InnerList.Add(signer.Quatezo_K1C(copy));
+            foreach (Quatezo.Security.Cryptography.Pkcs.SignerInfo signer in signerInfos)
+                copy.signerInfos.InnerList.Add(signer.Clone(copy));
 
             copy.isDetached = isDetached;
 
             copy.verifier = verifier;
             copy.silent = silent;
 
-            foreach (Quatezo_SE digestAlgorithm in digestAlgorithms)
+            foreach (PkcsAlgorithmIdentifier digestAlgorithm in digestAlgorithms)
                 copy.digestAlgorithms.Add(digestAlgorithm);
 
             foreach (byte[] digest in digests)
@@ -710,23 +710,23 @@ namespace Quatezo
             return copy;
         }
 
-        public Quatezo_AH()
+        public SignedData()
             : this(null, false)
         {
         }
 
-        public Quatezo_AH(ContentInfo contentInfo)
+        public SignedData(ContentInfo contentInfo)
             : this(contentInfo, false)
         {
         }
 
         /// <summary>
-        /// The default include option is E. The verifier default is taken from Quatezo_XF.
+        /// The default include option is E. The verifier default is taken from CertificateResolverFactory.
         /// </summary>
-        public Quatezo_AH(ContentInfo contentInfo, bool detached)
+        public SignedData(ContentInfo contentInfo, bool detached)
         {
-            includeOption = Quatezo_BH.E;
-            verifier = Quatezo_XF.Quatezo_K7D;
+            includeOption = CertificateIncludeOption.E;
+            verifier = CertificateResolverFactory.Default;
 
             Reset();
 

@@ -1,6 +1,6 @@
 using Quatezo.Security.Cryptography.Pkcs;
 /// <summary>
-/// Collection whose nested elements are each created as a new Quatezo_SE and added before being
+/// Collection whose nested elements are each created as a new PkcsAlgorithmIdentifier and added before being
 /// filled.
 /// </summary>
 internal class DigestAlgorithmIdentifiers : SetOf, IAsnSerializable
@@ -12,20 +12,20 @@ internal class DigestAlgorithmIdentifiers : SetOf, IAsnSerializable
 
     IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int tagNumber)
     {
-        IAsnSerializable element = new Quatezo_SE();
+        IAsnSerializable element = new PkcsAlgorithmIdentifier();
         base.Add(element);
         return element;
     }
 
-    public Quatezo_SE this[int index]
+    public PkcsAlgorithmIdentifier this[int index]
     {
         get
         {
-            return (Quatezo_SE)base[index];
+            return (PkcsAlgorithmIdentifier)base[index];
         }
     }
 
-    public void Add(Quatezo_SE item)
+    public void Add(PkcsAlgorithmIdentifier item)
     {
         base.Add(item);
     }

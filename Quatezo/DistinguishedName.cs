@@ -55,9 +55,9 @@ internal class DistinguishedName
             foreach (AttributeValueContainer attribute in attributeSet)
             {
                 // Returns the value of the first matching attribute, or null when none matches.
-                if (attribute.Quatezo_JAA.Value == "2.5.4.3")
+                if (attribute.Oid.Value == "2.5.4.3")
                 {
-                    AsnCharacterString value = AsnCharacterString.FromEncoded(attribute.Quatezo_J1C);
+                    AsnCharacterString value = AsnCharacterString.FromEncoded(attribute.Value);
                     return value.Value;
                 }
             }
@@ -78,9 +78,9 @@ internal class DistinguishedName
         {
             foreach (AttributeValueContainer attribute in attributeSet)
             {
-                if (attribute.Quatezo_JAA.Value == "1.2.840.113549.1.9.1")
+                if (attribute.Oid.Value == "1.2.840.113549.1.9.1")
                 {
-                    AsnCharacterString value = AsnCharacterString.FromEncoded(attribute.Quatezo_J1C);
+                    AsnCharacterString value = AsnCharacterString.FromEncoded(attribute.Value);
                     if (value.Value != null)
                         addresses.Add(value.Value);
                 }
@@ -99,9 +99,9 @@ internal class DistinguishedName
         {
             foreach (AttributeValueContainer attribute in attributeSet)
             {
-                if (attribute.Quatezo_JAA.Value == "1.2.840.113549.1.9.1")
+                if (attribute.Oid.Value == "1.2.840.113549.1.9.1")
                 {
-                    AsnCharacterString value = AsnCharacterString.FromEncoded(attribute.Quatezo_J1C);
+                    AsnCharacterString value = AsnCharacterString.FromEncoded(attribute.Value);
                     if (String.Compare(value.ToString(), emailAddress, true, CultureInfo.InvariantCulture) == 0)
                         return true;
                 }
@@ -124,7 +124,7 @@ internal class DistinguishedName
             for (int j = 0; j < attributeSet.Count; j++)
             {
                 AttributeValueContainer attribute = (AttributeValueContainer)attributeSet[j];
-                if (attribute.Quatezo_JAA.Value == "1.2.840.113549.1.9.2")
+                if (attribute.Oid.Value == "1.2.840.113549.1.9.2")
                 {
                     attributeSet.RemoveAt(j);
                     // Step back so the element that moved into slot j is not skipped.

@@ -4,10 +4,10 @@ using Quatezo.Security.Cryptography.Pkcs;
                         /// </summary>
                         internal class OriginatorPublicKey : IAsnSerializable
     {
-        Quatezo_SE algorithm;
+        PkcsAlgorithmIdentifier algorithm;
         AsnRawElement publicKey;
 
-                        public Quatezo_SE Algorithm
+                        public PkcsAlgorithmIdentifier Algorithm
         {
             get { return algorithm; }
         }
@@ -30,7 +30,7 @@ using Quatezo.Security.Cryptography.Pkcs;
         {
             switch (index)
             {
-                case 0: algorithm = new Quatezo_SE(); return algorithm;
+                case 0: algorithm = new PkcsAlgorithmIdentifier(); return algorithm;
                 case 1: publicKey = new AsnRawElement(); return publicKey;
             }
 

@@ -8,7 +8,7 @@ using Quatezo.Security.Cms;
 internal class Pkcs10CertificationRequest : IAsnSerializable
 {
     private AsnRawElement certificationRequestInfoSeq;
-    private Quatezo_SE signatureAlgorithm;
+    private PkcsAlgorithmIdentifier signatureAlgorithm;
     private AsnBitString signature;
     private SubjectInfoRequest reqInfo;
     private DistinguishedName algorithm;
@@ -72,7 +72,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
     public bool Verify(DistinguishedName expected)
     {
         System.Security.Cryptography.HashAlgorithm hash;
-        switch (signatureAlgorithm.Quatezo_ACD())
+        switch (signatureAlgorithm.GetHashAlgorithm())
         {
             case HashAlgorithmType.MD5:
                 hash = MD5.Create();
@@ -98,7 +98,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
                 throw new CryptographicException("Unsupported hash algorithm.");
         }
 
-        switch (signatureAlgorithm.Quatezo_YBD())
+        switch (signatureAlgorithm.GetKeyAlgorithm())
         {
             case KeyAlgorithm.B:
                 RSAParameters rsaParameters = reqInfo.PublicKeyInfo.GetRsaParameters();
@@ -177,10 +177,10 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
 
         foreach (SignerAttribute extAttr in reqInfo.Attributes)
         {
-            if (extAttr.Quatezo_U4C.Value == "1.2.840.113549.1.9.14" &&
-                extAttr.Quatezo_J3D.Count > 0)
+            if (extAttr.Oid.Value == "1.2.840.113549.1.9.14" &&
+                extAttr.Values.Count > 0)
             {
-                byte[] bytes = extAttr.Quatezo_J3D[0];
+                byte[] bytes = extAttr.Values[0];
                 CertificateExtensions extensions = new CertificateExtensions(bytes);
 
                 for (int i = 0; i < extensions.Count; i++)
@@ -238,7 +238,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
                 return certificationRequestInfoSeq;
 
             case 1:
-                signatureAlgorithm = new Quatezo_SE();
+                signatureAlgorithm = new PkcsAlgorithmIdentifier();
                 return signatureAlgorithm;
 
             case 2:

@@ -35,6 +35,9 @@ internal abstract class SetOf : IAsnSerializable, IEnumerable
 		return items.GetEnumerator();
 	}
 
+	/// <summary>
+	/// Typed form of CopyTo. The array must have room from index onwards.
+	/// </summary>
 	public void CopyTo(Array array, int index)
 	{
 		items.CopyTo(array, index);

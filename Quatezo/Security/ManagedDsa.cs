@@ -22,9 +22,9 @@ namespace Quatezo.Security
 		/// </summary>
 		public bool VerifyData(byte[] data, HashAlgorithm hash, byte[] signature)
 		{
-			Quatezo_EH value = new Quatezo_EH();
+			DsaSignatureValue value = new DsaSignatureValue();
 			AsnSerializer.Deserialize(value, signature);
-			byte[] raw = value.Quatezo_DCD();
+			byte[] raw = value.ToRawSignature();
 			int half = raw.Length / 2;
 			byte[] rBytes = new byte[half];
 			byte[] sBytes = new byte[half];

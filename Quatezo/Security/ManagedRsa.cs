@@ -24,7 +24,7 @@ namespace Quatezo.Security
 		{
 			byte[] digest = hash.ComputeHash(data);
 			AsnOctetString digestValue = new AsnOctetString(digest, false);
-			Quatezo_SE digestAlgorithm = new Quatezo_SE(Quatezo_SE.GetDigestOid(DigestOf(hash)), new byte[] { 5, 0 });
+			PkcsAlgorithmIdentifier digestAlgorithm = new PkcsAlgorithmIdentifier(PkcsAlgorithmIdentifier.GetDigestOid(DigestOf(hash)), new byte[] { 5, 0 });
 			System.IO.MemoryStream digestInfo = new System.IO.MemoryStream();
 			new AsnEncodingContext(digestInfo).EncodeValues(digestAlgorithm, digestValue);
 			byte[] expected = digestInfo.ToArray();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Quatezo.Tests
 {
-	// CMS signed and enveloped data (Quatezo_AH, Quatezo_VF) against openssl cms, both ways; the private keys are the
+	// CMS signed and enveloped data (SignedData, EnvelopedData) against openssl cms, both ways; the private keys are the
 	// ones in the current user's store.
 	[Collection("cms")]
 	public class CmsInteropTests
@@ -28,10 +28,10 @@ namespace Quatezo.Tests
 		{
 			foreach (bool detached in new[] { false, true })
 			{
-				var signed = new Quatezo_AH(new ContentInfo(CmsCertificates.Body), detached);
-				signed.Quatezo_BFE.Quatezo_L5C(new Quatezo_CH(_peer.Certificate("alice"), HashAlgorithmType.SHA256));
-				signed.Quatezo_SBD();
-				File.WriteAllBytes(_peer.PathOf("alice.p7s"), signed.Quatezo_U2C());
+				var signed = new SignedData(new ContentInfo(CmsCertificates.Body), detached);
+				signed.SignerInfos.Add(new SignerInfo(_peer.Certificate("alice"), HashAlgorithmType.SHA256));
+				signed.Sign();
+				File.WriteAllBytes(_peer.PathOf("alice.p7s"), signed.Encode());
 				_peer.OpenSsl("cms -verify -binary -inform DER -in alice.p7s -CAfile alice.pem -out verified.txt" + (detached ? " -content body.txt" : ""));
 				Assert.Equal(CmsCertificates.Body, Read("verified.txt"));
 			}
@@ -39,23 +39,23 @@ namespace Quatezo.Tests
 			// openssl's own: attached and streamed (BER, indefinite lengths), and detached.
 			_peer.OpenSsl("cms -sign -binary -stream -nodetach -in body.txt -signer bob.pem -inkey bob.key -outform DER -out bob.p7s");
 			_peer.OpenSsl("cms -sign -binary -in body.txt -signer bob.pem -inkey bob.key -md sha512 -outform DER -out bob-detached.p7s");
-			var attached = new Quatezo_AH();
-			attached.Quatezo_A2C(Read("bob.p7s"));
-			Assert.Equal(CmsCertificates.Body, attached.Quatezo_LF.Content);
-			Assert.True(attached.Quatezo_Q9C(true, CertificateVerificationOptions.A).Quatezo_UHE);
-			Quatezo_GH full = attached.Quatezo_Q9C();
-			Assert.Equal(SignatureValidationStatus.CertificateNotValid, full.Quatezo_SHE);
-			Assert.Equal(CertificateVerificationStatus.UntrustedRoot, full.Quatezo_THE);
+			var attached = new SignedData();
+			attached.Decode(Read("bob.p7s"));
+			Assert.Equal(CmsCertificates.Body, attached.ContentInfo.Content);
+			Assert.True(attached.Validate(true, CertificateVerificationOptions.A).IsValid);
+			SignatureValidationResult full = attached.Validate();
+			Assert.Equal(SignatureValidationStatus.CertificateNotValid, full.Status);
+			Assert.Equal(CertificateVerificationStatus.UntrustedRoot, full.CertificateStatus);
 
-			var separate = new Quatezo_AH(new ContentInfo(CmsCertificates.Body), true);
-			separate.Quatezo_A2C(Read("bob-detached.p7s"));
-			Assert.True(separate.Quatezo_Q9C(true, CertificateVerificationOptions.A).Quatezo_UHE);
+			var separate = new SignedData(new ContentInfo(CmsCertificates.Body), true);
+			separate.Decode(Read("bob-detached.p7s"));
+			Assert.True(separate.Validate(true, CertificateVerificationOptions.A).IsValid);
 
 			byte[] changed = (byte[])CmsCertificates.Body.Clone();
 			changed[changed.Length - 3] ^= 1;
-			var forged = new Quatezo_AH(new ContentInfo(changed), true);
-			forged.Quatezo_A2C(Read("bob-detached.p7s"));
-			Assert.Equal(SignatureValidationStatus.SignatureNotValid, forged.Quatezo_Q9C(true, CertificateVerificationOptions.A).Quatezo_SHE);
+			var forged = new SignedData(new ContentInfo(changed), true);
+			forged.Decode(Read("bob-detached.p7s"));
+			Assert.Equal(SignatureValidationStatus.SignatureNotValid, forged.Validate(true, CertificateVerificationOptions.A).Status);
 		}
 
 		[Theory]
@@ -71,11 +71,11 @@ namespace Quatezo.Tests
 		{
 			// OpenSSL 3 keeps RC2 and DES in its legacy provider.
 			const string providers = " -provider legacy -provider default";
-			var envelope = new Quatezo_VF(new ContentInfo(CmsCertificates.Body), new PkcsObjectIdentifier(oid), keyLength);
-			envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(_peer.Certificate("alice")));
-			envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(_peer.Certificate("bob")));
-			envelope.Quatezo_F9C();
-			File.WriteAllBytes(_peer.PathOf("sealed.p7m"), envelope.Quatezo_U2C());
+			var envelope = new EnvelopedData(new ContentInfo(CmsCertificates.Body), new PkcsObjectIdentifier(oid), keyLength);
+			envelope.RecipientInfos.Add(new KeyTransRecipientInfo(_peer.Certificate("alice")));
+			envelope.RecipientInfos.Add(new KeyTransRecipientInfo(_peer.Certificate("bob")));
+			envelope.Encrypt();
+			File.WriteAllBytes(_peer.PathOf("sealed.p7m"), envelope.Encode());
 			foreach (string recipient in new[] { "alice", "bob" })
 			{
 				_peer.OpenSsl("cms -decrypt" + providers + " -binary -inform DER -in sealed.p7m -recip " + recipient + ".pem -inkey " + recipient + ".key -out opened.txt");
@@ -83,21 +83,21 @@ namespace Quatezo.Tests
 			}
 
 			_peer.OpenSsl("cms -encrypt" + providers + " -binary -in body.txt -outform DER -out openssl.p7m -" + cipher + " alice.pem bob.pem");
-			var opened = new Quatezo_VF();
-			opened.Quatezo_A2C(Read("openssl.p7m"));
-			opened.Quatezo_I9C();
-			Assert.Equal(oid, opened.Quatezo_ZOD.Quatezo_U4C.Value);
-			Assert.Equal(CmsCertificates.Body, opened.Quatezo_LF.Content);
+			var opened = new EnvelopedData();
+			opened.Decode(Read("openssl.p7m"));
+			opened.Decrypt();
+			Assert.Equal(oid, opened.ContentEncryptionAlgorithm.Oid.Value);
+			Assert.Equal(CmsCertificates.Body, opened.ContentInfo.Content);
 		}
 
 		[Fact]
 		public void EnvelopedDataForAnotherRecipientCannotBeOpened()
 		{
 			_peer.OpenSsl("cms -encrypt -binary -in body.txt -outform DER -out carol.p7m -aes256 carol.pem");
-			var opened = new Quatezo_VF();
-			opened.Quatezo_A2C(Read("carol.p7m"));
-			Assert.False(opened.Quatezo_R6C);
-			Assert.Equal("Cannot retrieve the symmetric key.", Assert.Throws<CryptographicException>(() => opened.Quatezo_I9C()).Message);
+			var opened = new EnvelopedData();
+			opened.Decode(Read("carol.p7m"));
+			Assert.False(opened.HasPrivateKey);
+			Assert.Equal("Cannot retrieve the symmetric key.", Assert.Throws<CryptographicException>(() => opened.Decrypt()).Message);
 		}
 	}
 }

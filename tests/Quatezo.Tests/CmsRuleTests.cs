@@ -57,8 +57,8 @@ namespace Quatezo.Tests
 		{
 			var content = new ContentInfoContainer();
 			AsnSerializer.Deserialize(content, Hex(ber));
-			Assert.Equal("1.2.840.113549.1.7.1", content.Quatezo_M6D.Oid.Value);
-			Assert.Equal("ABCD", System.Text.Encoding.ASCII.GetString(content.Quatezo_L6D));
+			Assert.Equal("1.2.840.113549.1.7.1", content.ContentType.Oid.Value);
+			Assert.Equal("ABCD", System.Text.Encoding.ASCII.GetString(content.Content));
 			Assert.Equal("301306092A864886F70D010701A006040441424344", Hex(AsnEncodingContext.GetEncoded(content)));
 		}
 
@@ -104,8 +104,8 @@ namespace Quatezo.Tests
 		public void SetElementsAreWrittenInDerOrder()
 		{
 			var digests = new DigestAlgorithmIdentifiers();
-			digests.Add(new Quatezo_SE(new PkcsObjectIdentifier("2.16.840.1.101.3.4.2.1")));
-			digests.Add(new Quatezo_SE(new PkcsObjectIdentifier("1.3.14.3.2.26")));
+			digests.Add(new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier("2.16.840.1.101.3.4.2.1")));
+			digests.Add(new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier("1.3.14.3.2.26")));
 			Assert.Equal("3116" + "300706052B0E03021A" + "300B0609608648016503040201", Hex(AsnEncodingContext.GetEncoded(digests)));
 		}
 
@@ -121,16 +121,16 @@ namespace Quatezo.Tests
 		public void ContentEncryptionIdentifiersCarryTheIvAndRc2Version(string oid, int keyLength, int keySize, int ivLength, string rc2Version)
 		{
 			SymmetricAlgorithm cipher;
-			Quatezo_SE identifier;
-			Quatezo_SE.Quatezo_TSC(new PkcsObjectIdentifier(oid), keyLength, out cipher, out identifier);
+			PkcsAlgorithmIdentifier identifier;
+			PkcsAlgorithmIdentifier.CreateContentEncryptionAlgorithm(new PkcsObjectIdentifier(oid), keyLength, out cipher, out identifier);
 			Assert.Equal(keySize, cipher.KeySize);
 			Assert.Equal(ivLength, cipher.IV.Length);
 			string parameters = Hex(identifier.Parameters);
 			Assert.Equal(rc2Version == null ? "04" + ivLength.ToString("X2") + Hex(cipher.IV) : "30" + (ivLength + 2 + rc2Version.Length / 2).ToString("X2") + rc2Version + "0408" + Hex(cipher.IV), parameters);
 
-			var read = new Quatezo_SE();
+			var read = new PkcsAlgorithmIdentifier();
 			AsnSerializer.Deserialize(read, AsnEncodingContext.GetEncoded(identifier));
-			SymmetricAlgorithm again = read.Quatezo_S2D(keySize);
+			SymmetricAlgorithm again = read.CreateSymmetricAlgorithm(keySize);
 			Assert.Equal(cipher.GetType(), again.GetType());
 			Assert.Equal(cipher.IV, again.IV);
 			Assert.Equal(keySize, again.KeySize);
@@ -149,12 +149,12 @@ namespace Quatezo.Tests
 		[InlineData("1.2.840.10040.4.3", HashAlgorithmType.SHA1, "C")]
 		public void AlgorithmIdentifiersNameTheirHashAndKey(string oid, HashAlgorithmType hash, string key)
 		{
-			var identifier = new Quatezo_SE(new PkcsObjectIdentifier(oid));
-			Assert.Equal(hash, identifier.Quatezo_ACD());
-			Assert.Equal(key, identifier.Quatezo_YBD().ToString());
-			Assert.Equal(hash, Quatezo.Security.ManagedRsa.DigestOf(identifier.Quatezo_R2D()));
-			Assert.Throws<CryptographicException>(() => new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).Quatezo_ACD());
-			Assert.Null(new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).Quatezo_R2D());
+			var identifier = new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier(oid));
+			Assert.Equal(hash, identifier.GetHashAlgorithm());
+			Assert.Equal(key, identifier.GetKeyAlgorithm().ToString());
+			Assert.Equal(hash, Quatezo.Security.ManagedRsa.DigestOf(identifier.CreateHashAlgorithm()));
+			Assert.Throws<CryptographicException>(() => new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).GetHashAlgorithm());
+			Assert.Null(new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier("1.2.840.113549.1.1.1")).CreateHashAlgorithm());
 		}
 
 		[Fact]
@@ -175,11 +175,11 @@ namespace Quatezo.Tests
 
 			// openssl names the recipient by key identifier: the store search by key identifier finds alice's key.
 			_peer.OpenSsl("cms -encrypt -binary -keyid -in body.txt -outform DER -out keyid.p7m -aes128 alice.pem");
-			var opened = new Quatezo_VF();
-			opened.Quatezo_A2C(File.ReadAllBytes(_peer.PathOf("keyid.p7m")));
-			Assert.Equal(SubjectIdentifierType.C, ((Quatezo_TG)opened.Quatezo_R7D[0]).Quatezo_Y7D.Type);
-			opened.Quatezo_I9C();
-			Assert.Equal(CmsCertificates.Body, opened.Quatezo_LF.Content);
+			var opened = new EnvelopedData();
+			opened.Decode(File.ReadAllBytes(_peer.PathOf("keyid.p7m")));
+			Assert.Equal(SubjectIdentifierType.C, ((RecipientInfo)opened.RecipientInfos[0]).RecipientIdentifier.Type);
+			opened.Decrypt();
+			Assert.Equal(CmsCertificates.Body, opened.ContentInfo.Content);
 		}
 	}
 }

@@ -346,12 +346,12 @@ namespace Quatezo.Net.Mail
 			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_L8F);
 			if (IsSigned()) throw new MailException(Quatezo_SL.Quatezo_N8F);
 			byte[] content = BodyBytes();
-			Quatezo_AH signedData = new Quatezo_AH(new ContentInfo(content), true);
+			SignedData signedData = new SignedData(new ContentInfo(content), true);
 			foreach (CertificateWrapper certificate in certificates)
-				signedData.Quatezo_BFE.Quatezo_L5C(new Quatezo_CH(certificate, algorithm));
-			signedData.Quatezo_SBD();
+				signedData.SignerInfos.Add(new SignerInfo(certificate, algorithm));
+			signedData.Sign();
 			MimeEntity signature = new MimeEntity();
-			signature.SetContent(signedData.Quatezo_U2C(), "smime.p7s", "application/pkcs7-signature");
+			signature.SetContent(signedData.Encode(), "smime.p7s", "application/pkcs7-signature");
 			MimeEntity signed = MimeEntity.CreateMultipart("signed", new MimeEntity[] { Parse(content), signature });
 			signed.ContentType.SetParameter("protocol", "application/pkcs7-signature");
 			signed.ContentType.SetParameter("micalg", algorithm == HashAlgorithmType.MD5 ? "md5" : "sha-" + algorithm.ToString().Substring(3));
@@ -365,26 +365,26 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		internal MailSignatureValidationResult Quatezo_Q8F()
 		{
-			Quatezo_AH signedData;
+			SignedData signedData;
 			string smimeType = SmimeType();
 			if (smimeType == "signed" && message.Parts != null && message.Parts.Count == 2)
 			{
-				signedData = new Quatezo_AH(new ContentInfo(Bytes(message.Parts[0])), true);
-				signedData.Quatezo_A2C(message.Parts[1].GetContent());
+				signedData = new SignedData(new ContentInfo(Bytes(message.Parts[0])), true);
+				signedData.Decode(message.Parts[1].GetContent());
 			}
 			else if (smimeType == "signed-data")
 			{
-				signedData = new Quatezo_AH();
-				signedData.Quatezo_A2C(message.GetContent());
+				signedData = new SignedData();
+				signedData.Decode(message.GetContent());
 			}
 			else
 			{
 				throw new MailException(Quatezo_SL.Quatezo_R8F);
 			}
-			Quatezo_GH result = signedData.Quatezo_Q9C();
+			SignatureValidationResult result = signedData.Validate();
 			List<X509Certificate2> signers = new List<X509Certificate2>();
-			foreach (Quatezo_CH signer in signedData.Quatezo_BFE)
-				if (signer.Quatezo_XB != null) signers.Add(signer.Quatezo_XB.Certificate);
+			foreach (SignerInfo signer in signedData.SignerInfos)
+				if (signer.Certificate != null) signers.Add(signer.Certificate.Certificate);
 			return new MailSignatureValidationResult(result, signers.ToArray());
 		}
 
@@ -410,12 +410,12 @@ namespace Quatezo.Net.Mail
 			}
 			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_H8F);
 			if (SmimeType() == "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_I8F);
-			Quatezo_VF envelope = new Quatezo_VF(new ContentInfo(BodyBytes()), new PkcsObjectIdentifier(oid), keyLength);
+			EnvelopedData envelope = new EnvelopedData(new ContentInfo(BodyBytes()), new PkcsObjectIdentifier(oid), keyLength);
 			foreach (CertificateWrapper certificate in certificates)
-				envelope.Quatezo_R7D.Quatezo_L5C(new Quatezo_UG(certificate));
-			envelope.Quatezo_F9C();
+				envelope.RecipientInfos.Add(new KeyTransRecipientInfo(certificate));
+			envelope.Encrypt();
 			MimeEntity body = new MimeEntity();
-			body.SetContent(envelope.Quatezo_U2C(), "smime.p7m", "application/pkcs7-mime; smime-type=enveloped-data");
+			body.SetContent(envelope.Encode(), "smime.p7m", "application/pkcs7-mime; smime-type=enveloped-data");
 			SetBody(body);
 		}
 
@@ -426,10 +426,10 @@ namespace Quatezo.Net.Mail
 		internal void Quatezo_U9C()
 		{
 			if (SmimeType() != "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_C8F);
-			Quatezo_VF envelope = new Quatezo_VF();
-			envelope.Quatezo_A2C(message.GetContent());
-			envelope.Quatezo_I9C();
-			SetBody(Parse(envelope.Quatezo_LF.Quatezo_L6D));
+			EnvelopedData envelope = new EnvelopedData();
+			envelope.Decode(message.GetContent());
+			envelope.Decrypt();
+			SetBody(Parse(envelope.ContentInfo.Content));
 		}
 	}
 }

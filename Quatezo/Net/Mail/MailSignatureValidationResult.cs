@@ -13,10 +13,10 @@ namespace Quatezo.Net.Mail
 		private readonly CertificateVerificationStatus certificateStatus;
 		private readonly X509Certificate2[] signers;
 
-		internal MailSignatureValidationResult(Quatezo_GH result, X509Certificate2[] signers)
+		internal MailSignatureValidationResult(SignatureValidationResult result, X509Certificate2[] signers)
 		{
-			status = result.Quatezo_SHE;
-			certificateStatus = result.Quatezo_THE;
+			status = result.Status;
+			certificateStatus = result.CertificateStatus;
 			this.signers = signers;
 		}
 

@@ -64,7 +64,7 @@ namespace Quatezo.Security.Certificates
 
 		public KeyAlgorithm KeyAlgorithm
 		{
-			get { return new Quatezo_SE(new PkcsObjectIdentifier(certificate.PublicKey.Oid.Value)).Quatezo_YBD(); }
+			get { return new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier(certificate.PublicKey.Oid.Value)).GetKeyAlgorithm(); }
 		}
 
 		public RSAParameters GetRsaParameters()

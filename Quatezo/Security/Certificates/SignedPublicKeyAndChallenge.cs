@@ -8,7 +8,7 @@ namespace Quatezo.Security.Certificates
 	internal class SignedPublicKeyAndChallenge : IAsnSerializable
 	{
 		private AsnRawElement publicKeyAndChallengeData;
-		private Quatezo_SE signatureAlgorithm;
+		private PkcsAlgorithmIdentifier signatureAlgorithm;
 		private AsnBitString signature;
 
 		private PublicKeyAndChallenge publicKeyAndChallenge;
@@ -39,7 +39,7 @@ namespace Quatezo.Security.Certificates
 			// The hash is chosen before the key type is examined. An unsupported hash therefore
 			// throws even when the key type is supported, while a bad signature only returns
 			// false.
-			switch (signatureAlgorithm.Quatezo_ACD())
+			switch (signatureAlgorithm.GetHashAlgorithm())
 			{
 				case HashAlgorithmType.MD5:
 					hashAlgorithm = System.Security.Cryptography.MD5.Create();
@@ -61,7 +61,7 @@ namespace Quatezo.Security.Certificates
 			}
 
 			// Verify signature.
-			switch (signatureAlgorithm.Quatezo_YBD())
+			switch (signatureAlgorithm.GetKeyAlgorithm())
 			{
 				case KeyAlgorithm.B:
 					// RSA
@@ -170,7 +170,7 @@ namespace Quatezo.Security.Certificates
 					return publicKeyAndChallengeData;
 
 				case 1:
-					signatureAlgorithm = new Quatezo_SE();
+					signatureAlgorithm = new PkcsAlgorithmIdentifier();
 					return signatureAlgorithm;
 
 				case 2:

@@ -8,7 +8,7 @@ namespace Quatezo.Security.Certificates
 	/// </summary>
 	internal class SubjectPublicKeyInfo : IAsnSerializable
 	{
-		private Quatezo_SE algorithm;
+		private PkcsAlgorithmIdentifier algorithm;
 		private AsnBitString publicKey;
 
 		public SubjectPublicKeyInfo()
@@ -17,7 +17,7 @@ namespace Quatezo.Security.Certificates
 
 		public SubjectPublicKeyInfo(RSAParameters parameters)
 		{
-			algorithm = new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
+			algorithm = new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
 			Integers key = new Integers();
 			key.Add(new AsnInteger(Signed(parameters.Modulus)));
 			key.Add(new AsnInteger(Signed(parameters.Exponent)));
@@ -76,7 +76,7 @@ namespace Quatezo.Security.Certificates
 		/// </summary>
 		public void CheckKey()
 		{
-			switch (algorithm.Quatezo_YBD())
+			switch (algorithm.GetKeyAlgorithm())
 			{
 				case KeyAlgorithm.B:
 					GetRsaParameters();
@@ -87,7 +87,7 @@ namespace Quatezo.Security.Certificates
 				case KeyAlgorithm.D:
 					break;
 				default:
-					throw new CryptographicException("Unsupported public key algorithm (" + algorithm.Quatezo_U4C + ").");
+					throw new CryptographicException("Unsupported public key algorithm (" + algorithm.Oid + ").");
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Quatezo.Security.Certificates
 			switch (index)
 			{
 				case 0:
-					algorithm = new Quatezo_SE();
+					algorithm = new PkcsAlgorithmIdentifier();
 					return algorithm;
 				case 1:
 					publicKey = new AsnBitString();

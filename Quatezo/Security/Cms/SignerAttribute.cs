@@ -99,12 +99,6 @@ namespace Quatezo.Security.Cms
 			}
 		}
 
-		public PkcsObjectIdentifier Quatezo_U4C => Oid;
-
-		public SetOfAttributeValues Quatezo_J3D => Values;
-
-		internal SignerAttribute Quatezo_K1C() => Copy();
-
 		internal SignerAttribute Copy()
 		{
 			// The OID object is shared with the copy, while each value gets a new blob.

@@ -48,10 +48,6 @@ internal class ContentInfo
     {
         content = value;
     }
-
-    public PkcsObjectIdentifier Quatezo_M6D => ContentType;
-
-    public byte[] Quatezo_L6D => Content;
 }
 
 internal class ContentInfoContainer : IAsnSerializable
@@ -110,16 +106,6 @@ internal class ContentInfoContainer : IAsnSerializable
             content = new AsnOctetString(value, false);
         }
     }
-
-    public AsnObjectIdentifier Quatezo_M6D => ContentType;
-
-    public byte[] Quatezo_L6D
-    {
-        get { return Content; }
-        set { Content = value; }
-    }
-
-    public ContentInfoContainer Quatezo_K1C() => DeepCopy();
 
     public ContentInfoContainer DeepCopy()
     {
@@ -209,26 +195,26 @@ internal class SignatureAlgorithmIdentifierContainer : IAsnSerializable
 
 namespace Quatezo.Security.Cryptography.Pkcs
 {
-internal class Quatezo_PF : IAsnSerializable
+internal class EncryptedContentInfo : IAsnSerializable
 {
     private AsnObjectIdentifier contentType;   // Content Type
-    private Quatezo_SE contentEncryptionAlgorithm;   // Content Encryption Algorithm
+    private PkcsAlgorithmIdentifier contentEncryptionAlgorithm;   // Content Encryption Algorithm
     private AsnOctetString encryptedContent;    // OPTIONAL Encrypted Contents
 
-    public Quatezo_PF() // ctor for decode
+    public EncryptedContentInfo() // ctor for decode
     {
     }
 
-    public Quatezo_PF(ContentInfo contentInfo, Quatezo_SE cea)
+    public EncryptedContentInfo(ContentInfo contentInfo, PkcsAlgorithmIdentifier cea)
     {
         contentType = new AsnObjectIdentifier(contentInfo.ContentType);
         encryptedContent = new AsnOctetString(contentInfo.Content, false);
         contentEncryptionAlgorithm = cea;
     }
 
-    public Quatezo_PF DeepCopy()
+    public EncryptedContentInfo DeepCopy()
     {
-        Quatezo_PF dest = new Quatezo_PF();
+        EncryptedContentInfo dest = new EncryptedContentInfo();
         dest.contentType = contentType;
         dest.contentEncryptionAlgorithm = contentEncryptionAlgorithm;
         if (encryptedContent != null)
@@ -238,20 +224,6 @@ internal class Quatezo_PF : IAsnSerializable
         return dest;
     }
 
-    public AsnObjectIdentifier Quatezo_M6D => ContentType;
-
-    public byte[] Quatezo_L6D
-    {
-        get { return EncryptedContent; }
-        set { EncryptedContent = value; }
-    }
-
-    public Quatezo_SE Quatezo_ZOD => ContentEncryptionAlgorithm;
-
-    public Quatezo_PF Quatezo_K1C() => DeepCopy();
-
-    internal SymmetricAlgorithm Quatezo_S2D(byte[] key) => CreateSymmetricAlgorithm(key);
-
     public AsnObjectIdentifier ContentType
     {
         get
@@ -260,7 +232,7 @@ internal class Quatezo_PF : IAsnSerializable
         }
     }
 
-    public Quatezo_SE ContentEncryptionAlgorithm
+    public PkcsAlgorithmIdentifier ContentEncryptionAlgorithm
     {
         get
         {
@@ -297,7 +269,7 @@ internal class Quatezo_PF : IAsnSerializable
                 return this.contentType;
 
             case 1:
-                contentEncryptionAlgorithm = new Quatezo_SE();
+                contentEncryptionAlgorithm = new PkcsAlgorithmIdentifier();
                 return this.contentEncryptionAlgorithm;
 
             case 65536:
@@ -334,10 +306,10 @@ internal class Quatezo_PF : IAsnSerializable
 
     internal SymmetricAlgorithm CreateSymmetricAlgorithm(byte[] cek)
     {
-        SymmetricAlgorithm algorithm = contentEncryptionAlgorithm.Quatezo_S2D(cek.Length * 8);
+        SymmetricAlgorithm algorithm = contentEncryptionAlgorithm.CreateSymmetricAlgorithm(cek.Length * 8);
         if (algorithm == null)
         {
-            throw new CryptographicException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Unsupported encryption algorithm ({0}).", contentEncryptionAlgorithm.Quatezo_U4C));
+            throw new CryptographicException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Unsupported encryption algorithm ({0}).", contentEncryptionAlgorithm.Oid));
         }
         algorithm.Key = cek;
         return algorithm;

@@ -28,7 +28,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
             }
         }
 
-                        internal PkcsObjectIdentifier Quatezo_U4C {
+                        internal PkcsObjectIdentifier Oid {
             get { return identifier.Oid; }
         }
 
@@ -43,7 +43,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
                         /// The identifier is shared with the copy. Parameters are copied through
                         /// Clone, so the two copies hold separate parameter objects.
                         /// </summary>
-                        internal SecureMimeCapability Quatezo_K1C() {
+                        internal SecureMimeCapability Clone() {
             SecureMimeCapability copy = new SecureMimeCapability();
             copy.identifier = identifier;
             if (parameters != null)

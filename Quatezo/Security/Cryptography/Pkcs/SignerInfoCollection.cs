@@ -5,33 +5,33 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// <summary>
 	/// SignerInfos: SET OF SignerInfo.
 	/// </summary>
-	internal class Quatezo_DH : SetOf, IAsnSerializable
+	internal class SignerInfoCollection : SetOf, IAsnSerializable
 	{
-		private readonly Quatezo_AH owner;
+		private readonly SignedData owner;
 
-		public Quatezo_DH(Quatezo_AH owner)
+		public SignerInfoCollection(SignedData owner)
 			: base(AsnTag.L)
 		{
 			this.owner = owner;
 		}
 
-		public new Quatezo_CH this[int index]
+		public new SignerInfo this[int index]
 		{
-			get { return (Quatezo_CH)base[index]; }
+			get { return (SignerInfo)base[index]; }
 		}
 
 		/// <summary>
 		/// Adds a signer to the message.
 		/// </summary>
-		public void Quatezo_L5C(Quatezo_CH signer)
+		public void Add(SignerInfo signer)
 		{
-			signer.Quatezo_D8D(owner);
+			signer.SetOwner(owner);
 			base.Add(signer);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			Quatezo_CH signer = new Quatezo_CH();
+			SignerInfo signer = new SignerInfo();
 			base.Add(signer);
 			return signer;
 		}

@@ -2,16 +2,16 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	using System;
 	using Quatezo.Security.Certificates;
 
-	internal class /* OriginatorInfo */ Quatezo_WF : IAsnSerializable /* AsnEncodedData */
+	internal class /* OriginatorInfo */ OriginatorInfo : IAsnSerializable /* AsnEncodedData */
 	{
-		public CertificateCollection Quatezo_HAD {
+		public CertificateCollection Certificates {
 			get { return certificates; }
 		}
 		
 		private CertificateCollection certificates = new CertificateCollection();
 
 		// CRLs
-		public RevocationListCollection Quatezo_I7D {
+		public RevocationListCollection Crls {
 			get { return crls; }
 		}
 		private RevocationListCollection crls = new RevocationListCollection();
@@ -20,7 +20,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		/// True only when there are no certificates and no CRLs. The encoder then leaves out the
 		/// originator info field entirely.
 		/// </summary>
-		public bool Quatezo_F8D {
+		public bool IsEmpty {
 			get {
 				if (certificates.Count > 0) {
 					return false;

@@ -7,36 +7,36 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// KeyTransRecipientInfo: the content-encryption key encrypted with the recipient's RSA key
 	/// (PKCS #1 v1.5, or OAEP when the message says so).
 	/// </summary>
-	internal class Quatezo_UG : Quatezo_TG, IAsnSerializable
+	internal class KeyTransRecipientInfo : RecipientInfo, IAsnSerializable
 	{
 		private const string RsaEncryption = "1.2.840.113549.1.1.1";
 		private const string RsaOaep = "1.2.840.113549.1.1.7";
 
 		private AsnInteger version;
 		private SubjectIdentifier recipientId;
-		private Quatezo_SE keyEncryptionAlgorithm;
+		private PkcsAlgorithmIdentifier keyEncryptionAlgorithm;
 		private AsnOctetString encryptedKey;
 
-		internal Quatezo_UG()
+		internal KeyTransRecipientInfo()
 		{
 		}
 
 		/// <summary>
 		/// A recipient named by the issuer and serial number of its certificate.
 		/// </summary>
-		public Quatezo_UG(CertificateWrapper certificate)
+		public KeyTransRecipientInfo(CertificateWrapper certificate)
 			: base(certificate)
 		{
 			recipientId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.GetIssuerName(), certificate.GetSerialNumber()));
-			keyEncryptionAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier(RsaEncryption), new byte[] { 5, 0 });
+			keyEncryptionAlgorithm = new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier(RsaEncryption), new byte[] { 5, 0 });
 		}
 
-		public override SubjectIdentifier Quatezo_Y7D
+		public override SubjectIdentifier RecipientIdentifier
 		{
 			get { return recipientId; }
 		}
 
-		public override int Quatezo_G8D
+		public override int Version
 		{
 			get { return recipientId.Type == SubjectIdentifierType.C ? 2 : 0; }
 		}
@@ -44,18 +44,18 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// Encrypts the message's key for the recipient's certificate the first time it is asked.
 		/// </summary>
-		public override byte[] Quatezo_A8D
+		public override byte[] EncryptedKey
 		{
 			get
 			{
 				if (encryptedKey == null)
 				{
-					byte[] key = Owner == null ? null : Owner.Quatezo_T7D();
-					if (key == null || Quatezo_XB == null)
+					byte[] key = Owner == null ? null : Owner.GetContentEncryptionKey();
+					if (key == null || Certificate == null)
 					{
 						throw new CryptographicException("The content-encryption key cannot be encrypted for this recipient.");
 					}
-					encryptedKey = new AsnOctetString(Quatezo_XB.Encrypt(key, Padding), false);
+					encryptedKey = new AsnOctetString(Certificate.Encrypt(key, Padding), false);
 				}
 				return encryptedKey.Value;
 			}
@@ -64,26 +64,26 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// Sets the encrypted key, as made elsewhere.
 		/// </summary>
-		public void Quatezo_Z7D(byte[] value)
+		public void SetEncryptedKey(byte[] value)
 		{
 			encryptedKey = new AsnOctetString(value, true);
 		}
 
 		private RSAEncryptionPadding Padding
 		{
-			get { return keyEncryptionAlgorithm.Quatezo_U4C.Value == RsaOaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1; }
+			get { return keyEncryptionAlgorithm.Oid.Value == RsaOaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1; }
 		}
 
-		public override byte[] Quatezo_K7C(bool silent)
+		public override byte[] DecryptContentEncryptionKey(bool silent)
 		{
-			string algorithm = keyEncryptionAlgorithm.Quatezo_U4C.Value;
-			if (!Quatezo_R6C || encryptedKey == null || (algorithm != RsaEncryption && algorithm != RsaOaep))
+			string algorithm = keyEncryptionAlgorithm.Oid.Value;
+			if (!HasPrivateKey || encryptedKey == null || (algorithm != RsaEncryption && algorithm != RsaOaep))
 			{
 				return null;
 			}
 			try
 			{
-				return Quatezo_XB.Decrypt(encryptedKey.Value, Padding);
+				return Certificate.Decrypt(encryptedKey.Value, Padding);
 			}
 			catch (CryptographicException)
 			{
@@ -91,10 +91,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		public override Quatezo_TG Quatezo_K1C()
+		public override RecipientInfo Clone()
 		{
-			Quatezo_UG copy = (Quatezo_UG)MemberwiseClone();
-			copy.Quatezo_D8D(null);
+			KeyTransRecipientInfo copy = (KeyTransRecipientInfo)MemberwiseClone();
+			copy.SetOwner(null);
 			return copy;
 		}
 
@@ -131,7 +131,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			switch (index - (recipientId.Type == SubjectIdentifierType.B ? 2 : 1))
 			{
 				case 0:
-					keyEncryptionAlgorithm = new Quatezo_SE();
+					keyEncryptionAlgorithm = new PkcsAlgorithmIdentifier();
 					return keyEncryptionAlgorithm;
 				case 1:
 					encryptedKey = new AsnOctetString();
@@ -155,7 +155,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
-			writer.EncodeValues(new AsnInteger(Quatezo_G8D), recipientId.GetElement(), keyEncryptionAlgorithm, new AsnOctetString(Quatezo_A8D, false));
+			writer.EncodeValues(new AsnInteger(Version), recipientId.GetElement(), keyEncryptionAlgorithm, new AsnOctetString(EncryptedKey, false));
 		}
 	}
 }

@@ -2,39 +2,39 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	using System.Security;
 	using Quatezo.Security.Certificates;
 
-	internal class Quatezo_BG {
+	internal class SignatureUtility {
 		/// <summary>
 		/// Keys of types B and D pass through unchanged. Type C is decoded as a sequence and
 		/// flattened.
 		/// </summary>
-		public static byte[] Quatezo_X8D(byte[] encoded, KeyAlgorithm algorithm) {
-			Quatezo.Security.Cryptography.Pkcs.Quatezo_EH sequence;
+		public static byte[] ParseSignature(byte[] encoded, KeyAlgorithm algorithm) {
+			Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue sequence;
 			Quatezo.Security.Certificates.KeyAlgorithm keyType = algorithm;
 			switch (keyType) {
 				case KeyAlgorithm.B:
 				case KeyAlgorithm.D:
 					return encoded;
 				case KeyAlgorithm.C:
-					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH();
+					sequence = new Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue();
 					AsnSerializer.Deserialize(sequence, encoded);
-					return sequence.Quatezo_DCD();
+					return sequence.ToRawSignature();
 				default:
 					throw new System.Security.Cryptography.CryptographicException("Unsupported signature algorithm.");
 			}
 		}
 
 		/// <summary>
-		/// The inverse of Quatezo_X8D: type C raw bytes are wrapped back into an encoded sequence.
+		/// The inverse of ParseSignature: type C raw bytes are wrapped back into an encoded sequence.
 		/// </summary>
-		public static byte[] Quatezo_TBD(byte[] raw, KeyAlgorithm algorithm) {
-			Quatezo.Security.Cryptography.Pkcs.Quatezo_EH sequence;
+		public static byte[] FormatSignature(byte[] raw, KeyAlgorithm algorithm) {
+			Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue sequence;
 			Quatezo.Security.Certificates.KeyAlgorithm keyType = algorithm;
 			switch (keyType) {
 				case KeyAlgorithm.B:
 				case KeyAlgorithm.D:
 					return raw;
 				case KeyAlgorithm.C:
-					sequence = new Quatezo.Security.Cryptography.Pkcs.Quatezo_EH(raw);
+					sequence = new Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue(raw);
 					return AsnEncodingContext.GetEncoded(sequence);
 				default:
 					throw new System.Security.Cryptography.CryptographicException("Unsupported signature algorithm.");

@@ -6,16 +6,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// A recipient of an enveloped message (RecipientInfo): who it is, and the content-encryption
 	/// key encrypted for it.
 	/// </summary>
-	internal abstract class Quatezo_TG
+	internal abstract class RecipientInfo
 	{
-		private Quatezo_VF owner;
+		private EnvelopedData owner;
 		private CertificateWrapper certificate;
 
-		protected Quatezo_TG()
+		protected RecipientInfo()
 		{
 		}
 
-		protected Quatezo_TG(CertificateWrapper certificate)
+		protected RecipientInfo(CertificateWrapper certificate)
 		{
 			this.certificate = certificate;
 		}
@@ -23,12 +23,12 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The message the recipient belongs to, whose key it encrypts.
 		/// </summary>
-		protected Quatezo_VF Owner
+		protected EnvelopedData Owner
 		{
 			get { return owner; }
 		}
 
-		public void Quatezo_D8D(Quatezo_VF message)
+		public void SetOwner(EnvelopedData message)
 		{
 			owner = message;
 		}
@@ -36,7 +36,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The recipient's certificate, or null when it was not found.
 		/// </summary>
-		public CertificateWrapper Quatezo_XB
+		public CertificateWrapper Certificate
 		{
 			get { return certificate; }
 		}
@@ -44,7 +44,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// True when the private key of the recipient's certificate is at hand.
 		/// </summary>
-		public bool Quatezo_R6C
+		public bool HasPrivateKey
 		{
 			get { return certificate != null && certificate.HasPrivateKey; }
 		}
@@ -53,33 +53,33 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// Looks the recipient's certificate up; a certificate found (in a store, with its key)
 		/// replaces the one held.
 		/// </summary>
-		public void Quatezo_N7D(CertificateStore extraStore, ICertificateResolver resolver)
+		public void ResolveCertificate(CertificateStore extraStore, ICertificateResolver resolver)
 		{
 			if (resolver == null)
 			{
 				return;
 			}
-			CertificateChain chain = resolver.Resolve(Quatezo_Y7D, extraStore);
+			CertificateChain chain = resolver.Resolve(RecipientIdentifier, extraStore);
 			if (chain != null && chain.Count > 0)
 			{
 				certificate = chain[0];
 			}
 		}
 
-		public abstract SubjectIdentifier Quatezo_Y7D { get; }
+		public abstract SubjectIdentifier RecipientIdentifier { get; }
 
-		public abstract int Quatezo_G8D { get; }
+		public abstract int Version { get; }
 
 		/// <summary>
 		/// The encrypted content-encryption key.
 		/// </summary>
-		public abstract byte[] Quatezo_A8D { get; }
+		public abstract byte[] EncryptedKey { get; }
 
-		public abstract Quatezo_TG Quatezo_K1C();
+		public abstract RecipientInfo Clone();
 
 		/// <summary>
 		/// The content-encryption key, or null when this recipient cannot decrypt it.
 		/// </summary>
-		public abstract byte[] Quatezo_K7C(bool silent);
+		public abstract byte[] DecryptContentEncryptionKey(bool silent);
 	}
 }

@@ -3,23 +3,23 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	/// PBES2 parameters: a key derivation algorithm followed by an encryption scheme, and both are
 	/// required after decoding.
 	/// </summary>
-	internal class Quatezo_CG : IAsnSerializable /* AsnEncodedData */
+	internal class Pbes2Parameters : IAsnSerializable /* AsnEncodedData */
 	{
-		private Quatezo_SE /* AlgorithmIdentifier */ keyDerivationFunc;
-		private Quatezo_SE /* AlgorithmIdentifier */ encryptionScheme;
+		private PkcsAlgorithmIdentifier /* AlgorithmIdentifier */ keyDerivationFunc;
+		private PkcsAlgorithmIdentifier /* AlgorithmIdentifier */ encryptionScheme;
 
-		public Quatezo_SE Quatezo_E9D {
+		public PkcsAlgorithmIdentifier KeyDerivationFunction {
 			get { return keyDerivationFunc; }
 		}
 
-		public Quatezo_SE Quatezo_F9D {
+		public PkcsAlgorithmIdentifier EncryptionScheme {
 			get { return encryptionScheme; }
 		}
 
-		public Quatezo_CG() {
+		public Pbes2Parameters() {
 		}
 
-		public Quatezo_CG(Quatezo_SE keyDerivation, Quatezo_SE encryption) {
+		public Pbes2Parameters(PkcsAlgorithmIdentifier keyDerivation, PkcsAlgorithmIdentifier encryption) {
 			keyDerivationFunc = keyDerivation;
 			encryptionScheme = encryption;
 		}
@@ -35,10 +35,10 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index) {
 			switch (index) {
 			case 0x00:
-				keyDerivationFunc = new Quatezo_SE();
+				keyDerivationFunc = new PkcsAlgorithmIdentifier();
 				return keyDerivationFunc;
 			case 0x01:
-				encryptionScheme = new Quatezo_SE();
+				encryptionScheme = new PkcsAlgorithmIdentifier();
 				return encryptionScheme;
 			}
 			return null;

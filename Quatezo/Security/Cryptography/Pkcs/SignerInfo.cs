@@ -11,23 +11,23 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	using Quatezo.Security.Cms;
 
 	/// <summary>
-	/// SignerInfo: one signer of a signed message (Quatezo_AH), its certificate, digest and
+	/// SignerInfo: one signer of a signed message (SignedData), its certificate, digest and
 	/// signature algorithms, signed attributes and signature.
 	/// </summary>
-	internal class Quatezo_CH : IAsnSerializable
+	internal class SignerInfo : IAsnSerializable
 	{
 		private const string ContentTypeAttribute = "1.2.840.113549.1.9.3";
 		private const string MessageDigestAttribute = "1.2.840.113549.1.9.4";
 		private const string SigningTimeAttribute = "1.2.840.113549.1.9.5";
 		private const string CapabilitiesAttribute = "1.2.840.113549.1.9.15";
 
-		private Quatezo_AH owner;
+		private SignedData owner;
 		private SubjectIdentifier signerId;
-		private Quatezo_SE digestAlgorithm;
+		private PkcsAlgorithmIdentifier digestAlgorithm;
 		private AsnRawElement signedAttributesRead;
 		private SetOfSignerAttributes signedAttributes;
 		private byte[] signedAttributesEncoding;
-		private Quatezo_SE signatureAlgorithm;
+		private PkcsAlgorithmIdentifier signatureAlgorithm;
 		private AsnOctetString signature;
 		private SetOfSignerAttributes unsignedAttributes = new SetOfSignerAttributes();
 		private CertificateWrapper certificate;
@@ -36,7 +36,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// For the decoder.
 		/// </summary>
-		internal Quatezo_CH()
+		internal SignerInfo()
 		{
 		}
 
@@ -44,7 +44,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// A signer by the certificate (named by issuer and serial number) with the hash. Its
 		/// private key is the certificate's, or that of the same certificate in a store.
 		/// </summary>
-		public Quatezo_CH(CertificateWrapper certificate, HashAlgorithmType hashAlgorithm)
+		public SignerInfo(CertificateWrapper certificate, HashAlgorithmType hashAlgorithm)
 		{
 			if (certificate == null)
 			{
@@ -52,28 +52,28 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 			this.certificate = certificate;
 			signerId = new SubjectIdentifier(new IssuerAndSerialNumber(certificate.GetIssuerName(), certificate.GetSerialNumber()));
-			digestAlgorithm = new Quatezo_SE(Quatezo_SE.GetDigestOid(hashAlgorithm));
+			digestAlgorithm = new PkcsAlgorithmIdentifier(PkcsAlgorithmIdentifier.GetDigestOid(hashAlgorithm));
 		}
 
 		/// <summary>
 		/// The signer's certificate, or null when it was not found.
 		/// </summary>
-		public CertificateWrapper Quatezo_XB
+		public CertificateWrapper Certificate
 		{
 			get { return certificate; }
 		}
 
-		public bool Quatezo_CFE
+		public bool HasSignature
 		{
 			get { return signature != null; }
 		}
 
-		public int Quatezo_G8D
+		public int Version
 		{
 			get { return signerId.Type == SubjectIdentifierType.C ? 3 : 1; }
 		}
 
-		public void Quatezo_D8D(Quatezo_AH message)
+		public void SetOwner(SignedData message)
 		{
 			owner = message;
 		}
@@ -81,7 +81,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// Looks the signer's certificate up.
 		/// </summary>
-		public void Quatezo_N7D(CertificateStore extraStore, ICertificateResolver resolver)
+		public void ResolveCertificate(CertificateStore extraStore, ICertificateResolver resolver)
 		{
 			if (resolver == null)
 			{
@@ -95,14 +95,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		public bool Quatezo_MFE(Quatezo_SE digest)
+		public bool UsesDigestAlgorithm(PkcsAlgorithmIdentifier digest)
 		{
-			return digestAlgorithm.Quatezo_U4C.Value == digest.Quatezo_U4C.Value;
+			return digestAlgorithm.Oid.Value == digest.Oid.Value;
 		}
 
-		public Quatezo_CH Quatezo_K1C(Quatezo_AH message)
+		public SignerInfo Clone(SignedData message)
 		{
-			Quatezo_CH copy = (Quatezo_CH)MemberwiseClone();
+			SignerInfo copy = (SignerInfo)MemberwiseClone();
 			copy.owner = message;
 			copy.signedAttributes = Copy(signedAttributes);
 			copy.unsignedAttributes = Copy(unsignedAttributes);
@@ -118,7 +118,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			SetOfSignerAttributes copy = new SetOfSignerAttributes();
 			foreach (SignerAttribute attribute in attributes)
 			{
-				copy.Add((IAsnSerializable)attribute.Quatezo_K1C());
+				copy.Add((IAsnSerializable)attribute.Copy());
 			}
 			return copy;
 		}
@@ -127,18 +127,18 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// Signs the message's content: the signed attributes (content type, signing time, message
 		/// digest, S/MIME capabilities) are made and signed with the private key.
 		/// </summary>
-		public void Quatezo_SBD(Quatezo_HH options)
+		public void Sign(SigningOptions options)
 		{
 			if (owner == null)
 			{
 				throw new CryptographicException("The signer is not part of a message.");
 			}
 			CertificateWrapper signer = FindPrivateKey();
-			HashAlgorithmType hashAlgorithm = digestAlgorithm.Quatezo_ACD();
-			byte[] digest = owner.Quatezo_EFE(digestAlgorithm);
+			HashAlgorithmType hashAlgorithm = digestAlgorithm.GetHashAlgorithm();
+			byte[] digest = owner.GetContentDigest(digestAlgorithm);
 
 			signedAttributes = new SetOfSignerAttributes();
-			AddAttribute(ContentTypeAttribute, new AsnObjectIdentifier(owner.Quatezo_M6D));
+			AddAttribute(ContentTypeAttribute, new AsnObjectIdentifier(owner.ContentType));
 			DateTime now = DateTime.UtcNow;
 			AddAttribute(SigningTimeAttribute, now.Year < 2050
 				? new AsnCharacterString(AsnTag.Q, Encoding.ASCII.GetBytes(now.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z"))
@@ -147,16 +147,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			AddAttribute(CapabilitiesAttribute, Capabilities());
 			signedAttributesEncoding = AsnEncodingContext.GetEncoded(signedAttributes);
 
-			byte[] hash = digestAlgorithm.Quatezo_R2D().ComputeHash(signedAttributesEncoding);
+			byte[] hash = digestAlgorithm.CreateHashAlgorithm().ComputeHash(signedAttributesEncoding);
 			KeyAlgorithm keyAlgorithm = signer.KeyAlgorithm;
-			byte[] value = Quatezo_BG.Quatezo_TBD(signer.SignHash(hash, hashAlgorithm, owner.Quatezo_O7D), keyAlgorithm);
+			byte[] value = SignatureUtility.FormatSignature(signer.SignHash(hash, hashAlgorithm, owner.Silent), keyAlgorithm);
 			if (keyAlgorithm == KeyAlgorithm.C)
 			{
-				signatureAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier(hashAlgorithm == HashAlgorithmType.SHA256 ? "2.16.840.1.101.3.4.3.2" : "1.2.840.10040.4.3"));
+				signatureAlgorithm = new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier(hashAlgorithm == HashAlgorithmType.SHA256 ? "2.16.840.1.101.3.4.3.2" : "1.2.840.10040.4.3"));
 			}
 			else
 			{
-				signatureAlgorithm = new Quatezo_SE(new PkcsObjectIdentifier("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
+				signatureAlgorithm = new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier("1.2.840.113549.1.1.1"), new byte[] { 5, 0 });
 			}
 			signature = new AsnOctetString(value, false);
 			certificate = signer;
@@ -172,9 +172,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			{
 				return certificate;
 			}
-			if (owner.Quatezo_M7D != null)
+			if (owner.CertificateResolver != null)
 			{
-				CertificateChain found = owner.Quatezo_M7D.Resolve(signerId, null);
+				CertificateChain found = owner.CertificateResolver.Resolve(signerId, null);
 				if (found != null && found.Count > 0 && found[0].HasPrivateKey)
 				{
 					chain = found;
@@ -192,17 +192,17 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The content-encryption algorithms this side reads, strongest first.
 		/// </summary>
-		private static Quatezo_IH Capabilities()
+		private static SecureMimeCapabilityCollection Capabilities()
 		{
-			Quatezo_IH capabilities = new Quatezo_IH();
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.42")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.22")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.2")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.7")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(128))));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(64))));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.3.14.3.2.7")));
-			capabilities.Quatezo_L5C(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(40))));
+			SecureMimeCapabilityCollection capabilities = new SecureMimeCapabilityCollection();
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.42")));
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.22")));
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("2.16.840.1.101.3.4.1.2")));
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.7")));
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(128))));
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(64))));
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("1.3.14.3.2.7")));
+			capabilities.Add(new SecureMimeCapability(new PkcsObjectIdentifier("1.2.840.113549.3.2"), AsnEncodingContext.GetEncoded(new AsnInteger(40))));
 			return capabilities;
 		}
 
@@ -210,28 +210,28 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// Checks the signature over the message's content and, unless told not to, the signer's
 		/// certificate chain.
 		/// </summary>
-		public Quatezo_GH Quatezo_Q9C(bool verifySignatureOnly, CertificateVerificationOptions options)
+		public SignatureValidationResult Validate(bool verifySignatureOnly, CertificateVerificationOptions options)
 		{
-			Quatezo_GH result = new Quatezo_GH();
+			SignatureValidationResult result = new SignatureValidationResult();
 			if (certificate == null)
 			{
-				result.Quatezo_HGE(SignatureValidationStatus.CertificateNotFound);
+				result.AddStatus(SignatureValidationStatus.CertificateNotFound);
 				return result;
 			}
 			if (!VerifySignature())
 			{
-				result.Quatezo_HGE(SignatureValidationStatus.SignatureNotValid);
+				result.AddStatus(SignatureValidationStatus.SignatureNotValid);
 			}
 			if (!verifySignatureOnly)
 			{
-				result.Quatezo_QGE(VerifyCertificate());
+				result.AddCertificateResult(VerifyCertificate());
 			}
 			return result;
 		}
 
 		private bool VerifySignature()
 		{
-			byte[] digest = owner.Quatezo_EFE(digestAlgorithm);
+			byte[] digest = owner.GetContentDigest(digestAlgorithm);
 			if (digest == null)
 			{
 				return false;
@@ -251,16 +251,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				AsnSerializer.Deserialize(digestValue, messageDigest.Value);
 				AsnObjectIdentifier type = new AsnObjectIdentifier();
 				AsnSerializer.Deserialize(type, contentType.Value);
-				if (!AsnInteger.AreEqual(digestValue.Value, digest) || type.Oid.Value != owner.Quatezo_M6D.Value)
+				if (!AsnInteger.AreEqual(digestValue.Value, digest) || type.Oid.Value != owner.ContentType.Value)
 				{
 					return false;
 				}
-				signedHash = digestAlgorithm.Quatezo_R2D().ComputeHash(signedAttributesEncoding);
+				signedHash = digestAlgorithm.CreateHashAlgorithm().ComputeHash(signedAttributesEncoding);
 			}
 			KeyAlgorithm keyAlgorithm = certificate.KeyAlgorithm;
 			try
 			{
-				return certificate.VerifyHash(signedHash, digestAlgorithm.Quatezo_ACD(), Quatezo_BG.Quatezo_X8D(signature.Value, keyAlgorithm));
+				return certificate.VerifyHash(signedHash, digestAlgorithm.GetHashAlgorithm(), SignatureUtility.ParseSignature(signature.Value, keyAlgorithm));
 			}
 			catch (CryptographicException)
 			{
@@ -275,7 +275,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		{
 			X509Chain builder = new X509Chain();
 			builder.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-			foreach (CertificateWrapper included in owner.Quatezo_HAD)
+			foreach (CertificateWrapper included in owner.Certificates)
 			{
 				builder.ChainPolicy.ExtraStore.Add(included.Certificate);
 			}
@@ -291,7 +291,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// Adds the signer's certificate chain, without its root, to the message's certificates.
 		/// </summary>
-		public void Quatezo_JFE(CertificateCollection certificates, Quatezo_BH option)
+		public void AddCertificates(CertificateCollection certificates, CertificateIncludeOption option)
 		{
 			if (certificate == null)
 			{
@@ -356,10 +356,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			switch (index - (signerId.Type == SubjectIdentifierType.B ? 2 : 1))
 			{
 				case 0:
-					digestAlgorithm = new Quatezo_SE();
+					digestAlgorithm = new PkcsAlgorithmIdentifier();
 					return digestAlgorithm;
 				case 1:
-					signatureAlgorithm = new Quatezo_SE();
+					signatureAlgorithm = new PkcsAlgorithmIdentifier();
 					return signatureAlgorithm;
 				case 2:
 					signature = new AsnOctetString();
@@ -396,7 +396,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
 			ArrayList elements = new ArrayList();
-			elements.Add(new AsnInteger(Quatezo_G8D));
+			elements.Add(new AsnInteger(Version));
 			elements.Add(signerId.GetElement());
 			elements.Add(digestAlgorithm);
 			if (signedAttributesEncoding != null)

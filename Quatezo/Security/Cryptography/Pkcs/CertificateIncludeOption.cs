@@ -3,7 +3,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// <summary>
 	/// Which certificates a signed message carries.
 	/// </summary>
-	internal enum Quatezo_BH
+	internal enum CertificateIncludeOption
 	{
 		/// <summary>The certificates as they were set.</summary>
 		A = 0,

@@ -4,13 +4,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
                         /// Parameter sets for a signature. The constructor fills in all three, so
                         /// an element that is absent during decoding keeps its default.
                         /// </summary>
-                        internal class Quatezo_FH : IAsnSerializable
+                        internal class GostPublicKeyParameters : IAsnSerializable
     {
         AsnObjectIdentifier publicKeyParamSet;
         AsnObjectIdentifier digestParamSet;
         AsnObjectIdentifier encryptionParamSet;
 
-                                        public PkcsObjectIdentifier Quatezo_MGE
+                                        public PkcsObjectIdentifier PublicKeyParameterSet
         {
             get
             {
@@ -18,7 +18,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
             }
         }
 
-        public PkcsObjectIdentifier Quatezo_NGE
+        public PkcsObjectIdentifier DigestParameterSet
         {
             get
             {
@@ -26,7 +26,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
             }
         }
 
-        public PkcsObjectIdentifier Quatezo_QHE
+        public PkcsObjectIdentifier EncryptionParameterSet
         {
             get
             {
@@ -34,7 +34,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
             }
         }
 
-                        public Quatezo_FH ()
+                        public GostPublicKeyParameters ()
         {
             // These defaults hold until decoding replaces a set. Writing compares the encryption
             // set against the same string used here.

@@ -17,13 +17,13 @@ namespace Quatezo.Security.Cryptography.Pkcs {
     /// isEncrypted, and writes or reads the whole message through outerContentInfo.
     /// </summary>
     [Serializable]
-    internal class /* EnvelopedCms */ Quatezo_VF : /* AsnEncodedData */ IAsnSerializable, ISerializable
+    internal class /* EnvelopedCms */ EnvelopedData : /* AsnEncodedData */ IAsnSerializable, ISerializable
     {
 	    private AsnInteger /* int */ version;
-	    private Quatezo_WF /* OriginatorInfo */ originatorInfo;
-	    private Quatezo_WG /* RecipientInfoCollection */ recipientInfos;
-	    private Quatezo_PF /* EncryptedContentInfo */ encryptedContentInfo;
-	    private Quatezo_SE contentEncryptionAlgorithm;
+	    private OriginatorInfo /* OriginatorInfo */ originatorInfo;
+	    private RecipientInfoCollection /* RecipientInfoCollection */ recipientInfos;
+	    private EncryptedContentInfo /* EncryptedContentInfo */ encryptedContentInfo;
+	    private PkcsAlgorithmIdentifier contentEncryptionAlgorithm;
 		private SetOfSignerAttributes /* AttributeCollection */ unprotectedAttributes;
 
 	    private byte[] key;
@@ -33,16 +33,16 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		private ICertificateResolver certificateResolver;
 		private bool silent;
 
-	    public Quatezo_VF()
+	    public EnvelopedData()
 	        : this((ContentInfo)null, (PkcsObjectIdentifier)null) {
 	    }
 
-	    public Quatezo_VF(ContentInfo content)
+	    public EnvelopedData(ContentInfo content)
 	        : this(content, new PkcsObjectIdentifier("1.2.840.113549.3.7"))
 	    {
 	    }
 
-	    public Quatezo_VF(ContentInfo content, PkcsObjectIdentifier encryptionAlgorithm)
+	    public EnvelopedData(ContentInfo content, PkcsObjectIdentifier encryptionAlgorithm)
 	        : this(content, encryptionAlgorithm, 0)
 	    {
 	    }
@@ -51,9 +51,9 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// The content key is taken from a freshly generated algorithm, then the algorithm is
 	    /// cleared, so only the raw key bytes stay on this instance.
 	    /// </summary>
-	    public Quatezo_VF(ContentInfo content, PkcsObjectIdentifier encryptionAlgorithm, int keyLength) {
+	    public EnvelopedData(ContentInfo content, PkcsObjectIdentifier encryptionAlgorithm, int keyLength) {
 	        silent = true;
-	        certificateResolver = Quatezo_XF.Quatezo_K7D;
+	        certificateResolver = CertificateResolverFactory.Default;
 		    
 	        // Reset must run before the fields below are set, because it nulls the key, the
 	        // content and encryptedContentInfo.
@@ -68,8 +68,8 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	            encryptionAlgorithm = new PkcsObjectIdentifier("1.2.840.113549.3.7");
 
 		    SymmetricAlgorithm algorithm;
-		    Quatezo.Security.Cryptography.Pkcs.Quatezo_SE algorithmIdentifier;
-		    Quatezo.Security.Cryptography.Pkcs.Quatezo_SE.Quatezo_TSC(encryptionAlgorithm, keyLength, out algorithm, out algorithmIdentifier);
+		    Quatezo.Security.Cryptography.Pkcs.PkcsAlgorithmIdentifier algorithmIdentifier;
+		    Quatezo.Security.Cryptography.Pkcs.PkcsAlgorithmIdentifier.CreateContentEncryptionAlgorithm(encryptionAlgorithm, keyLength, out algorithm, out algorithmIdentifier);
 
 	        if (algorithm != null) {
 	            key = algorithm.Key;
@@ -77,19 +77,19 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	        }
 
 	        decryptedContent = content;
-	        encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.Quatezo_PF(decryptedContent, algorithmIdentifier);
+	        encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.EncryptedContentInfo(decryptedContent, algorithmIdentifier);
 	    }
 
 	    /// <summary>
 	    /// Chains to the default constructor so every field exists before the serialized bytes are
 	    /// decoded into this instance.
 	    /// </summary>
-	    private Quatezo_VF(SerializationInfo info, StreamingContext context) : this() {
+	    private EnvelopedData(SerializationInfo info, StreamingContext context) : this() {
 		    silent = info.GetBoolean("silent");
 
 		    Byte[] data = (Byte[])info.GetValue("data", typeof(Byte[]));
 		    new System.IO.MemoryStream(data, false);
-		    Quatezo_A2C(data);
+		    Decode(data);
 	    }
 
         /// <summary>
@@ -118,13 +118,13 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		{
 			if (recipientInfos != null) {
 				for (int i = 0; i < recipientInfos.Count; i++) {
-					((Quatezo_TG)recipientInfos[i]).Quatezo_D8D(null);
+					((RecipientInfo)recipientInfos[i]).SetOwner(null);
 				}
 			}
 			
 			version = new AsnInteger(0);
-			originatorInfo = new Quatezo_WF();
-			recipientInfos = new Quatezo_WG(this);
+			originatorInfo = new OriginatorInfo();
+			recipientInfos = new RecipientInfoCollection(this);
 			encryptedContentInfo = null;
 			contentEncryptionAlgorithm = null;
 			unprotectedAttributes = new SetOfSignerAttributes();
@@ -137,9 +137,9 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.3"));
 		}
 		
-		public Quatezo_VF Quatezo_K1C() /* Clone */
+		public EnvelopedData Clone() /* Clone */
 		{
-			return new Quatezo_VF(this);
+			return new EnvelopedData(this);
 		}
 
 		/// <summary>
@@ -147,26 +147,26 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		/// array is copied, so changes to the clone leave the source alone. Certificates and CRLs
 		/// are added by reference.
 		/// </summary>
-		private Quatezo_VF(Quatezo_VF source)
+		private EnvelopedData(EnvelopedData source)
 		{
 			version = new AsnInteger(0);
 			outerContentInfo = new OuterContentInfo(this, new PkcsObjectIdentifier("1.2.840.113549.1.7.3"));
-			originatorInfo = new Quatezo_WF();
-			foreach (Quatezo.Security.Certificates.CertificateWrapper certificate in source.originatorInfo.Quatezo_HAD) {
-				originatorInfo.Quatezo_HAD.Add(certificate);
+			originatorInfo = new OriginatorInfo();
+			foreach (Quatezo.Security.Certificates.CertificateWrapper certificate in source.originatorInfo.Certificates) {
+				originatorInfo.Certificates.Add(certificate);
 			}
-			foreach (RevocationList crl in source.originatorInfo.Quatezo_I7D) {
-				originatorInfo.Quatezo_I7D.Add(crl);
+			foreach (RevocationList crl in source.originatorInfo.Crls) {
+				originatorInfo.Crls.Add(crl);
 			}
-			recipientInfos = new Quatezo_WG(this);
-			foreach (Quatezo_TG recipient in source.recipientInfos) {
-				recipientInfos.Quatezo_L5C(recipient.Quatezo_K1C());
+			recipientInfos = new RecipientInfoCollection(this);
+			foreach (RecipientInfo recipient in source.recipientInfos) {
+				recipientInfos.Add(recipient.Clone());
 			}
 	        if (source.encryptedContentInfo != null)
-	            encryptedContentInfo = source.encryptedContentInfo.Quatezo_K1C();
+	            encryptedContentInfo = source.encryptedContentInfo.DeepCopy();
 			unprotectedAttributes = new SetOfSignerAttributes();
 			foreach (SignerAttribute attribute in source.unprotectedAttributes) {
-                unprotectedAttributes.Add((IAsnSerializable)attribute.Quatezo_K1C());
+                unprotectedAttributes.Add((IAsnSerializable)attribute.Copy());
 			}
 			if (source.key != null)
 				key = (byte[])source.key.Clone();
@@ -175,7 +175,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			silent = source.silent;
 		}
 
-	    public ICertificateResolver Quatezo_M7D
+	    public ICertificateResolver CertificateResolver
 	    {
 	        get { return certificateResolver; }
 	        // Setting the same resolver again is a no-op. Otherwise every recipient searches
@@ -187,41 +187,41 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 				}
 	            certificateResolver = value;
 
-				using (Quatezo.Security.Certificates.CertificateStore store = new CertificateStore(originatorInfo.Quatezo_HAD)) {
-					foreach (Quatezo_TG recipient in recipientInfos) {
-						recipient.Quatezo_N7D(store, certificateResolver);
+				using (Quatezo.Security.Certificates.CertificateStore store = new CertificateStore(originatorInfo.Certificates)) {
+					foreach (RecipientInfo recipient in recipientInfos) {
+						recipient.ResolveCertificate(store, certificateResolver);
 					}
 				}
 			}
 	    }
 
-	    public bool Quatezo_O7D
+	    public bool Silent
 	    {
 		    get { return silent; }
 		    set { silent = value; }
 	    }
 
-	    public bool Quatezo_P7D {
+	    public bool IsEncrypted {
 		    get {
 				return isEncrypted;
 			}
 	    }
 
-	    public SetOfSignerAttributes Quatezo_Q7D
+	    public SetOfSignerAttributes UnprotectedAttributes
 	    {
 		    get { return unprotectedAttributes; }
 	    }
 
-	    public CertificateCollection Quatezo_HAD
+	    public CertificateCollection Certificates
 	    {
-		    get { return originatorInfo.Quatezo_HAD; }
+		    get { return originatorInfo.Certificates; }
 	    }
 
-	    public RevocationListCollection Quatezo_I7D {
-		    get { return originatorInfo.Quatezo_I7D; }
+	    public RevocationListCollection Crls {
+		    get { return originatorInfo.Crls; }
 	    }
 
-	    public Quatezo_WG Quatezo_R7D
+	    public RecipientInfoCollection RecipientInfos
 	    {
 		    get { return recipientInfos; }
 	    }
@@ -230,14 +230,14 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// Built lazily from the content info and cached until an encrypt or decrypt clears the
 	    /// cache. While encrypted, it wraps the ciphertext bytes.
 	    /// </summary>
-	    public ContentInfo Quatezo_LF
+	    public ContentInfo ContentInfo
 	    {
 		    get {
 				if (encryptedContentInfo == null) {
 					return null;
 				}
 			    if (decryptedContent == null) {
-				    decryptedContent = new ContentInfo(encryptedContentInfo.Quatezo_M6D.Oid, encryptedContentInfo.Quatezo_L6D);
+				    decryptedContent = new ContentInfo(encryptedContentInfo.ContentType.Oid, encryptedContentInfo.EncryptedContent);
 			    }
 			    return decryptedContent;
 		    }
@@ -249,8 +249,8 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 					throw new System.Security.Cryptography.CryptographicException("Cannot change content of an encrypted message, derypt it first.");
 				}
 			    decryptedContent = value;
-			    Quatezo.Security.Cryptography.Pkcs.Quatezo_SE algorithmIdentifier = encryptedContentInfo.Quatezo_ZOD;
-			    encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.Quatezo_PF(decryptedContent, algorithmIdentifier);
+			    Quatezo.Security.Cryptography.Pkcs.PkcsAlgorithmIdentifier algorithmIdentifier = encryptedContentInfo.ContentEncryptionAlgorithm;
+			    encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.EncryptedContentInfo(decryptedContent, algorithmIdentifier);
 		    }
 	    }
 
@@ -258,13 +258,13 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// Returns a fresh clone on each read, so callers cannot change the algorithm stored in the
 	    /// content info.
 	    /// </summary>
-	    public Quatezo_SE Quatezo_ZOD
+	    public PkcsAlgorithmIdentifier ContentEncryptionAlgorithm
 	    {
 		    get {
-					if (encryptedContentInfo == null || encryptedContentInfo.Quatezo_ZOD == null) {
+					if (encryptedContentInfo == null || encryptedContentInfo.ContentEncryptionAlgorithm == null) {
 						return null;
 					}
-					contentEncryptionAlgorithm = encryptedContentInfo.Quatezo_ZOD.Quatezo_K1C();
+					contentEncryptionAlgorithm = encryptedContentInfo.ContentEncryptionAlgorithm.Clone();
 					return contentEncryptionAlgorithm;
 			}
 	    }
@@ -273,10 +273,10 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// True if any recipient reports it, or if a GOST recipient has a usable store handle for
 	    /// the native decrypt path.
 	    /// </summary>
-	    public bool Quatezo_R6C {
+	    public bool HasPrivateKey {
 		    get {
-				foreach (Quatezo_TG recipient in recipientInfos) {
-					if (recipient.Quatezo_R6C) {
+				foreach (RecipientInfo recipient in recipientInfos) {
+					if (recipient.HasPrivateKey) {
 						return true;
 					}
 				}
@@ -288,12 +288,12 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// The key is cached after the first recipient that can unwrap it. Returns null when none
 	    /// can, which callers treat as the GOST case or as failure.
 	    /// </summary>
-	    public byte[] Quatezo_T7D() {
+	    public byte[] GetContentEncryptionKey() {
 			if (key != null) {
 				return key;
 			}
-			foreach (Quatezo_TG recipient in recipientInfos) {
-				byte[] recipientKey = recipient.Quatezo_K7C(silent);
+			foreach (RecipientInfo recipient in recipientInfos) {
+				byte[] recipientKey = recipient.DecryptContentEncryptionKey(silent);
 				if (recipientKey != null) {
 					key = recipientKey;
 					return (recipientKey);
@@ -305,15 +305,15 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /*!
 	    @brief Gibt standard Symmetrische-Algorithmus-Implementierung zurück.
 	    */
-	    public System.Security.Cryptography.SymmetricAlgorithm Quatezo_S2D() {
-			byte[] keyBytes = Quatezo_T7D();
+	    public System.Security.Cryptography.SymmetricAlgorithm CreateSymmetricAlgorithm() {
+			byte[] keyBytes = GetContentEncryptionKey();
 			if (keyBytes == null) {
 				return null;
 			}
 			if (encryptedContentInfo == null) {
 				throw new System.Security.Cryptography.CryptographicException("No message has been loaded yet.");
 			}
-		    return encryptedContentInfo.Quatezo_S2D(keyBytes);
+		    return encryptedContentInfo.CreateSymmetricAlgorithm(keyBytes);
 	    }
 
 	    /// <summary>
@@ -321,32 +321,32 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	    /// the content key, and GOST recipient certificates are refused because they cannot take a
 	    /// key wrapped here.
 	    /// </summary>
-	    public void Quatezo_F9C() {
+	    public void Encrypt() {
 			if (isEncrypted) {
 				throw new CryptographicException("The message is already encrypted.");
 			}
-			if (encryptedContentInfo.Quatezo_ZOD.Quatezo_U4C.Value == "1.2.643.2.2.21") {
+			if (encryptedContentInfo.ContentEncryptionAlgorithm.Oid.Value == "1.2.643.2.2.21") {
 				EncryptGost();
 				return;
 			}
 
 			for (int i = 0; i < recipientInfos.Count; i++) {
-				Quatezo_TG recipient = (Quatezo_TG)recipientInfos[i];
-				Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
+				RecipientInfo recipient = (RecipientInfo)recipientInfos[i];
+				Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Certificate;
 				if (certificate != null && certificate.KeyAlgorithm == Quatezo.Security.Certificates.KeyAlgorithm.D) {
 					throw new System.Security.Cryptography.CryptographicException("Cannot use the selected content encryption algorithm with GOST certificates.");
 				}
 			}
-			System.Security.Cryptography.SymmetricAlgorithm algorithm = Quatezo_S2D();
+			System.Security.Cryptography.SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm();
 			if (algorithm == null) {
 				throw new CryptographicException("Cannot retrieve the symmetric key.");
 			}
 			System.Security.Cryptography.ICryptoTransform encryptor = algorithm.CreateEncryptor();
-			byte[] data = encryptedContentInfo.Quatezo_L6D;
+			byte[] data = encryptedContentInfo.EncryptedContent;
 			// TransformFinalBlock handles the whole payload at once, so the message is fully
 			// encrypted in memory.
 			data = encryptor.TransformFinalBlock(data, 0, data.Length);
-			encryptedContentInfo.Quatezo_L6D = data;
+			encryptedContentInfo.EncryptedContent = data;
 			decryptedContent = null;
 			isEncrypted = true;
 	    }
@@ -355,8 +355,8 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		private void EncryptGost() {
 			IntPtr[] certificateHandles = new IntPtr[recipientInfos.Count];
 			for (int i = 0; i < recipientInfos.Count; i++) {
-				Quatezo_TG recipient = (Quatezo_TG)recipientInfos[i];
-				Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
+				RecipientInfo recipient = (RecipientInfo)recipientInfos[i];
+				Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Certificate;
 				if (certificate == null) {
 throw new System.Security.Cryptography.CryptographicException("The selected content encryption algorithm requires all recipient certificates to be present.");
 				}
@@ -365,7 +365,7 @@ throw new System.Security.Cryptography.CryptographicException("The selected cont
 				}
 				certificateHandles[i] = certificate.Handle;
 			}
-			byte[] data = encryptedContentInfo.Quatezo_L6D;
+			byte[] data = encryptedContentInfo.EncryptedContent;
 			Crypt32NativeMethods.CRYPT_ENCRYPT_MESSAGE_PARA encryptParams;
 			encryptParams = new Crypt32NativeMethods.CRYPT_ENCRYPT_MESSAGE_PARA();
 			// The native struct must carry its own marshalled size in the first field.
@@ -386,21 +386,21 @@ throw new System.Security.Cryptography.CryptographicException("The selected cont
 				Array.Copy(encrypted, trimmed, encryptedLength);
 				encrypted = trimmed;
 			}
-			Quatezo_VF decoded = new Quatezo_VF();
-			decoded.Quatezo_A2C(encrypted);
+			EnvelopedData decoded = new EnvelopedData();
+			decoded.Decode(encrypted);
 			// Every local recipient must be matched by issuer and serial number in the native
 			// output. A missing one aborts before any state changes, so the message stays
 			// plaintext.
-			foreach (Quatezo_UG target in recipientInfos) {
+			foreach (KeyTransRecipientInfo target in recipientInfos) {
 				Boolean found = false;
-				foreach (Quatezo_TG recipient in decoded.recipientInfos) {
-					if (!(recipient is Quatezo_UG)) {
+				foreach (RecipientInfo recipient in decoded.recipientInfos) {
+					if (!(recipient is KeyTransRecipientInfo)) {
 throw new System.Security.Cryptography.CryptographicException("Encrypted message uses an unsupported format.");
 					}
-					if (recipient.Quatezo_Y7D.Issuer.ToString() == target.Quatezo_XB.GetIssuer() &&
-							AsnInteger.AreEqual(recipient.Quatezo_Y7D.SerialNumber, target.Quatezo_XB.GetSerialNumber())) {
+					if (recipient.RecipientIdentifier.Issuer.ToString() == target.Certificate.GetIssuer() &&
+							AsnInteger.AreEqual(recipient.RecipientIdentifier.SerialNumber, target.Certificate.GetSerialNumber())) {
 						found = true;
-						target.Quatezo_Z7D(recipient.Quatezo_A8D);
+						target.SetEncryptedKey(recipient.EncryptedKey);
 						break;
 					}
 				}
@@ -408,16 +408,16 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 					throw new System.Security.Cryptography.CryptographicException("Encrypted message uses does not cotnain all recipients.");
 				}
 			}
-			encryptedContentInfo = new Quatezo_PF(decoded.Quatezo_LF, decoded.encryptedContentInfo.Quatezo_ZOD);
+			encryptedContentInfo = new EncryptedContentInfo(decoded.ContentInfo, decoded.encryptedContentInfo.ContentEncryptionAlgorithm);
 			contentEncryptionAlgorithm = null;
 			decryptedContent = null;
 			isEncrypted = true;
 		}
 
 		private bool HasGostRecipientKey() {
-			foreach (Quatezo_TG recipient in recipientInfos) {
-				if (recipient.Quatezo_R6C) {
-					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
+			foreach (RecipientInfo recipient in recipientInfos) {
+				if (recipient.HasPrivateKey) {
+					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Certificate;
 					if (certificate != null) {
 						Quatezo.Security.Certificates.KeyAlgorithm keyType = certificate.KeyAlgorithm;
 						if (KeyAlgorithm.D == keyType) {
@@ -440,16 +440,16 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 	    /// </summary>
 	    [System.Security.SecuritySafeCritical]
 		private byte[] DecryptGost() {
-			foreach (Quatezo_TG recipient in recipientInfos) {
-				if (recipient.Quatezo_R6C) {
-					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Quatezo_XB;
+			foreach (RecipientInfo recipient in recipientInfos) {
+				if (recipient.HasPrivateKey) {
+					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Certificate;
 					if (certificate != null) {
 						Quatezo.Security.Certificates.KeyAlgorithm keyType = certificate.KeyAlgorithm;
 						if (KeyAlgorithm.D == keyType) {
 							CertificateStore store = certificate.Store;
 							if (store != null) {
 								if (store.Name != null && store.Handle != IntPtr.Zero) {
-									byte[] encoded = Quatezo_U2C();
+									byte[] encoded = Encode();
 									Crypt32NativeMethods.CRYPT_DECRYPT_MESSAGE_PARA decryptParams;
 									decryptParams = new Crypt32NativeMethods.CRYPT_DECRYPT_MESSAGE_PARA();
 									decryptParams.cbSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Crypt32NativeMethods.CRYPT_DECRYPT_MESSAGE_PARA));
@@ -496,7 +496,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 	    /*!
 	    @brief Entschlüsselt Nachricht.
 	    */
-	    public void Quatezo_I9C() {
+	    public void Decrypt() {
 			// Decryption requires the encrypted state. The managed key is tried first and the
 			// native GOST path is used only when no key is found.
 			if (!isEncrypted) {
@@ -504,7 +504,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 			}
 
 			byte[] data;
-			System.Security.Cryptography.SymmetricAlgorithm algorithm = Quatezo_S2D();
+			System.Security.Cryptography.SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm();
 			if (algorithm == null) {
 				data = DecryptGost();
 				if (data == null) {
@@ -512,12 +512,12 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 				}
 			} else {
 			    System.Security.Cryptography.ICryptoTransform decryptor = algorithm.CreateDecryptor();
-				data = encryptedContentInfo.Quatezo_L6D;
+				data = encryptedContentInfo.EncryptedContent;
 				data = decryptor.TransformFinalBlock(data, 0, data.Length);
 				decryptor.Dispose();
 				algorithm.Clear();
 			}
-			encryptedContentInfo.Quatezo_L6D = data;
+			encryptedContentInfo.EncryptedContent = data;
 			decryptedContent = null;
 			isEncrypted = false;
 	    }
@@ -542,7 +542,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		    case 0x01:
 			    return recipientInfos;
 		    case 0x02:
-			    encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.Quatezo_PF();
+			    encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.EncryptedContentInfo();
 			    return encryptedContentInfo;
 		    case 0x10001:
 			    return new AsnImplicitTaggedValue(unprotectedAttributes, 1, AsnTag.L);
@@ -572,10 +572,10 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		    }
 			// After decoding, recipients are linked to this envelope and look up their
 			// certificates, with the embedded originator certificates also searched.
-			using (Quatezo.Security.Certificates.CertificateStore store = new Quatezo.Security.Certificates.CertificateStore(originatorInfo.Quatezo_HAD)) {
-				foreach (Quatezo_TG recipient in recipientInfos) {
-					recipient.Quatezo_D8D(this);
-					recipient.Quatezo_N7D(store, certificateResolver);
+			using (Quatezo.Security.Certificates.CertificateStore store = new Quatezo.Security.Certificates.CertificateStore(originatorInfo.Certificates)) {
+				foreach (RecipientInfo recipient in recipientInfos) {
+					recipient.SetOwner(this);
+					recipient.ResolveCertificate(store, certificateResolver);
 				}
 			}
 	    }
@@ -585,14 +585,14 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		    int versionNumber;
 		    // The version is derived from the recipients, the originator info and the attributes,
 		    // then negated with -1 - v when the content is not encrypted.
-		    if (recipientInfos.Quatezo_E8D) {
+		    if (recipientInfos.HasNonKeyTransportRecipients) {
 			    versionNumber = 3;
-		    } else if (originatorInfo.Quatezo_F8D || unprotectedAttributes.Count == 0) {
+		    } else if (originatorInfo.IsEmpty || unprotectedAttributes.Count == 0) {
 			    versionNumber = 0;
 		    } else {
 			    versionNumber = 0;
-			    foreach (Quatezo_TG recipient in recipientInfos) {
-				    if (recipient.Quatezo_G8D != 0) {
+			    foreach (RecipientInfo recipient in recipientInfos) {
+				    if (recipient.Version != 0) {
 					    versionNumber = 2;
 					    break;
 				    }
@@ -605,7 +605,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 
 			ArrayList elements = new ArrayList();
 			elements.Add(version);
-			if (!originatorInfo.Quatezo_F8D) {
+			if (!originatorInfo.IsEmpty) {
 				elements.Add(new AsnImplicitTaggedValue(originatorInfo, 0, AsnTag.M));
 			}
 			elements.Add(recipientInfos);
@@ -627,7 +627,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		}
 
 	    // Used for decoding incomming messages
-	    public void Quatezo_A2C(byte[] encodedMessage) {
+	    public void Decode(byte[] encodedMessage) {
 	        if (encodedMessage == null)
 	            throw new ArgumentNullException("encodedMessage");
 
@@ -636,9 +636,9 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 			decoder.Close();
 	    }
 
-		public byte[] Quatezo_U2C() {
+		public byte[] Encode() {
 			System.IO.MemoryStream stream = new System.IO.MemoryStream();
-		    Quatezo_E1C(stream);
+		    Encode(stream);
 		    return stream.ToArray();
 		}
 
@@ -646,7 +646,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		/// Only checks whether the outer content type is enveloped data. The bytes are still fully
 		/// decoded to do so.
 		/// </summary>
-		public static bool Quatezo_J8D(byte[] data, int offset, int count)
+		public static bool IsEnvelopedData(byte[] data, int offset, int count)
 		{
 		    OuterContentInfo info = new OuterContentInfo();
 		    AsnSerializer.Deserialize(info, data, offset, count);
@@ -657,7 +657,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 	    /// Streams the input in 1024-byte chunks into the decoder. The input stream is closed here,
 	    /// and the caller loses it.
 	    /// </summary>
-	    public void Quatezo_K4C(System.IO.Stream input) 
+	    public void Decode(System.IO.Stream input) 
 	    {
 		    if (input == null)
 			    throw new ArgumentNullException("input");
@@ -675,7 +675,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 		    input.Close();
 	    }
 
-	    public void Quatezo_E1C(System.IO.Stream output) {
+	    public void Encode(System.IO.Stream output) {
 	        if (output == null) {
 	            throw new ArgumentNullException("output");
 	        }

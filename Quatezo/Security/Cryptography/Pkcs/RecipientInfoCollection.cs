@@ -4,11 +4,11 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// RecipientInfos: SET OF RecipientInfo. Key transport recipients are read; the other kinds
 	/// (tagged choices) are skipped.
 	/// </summary>
-	internal class Quatezo_WG : SetOf, IAsnSerializable
+	internal class RecipientInfoCollection : SetOf, IAsnSerializable
 	{
-		private readonly Quatezo_VF owner;
+		private readonly EnvelopedData owner;
 
-		public Quatezo_WG(Quatezo_VF owner)
+		public RecipientInfoCollection(EnvelopedData owner)
 			: base(AsnTag.L)
 		{
 			this.owner = owner;
@@ -17,9 +17,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// Adds a recipient to the message.
 		/// </summary>
-		public void Quatezo_L5C(Quatezo_TG recipient)
+		public void Add(RecipientInfo recipient)
 		{
-			recipient.Quatezo_D8D(owner);
+			recipient.SetOwner(owner);
 			base.Add((IAsnSerializable)recipient);
 		}
 
@@ -27,13 +27,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// True when a recipient is of a kind other than key transport (the message is then
 		/// version 3).
 		/// </summary>
-		public bool Quatezo_E8D
+		public bool HasNonKeyTransportRecipients
 		{
 			get
 			{
-				foreach (Quatezo_TG recipient in this)
+				foreach (RecipientInfo recipient in this)
 				{
-					if (!(recipient is Quatezo_UG))
+					if (!(recipient is KeyTransRecipientInfo))
 					{
 						return true;
 					}
@@ -48,7 +48,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			{
 				return null;
 			}
-			Quatezo_UG recipient = new Quatezo_UG();
+			KeyTransRecipientInfo recipient = new KeyTransRecipientInfo();
 			base.Add(recipient);
 			return recipient;
 		}

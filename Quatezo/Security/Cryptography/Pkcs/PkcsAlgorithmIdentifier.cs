@@ -8,7 +8,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// AlgorithmIdentifier: an algorithm OID and its optional parameters, with the tables that
 	/// map OIDs to hash, key and content-encryption algorithms.
 	/// </summary>
-	internal class Quatezo_SE : IAsnSerializable
+	internal class PkcsAlgorithmIdentifier : IAsnSerializable
 	{
 		private const string Md5 = "1.2.840.113549.2.5";
 		private const string Sha1 = "1.3.14.3.2.26";
@@ -26,11 +26,11 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private AsnObjectIdentifier algorithm;
 		private AsnRawElement parameters;
 
-		public Quatezo_SE()
+		public PkcsAlgorithmIdentifier()
 		{
 		}
 
-		public Quatezo_SE(PkcsObjectIdentifier oid)
+		public PkcsAlgorithmIdentifier(PkcsObjectIdentifier oid)
 			: this(oid, null)
 		{
 		}
@@ -38,7 +38,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The parameters, when given, are one whole encoding (NULL is 05 00).
 		/// </summary>
-		public Quatezo_SE(PkcsObjectIdentifier oid, byte[] encodedParameters)
+		public PkcsAlgorithmIdentifier(PkcsObjectIdentifier oid, byte[] encodedParameters)
 		{
 			algorithm = new AsnObjectIdentifier(oid);
 			if (encodedParameters != null)
@@ -48,7 +48,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			}
 		}
 
-		public PkcsObjectIdentifier Quatezo_U4C
+		public PkcsObjectIdentifier Oid
 		{
 			get { return algorithm.Oid; }
 		}
@@ -61,9 +61,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			get { return parameters == null ? null : parameters.Value; }
 		}
 
-		public Quatezo_SE Quatezo_K1C()
+		public PkcsAlgorithmIdentifier Clone()
 		{
-			Quatezo_SE copy = new Quatezo_SE();
+			PkcsAlgorithmIdentifier copy = new PkcsAlgorithmIdentifier();
 			copy.algorithm = algorithm;
 			if (parameters != null)
 			{
@@ -75,12 +75,12 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The hash of a digest or signature algorithm.
 		/// </summary>
-		public HashAlgorithmType Quatezo_ACD()
+		public HashAlgorithmType GetHashAlgorithm()
 		{
 			HashAlgorithmType hash;
-			if (!TryGetHash(Quatezo_U4C.Value, out hash))
+			if (!TryGetHash(Oid.Value, out hash))
 			{
-				throw new CryptographicException("Unsupported hash algorithm (" + Quatezo_U4C.Value + ").");
+				throw new CryptographicException("Unsupported hash algorithm (" + Oid.Value + ").");
 			}
 			return hash;
 		}
@@ -88,9 +88,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// The key algorithm of a public key or signature algorithm; A when unknown.
 		/// </summary>
-		public KeyAlgorithm Quatezo_YBD()
+		public KeyAlgorithm GetKeyAlgorithm()
 		{
-			switch (Quatezo_U4C.Value)
+			switch (Oid.Value)
 			{
 				case "1.2.840.113549.1.1.1":
 				case "1.2.840.113549.1.1.4":
@@ -115,10 +115,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// A new instance of the digest algorithm, or null when it is not known.
 		/// </summary>
-		public HashAlgorithm Quatezo_R2D()
+		public HashAlgorithm CreateHashAlgorithm()
 		{
 			HashAlgorithmType hash;
-			if (!TryGetHash(Quatezo_U4C.Value, out hash))
+			if (!TryGetHash(Oid.Value, out hash))
 			{
 				return null;
 			}
@@ -195,9 +195,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// The content-encryption algorithm with the IV (and RC2 key size) of the parameters and
 		/// the given key size, or null when the algorithm is not known.
 		/// </summary>
-		public SymmetricAlgorithm Quatezo_S2D(int keyBits)
+		public SymmetricAlgorithm CreateSymmetricAlgorithm(int keyBits)
 		{
-			SymmetricAlgorithm cipher = CreateCipher(Quatezo_U4C.Value);
+			SymmetricAlgorithm cipher = CreateCipher(Oid.Value);
 			if (cipher == null || parameters == null)
 			{
 				return null;
@@ -251,14 +251,14 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// length of 0 takes the algorithm's usual one. GOST is left to the platform: no algorithm
 		/// is made for it.
 		/// </summary>
-		public static void Quatezo_TSC(PkcsObjectIdentifier oid, int keyLength, out SymmetricAlgorithm algorithm, out Quatezo_SE identifier)
+		public static void CreateContentEncryptionAlgorithm(PkcsObjectIdentifier oid, int keyLength, out SymmetricAlgorithm algorithm, out PkcsAlgorithmIdentifier identifier)
 		{
 			int defaultLength;
 			switch (oid.Value)
 			{
 				case Gost28147:
 					algorithm = null;
-					identifier = new Quatezo_SE(oid);
+					identifier = new PkcsAlgorithmIdentifier(oid);
 					return;
 				case DesEde3Cbc:
 					defaultLength = 192;
@@ -303,7 +303,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			{
 				algorithmParameters = new AsnOctetString(algorithm.IV, true);
 			}
-			identifier = new Quatezo_SE(oid, AsnEncodingContext.GetEncoded(algorithmParameters));
+			identifier = new PkcsAlgorithmIdentifier(oid, AsnEncodingContext.GetEncoded(algorithmParameters));
 		}
 
 		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)

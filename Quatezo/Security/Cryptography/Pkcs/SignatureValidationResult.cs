@@ -2,33 +2,33 @@ using Quatezo.Security.Certificates;
 namespace Quatezo.Security.Cryptography.Pkcs
 {
     /// Specifies the validation status of the signature.
-                        internal class Quatezo_GH
+                        internal class SignatureValidationResult
                         {
         private SignatureValidationStatus status;
         CertificateVerificationStatus certificateStatus;
 
-                        public SignatureValidationStatus Quatezo_SHE {
+                        public SignatureValidationStatus Status {
                                 get { return status; }
         }
 
-                                public CertificateVerificationStatus Quatezo_THE {
+                                public CertificateVerificationStatus CertificateStatus {
                                 get { return certificateStatus; }
         }
 
                         /// <summary>
                         /// Stays true only while no error flag has been recorded.
                         /// </summary>
-                        public bool Quatezo_UHE {
+                        public bool IsValid {
             get { return (status == SignatureValidationStatus.NoError); }
         }
 
-                        internal void Quatezo_HGE(SignatureValidationStatus value) {
+                        internal void AddStatus(SignatureValidationStatus value) {
                 // NoError is skipped, so a success report never changes the stored status.
                 if (value != SignatureValidationStatus.NoError)
                                     status |= value;
         }
 
-                        internal void Quatezo_QGE(CertificateVerificationResult certificateResult) {
+                        internal void AddCertificateResult(CertificateVerificationResult certificateResult) {
                 // Append flags and errors.
                 certificateStatus |= certificateResult.Status;
             
@@ -41,13 +41,13 @@ namespace Quatezo.Security.Cryptography.Pkcs
                         /// Merges another record's flags into this one. The other record is not
                         /// changed.
                         /// </summary>
-                        internal void Quatezo_HFE(Quatezo_GH other) {
+                        internal void Merge(SignatureValidationResult other) {
             // Append flags and errors.
             status |= other.status;
             certificateStatus |= other.certificateStatus;
         }
 
-                        internal Quatezo_GH() {
+                        internal SignatureValidationResult() {
         }
     }
 }

@@ -4,9 +4,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
     /// <summary>
     /// List of capabilities. Every element is added as a SecureMimeCapability.
     /// </summary>
-    internal class Quatezo_IH : SetOf, IAsnSerializable
+    internal class SecureMimeCapabilityCollection : SetOf, IAsnSerializable
     {
-        internal Quatezo_IH() : base(AsnTag.M) {
+        internal SecureMimeCapabilityCollection() : base(AsnTag.M) {
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
                     throw new ArgumentNullException("oid");
 
                 foreach (SecureMimeCapability capability in this) {
-                    if (capability.Quatezo_U4C.Value == oid)
+                    if (capability.Oid.Value == oid)
                         return capability;
                 }
 
@@ -48,23 +48,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
             }
         }
 
-        public void Quatezo_L5C(SecureMimeCapability capability) {
+        public void Add(SecureMimeCapability capability) {
             if (capability == null)
                 throw new ArgumentNullException("capability");
             base.Add(capability);
         }
 
-        public void Quatezo_TAD(SecureMimeCapability capability) {
+        public void Remove(SecureMimeCapability capability) {
             if (capability == null)
                 throw new ArgumentNullException("capability");
             base.Remove(capability);
-        }
-
-        /// <summary>
-        /// Typed form of CopyTo. The array must have room from index onwards.
-        /// </summary>
-        public void Quatezo_YYC(SecureMimeCapability[] array, int index) {
-            CopyTo(array, index);
         }
     }
 }

@@ -6,19 +6,19 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	/// <summary>
 	/// DSA signature value: SEQUENCE {r INTEGER, s INTEGER}, and its raw form r || s.
 	/// </summary>
-	internal class Quatezo_EH : IAsnSerializable
+	internal class DsaSignatureValue : IAsnSerializable
 	{
 		private AsnInteger r;
 		private AsnInteger s;
 
-		public Quatezo_EH()
+		public DsaSignatureValue()
 		{
 		}
 
 		/// <summary>
 		/// From r || s, two big-endian halves of equal length.
 		/// </summary>
-		public Quatezo_EH(byte[] raw)
+		public DsaSignatureValue(byte[] raw)
 		{
 			if (raw == null || raw.Length == 0 || raw.Length % 2 != 0)
 			{
@@ -32,7 +32,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		/// <summary>
 		/// r || s, each half 20 bytes long or, for larger values, as long as the larger of them.
 		/// </summary>
-		public byte[] Quatezo_DCD()
+		public byte[] ToRawSignature()
 		{
 			byte[] first = Magnitude(r.Value);
 			byte[] second = Magnitude(s.Value);

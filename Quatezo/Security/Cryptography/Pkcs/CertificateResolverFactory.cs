@@ -3,17 +3,17 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 	using Quatezo.Security.Cryptography.X509Certificates;
 
 	/// <summary>
-	/// Factory for certificate resolvers. Quatezo_K7D searches the extra store and then the system
-	/// locations; Quatezo_M8D searches only the extra store.
+	/// Factory for certificate resolvers. Default searches the extra store and then the system
+	/// locations; ExtraStoreOnly searches only the extra store.
 	/// </summary>
-	internal abstract class Quatezo_XF {
-		public static readonly ICertificateResolver Quatezo_K7D = new StoreResolver(false);
-		internal static readonly ICertificateResolver Quatezo_M8D = new StoreResolver(true);
+	internal abstract class CertificateResolverFactory {
+		public static readonly ICertificateResolver Default = new StoreResolver(false);
+		internal static readonly ICertificateResolver ExtraStoreOnly = new StoreResolver(true);
 
-		private Quatezo_XF() {
+		private CertificateResolverFactory() {
 		}
 
-		public static ICertificateResolver Quatezo_L8D(params CertificateChain[] certificates) {
+		public static ICertificateResolver FromCertificates(params CertificateChain[] certificates) {
 			return new CertificateListResolver(certificates);
 		}
 
@@ -68,7 +68,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 							}
 						}
 					} 
-					return Quatezo_K7D.Resolve(recipientId, extraStore);
+					return Default.Resolve(recipientId, extraStore);
 			}
 		}
 
