@@ -70,7 +70,7 @@ class ImapConnection
 
         try
         {
-            // Busy-waits on the async connect so Quatezo_X9E keeps running; on failure the socket
+            // Busy-waits on the async connect so CheckAbort keeps running; on failure the socket
             // is closed before rethrowing.
             WaitForCompletion(result);
             connection.Quatezo_AOC(result);
@@ -83,7 +83,7 @@ class ImapConnection
             throw;
         }
 
-        _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection succeeded.");
+        _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Connection succeeded.");
     }
     #endregion
 
@@ -170,14 +170,14 @@ class ImapConnection
 
     public void UpgradeToSecure(Quatezo_SJ parameters)
     {
-        _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Upgrading connection to TLS/SSL.");
+        _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Upgrading connection to TLS/SSL.");
 
         // Debug settings are applied before the handshake so its traffic is traced too.
         _secureSocket = new Quatezo_UJ(_socket);
         SetDebug(_debugLevel, _debugHandler);
         _secureSocket.Quatezo_IPD = parameters;
         _secureSocket.Quatezo_UOC = _client.Timeout;
-        _secureSocket.Waiting = _client.Quatezo_X9E;
+        _secureSocket.Waiting = _client.CheckAbort;
 
         try
         {
@@ -192,7 +192,7 @@ class ImapConnection
             throw;
         }
 
-        _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection upgraded to TLS/SSL.");
+        _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Connection upgraded to TLS/SSL.");
     }
     #endregion
 
@@ -202,7 +202,7 @@ class ImapConnection
     {
         while (!asyncResult.IsCompleted)
         {
-            _client.Quatezo_X9E();
+            _client.CheckAbort();
 
             System.Threading.Thread.Sleep(1);
         }
@@ -306,7 +306,7 @@ class ImapConnection
             {
                 while (true)
                 {
-                    // One-second polls keep looping, and Quatezo_X9E runs between them while no
+                    // One-second polls keep looping, and CheckAbort runs between them while no
                     // data arrives.
                     bool dataAvailable = Poll(1000000);
 
@@ -314,7 +314,7 @@ class ImapConnection
                     {
                         break;
                     }
-                    _client.Quatezo_X9E();
+                    _client.CheckAbort();
                 }
             }
             #endregion
@@ -334,7 +334,7 @@ class ImapConnection
 
                 if (receivedBytes > 0)
                 {
-                    _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Received data: ", buffer, offset, receivedBytes);
+                    _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Received data: ", buffer, offset, receivedBytes);
                 }
                 break;
             }
@@ -366,7 +366,7 @@ class ImapConnection
                         break;
                     }
 
-                    _client.Quatezo_X9E();
+                    _client.CheckAbort();
                 }
             }
 
@@ -394,7 +394,7 @@ class ImapConnection
         // never get a zero return.
         if (receivedBytes == 0)
         {
-            _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+            _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Connection closed.");
             throw new ImapException(ImapStrings.ConnectionClosed, MailClientExceptionStatus.ConnectionClosed);
         }
 
@@ -437,7 +437,7 @@ class ImapConnection
                 sentBytes = _socket.Quatezo_JOC(buffer, offset, count, SocketFlags.None);
             }
 
-            _client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Sent data: ", buffer, offset, sentBytes);
+            _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Sent data: ", buffer, offset, sentBytes);
 
             offset += sentBytes;
             count -= sentBytes;

@@ -56,13 +56,6 @@ class ImapList
         return null;
     }
 
-    // The names ImapMessage and ImapUtils call these by.
-    public int Quatezo_MAD { get { return Count; } }
-    public object Quatezo_HAF(int index) { return GetItem(index); }
-    public string Quatezo_ODF(int index) { return GetString(index); }
-    public string Quatezo_ODF(int index, bool decode) { return GetString(index, decode); }
-    public static string Quatezo_MDD(object value, System.Text.Encoding encoding) { return ConvertToString(value, encoding); }
-
     public static ImapList Parse(string text, ImapResponse response, System.Text.Encoding encoding)
     {
         return new ImapList(new ImapListReader(text), response, false, encoding);
@@ -109,7 +102,7 @@ class ImapList
                     // The literal's bytes come from the response itself, not the text, so only its
                     // length appears in the line.
                     int Bytes = reader.ReadLiteralLength();
-                    var Buffer = response.Quatezo_HPF(Bytes);
+                    var Buffer = response.TakeLiteral(Bytes);
                     _items.Add(Buffer);
                     break;
                 case '"':

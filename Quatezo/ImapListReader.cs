@@ -76,7 +76,7 @@ class ImapListReader
         }
 
         // Digits that do not convert give -1, which ReadLiteralLength rejects; "{}" also gives -1.
-        int Result = ImapUtils.Quatezo_M3C(_text.Substring(_position, Index - _position), -1);
+        int Result = ImapUtils.ParseInt(_text.Substring(_position, Index - _position), -1);
         _position = Index;
 
         return Result;

@@ -17,7 +17,7 @@ class ImapResponse
 	/// <summary>
 	/// The next literal, which must have the length the text announced.
 	/// </summary>
-	public byte[] Quatezo_HPF(int length)
+	public byte[] TakeLiteral(int length)
 	{
 		if (_literals.Count == 0 || _literals.Peek().Length != length)
 		{

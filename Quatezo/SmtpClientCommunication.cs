@@ -102,7 +102,7 @@ class SmtpConnection
 			throw;
 		}
 
-		client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection succeeded.");
+		client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Connection succeeded.");
 	}
 
 	public void Close()
@@ -168,7 +168,7 @@ class SmtpConnection
 
 	public void UpgradeToSecure(Quatezo_SJ parameters)
 	{
-		client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Upgrading connection to TLS/SSL.");
+		client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Upgrading connection to TLS/SSL.");
 
 		secureSocket = new Quatezo_UJ(socket);
 		// Runs after secureSocket is assigned and before the handshake, so the handshake's debug
@@ -176,7 +176,7 @@ class SmtpConnection
 		SetDebug(debugLevel, debugHandler);
 		secureSocket.Quatezo_IPD = parameters;
 		secureSocket.Quatezo_UOC = client.Timeout;
-		secureSocket.Waiting = client.Quatezo_X9E;
+		secureSocket.Waiting = client.CheckAbort;
 
 		try {
 			secureSocket.Quatezo_TSE();
@@ -189,13 +189,13 @@ class SmtpConnection
 			throw;
 		}
 
-		client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection upgraded to TLS/SSL.");
+		client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Connection upgraded to TLS/SSL.");
 	}
 
 	void WaitForCompletion(IAsyncResult asyncResult)
 	{
 		while (!asyncResult.IsCompleted) {
-			client.Quatezo_X9E();
+			client.CheckAbort();
 			Thread.Sleep(1);
 		}
 	}
@@ -212,7 +212,7 @@ class SmtpConnection
 			else
 				sent = socket.Quatezo_JOC(buf, offset, count, SocketFlags.None);
 
-			client.Quatezo_JRE(TraceEventType.Transfer, Quatezo_OM.Info, "Sent data: ", buf, offset, sent);
+			client.Trace(TraceEventType.Transfer, MailTraceCategory.Info, "Sent data: ", buf, offset, sent);
 
 			offset += sent;
 			count -= sent;
@@ -229,11 +229,11 @@ class SmtpConnection
 
 		// Zero bytes means the peer closed the connection.
 		if (received == 0) {
-			client.Quatezo_JRE(TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+			client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Connection closed.");
 			throw new SmtpException("The server has closed the connection.", MailClientExceptionStatus.ConnectionClosed);
 		}
 
-		client.Quatezo_JRE(TraceEventType.Transfer, Quatezo_OM.Info, "Received data: ", receiveBuffer, 0, received);
+		client.Trace(TraceEventType.Transfer, MailTraceCategory.Info, "Received data: ", receiveBuffer, 0, received);
 
 		return received;
 	}
@@ -259,7 +259,7 @@ class SmtpConnection
 				int lineEnd = pending.IndexOf("\r\n");
 				if (lineEnd >= 0) {
 					string line = pending.Substring(0, lineEnd);
-					client.Quatezo_WBF(line);
+					client.TraceResponseLine(line);
 					text += line + "\r\n";
 					pending = pending.Substring(lineEnd + 2);
 
@@ -291,7 +291,7 @@ class SmtpConnection
 			responseText = "";
 			firstLineEnd = 0;
 			lastLinePrefix = null;
-			response.Quatezo_XAG();
+			response.Reset();
 		}
 
 		for (; ; ) {
@@ -303,7 +303,7 @@ class SmtpConnection
 				// The line needs a three-digit code plus a separator before its CRLF. For example,
 				// "250 OK" has its CRLF at index 6.
 				if (firstLineEnd >= 4) {
-					response.Quatezo_IDH(responseText, firstLineEnd);
+					response.SetFirstLine(responseText, firstLineEnd);
 
 					switch (responseText[3]) {
 						case ' ':
@@ -329,7 +329,7 @@ class SmtpConnection
 				if (lastLineStart >= 0) {
 					readState = 0;
 					// Adding 2 skips the CRLF, so the index points at the start of the final line.
-					response.Quatezo_LDH(responseText, lastLineStart + 2);
+					response.SetLastLine(responseText, lastLineStart + 2);
 					return response;
 				}
 			}

@@ -423,7 +423,7 @@ namespace Quatezo.Net
 
 				// When Quatezo_CRI is set, the USER command carries a suffix. The reply is then
 				// read in a loop that retries on an InvalidResponse error after calling
-				// Quatezo_B6G.Quatezo_IAG; any other FtpException ends the logon.
+				// DataAfterTerminator.Quatezo_IAG; any other FtpException ends the logon.
 				Quatezo_DAF("USER " + userName + Quatezo_CRI);
 
 				if (Quatezo_CRI != null)

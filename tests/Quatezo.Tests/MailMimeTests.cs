@@ -143,17 +143,17 @@ epilogue
 		[Fact]
 		public void MessageFromElsewhereIsRead()
 		{
-			var parsed = new Quatezo_WL();
-			parsed.Quatezo_W4C(new MemoryStream(Encoding.ASCII.GetBytes(Foreign)));
-			Assert.Equal("Grüße aus Köln and more", parsed.Quatezo_P4D);
-			Assert.Equal("André Pirard|PIRARD@vm1.ulg.ac.be", parsed.Quatezo_ALF[0].DisplayName + "|" + parsed.Quatezo_ALF[0].Address);
-			Assert.Equal("Élodie <elodie@example.com>, Bob Smith <bob@example.com>, Doe, Jane <jane@example.com>", parsed.Quatezo_DLF.ToString());
-			Assert.Equal(new DateTime(2003, 7, 1, 8, 52, 37), parsed.Quatezo_MEF.UniversalTime);
-			Assert.Equal(TimeSpan.FromHours(2), parsed.Quatezo_MEF.TimeZone);
-			Assert.Equal("<20030701105237.GA1234@example.org>", parsed.Quatezo_LEF.ToString());
-			Assert.Equal("<a1@example.org> <a2@example.org>", parsed.Quatezo_GLF.ToString());
-			Assert.Equal("=?utf-8?Q?kept_as_is?=", parsed.Quatezo_PJF["x-mailer"].Value);
-			Assert.Equal("Café crème, soft break and a trailing space ", parsed.Quatezo_QLF);
+			var parsed = new MimeMessage();
+			parsed.Load(new MemoryStream(Encoding.ASCII.GetBytes(Foreign)));
+			Assert.Equal("Grüße aus Köln and more", parsed.Subject);
+			Assert.Equal("André Pirard|PIRARD@vm1.ulg.ac.be", parsed.From[0].DisplayName + "|" + parsed.From[0].Address);
+			Assert.Equal("Élodie <elodie@example.com>, Bob Smith <bob@example.com>, Doe, Jane <jane@example.com>", parsed.To.ToString());
+			Assert.Equal(new DateTime(2003, 7, 1, 8, 52, 37), parsed.Date.UniversalTime);
+			Assert.Equal(TimeSpan.FromHours(2), parsed.Date.TimeZone);
+			Assert.Equal("<20030701105237.GA1234@example.org>", parsed.MessageId.ToString());
+			Assert.Equal("<a1@example.org> <a2@example.org>", parsed.InReplyTo.ToString());
+			Assert.Equal("=?utf-8?Q?kept_as_is?=", parsed.Headers["x-mailer"].Value);
+			Assert.Equal("Café crème, soft break and a trailing space ", parsed.BodyText);
 
 			var message = new MailMessage();
 			message.Load(new MemoryStream(Encoding.ASCII.GetBytes(Foreign)));
@@ -164,10 +164,10 @@ epilogue
 			Assert.Equal(new byte[] { 0, 1, 2, 3, 4, 5, 255 }, Content(message.Attachments[0]));
 
 			// Headers only, as IMAP hands them over: the body is not split.
-			var headers = new Quatezo_WL { Quatezo_QZB = Quatezo_DN.D };
-			headers.Quatezo_W4C(new MemoryStream(Encoding.ASCII.GetBytes(Foreign.Substring(0, Foreign.IndexOf("\n\n", StringComparison.Ordinal) + 1))));
-			Assert.Equal("Grüße aus Köln and more", headers.Quatezo_P4D);
-			Assert.Null(headers.Quatezo_QLF);
+			var headers = new MimeMessage { LoadOptions = MimeLoadOptions.D };
+			headers.Load(new MemoryStream(Encoding.ASCII.GetBytes(Foreign.Substring(0, Foreign.IndexOf("\n\n", StringComparison.Ordinal) + 1))));
+			Assert.Equal("Grüße aus Köln and more", headers.Subject);
+			Assert.Null(headers.BodyText);
 		}
 
 		// The signed part of a multipart/signed message (here with odd spacing and LF lines) is
@@ -194,10 +194,10 @@ epilogue
 
 			// As S/MIME decryption will do: the signed message read on its own becomes the body of
 			// another one, whose multipart/signed is then written from its parts.
-			var content = new Quatezo_WL();
-			content.Quatezo_W4C(new MemoryStream(Encoding.ASCII.GetBytes(raw)));
-			var outer = new Quatezo_WL();
-			outer.Quatezo_P4D = "outer";
+			var content = new MimeMessage();
+			content.Load(new MemoryStream(Encoding.ASCII.GetBytes(raw)));
+			var outer = new MimeMessage();
+			outer.Subject = "outer";
 			outer.SetBody(content);
 			var output = new MemoryStream();
 			outer.WriteTo(output, true);
@@ -283,8 +283,8 @@ epilogue
 		[InlineData("a", "a=\r\n", false)]
 		public void QuotedPrintable(string text, string encoded, bool canonical)
 		{
-			Assert.Equal(text, Run(output => new Quatezo_FQ(output, true), encoded));
-			if (canonical) Assert.Equal(encoded, Run(output => new Quatezo_GQ(output, false, true), text));
+			Assert.Equal(text, Run(output => new QuotedPrintableDecodingStream(output, true), encoded));
+			if (canonical) Assert.Equal(encoded, Run(output => new QuotedPrintableEncodingStream(output, false, true), text));
 		}
 
 		[Theory]
@@ -395,7 +395,7 @@ epilogue
 			Assert.Equal("<c1@x>", found[1].ContentId.ToString());
 			Assert.True(message.HasAttachment);
 
-			messages.SetMessageData(7, "BODY.PLAIN", found[0].Quatezo_RDF(Encoding.ASCII.GetBytes("Gr=C3=BC=C3=9Fe=\r\n")), (int) parts);
+			messages.SetMessageData(7, "BODY.PLAIN", found[0].CreateMimeStream(Encoding.ASCII.GetBytes("Gr=C3=BC=C3=9Fe=\r\n")), (int) parts);
 			Assert.Equal("Grüße", message.BodyText);
 			Assert.False(message.HasBodyHtml);
 

@@ -257,7 +257,7 @@ namespace Quatezo.Tests
 		[Fact]
 		public void MethodHandlesNameEveryPublicMethod()
 		{
-			foreach (FieldInfo field in typeof(Pop3Client).Assembly.GetType("Quatezo.Net.Mail.Quatezo_KQ").GetFields(BindingFlags.Public | BindingFlags.Static))
+			foreach (FieldInfo field in typeof(Pop3Client).Assembly.GetType("Quatezo.Net.Mail.Pop3ClientMethods").GetFields(BindingFlags.Public | BindingFlags.Static))
 				Assert.True(field.GetValue(null) != null, field.Name);
 		}
 
@@ -270,12 +270,12 @@ namespace Quatezo.Tests
 		public void DotUnstuffing(string[] chunks, string expected, bool ended)
 		{
 			var output = new MemoryStream();
-			var reader = new Quatezo_IQ(output);
+			var reader = new DotUnstuffingStream(output);
 			foreach (string chunk in chunks)
 				reader.Write(Encoding.ASCII.GetBytes(chunk), 0, chunk.Length);
 			Assert.Equal(expected, Encoding.ASCII.GetString(output.ToArray()));
-			Assert.Equal(ended, reader.Quatezo_A6G);
-			Assert.Equal(expected.Length, reader.Quatezo_Z5G);
+			Assert.Equal(ended, reader.TerminatorFound);
+			Assert.Equal(expected.Length, reader.BytesWritten);
 		}
 
 		[Theory]
@@ -284,7 +284,7 @@ namespace Quatezo.Tests
 		[InlineData("1  99999999999", 1, 99999999999L)]
 		public void ListLinesParse(string line, int number, long size)
 		{
-			Quatezo_JQ.Quatezo_F6G(line, out int n, out long s);
+			Pop3ResponseParser.ParseNumberAndSize(line, out int n, out long s);
 			Assert.Equal((number, size), (n, s));
 		}
 
@@ -294,7 +294,7 @@ namespace Quatezo.Tests
 		[InlineData("7 ", 7, "")]
 		public void UidlLinesParse(string line, int number, string uniqueId)
 		{
-			Quatezo_JQ.Quatezo_H6G(line, out int n, out string id);
+			Pop3ResponseParser.ParseNumberAndUniqueId(line, out int n, out string id);
 			Assert.Equal((number, uniqueId), (n, id));
 		}
 
@@ -303,8 +303,8 @@ namespace Quatezo.Tests
 		[InlineData("-ERR no such message")]
 		public void UnparsableListLinesAreInvalidResponses(string line)
 		{
-			Assert.Equal(MailClientExceptionStatus.InvalidResponse, Assert.Throws<Pop3Exception>(() => Quatezo_JQ.Quatezo_F6G(line, out int n, out long s)).Status);
-			Assert.Equal(MailClientExceptionStatus.InvalidResponse, Assert.Throws<Pop3Exception>(() => Quatezo_JQ.Quatezo_H6G(line, out int n, out string id)).Status);
+			Assert.Equal(MailClientExceptionStatus.InvalidResponse, Assert.Throws<Pop3Exception>(() => Pop3ResponseParser.ParseNumberAndSize(line, out int n, out long s)).Status);
+			Assert.Equal(MailClientExceptionStatus.InvalidResponse, Assert.Throws<Pop3Exception>(() => Pop3ResponseParser.ParseNumberAndUniqueId(line, out int n, out string id)).Status);
 		}
 
 		[Fact]

@@ -186,24 +186,24 @@ namespace Quatezo.Tests
 		public void SmimeRefusesWhatItCannotDo()
 		{
 			MailMessage message = Compose();
-			Assert.Equal(Quatezo_SL.Quatezo_R8F, Assert.Throws<MailException>(() => Smime.Validate(message)).Message);
-			Assert.Equal(Quatezo_SL.Quatezo_C8F, Assert.Throws<MailException>(() => Smime.Decrypt(message)).Message);
-			Assert.Equal(Quatezo_SL.Quatezo_L8F, Assert.Throws<ArgumentException>(() => Smime.Sign(message)).Message);
-			Assert.Equal(Quatezo_SL.Quatezo_H8F, Assert.Throws<ArgumentException>(() => Smime.Encrypt(message)).Message);
-			Assert.Equal(Quatezo_SL.Quatezo_G8F, Assert.Throws<ArgumentException>(() => Smime.Encrypt(message, (MessageEncryptionAlgorithm) 99, Certificate("bob"))).Message);
+			Assert.Equal(MailStrings.CannotValidateUnsignedMessage, Assert.Throws<MailException>(() => Smime.Validate(message)).Message);
+			Assert.Equal(MailStrings.MessageNotEncrypted, Assert.Throws<MailException>(() => Smime.Decrypt(message)).Message);
+			Assert.Equal(MailStrings.SignersRequired, Assert.Throws<ArgumentException>(() => Smime.Sign(message)).Message);
+			Assert.Equal(MailStrings.RecipientsRequired, Assert.Throws<ArgumentException>(() => Smime.Encrypt(message)).Message);
+			Assert.Equal(MailStrings.InvalidEncryptionAlgorithm, Assert.Throws<ArgumentException>(() => Smime.Encrypt(message, (MessageEncryptionAlgorithm) 99, Certificate("bob"))).Message);
 			// Without the signer's private key the message stays as it was.
 			Assert.Equal("The private key of the signer's certificate was not found.", Assert.Throws<CryptographicException>(() => Smime.Sign(message, Certificate("carol"))).Message);
 			Assert.Equal(Text, message.BodyText);
 
 			Smime.Sign(message, Certificate("alice"));
-			Assert.Equal(Quatezo_SL.Quatezo_N8F, Assert.Throws<MailException>(() => Smime.Sign(message, Certificate("alice"))).Message);
+			Assert.Equal(MailStrings.MessageAlreadySigned, Assert.Throws<MailException>(() => Smime.Sign(message, Certificate("alice"))).Message);
 			message.BodyText = "changed";
-			Assert.Equal(Quatezo_SL.Quatezo_F4F, Assert.Throws<MailException>(() => message.Save(new MemoryStream())).Message);
-			Assert.Equal(Quatezo_SL.Quatezo_F4F, Assert.Throws<MailException>(() => Smime.Encrypt(message, Certificate("bob"))).Message);
+			Assert.Equal(MailStrings.SignedContentModified, Assert.Throws<MailException>(() => message.Save(new MemoryStream())).Message);
+			Assert.Equal(MailStrings.SignedContentModified, Assert.Throws<MailException>(() => Smime.Encrypt(message, Certificate("bob"))).Message);
 
 			message = Compose();
 			Smime.Encrypt(message, Certificate("bob"));
-			Assert.Equal(Quatezo_SL.Quatezo_I8F, Assert.Throws<MailException>(() => Smime.Encrypt(message, Certificate("bob"))).Message);
+			Assert.Equal(MailStrings.MessageAlreadyEncrypted, Assert.Throws<MailException>(() => Smime.Encrypt(message, Certificate("bob"))).Message);
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace Quatezo.Tests
 		public void ConnectsPlainWithStartTlsAndOverTlsAndAuthenticates()
 		{
 			// The transport's method handles find every public method they name.
-			Assert.All(typeof(Quatezo_PQ).GetFields(BindingFlags.Public | BindingFlags.Static), field => Assert.NotNull(field.GetValue(null)));
+			Assert.All(typeof(SmtpClientMethods).GetFields(BindingFlags.Public | BindingFlags.Static), field => Assert.NotNull(field.GetValue(null)));
 
 			var cases = new[]
 			{

@@ -25,13 +25,13 @@ namespace Quatezo.Net.Mail
 		public ContentType(string contentType)
 		{
 			if (contentType == null) throw new ArgumentNullException("contentType");
-			Quatezo_WM reader = new Quatezo_WM(contentType);
+			PString reader = new PString(contentType);
 			reader.ParseCharacter();
 			string type = ReadToken(reader, "/;");
 			reader.ParseCharacter();
-			if (reader.Quatezo_CRF == '/')
+			if (reader.Current == '/')
 			{
-				reader.Quatezo_TVF();
+				reader.ReadCharacter();
 				reader.ParseCharacter();
 				type += "/" + ReadToken(reader, ";");
 			}
@@ -43,18 +43,18 @@ namespace Quatezo.Net.Mail
 			{
 				reader.ParseCharacter(';');
 				if (reader.Eof) break;
-				int start = reader.Quatezo_U2C;
+				int start = reader.Position;
 				string name = ReadToken(reader, "=;").ToLowerInvariant();
 				reader.ParseCharacter();
-				if (reader.Quatezo_CRF != '=' || name.Length == 0)
+				if (reader.Current != '=' || name.Length == 0)
 				{
 					// Not a parameter: skipped up to the next ';'.
-					if (reader.Quatezo_U2C == start) reader.Quatezo_TVF();
+					if (reader.Position == start) reader.ReadCharacter();
 					continue;
 				}
-				reader.Quatezo_TVF();
+				reader.ReadCharacter();
 				reader.ParseCharacter();
-				string value = reader.Quatezo_CRF == '"' ? reader.Quatezo_GRF().ToString() : ReadToken(reader, ";");
+				string value = reader.Current == '"' ? reader.ReadQuotedString().ToString() : ReadToken(reader, ";");
 				read.Add(new KeyValuePair<string, string>(name, value));
 			}
 			JoinExtendedParameters(read);
@@ -95,7 +95,7 @@ namespace Quatezo.Net.Mail
 			{
 				writer.Write("; ");
 				string value = parameter.Value;
-				if (!Quatezo_XP.IsAscii(value))
+				if (!MimeUtils.IsAscii(value))
 				{
 					// RFC 2231: name*=utf-8''percent-encoded
 					writer.Write(parameter.Key);
@@ -109,7 +109,7 @@ namespace Quatezo.Net.Mail
 				}
 				writer.Write(parameter.Key);
 				writer.Write('=');
-				writer.Write(IsToken(value) ? value : Quatezo_XP.Quatezo_SXF(value, '"', '"'));
+				writer.Write(IsToken(value) ? value : MimeUtils.Quote(value, '"', '"'));
 			}
 		}
 
@@ -123,11 +123,11 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// Reads up to white space, '(', '"' or one of the stop characters.
 		/// </summary>
-		private static string ReadToken(Quatezo_WM reader, string stops)
+		private static string ReadToken(PString reader, string stops)
 		{
 			StringBuilder token = new StringBuilder();
-			while (!reader.Eof && " \t\r\n(\"".IndexOf(reader.Quatezo_CRF) < 0 && stops.IndexOf(reader.Quatezo_CRF) < 0)
-				token.Append(reader.Quatezo_TVF());
+			while (!reader.Eof && " \t\r\n(\"".IndexOf(reader.Current) < 0 && stops.IndexOf(reader.Current) < 0)
+				token.Append(reader.ReadCharacter());
 			return token.ToString();
 		}
 
@@ -184,11 +184,11 @@ namespace Quatezo.Net.Mail
 						string[] fields = value.Split(new char[] { '\'' }, 3);
 						if (fields.Length == 3)
 						{
-							charset = Quatezo_XP.GetEncoding(fields[0]);
+							charset = MimeUtils.GetEncoding(fields[0]);
 							value = fields[2];
 						}
 					}
-					Quatezo_XP.DecodeEscapes(value, '%', false, bytes);
+					MimeUtils.DecodeEscapes(value, '%', false, bytes);
 				}
 				SetParameter(entry.Key, (charset ?? Encoding.UTF8).GetString(bytes.ToArray()));
 			}

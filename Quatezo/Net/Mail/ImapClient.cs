@@ -76,12 +76,12 @@ namespace Quatezo.Net.Mail
 
 		#region Transport callbacks
 
-		internal void Quatezo_JRE(TraceEventType eventType, Quatezo_OM category, string message)
+		internal void Trace(TraceEventType eventType, MailTraceCategory category, string message)
 		{
 			session.Trace(eventType, message);
 		}
 
-		internal void Quatezo_JRE(TraceEventType eventType, Quatezo_OM category, string message, byte[] data, int offset, int count)
+		internal void Trace(TraceEventType eventType, MailTraceCategory category, string message, byte[] data, int offset, int count)
 		{
 			session.Trace(eventType, message, data, offset, count);
 		}
@@ -90,7 +90,7 @@ namespace Quatezo.Net.Mail
 		/// Called by the transport while it waits: stops the operation when it was aborted or the
 		/// server has been silent longer than the timeout.
 		/// </summary>
-		internal void Quatezo_X9E()
+		internal void CheckAbort()
 		{
 			if (session.Aborted) throw new ImapException(ImapStrings.OperationAborted, MailClientExceptionStatus.OperationAborted);
 			if (session.TimedOut) throw new ImapException(ImapStrings.TimeoutExceeded, MailClientExceptionStatus.Timeout);
@@ -358,13 +358,13 @@ namespace Quatezo.Net.Mail
 		{
 			if (output == null) throw new ArgumentNullException("output");
 			if (!output.CanWrite) throw new ArgumentException(ImapStrings.StreamNotWritable, "output");
-			ImapMessagePart part = ImapMessagePart.Quatezo_WDF(partId);
+			ImapMessagePart part = ImapMessagePart.FromId(partId);
 			return (long) Run(3, delegate
 			{
-				byte[] data = FetchSection(UniqueIdSet(uniqueId).ToString(), "UID FETCH", part.Quatezo_LDF);
+				byte[] data = FetchSection(UniqueIdSet(uniqueId).ToString(), "UID FETCH", part.Section);
 				if (data == null) throw new ImapException(ImapStrings.MessagePartDownloadError, MailClientExceptionStatus.ProtocolError);
 				MimeEntity entity = new MimeEntity();
-				entity.Load(part.Quatezo_RDF(data), false);
+				entity.Load(part.CreateMimeStream(data), false);
 				byte[] content = entity.GetContent();
 				output.Write(content, 0, content.Length);
 				return (long) content.Length;
@@ -699,8 +699,8 @@ namespace Quatezo.Net.Mail
 			{
 				if (part.Kind != ImapMessagePartKind.Attachment && part.ContentType.MediaType == "text/" + subType)
 				{
-					byte[] data = FetchSection(message.SequenceNumber.ToString(CultureInfo.InvariantCulture), "FETCH", part.Quatezo_LDF);
-					if (data != null) messages.SetMessageData(message.SequenceNumber, key, part.Quatezo_RDF(data), (int) parts);
+					byte[] data = FetchSection(message.SequenceNumber.ToString(CultureInfo.InvariantCulture), "FETCH", part.Section);
+					if (data != null) messages.SetMessageData(message.SequenceNumber, key, part.CreateMimeStream(data), (int) parts);
 					return;
 				}
 			}

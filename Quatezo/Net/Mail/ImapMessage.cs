@@ -14,7 +14,7 @@ namespace Quatezo.Net.Mail
 		private string 							uniqueId;
 		private ImapMessageFlags 				flags;
 		private string[] 						keywords;
-		private Quatezo_WL 							messageData;
+		private MimeMessage 							messageData;
 		private EnvelopeParts 					validFields;
 		private long 							size;
 		private MailDateTime 					receivedDate;
@@ -63,14 +63,14 @@ namespace Quatezo.Net.Mail
 		/// Drops the sequence number or unique id when they were not asked for, and clears the
 		/// Bodies bit when no body text arrived, so ValidFields reflects only what was filled.
 		/// </summary>
-		internal void Quatezo_KJF(EnvelopeParts fields)
+		internal void RetainParts(EnvelopeParts fields)
 		{
 			if ((fields & EnvelopeParts.UniqueId) != EnvelopeParts.UniqueId) uniqueId = null;
 			if ((fields & EnvelopeParts.SequenceNumber) != EnvelopeParts.SequenceNumber) sequenceNumber = 0;
 			if (bodyText == null && bodyHtml == null) validFields &= ~EnvelopeParts.Bodies;
 		}
 
-		internal byte[] Quatezo_ZFF
+		internal byte[] RawHeaders
 		{
 			get
 			{
@@ -78,7 +78,7 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		internal byte[] Quatezo_AGF
+		internal byte[] RawMessage
 		{
 			get
 			{
@@ -90,7 +90,7 @@ namespace Quatezo.Net.Mail
 		{
 			sequenceNumber = number;
 			flags = ImapMessageFlags.None;
-			messageData = new Quatezo_WL();
+			messageData = new MimeMessage();
 			validFields = fields;
 		}
 
@@ -98,7 +98,7 @@ namespace Quatezo.Net.Mail
 		/// Routes one FETCH item by its name; names not listed are ignored. The value is cast
 		/// several ways up front because each item arrives in a different shape.
 		/// </summary>
-		internal void Quatezo_KAF(string name, object value, bool parseHeaders)
+		internal void SetFetchItem(string name, object value, bool parseHeaders)
 		{
 			ImapList _Collection = value as ImapList;
 			byte[] _Array = value as byte[];
@@ -137,7 +137,7 @@ namespace Quatezo.Net.Mail
 				}
 				case "RFC822.SIZE":
 				{
-					size = ImapUtils.Quatezo_ILF(ImapList.Quatezo_MDD(value, System.Text.Encoding.ASCII), 0);
+					size = ImapUtils.ParseLong(ImapList.ConvertToString(value, System.Text.Encoding.ASCII), 0);
 					break;
 				}
 				case "ENVELOPE":
@@ -149,8 +149,8 @@ namespace Quatezo.Net.Mail
 				{
 					if (_Collection != null)
 					{
-						flags = ImapUtils.Quatezo_IAF(_Collection);
-						keywords = ImapUtils.Quatezo_JLF(_Collection);
+						flags = ImapUtils.ParseFlags(_Collection);
+						keywords = ImapUtils.GetKeywords(_Collection);
 						// The Keywords flag tracks whether any keyword was returned, so it is set
 						// or cleared on every FLAGS item.
 						if (keywords != null) flags |= ImapMessageFlags.Keywords;
@@ -165,7 +165,7 @@ namespace Quatezo.Net.Mail
 				}
 				case "INTERNALDATE":
 				{
-					string _Value = ImapList.Quatezo_MDD(value, System.Text.Encoding.ASCII);
+					string _Value = ImapList.ConvertToString(value, System.Text.Encoding.ASCII);
 					// INTERNALDATE is parsed through a Date header so it uses the same date format
 					// rules; a value that does not parse leaves receivedDate null.
 					if (_Value != null) receivedDate = new MailHeader("Date", _Value).Value as MailDateTime;
@@ -188,10 +188,10 @@ namespace Quatezo.Net.Mail
 			string _Body;
 			try
 			{
-				Quatezo_WL _Data = new Quatezo_WL();
-				_Data.Quatezo_QZB = Quatezo_DN.D;
-				_Data.Quatezo_W4C(stream);
-				_Body = _Data.Quatezo_QLF;
+				MimeMessage _Data = new MimeMessage();
+				_Data.LoadOptions = MimeLoadOptions.D;
+				_Data.Load(stream);
+				_Body = _Data.BodyText;
 			}
 			catch (MimeException ex)
 			{
@@ -223,9 +223,9 @@ namespace Quatezo.Net.Mail
 			try
 			{
 				MemoryStream _Stream = new MemoryStream(headers, false);
-				Quatezo_WL _Data = new Quatezo_WL();
-				_Data.Quatezo_QZB = Quatezo_DN.D;
-				_Data.Quatezo_W4C(_Stream);
+				MimeMessage _Data = new MimeMessage();
+				_Data.LoadOptions = MimeLoadOptions.D;
+				_Data.Load(_Stream);
 				messageData = _Data;
 			}
 			catch (MimeException ex)
@@ -236,8 +236,8 @@ namespace Quatezo.Net.Mail
 				validFields &= EnvelopeParts.SimpleParts;
 				headersParsingError = ex;
 
-				messageData = new Quatezo_WL();
-				messageData.Quatezo_P4D = "Unparsable headers.";
+				messageData = new MimeMessage();
+				messageData.Subject = "Unparsable headers.";
 			}
 		}
 
@@ -249,31 +249,31 @@ namespace Quatezo.Net.Mail
 		{
 			try
 			{
-				if (envelope.Quatezo_MAD < 10) throw new ImapException("Unable to parse server response.", MailClientExceptionStatus.ParsingError);
+				if (envelope.Count < 10) throw new ImapException("Unable to parse server response.", MailClientExceptionStatus.ParsingError);
 
-				Quatezo_WL _Message = new Quatezo_WL();
+				MimeMessage _Message = new MimeMessage();
 
-				string _Date = envelope.Quatezo_ODF(0);
-				if (_Date != null) _Message.Quatezo_PJF.Add("Date", _Date);
+				string _Date = envelope.GetString(0);
+				if (_Date != null) _Message.Headers.Add("Date", _Date);
 
-				string _Subject = envelope.Quatezo_ODF(1, true);
-				if (_Subject != null) _Message.Quatezo_PJF.Add("Subject", _Subject);
+				string _Subject = envelope.GetString(1, true);
+				if (_Subject != null) _Message.Headers.Add("Subject", _Subject);
 
-				_Message.Quatezo_PJF.Add(new MailHeader("From", ParseAddresses(envelope.Quatezo_HAF(2))));
-				MailAddressCollection _Del = ParseAddresses(envelope.Quatezo_HAF(3));
+				_Message.Headers.Add(new MailHeader("From", ParseAddresses(envelope.GetItem(2))));
+				MailAddressCollection _Del = ParseAddresses(envelope.GetItem(3));
 				// Only the first Sender address is kept; Sender falls back to the first From
 				// address when this is absent.
-				if (_Del.Count > 0) _Message.Quatezo_PJF.Add(new MailHeader("Sender", _Del[0]));
-				_Message.Quatezo_PJF.Add(new MailHeader("Reply-To", ParseAddresses(envelope.Quatezo_HAF(4))));
-				_Message.Quatezo_PJF.Add(new MailHeader("To", ParseAddresses(envelope.Quatezo_HAF(5))));
-				_Message.Quatezo_PJF.Add(new MailHeader("Cc", ParseAddresses(envelope.Quatezo_HAF(6))));
-				_Message.Quatezo_PJF.Add(new MailHeader("Bcc", ParseAddresses(envelope.Quatezo_HAF(7))));
+				if (_Del.Count > 0) _Message.Headers.Add(new MailHeader("Sender", _Del[0]));
+				_Message.Headers.Add(new MailHeader("Reply-To", ParseAddresses(envelope.GetItem(4))));
+				_Message.Headers.Add(new MailHeader("To", ParseAddresses(envelope.GetItem(5))));
+				_Message.Headers.Add(new MailHeader("Cc", ParseAddresses(envelope.GetItem(6))));
+				_Message.Headers.Add(new MailHeader("Bcc", ParseAddresses(envelope.GetItem(7))));
 
-				string _InReplyTo = envelope.Quatezo_ODF(8);
-				if (_InReplyTo != null) _Message.Quatezo_PJF.Add("In-Reply-To", _InReplyTo);
+				string _InReplyTo = envelope.GetString(8);
+				if (_InReplyTo != null) _Message.Headers.Add("In-Reply-To", _InReplyTo);
 
-				string _ID = envelope.Quatezo_ODF(9);
-				if (_ID != null) _Message.Quatezo_PJF.Add("Message-ID", _ID);
+				string _ID = envelope.GetString(9);
+				if (_ID != null) _Message.Headers.Add("Message-ID", _ID);
 
 				messageData = _Message;
 			}
@@ -284,16 +284,16 @@ namespace Quatezo.Net.Mail
 				validFields &= ~EnvelopeParts.SimpleParts;
 				headersParsingError = ex;
 
-				messageData = new Quatezo_WL();
-				messageData.Quatezo_P4D = "Unparsable envelope.";
+				messageData = new MimeMessage();
+				messageData.Subject = "Unparsable envelope.";
 			}
 			catch (MimeException ex)
 			{
 				validFields &= ~EnvelopeParts.SimpleParts;
 				headersParsingError = ex;
 
-				messageData = new Quatezo_WL();
-				messageData.Quatezo_P4D = "Unparsable envelope.";
+				messageData = new MimeMessage();
+				messageData.Subject = "Unparsable envelope.";
 			}
 		}
 
@@ -303,24 +303,24 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		private void ParseBodyStructure(ImapList structure, string section, ImapMessagePartKind kind)
 		{
-			if (structure.Quatezo_MAD < 2) return;
+			if (structure.Count < 2) return;
 
-			string _Main = structure.Quatezo_ODF(0);
+			string _Main = structure.GetString(0);
 			// A null first field means a multipart: leading nested lists are the child parts, and
 			// the first plain string after them is the subtype.
 			if (_Main == null)
 			{
 				string _Sub = null;
 				int _Length = 0;
-				for (int i = 0; i < structure.Quatezo_MAD; i++)
+				for (int i = 0; i < structure.Count; i++)
 				{
-					if (structure.Quatezo_HAF(i) is ImapList)
+					if (structure.GetItem(i) is ImapList)
 					{
 						_Length = i + 1;
 					}
 					else
 					{
-						_Sub = structure.Quatezo_ODF(i);
+						_Sub = structure.GetString(i);
 						break;
 					}
 				}
@@ -331,7 +331,7 @@ namespace Quatezo.Net.Mail
 					{
 						isSignedOrEncrypted = true;
 	
-						ImapList _SubCollection = structure.Quatezo_HAF(0) as ImapList;
+						ImapList _SubCollection = structure.GetItem(0) as ImapList;
 						// For signed content only the first child, the signed body, is walked; the
 						// signature part is not listed.
 						if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + "1.", kind);
@@ -342,7 +342,7 @@ namespace Quatezo.Net.Mail
 						// body is listed the same way.
 						for(int i = 0; i < _Length; i++)
 						{
-							ImapList _SubCollection = structure.Quatezo_HAF(i) as ImapList;
+							ImapList _SubCollection = structure.GetItem(i) as ImapList;
 							if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + (i + 1) + ".", kind);
 						}
 					}
@@ -351,7 +351,7 @@ namespace Quatezo.Net.Mail
 						// The first child of a mixed or related container keeps the parent kind;
 						// the rest become linked resources for "related" and attachments for
 						// anything else.
-						ImapList _SubCollection = structure.Quatezo_HAF(0) as ImapList;
+						ImapList _SubCollection = structure.GetItem(0) as ImapList;
 						if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + "1.", kind);
 	
 						if (string.Compare(_Sub, "related", true, System.Globalization.CultureInfo.InvariantCulture) == 0)
@@ -365,7 +365,7 @@ namespace Quatezo.Net.Mail
 	
 						for(int i = 1; i < _Length; i++)
 						{
-							_SubCollection = structure.Quatezo_HAF(i) as ImapList;
+							_SubCollection = structure.GetItem(i) as ImapList;
 							if (_SubCollection != null) ParseBodyStructure(_SubCollection, section + (i + 1) + ".", kind);
 						}
 					}
@@ -375,9 +375,9 @@ namespace Quatezo.Net.Mail
 			{
 				// A leaf needs at least type, subtype, parameters, id, description and encoding to
 				// be read.
-				if (structure.Quatezo_MAD < 6) return;
+				if (structure.Count < 6) return;
 
-				string _Sub = structure.Quatezo_ODF(1);
+				string _Sub = structure.GetString(1);
 				if (string.Compare(_Main, "application", true, System.Globalization.CultureInfo.InvariantCulture) == 0 && _Sub != null)
 				{
 					// Encrypted or signed leaves are flagged and not listed as parts.
@@ -404,14 +404,14 @@ namespace Quatezo.Net.Mail
 				if (_Sub == null) _Sub = "unknown";
 				else _Sub = _Sub.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 
-				string _ContentID = structure.Quatezo_ODF(3);
-				string _Description = structure.Quatezo_ODF(4);
-				string _ContentTransferEncoding = structure.Quatezo_ODF(5);
+				string _ContentID = structure.GetString(3);
+				string _Description = structure.GetString(4);
+				string _ContentTransferEncoding = structure.GetString(5);
 				if (_ContentTransferEncoding == null) _ContentTransferEncoding = "7bit";
 				else _ContentTransferEncoding = _ContentTransferEncoding.ToLower(System.Globalization.CultureInfo.InvariantCulture);
-				uint _Length = ImapUtils.Quatezo_SDF(structure.Quatezo_ODF(6), 0);
+				uint _Length = ImapUtils.ParseUInt(structure.GetString(6), 0);
 
-				ImapList _Parameters = structure.Quatezo_HAF(2) as ImapList;
+				ImapList _Parameters = structure.GetItem(2) as ImapList;
 				string _Charset = null;
 				string _FileName = null;
 				if (_Parameters != null)
@@ -419,10 +419,10 @@ namespace Quatezo.Net.Mail
 					// Parameters come as name, value pairs; stepping by two and stopping one short
 					// skips an unpaired last name. The first charset and first name win over
 					// repeats.
-					for(int i = 0; i < _Parameters.Quatezo_MAD - 1; i += 2)
+					for(int i = 0; i < _Parameters.Count - 1; i += 2)
 					{
-						string _Name = _Parameters.Quatezo_ODF(i);
-						string _Value = _Parameters.Quatezo_ODF(i + 1, true);
+						string _Name = _Parameters.GetString(i);
+						string _Value = _Parameters.GetString(i + 1, true);
 						if (string.Compare(_Name, "charset", true, System.Globalization.CultureInfo.InvariantCulture) == 0)
 						{
 							if (_Charset == null) _Charset = _Value;
@@ -464,14 +464,14 @@ namespace Quatezo.Net.Mail
 			ImapList _List = addresses as ImapList;
 			if (_List == null) return _Result;
 
-			for(int i = 0; i < _List.Quatezo_MAD; i++)
+			for(int i = 0; i < _List.Count; i++)
 			{
-				ImapList _Item = _List.Quatezo_HAF(i) as ImapList;
-				if (_Item != null && _Item.Quatezo_MAD >= 4)
+				ImapList _Item = _List.GetItem(i) as ImapList;
+				if (_Item != null && _Item.Count >= 4)
 				{
-					string _DisplayName = _Item.Quatezo_ODF(0, true);
-					string _Name = _Item.Quatezo_ODF(2);
-					string _Host = _Item.Quatezo_ODF(3);
+					string _DisplayName = _Item.GetString(0, true);
+					string _Name = _Item.GetString(2);
+					string _Host = _Item.GetString(3);
 
 					// The display name goes through a Subject header to decode encoded words the
 					// same way a subject is decoded.
@@ -486,7 +486,7 @@ namespace Quatezo.Net.Mail
 					}
 					else 										_Address = new MailAddress((string)null, _DisplayName);
 
-					_Result.Quatezo_Y5C(_Address);
+					_Result._Add_(_Address);
 				}
 			}
 			return _Result;
@@ -582,7 +582,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_MEF;
+				return messageData.Date;
 			}
 		}
 
@@ -598,7 +598,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_ALF;
+				return messageData.From;
 			}
 		}
 
@@ -606,9 +606,9 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				MailAddress _Del = messageData.Quatezo_BLF;
+				MailAddress _Del = messageData.Sender;
 				if (_Del != null) return _Del;
-				else if (messageData.Quatezo_ALF.Count > 0) return messageData.Quatezo_ALF[0];
+				else if (messageData.From.Count > 0) return messageData.From[0];
 				else return null;
 			}
 		}
@@ -617,7 +617,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_CLF;
+				return messageData.ReplyTo;
 			}
 		}
 
@@ -625,7 +625,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_DLF;
+				return messageData.To;
 			}
 		}
 
@@ -633,7 +633,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_ELF;
+				return messageData.CC;
 			}
 		}
 
@@ -641,7 +641,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_FLF;
+				return messageData.Bcc;
 			}
 		}
 
@@ -649,7 +649,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_LEF;
+				return messageData.MessageId;
 			}
 		}
 
@@ -657,7 +657,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_GLF;
+				return messageData.InReplyTo;
 			}
 		}
 
@@ -665,7 +665,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_P4D;
+				return messageData.Subject;
 			}
 		}
 
@@ -673,7 +673,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return messageData.Quatezo_PJF;
+				return messageData.Headers;
 			}
 		}
 

@@ -114,7 +114,7 @@ namespace Quatezo.Net.Mail
 		{
 			// Wraps the non-generic list enumerator. Changing the collection while enumerating
 			// therefore fails the same way ArrayList enumeration does.
-			return global::Quatezo_D.Quatezo_Q3B<ImapMessage>(((IEnumerable) this).GetEnumerator());
+			return global::EnumerableHelper.As<ImapMessage>(((IEnumerable) this).GetEnumerator());
 		}
 
 		/// <summary>
@@ -249,7 +249,7 @@ namespace Quatezo.Net.Mail
 				if (!_uniqueIdTable.Contains(uniqueId))
 					_uniqueIdTable.Add(uniqueId, info);
 			}
-			info.Quatezo_KAF(key, value, parse);
+			info.SetFetchItem(key, value, parse);
 		}
 
 		bool ICollection<ImapMessage>.Remove(ImapMessage item)
@@ -483,7 +483,7 @@ namespace Quatezo.Net.Mail
 		internal void RetainParts(EnvelopeParts parts)
 		{
 			foreach (ImapMessage info in _list)
-				info.Quatezo_KJF(parts);
+				info.RetainParts(parts);
 
 			if ((parts & EnvelopeParts.UniqueId) != EnvelopeParts.UniqueId)
 				_uniqueIdTable.Clear();

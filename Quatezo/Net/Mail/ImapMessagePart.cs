@@ -11,11 +11,11 @@ namespace Quatezo.Net.Mail
 		private readonly string 			fileName;
 		private readonly long 				length;
 		private readonly ContentType 		contentType;
-		private readonly Quatezo_UM 			transferEncoding;
+		private readonly ContentTransferEncoding 			transferEncoding;
 		private readonly string 			section;
 		private readonly ImapMessagePartKind kind;
 
-		internal string Quatezo_MDF
+		internal string SubType
 		{
 			get
 			{
@@ -47,7 +47,7 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		internal string Quatezo_LDF
+		internal string Section
 		{
 			get
 			{
@@ -71,7 +71,7 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		internal Quatezo_UM Quatezo_UM
+		internal ContentTransferEncoding ContentTransferEncoding
 		{
 			get
 			{
@@ -87,7 +87,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				return section + "/" + (int)transferEncoding.Quatezo_YSC;
+				return section + "/" + (int)transferEncoding.TransferEncoding;
 			}
 		}
 
@@ -105,15 +105,15 @@ namespace Quatezo.Net.Mail
 			section = _SectionParts[0];
 
 			int _Encoding;
-			if (_SectionParts.Length == 2) 	_Encoding = ImapUtils.Quatezo_M3C(_SectionParts[1], 0);
+			if (_SectionParts.Length == 2) 	_Encoding = ImapUtils.ParseInt(_SectionParts[1], 0);
 			else 							_Encoding = (int)TransferEncoding.Binary;
-			transferEncoding = new Quatezo_UM((TransferEncoding)_Encoding);
-			if (!transferEncoding.Quatezo_NNF) throw new ArgumentException("Specified section ID is invalid.", "sectionId");
+			transferEncoding = new ContentTransferEncoding((TransferEncoding)_Encoding);
+			if (!transferEncoding.IsValid) throw new ArgumentException("Specified section ID is invalid.", "sectionId");
 
 			contentType = new ContentType("application/octet-stream");
 		}
 
-		internal static ImapMessagePart Quatezo_WDF(string sectionId)
+		internal static ImapMessagePart FromId(string sectionId)
 		{
 			return new ImapMessagePart(sectionId);
 		}
@@ -133,8 +133,8 @@ namespace Quatezo.Net.Mail
 			if (this.contentType == null) this.contentType = new ContentType("application/octet-stream");
 
 			_Header = new MailHeader("Content-Transfer-Encoding", contentTransferEncoding);
-			this.transferEncoding = _Header.Value as Quatezo_UM;
-			if (this.transferEncoding == null || !this.transferEncoding.Quatezo_NNF) this.transferEncoding = new Quatezo_UM(TransferEncoding.Binary);
+			this.transferEncoding = _Header.Value as ContentTransferEncoding;
+			if (this.transferEncoding == null || !this.transferEncoding.IsValid) this.transferEncoding = new ContentTransferEncoding(TransferEncoding.Binary);
 			
 			this.subType = subType;
 			this.contentId = (contentId == null || contentId.Length == 0) ? null : new MessageIdentifier(contentId);
@@ -149,7 +149,7 @@ namespace Quatezo.Net.Mail
 		/// blank line, so the result reads as a standalone MIME entity. Returns null when the data
 		/// is not a byte array.
 		/// </summary>
-		internal MemoryStream Quatezo_RDF(object data)
+		internal MemoryStream CreateMimeStream(object data)
 		{
 			byte[] _Array = data as byte[];
 			if (_Array == null) return null;

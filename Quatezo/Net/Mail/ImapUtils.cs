@@ -160,9 +160,9 @@ namespace Quatezo.Net.Mail
 		internal static string[] GetKeywords(ImapList list)
 		{
 			System.Collections.ArrayList keywords = null;
-			for (int index=0; index < list.Quatezo_MAD; ++index)
+			for (int index=0; index < list.Count; ++index)
 			{
-				string item = list.Quatezo_ODF(index);
+				string item = list.GetString(index);
 				if (item != null && !item.StartsWith("\\"))
 				{
 					if (keywords == null)
@@ -249,9 +249,9 @@ namespace Quatezo.Net.Mail
 		internal static ImapMessageFlags ParseFlags(ImapList list)
 		{
 			ImapMessageFlags flags = ImapMessageFlags.None;
-			for (int index=0; index < list.Quatezo_MAD; ++index)
+			for (int index=0; index < list.Count; ++index)
 			{
-				string item = list.Quatezo_ODF(index);
+				string item = list.GetString(index);
 				if (item == null)
 					continue;
 
@@ -337,13 +337,6 @@ namespace Quatezo.Net.Mail
 			result.Append(')');
 			return result;
 		}
-
-		// The names ImapMessage, ImapMessagePart, ImapListReader and ImapCriterion call these by.
-		internal static long Quatezo_ILF(string text, long defaultValue) { return ParseLong(text, defaultValue); }
-		internal static uint Quatezo_SDF(string text, uint defaultValue) { return ParseUInt(text, defaultValue); }
-		internal static int Quatezo_M3C(string text, int defaultValue) { return ParseInt(text, defaultValue); }
-		internal static ImapMessageFlags Quatezo_IAF(ImapList list) { return ParseFlags(list); }
-		internal static string[] Quatezo_JLF(ImapList list) { return GetKeywords(list); }
 		internal static string Quote(string value) { return QuoteIfNeeded(value) ?? QuoteString(value); }
 		internal static void EnsureCorrectCustomFlags(string[] keywords) { ValidateKeywords(keywords); }
 

@@ -46,7 +46,7 @@ namespace Quatezo.Net.Mail
 		{
 			if (!string.IsNullOrEmpty(displayName))
 			{
-				Quatezo_VM.Quatezo_G3C(writer, displayName, false, false);
+				HeaderWordWriter.WriteWord(writer, displayName, false, false);
 				if (address == null) return;
 				writer.Write(" <");
 				writer.Write(address);

@@ -38,11 +38,6 @@ namespace Quatezo.Net.Mail
 			return _Add_(address);
 		}
 
-		internal void Quatezo_Y5C(MailAddress address)
-		{
-			_Add_(address);
-		}
-
 		public new MailAddress this[int index]
 		{
 			get { return (MailAddress) base[index]; }
@@ -61,7 +56,7 @@ namespace Quatezo.Net.Mail
 
 		IEnumerator<MailAddress> IEnumerable<MailAddress>.GetEnumerator()
 		{
-			return Quatezo_D.As<MailAddress>(GetEnumerator());
+			return EnumerableHelper.As<MailAddress>(GetEnumerator());
 		}
 
 		internal static MailAddressCollection Parse(string text)
@@ -69,7 +64,7 @@ namespace Quatezo.Net.Mail
 			MailAddressCollection result = new MailAddressCollection();
 			foreach (string item in Split(text))
 			{
-				MailAddress address = ParseMailbox(new Quatezo_WM(item));
+				MailAddress address = ParseMailbox(new PString(item));
 				if (address != null) result._Add_(address);
 			}
 			return result;
@@ -108,46 +103,46 @@ namespace Quatezo.Net.Mail
 		/// Reads one mailbox: [group-name ":"] [phrase] "&lt;" addr-spec "&gt;", or an addr-spec
 		/// with an optional comment after it. Null when the item holds no address.
 		/// </summary>
-		private static MailAddress ParseMailbox(Quatezo_WM reader)
+		private static MailAddress ParseMailbox(PString reader)
 		{
 			reader.ParseCharacter();
-			int start = reader.Quatezo_U2C;
+			int start = reader.Position;
 			string phrase = ReadPhrase(reader);
-			if (reader.Quatezo_CRF == ':')
+			if (reader.Current == ':')
 			{
-				reader.Quatezo_TVF();
+				reader.ReadCharacter();
 				reader.ParseCharacter();
-				start = reader.Quatezo_U2C;
+				start = reader.Position;
 				phrase = ReadPhrase(reader);
 			}
 			string displayName = null;
-			if (reader.Quatezo_CRF == '<')
+			if (reader.Current == '<')
 			{
 				displayName = phrase;
 			}
 			else
 			{
-				reader.Quatezo_U2C = start;
+				reader.Position = start;
 			}
-			Quatezo_SM mailbox = Quatezo_SM.Quatezo_L3C(reader);
-			if (mailbox == null || mailbox.Quatezo_U8D) return null;
-			reader.Quatezo_VVF();
-			if (displayName == null && reader.Quatezo_CRF == '(') displayName = reader.ReadComment().Trim();
+			AddressSpecification mailbox = AddressSpecification.Parse(reader);
+			if (mailbox == null || mailbox.IsEmpty) return null;
+			reader.SkipWhiteSpace();
+			if (displayName == null && reader.Current == '(') displayName = reader.ReadComment().Trim();
 			return new MailAddress(mailbox.ToString(), displayName == null || displayName.Length == 0 ? null : MailHeader.DecodeMimeHeader(displayName));
 		}
 
 		/// <summary>
 		/// Reads atoms, quoted strings and dots up to any other character, joined by single spaces.
 		/// </summary>
-		private static string ReadPhrase(Quatezo_WM reader)
+		private static string ReadPhrase(PString reader)
 		{
 			StringBuilder phrase = new StringBuilder();
 			while (!reader.Eof)
 			{
 				string word;
-				if (reader.Quatezo_CRF == '"') word = reader.Quatezo_GRF().ToString();
-				else if (Quatezo_WM.Quatezo_SVF(reader.Quatezo_CRF)) word = reader.Quatezo_UVF().ToString();
-				else if (reader.Quatezo_CRF == '.') word = reader.Quatezo_TVF().ToString();
+				if (reader.Current == '"') word = reader.ReadQuotedString().ToString();
+				else if (PString.IsAtomCharacter(reader.Current)) word = reader.ReadAtom().ToString();
+				else if (reader.Current == '.') word = reader.ReadCharacter().ToString();
 				else break;
 				if (phrase.Length > 0 && word != ".") phrase.Append(' ');
 				phrase.Append(word);

@@ -67,14 +67,14 @@ namespace Quatezo.Net.Mail
 					case "message-id":
 					case "resent-message-id":
 					case "content-id":
-						return MessageIdentifier.Parse(new Quatezo_WM(text), true);
+						return MessageIdentifier.Parse(new PString(text), true);
 					case "in-reply-to":
 					case "references":
-						return MessageIdentifierCollection.Parse(new Quatezo_WM(text));
+						return MessageIdentifierCollection.Parse(new PString(text));
 					case "content-type":
 						return new ContentType(text);
 					case "content-transfer-encoding":
-						return Quatezo_UM.Parse(text);
+						return ContentTransferEncoding.Parse(text);
 					case "subject":
 					case "comments":
 					case "content-description":
@@ -97,7 +97,7 @@ namespace Quatezo.Net.Mail
 		/// Writes "Name: value" and CRLF. Structured values write themselves; text goes in RFC 2047
 		/// encoded words when it is not ASCII, or when decoded text holds "=?".
 		/// </summary>
-		internal void Encode(Quatezo_ZM writer)
+		internal void Encode(HeaderWriter writer)
 		{
 			writer.Write(name);
 			writer.Write(": ");
@@ -105,8 +105,8 @@ namespace Quatezo.Net.Mail
 			string text = value as string ?? ToString();
 			if (structured != null)
 				structured.Encode(writer);
-			else if (!Quatezo_XP.IsAscii(text) || IsText(name) && text.IndexOf("=?", StringComparison.Ordinal) >= 0)
-				Quatezo_VM.Quatezo_TXF(writer, writer, text);
+			else if (!MimeUtils.IsAscii(text) || IsText(name) && text.IndexOf("=?", StringComparison.Ordinal) >= 0)
+				HeaderWordWriter.WriteEncodedWords(writer, writer, text);
 			else
 				writer.Write(text);
 			writer.WriteLine();
@@ -131,7 +131,7 @@ namespace Quatezo.Net.Mail
 			foreach (Match match in EncodedWord.Matches(text))
 			{
 				string between = text.Substring(position, match.Index - position);
-				Encoding charset = Quatezo_XP.GetEncoding(match.Groups[1].Value);
+				Encoding charset = MimeUtils.GetEncoding(match.Groups[1].Value);
 				byte[] bytes = charset == null ? null : DecodeWord(match.Groups[2].Value, match.Groups[3].Value);
 				if (!afterWord || between.Trim().Length > 0 || bytes == null || !charset.Equals(pendingCharset))
 				{
@@ -175,7 +175,7 @@ namespace Quatezo.Net.Mail
 				}
 			}
 			MemoryStream bytes = new MemoryStream();
-			Quatezo_XP.DecodeEscapes(text, '=', true, bytes);
+			MimeUtils.DecodeEscapes(text, '=', true, bytes);
 			return bytes.ToArray();
 		}
 	}

@@ -58,8 +58,8 @@ namespace Quatezo.Net.Mail
 
 		private void Check(object item)
 		{
-			if (item == null) throw new ArgumentNullException("item", Quatezo_SL.Quatezo_QTF);
-			if (!itemType.IsInstanceOfType(item)) throw new ArgumentException(Quatezo_SL.Quatezo_RTF, "item");
+			if (item == null) throw new ArgumentNullException("item", MailStrings.NullItemInCollection);
+			if (!itemType.IsInstanceOfType(item)) throw new ArgumentException(MailStrings.InvalidItemType, "item");
 		}
 
 		public IEnumerator GetEnumerator()

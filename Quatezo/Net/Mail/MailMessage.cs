@@ -22,7 +22,7 @@ namespace Quatezo.Net.Mail
 	[Serializable]
 	public class MailMessage
 	{
-		private Quatezo_WL message = new Quatezo_WL();
+		private MimeMessage message = new MimeMessage();
 		private MimeEntity textPart;
 		private MimeEntity htmlPart;
 		private string bodyText;
@@ -38,13 +38,13 @@ namespace Quatezo.Net.Mail
 
 		public MailHeaderCollection Headers
 		{
-			get { return message.Quatezo_PJF; }
+			get { return message.Headers; }
 		}
 
 		public string Subject
 		{
-			get { return message.Quatezo_P4D; }
-			set { message.Quatezo_P4D = value; }
+			get { return message.Subject; }
+			set { message.Subject = value; }
 		}
 
 		/// <summary>
@@ -52,30 +52,30 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public MailAddressCollection From
 		{
-			get { return message.Quatezo_ALF; }
+			get { return message.From; }
 			set { Headers.Set("From", value); }
 		}
 
 		public MailAddress Sender
 		{
-			get { return message.Quatezo_BLF; }
+			get { return message.Sender; }
 		}
 
 		public MailAddressCollection ReplyTo
 		{
-			get { return message.Quatezo_CLF; }
+			get { return message.ReplyTo; }
 			set { Headers.Set("Reply-To", value); }
 		}
 
 		public MailAddressCollection To
 		{
-			get { return message.Quatezo_DLF; }
+			get { return message.To; }
 			set { Headers.Set("To", value); }
 		}
 
 		public MailAddressCollection CC
 		{
-			get { return message.Quatezo_ELF; }
+			get { return message.CC; }
 			set { Headers.Set("Cc", value); }
 		}
 
@@ -84,19 +84,19 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public MailAddressCollection Bcc
 		{
-			get { return message.Quatezo_FLF; }
+			get { return message.Bcc; }
 			set { Headers.Set("Bcc", value); }
 		}
 
 		public MailDateTime Date
 		{
-			get { return message.Quatezo_MEF; }
+			get { return message.Date; }
 			set { Headers.Set("Date", value); }
 		}
 
 		public MessageIdentifier MessageId
 		{
-			get { return message.Quatezo_LEF; }
+			get { return message.MessageId; }
 		}
 
 		/// <summary>
@@ -169,8 +169,8 @@ namespace Quatezo.Net.Mail
 		public void Load(Stream stream)
 		{
 			if (stream == null) throw new ArgumentNullException("stream");
-			Quatezo_WL read = new Quatezo_WL();
-			read.Quatezo_W4C(stream);
+			MimeMessage read = new MimeMessage();
+			read.Load(stream);
 			message = read;
 			Sort();
 		}
@@ -281,7 +281,7 @@ namespace Quatezo.Net.Mail
 		private void EnsureBuilt()
 		{
 			if (IsBuilt()) return;
-			if (IsSigned()) throw new MailException(Quatezo_SL.Quatezo_F4F);
+			if (IsSigned()) throw new MailException(MailStrings.SignedContentModified);
 			Build();
 		}
 
@@ -341,10 +341,10 @@ namespace Quatezo.Net.Mail
 		/// puts it with the signature in a multipart/signed body (RFC 8551 3.5.3); the other
 		/// fields stay.
 		/// </summary>
-		internal void Quatezo_ECD(HashAlgorithmType algorithm, CertificateWrapper[] certificates)
+		internal void Sign(HashAlgorithmType algorithm, CertificateWrapper[] certificates)
 		{
-			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_L8F);
-			if (IsSigned()) throw new MailException(Quatezo_SL.Quatezo_N8F);
+			if (certificates.Length == 0) throw new ArgumentException(MailStrings.SignersRequired);
+			if (IsSigned()) throw new MailException(MailStrings.MessageAlreadySigned);
 			byte[] content = BodyBytes();
 			SignedData signedData = new SignedData(new ContentInfo(content), true);
 			foreach (CertificateWrapper certificate in certificates)
@@ -363,7 +363,7 @@ namespace Quatezo.Net.Mail
 		/// Checks the signature of a multipart/signed body, or of an application/pkcs7-mime
 		/// signed-data one, and the signers' certificates.
 		/// </summary>
-		internal MailSignatureValidationResult Quatezo_Q8F()
+		internal MailSignatureValidationResult Validate()
 		{
 			SignedData signedData;
 			string smimeType = SmimeType();
@@ -379,7 +379,7 @@ namespace Quatezo.Net.Mail
 			}
 			else
 			{
-				throw new MailException(Quatezo_SL.Quatezo_R8F);
+				throw new MailException(MailStrings.CannotValidateUnsignedMessage);
 			}
 			SignatureValidationResult result = signedData.Validate();
 			List<X509Certificate2> signers = new List<X509Certificate2>();
@@ -392,7 +392,7 @@ namespace Quatezo.Net.Mail
 		/// Encrypts the body for the certificates into an application/pkcs7-mime enveloped-data
 		/// body (RFC 8551 3.3); the other fields stay.
 		/// </summary>
-		internal void Quatezo_R9C(MessageEncryptionAlgorithm algorithm, CertificateWrapper[] certificates)
+		internal void Encrypt(MessageEncryptionAlgorithm algorithm, CertificateWrapper[] certificates)
 		{
 			string oid;
 			int keyLength = 0;
@@ -406,10 +406,10 @@ namespace Quatezo.Net.Mail
 				case MessageEncryptionAlgorithm.AES128: oid = "2.16.840.1.101.3.4.1.2"; break;
 				case MessageEncryptionAlgorithm.AES192: oid = "2.16.840.1.101.3.4.1.22"; break;
 				case MessageEncryptionAlgorithm.AES256: oid = "2.16.840.1.101.3.4.1.42"; break;
-				default: throw new ArgumentException(Quatezo_SL.Quatezo_G8F);
+				default: throw new ArgumentException(MailStrings.InvalidEncryptionAlgorithm);
 			}
-			if (certificates.Length == 0) throw new ArgumentException(Quatezo_SL.Quatezo_H8F);
-			if (SmimeType() == "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_I8F);
+			if (certificates.Length == 0) throw new ArgumentException(MailStrings.RecipientsRequired);
+			if (SmimeType() == "enveloped-data") throw new MailException(MailStrings.MessageAlreadyEncrypted);
 			EnvelopedData envelope = new EnvelopedData(new ContentInfo(BodyBytes()), new PkcsObjectIdentifier(oid), keyLength);
 			foreach (CertificateWrapper certificate in certificates)
 				envelope.RecipientInfos.Add(new KeyTransRecipientInfo(certificate));
@@ -423,9 +423,9 @@ namespace Quatezo.Net.Mail
 		/// Decrypts an application/pkcs7-mime enveloped-data body with the private key of a
 		/// recipient's certificate (from the certificate stores) and puts what it held in its place.
 		/// </summary>
-		internal void Quatezo_U9C()
+		internal void Decrypt()
 		{
-			if (SmimeType() != "enveloped-data") throw new MailException(Quatezo_SL.Quatezo_C8F);
+			if (SmimeType() != "enveloped-data") throw new MailException(MailStrings.MessageNotEncrypted);
 			EnvelopedData envelope = new EnvelopedData();
 			envelope.Decode(message.GetContent());
 			envelope.Decrypt();

@@ -20,7 +20,7 @@ namespace Quatezo.Net.Mail
 		public MessageIdentifier(string messageId)
 		{
 			if (messageId == null) throw new ArgumentNullException("messageId");
-			id = ((MessageIdentifier) Parse(new Quatezo_WM(messageId), false)).id;
+			id = ((MessageIdentifier) Parse(new PString(messageId), false)).id;
 		}
 
 		private MessageIdentifier(StringBuilder id)
@@ -42,25 +42,25 @@ namespace Quatezo.Net.Mail
 		/// Reads one identifier: "&lt;id&gt;", or (obsolete form) a word without brackets. White
 		/// space inside the brackets is dropped. With whole set, only CFWS may follow it.
 		/// </summary>
-		internal static IMailHeader Parse(Quatezo_WM reader, bool whole)
+		internal static IMailHeader Parse(PString reader, bool whole)
 		{
 			reader.ParseCharacter();
 			if (reader.Eof) throw new MimeException("Message identifier expected.");
 			StringBuilder id = new StringBuilder();
-			if (reader.Quatezo_CRF == '<')
+			if (reader.Current == '<')
 			{
-				reader.Quatezo_TVF();
-				while (!reader.Eof && reader.Quatezo_CRF != '>')
+				reader.ReadCharacter();
+				while (!reader.Eof && reader.Current != '>')
 				{
-					char ch = reader.Quatezo_TVF();
+					char ch = reader.ReadCharacter();
 					if (!char.IsWhiteSpace(ch)) id.Append(ch);
 				}
-				reader.Quatezo_EWF('>');
+				reader.SkipOptional('>');
 			}
 			else
 			{
-				while (!reader.Eof && " \t\r\n,;(<".IndexOf(reader.Quatezo_CRF) < 0)
-					id.Append(reader.Quatezo_TVF());
+				while (!reader.Eof && " \t\r\n,;(<".IndexOf(reader.Current) < 0)
+					id.Append(reader.ReadCharacter());
 			}
 			if (whole)
 			{

@@ -77,7 +77,7 @@ namespace Quatezo.Net.Mail
 			}
 			// All parsing is done by the private parsing constructor, which reads identifiers from
 			// the wrapped text.
-			return new MessageIdentifierCollection( new Quatezo_WM( messageIDs ) );
+			return new MessageIdentifierCollection( new PString( messageIDs ) );
 		} // op Implicit
 
 		#endregion
@@ -186,7 +186,7 @@ namespace Quatezo.Net.Mail
 		#region Internal methods
 
 		// Parses message ids from a string
-		private MessageIdentifierCollection( Quatezo_WM header ) : this()
+		private MessageIdentifierCollection( PString header ) : this()
 		{
 			// The loop stops only at end of input or when parsing throws.
 			while ( true )
@@ -211,7 +211,7 @@ namespace Quatezo.Net.Mail
 		} // c'tor
 
 		// Header parser
-		internal static IMailHeader Parse( Quatezo_WM header )
+		internal static IMailHeader Parse( PString header )
 		{
 			return new MessageIdentifierCollection( header );
 		} // Parse
@@ -228,7 +228,7 @@ namespace Quatezo.Net.Mail
 		{
 			// This adapts the base class's untyped enumerator so foreach can yield
 			// MessageIdentifier items.
-			return Quatezo_D.As<MessageIdentifier>( GetEnumerator() );
+			return EnumerableHelper.As<MessageIdentifier>( GetEnumerator() );
 		}
 
 		/// <summary>

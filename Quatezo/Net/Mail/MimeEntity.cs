@@ -50,8 +50,8 @@ namespace Quatezo.Net.Mail
 			get
 			{
 				MailHeader header = headers["Content-Transfer-Encoding"];
-				Quatezo_UM encoding = header == null ? null : header.Value as Quatezo_UM;
-				return encoding != null && encoding.Quatezo_NNF ? encoding.Quatezo_YSC : TransferEncoding.SevenBit;
+				ContentTransferEncoding encoding = header == null ? null : header.Value as ContentTransferEncoding;
+				return encoding != null && encoding.IsValid ? encoding.TransferEncoding : TransferEncoding.SevenBit;
 			}
 		}
 
@@ -131,15 +131,15 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public void SetContent(byte[] data, string name, string mediaType)
 		{
-			if (readOnly) throw new MailException(Quatezo_SL.Quatezo_OTF);
+			if (readOnly) throw new MailException(MailStrings.CannotChangeReadOnlyMessage);
 			ContentType type = new ContentType(mediaType);
 			bool text = type.MediaType.StartsWith("text/", StringComparison.Ordinal);
 			if (text && type.CharSet == null)
 				type.SetParameter("charset", Array.TrueForAll(data, b => b < 128) ? "us-ascii" : IsUtf8(data) ? "utf-8" : null);
 			if (name != null) type.SetParameter("name", name);
 			headers.Set("Content-Type", type);
-			headers.Set("Content-Transfer-Encoding", new Quatezo_UM(text ? TransferEncoding.QuotedPrintable : TransferEncoding.Base64));
-			if (name != null) headers.Set("Content-Disposition", new ContentType("attachment; filename=" + Quatezo_XP.Quatezo_SXF(name, '"', '"')));
+			headers.Set("Content-Transfer-Encoding", new ContentTransferEncoding(text ? TransferEncoding.QuotedPrintable : TransferEncoding.Base64));
+			if (name != null) headers.Set("Content-Disposition", new ContentType("attachment; filename=" + MimeUtils.Quote(name, '"', '"')));
 			else headers.Remove("Content-Disposition");
 			body = Encode(data, text);
 			parts = null;
@@ -192,7 +192,7 @@ namespace Quatezo.Net.Mail
 				return Encoding.ASCII.GetBytes(base64.Length == 0 ? "" : base64 + "\r\n");
 			}
 			MemoryStream output = new MemoryStream();
-			Quatezo_GQ encoder = new Quatezo_GQ(output, false, true);
+			QuotedPrintableEncodingStream encoder = new QuotedPrintableEncodingStream(output, false, true);
 			encoder.Write(data, 0, data.Length);
 			encoder.Close();
 			byte[] encoded = output.ToArray();
@@ -225,7 +225,7 @@ namespace Quatezo.Net.Mail
 					return Convert.FromBase64String(base64.ToString().PadRight((base64.Length + 3) / 4 * 4, '='));
 				case TransferEncoding.QuotedPrintable:
 					MemoryStream output = new MemoryStream();
-					Quatezo_FQ decoder = new Quatezo_FQ(output, true);
+					QuotedPrintableDecodingStream decoder = new QuotedPrintableDecodingStream(output, true);
 					decoder.Write(body, 0, body.Length);
 					decoder.Close();
 					return output.ToArray();
@@ -239,7 +239,7 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public string GetText()
 		{
-			Encoding charset = Quatezo_XP.GetEncoding(ContentType.CharSet);
+			Encoding charset = MimeUtils.GetEncoding(ContentType.CharSet);
 			if (charset == null || charset.CodePage == 20127) charset = Encoding.UTF8;
 			return charset.GetString(GetContent());
 		}
@@ -409,7 +409,7 @@ namespace Quatezo.Net.Mail
 			else
 			{
 				StringWriter text = new StringWriter(CultureInfo.InvariantCulture);
-				Quatezo_ZM writer = new Quatezo_ZM(text);
+				HeaderWriter writer = new HeaderWriter(text);
 				foreach (MailHeader header in headers)
 				{
 					MailHeaderValueCollection list = header.Value as MailHeaderValueCollection;

@@ -18,7 +18,7 @@ namespace Quatezo.Net.Mail
 	public class Pop3Client : IDisposable
 	{
 		private readonly MailClientSession session;
-		private Quatezo_NQ connection;
+		private Pop3Connection connection;
 		private string serverName;
 		private string timestamp;
 		private readonly List<string> capabilities = new List<string>();
@@ -59,7 +59,7 @@ namespace Quatezo.Net.Mail
 		{
 			get
 			{
-				if (connection == null) throw new InvalidOperationException(Quatezo_OQ.Quatezo_Q9E);
+				if (connection == null) throw new InvalidOperationException(Pop3Strings.NotConnected);
 				List<string> mechanisms = new List<string>();
 				foreach (string capability in capabilities)
 				{
@@ -74,18 +74,18 @@ namespace Quatezo.Net.Mail
 
 		#region Transport callbacks
 
-		internal void Quatezo_JRE(TraceEventType eventType, Quatezo_OM category, string message)
+		internal void Trace(TraceEventType eventType, MailTraceCategory category, string message)
 		{
 			session.Trace(eventType, message);
 		}
 
-		internal void Quatezo_JRE(TraceEventType eventType, Quatezo_OM category, string message, byte[] data, int offset, int count)
+		internal void Trace(TraceEventType eventType, MailTraceCategory category, string message, byte[] data, int offset, int count)
 		{
 			session.Trace(eventType, message, data, offset, count);
 		}
 
 		/// <summary>True once the operation is aborted: the transport then checks before each wait, even while data keeps coming.</summary>
-		internal bool Quatezo_A7G
+		internal bool IsAborted
 		{
 			get { return session.Aborted; }
 		}
@@ -94,10 +94,10 @@ namespace Quatezo.Net.Mail
 		/// Called by the transport while it waits: stops the operation when it was aborted or the
 		/// server has been silent longer than the timeout.
 		/// </summary>
-		internal void Quatezo_X9E()
+		internal void CheckAbort()
 		{
-			if (session.Aborted) throw new Pop3Exception(Quatezo_OQ.Quatezo_Z9E, MailClientExceptionStatus.OperationAborted);
-			if (session.TimedOut) throw new Pop3Exception(Quatezo_OQ.Quatezo_UOC, MailClientExceptionStatus.Timeout);
+			if (session.Aborted) throw new Pop3Exception(Pop3Strings.OperationAborted, MailClientExceptionStatus.OperationAborted);
+			if (session.TimedOut) throw new Pop3Exception(Pop3Strings.TimeoutExceeded, MailClientExceptionStatus.Timeout);
 		}
 
 		#endregion
@@ -108,11 +108,11 @@ namespace Quatezo.Net.Mail
 		{
 			Run(0, delegate
 			{
-				if (connection != null) throw new InvalidOperationException(Quatezo_OQ.Quatezo_NWC);
+				if (connection != null) throw new InvalidOperationException(Pop3Strings.AlreadyConnected);
 				this.serverName = serverName;
 				try
 				{
-					connection = new Quatezo_NQ(this, null, serverName, serverPort);
+					connection = new Pop3Connection(this, null, serverName, serverPort);
 				}
 				catch (SocketException e)
 				{
@@ -135,7 +135,7 @@ namespace Quatezo.Net.Mail
 		/// <summary>Reads the greeting (and its APOP timestamp), learns the capabilities, runs STLS for the explicit mode.</summary>
 		private void Greet(SecurityMode security)
 		{
-			if (security == SecurityMode.Implicit) connection.Quatezo_CCF(TlsParameters());
+			if (security == SecurityMode.Implicit) connection.UpgradeToSecure(TlsParameters());
 			string greeting = CheckStatus(ReadStatus());
 			int start = greeting.IndexOf('<'), end = greeting.IndexOf('>', start + 1);
 			timestamp = start >= 0 && end > start ? greeting.Substring(start, end - start + 1) : null;
@@ -144,7 +144,7 @@ namespace Quatezo.Net.Mail
 			if (security == SecurityMode.Explicit)
 			{
 				Execute("STLS");
-				connection.Quatezo_CCF(TlsParameters());
+				connection.UpgradeToSecure(TlsParameters());
 				Capabilities();
 			}
 		}
@@ -169,15 +169,15 @@ namespace Quatezo.Net.Mail
 		{
 			Run(1, delegate
 			{
-				if (authenticated) throw new InvalidOperationException(Quatezo_OQ.Quatezo_KIF);
-				if (userName == null || password == null) throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, Quatezo_OQ.Quatezo_JIF, method));
+				if (authenticated) throw new InvalidOperationException(Pop3Strings.AlreadyAuthenticated);
+				if (userName == null || password == null) throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, Pop3Strings.CredentialsRequired, method));
 				MailClientAuthenticationMethod[] supported = SupportedAuthenticationMethods;
 				if (method == MailClientAuthenticationMethod.Auto)
 					method = supported[0];
 				else if (!Enum.IsDefined(typeof(MailClientAuthenticationMethod), method))
-					throw new ArgumentException(Quatezo_OQ.Quatezo_VEF, "method");
+					throw new ArgumentException(Pop3Strings.UnknownAuthenticationMethod, "method");
 				else if (Array.IndexOf(supported, method) < 0)
-					throw new Pop3Exception(string.Format(CultureInfo.InvariantCulture, Quatezo_OQ.Quatezo_MIF, method), MailClientExceptionStatus.ProtocolError);
+					throw new Pop3Exception(string.Format(CultureInfo.InvariantCulture, Pop3Strings.AuthenticationMethodNotSupported, method), MailClientExceptionStatus.ProtocolError);
 
 				if (method == MailClientAuthenticationMethod.ClearText)
 				{
@@ -191,7 +191,7 @@ namespace Quatezo.Net.Mail
 				else
 				{
 					MailAuthentication sasl = new MailAuthentication(method, userName, password, "pop", serverName);
-					Sasl(MailAuthentication.GetName(method), sasl.Next, Quatezo_OQ.Quatezo_DFF);
+					Sasl(MailAuthentication.GetName(method), sasl.Next, Pop3Strings.BadDigestMd5Response);
 				}
 				authenticated = true;
 				return null;
@@ -214,7 +214,7 @@ namespace Quatezo.Net.Mail
 		{
 			Run(1, delegate
 			{
-				if (authenticated) throw new InvalidOperationException(Quatezo_OQ.Quatezo_KIF);
+				if (authenticated) throw new InvalidOperationException(Pop3Strings.AlreadyAuthenticated);
 				if (method == SspiAuthenticationMethod.Auto)
 				{
 					foreach (SspiAuthenticationMethod offered in new[] { SspiAuthenticationMethod.Negotiate, SspiAuthenticationMethod.Kerberos, SspiAuthenticationMethod.Ntlm })
@@ -225,7 +225,7 @@ namespace Quatezo.Net.Mail
 							break;
 						}
 					}
-					if (method == SspiAuthenticationMethod.Auto) throw new Pop3Exception(string.Format(CultureInfo.InvariantCulture, Quatezo_OQ.Quatezo_MIF, method), MailClientExceptionStatus.ProtocolError);
+					if (method == SspiAuthenticationMethod.Auto) throw new Pop3Exception(string.Format(CultureInfo.InvariantCulture, Pop3Strings.AuthenticationMethodNotSupported, method), MailClientExceptionStatus.ProtocolError);
 				}
 				MailSspiAuthentication sspi = new MailSspiAuthentication(method, targetName ?? "pop/" + serverName, userName, password, domain);
 				Sasl(MailSspiAuthentication.GetName(method), sspi.Next, null);
@@ -315,7 +315,7 @@ namespace Quatezo.Net.Mail
 			{
 				int count;
 				long size;
-				Quatezo_JQ.Quatezo_F6G(Execute("STAT"), out count, out size);
+				Pop3ResponseParser.ParseNumberAndSize(Execute("STAT"), out count, out size);
 				return new Pop3MailboxInfo(size, count);
 			});
 		}
@@ -326,7 +326,7 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public Pop3MessageCollection ListMessages(Pop3EnvelopeParts parts)
 		{
-			if (parts == Pop3EnvelopeParts.None) throw new ArgumentException(Quatezo_OQ.Quatezo_RFF, "parts");
+			if (parts == Pop3EnvelopeParts.None) throw new ArgumentException(Pop3Strings.NoFieldsSpecified, "parts");
 			return (Pop3MessageCollection) Run(2, delegate
 			{
 				List<KeyValuePair<int, long>> list = new List<KeyValuePair<int, long>>();
@@ -335,7 +335,7 @@ namespace Quatezo.Net.Mail
 				{
 					int number;
 					long size;
-					Quatezo_JQ.Quatezo_F6G(line, out number, out size);
+					Pop3ResponseParser.ParseNumberAndSize(line, out number, out size);
 					list.Add(new KeyValuePair<int, long>(number, size));
 				}
 				Dictionary<int, string> uniqueIds = (parts & Pop3EnvelopeParts.UniqueId) != 0 ? UniqueIds(null) : null;
@@ -359,15 +359,15 @@ namespace Quatezo.Net.Mail
 		public Pop3Message DownloadPop3Message(int sequenceNumber, Pop3EnvelopeParts parts)
 		{
 			CheckNumber(sequenceNumber);
-			if (parts == Pop3EnvelopeParts.None) throw new ArgumentException(Quatezo_OQ.Quatezo_RFF, "parts");
+			if (parts == Pop3EnvelopeParts.None) throw new ArgumentException(Pop3Strings.NoFieldsSpecified, "parts");
 			return (Pop3Message) Run(2, delegate
 			{
 				long size = 0;
 				if ((parts & Pop3EnvelopeParts.Size) != 0)
 				{
 					int number;
-					Quatezo_JQ.Quatezo_F6G(Execute("LIST " + Number(sequenceNumber)), out number, out size);
-					if (number != sequenceNumber) throw new Pop3Exception(Quatezo_OQ.Quatezo_U7G, MailClientExceptionStatus.InvalidResponse);
+					Pop3ResponseParser.ParseNumberAndSize(Execute("LIST " + Number(sequenceNumber)), out number, out size);
+					if (number != sequenceNumber) throw new Pop3Exception(Pop3Strings.MessageNumberMismatch, MailClientExceptionStatus.InvalidResponse);
 				}
 				string uniqueId = null;
 				if ((parts & Pop3EnvelopeParts.UniqueId) != 0) UniqueIds(sequenceNumber).TryGetValue(sequenceNumber, out uniqueId);
@@ -412,7 +412,7 @@ namespace Quatezo.Net.Mail
 				}
 				catch (Exception e) when (e is UnauthorizedAccessException || e is NotSupportedException || e is DirectoryNotFoundException)
 				{
-					throw new ArgumentException(Quatezo_OQ.Quatezo_VYC, "localPath", e);
+					throw new ArgumentException(Pop3Strings.InvalidLocalPath, "localPath", e);
 				}
 				using (output)
 					return Download("RETR " + Number(sequenceNumber), output);
@@ -491,7 +491,7 @@ namespace Quatezo.Net.Mail
 		{
 			return (string) Run(1, delegate
 			{
-				if (pendingResponse == null) throw new InvalidOperationException(Quatezo_OQ.Quatezo_F8G);
+				if (pendingResponse == null) throw new InvalidOperationException(Pop3Strings.NotAwaitingResponse);
 				bool multiline = pendingResponse.Value;
 				pendingResponse = null;
 				string status = ReadStatus();
@@ -513,18 +513,18 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		private object Run(int state, Func<object> operation)
 		{
-			if (disposed) throw new ObjectDisposedException(GetType().Name, Quatezo_OQ.Quatezo_R2B);
-			if (!session.Begin()) throw new InvalidOperationException(Quatezo_OQ.Quatezo_H9E);
+			if (disposed) throw new ObjectDisposedException(GetType().Name, Pop3Strings.ObjectDisposed);
+			if (!session.Begin()) throw new InvalidOperationException(Pop3Strings.OperationPending);
 			try
 			{
-				if (state >= 1 && connection == null) throw new InvalidOperationException(Quatezo_OQ.Quatezo_Q9E);
-				if (state >= 2 && !authenticated) throw new InvalidOperationException(Quatezo_OQ.Quatezo_T9E);
+				if (state >= 1 && connection == null) throw new InvalidOperationException(Pop3Strings.NotConnected);
+				if (state >= 2 && !authenticated) throw new InvalidOperationException(Pop3Strings.NotLoggedIn);
 				return operation();
 			}
 			catch (Exception) when (disposed)
 			{
 				Close();
-				throw new ObjectDisposedException(GetType().Name, Quatezo_OQ.Quatezo_CAF);
+				throw new ObjectDisposedException(GetType().Name, Pop3Strings.DisposedDuringOperation);
 			}
 			catch (SocketException e)
 			{
@@ -549,7 +549,7 @@ namespace Quatezo.Net.Mail
 
 		private void Close()
 		{
-			if (connection != null) connection.Quatezo_W9E();
+			if (connection != null) connection.Close();
 			connection = null;
 			authenticated = false;
 			pendingResponse = null;
@@ -563,9 +563,9 @@ namespace Quatezo.Net.Mail
 
 		private void Send(string command)
 		{
-			if (pendingResponse != null) throw new InvalidOperationException(Quatezo_OQ.Quatezo_WAF);
+			if (pendingResponse != null) throw new InvalidOperationException(Pop3Strings.PreviousResponseNotReceived);
 			session.Touch();
-			connection.Quatezo_G7G(Encoding.GetBytes(command + "\r\n"));
+			connection.Send(Encoding.GetBytes(command + "\r\n"));
 		}
 
 		/// <summary>Sends a command and reads its status line; returns the text after "+OK", a "-ERR" fails with the server's text.</summary>
@@ -579,7 +579,7 @@ namespace Quatezo.Net.Mail
 		{
 			session.Touch();
 			int received;
-			return connection.Quatezo_YBF(out received);
+			return connection.ReadLine(out received);
 		}
 
 		private static string CheckStatus(string status)
@@ -588,22 +588,22 @@ namespace Quatezo.Net.Mail
 			if (status.StartsWith("-ERR", StringComparison.Ordinal))
 			{
 				string text = status.Substring(4).Trim();
-				throw new Pop3Exception(text.Length == 0 ? Quatezo_OQ.Quatezo_LKF : text, MailClientExceptionStatus.ProtocolError);
+				throw new Pop3Exception(text.Length == 0 ? Pop3Strings.UnclassifiableError : text, MailClientExceptionStatus.ProtocolError);
 			}
-			throw new Pop3Exception(Quatezo_OQ.Quatezo_SBF, MailClientExceptionStatus.InvalidResponse);
+			throw new Pop3Exception(Pop3Strings.InvalidResponse, MailClientExceptionStatus.InvalidResponse);
 		}
 
 		/// <summary>Reads the data of a multi-line response up to the final "." into the stream, dot-stuffing undone; returns its length.</summary>
 		private long ReadData(Stream output, bool progress)
 		{
-			Quatezo_IQ reader = new Quatezo_IQ(output);
-			while (!reader.Quatezo_A6G)
+			DotUnstuffingStream reader = new DotUnstuffingStream(output);
+			while (!reader.TerminatorFound)
 			{
 				session.Touch();
-				int count = connection.Quatezo_XRE(reader, false);
-				if (progress) OnProgress(new Pop3ProgressEventArgs(MailClientTransferState.Receiving, reader.Quatezo_Z5G, count));
+				int count = connection.ReadData(reader, false);
+				if (progress) OnProgress(new Pop3ProgressEventArgs(MailClientTransferState.Receiving, reader.BytesWritten, count));
 			}
-			return reader.Quatezo_Z5G;
+			return reader.BytesWritten;
 		}
 
 		/// <summary>The lines of a multi-line response.</summary>
@@ -630,15 +630,15 @@ namespace Quatezo.Net.Mail
 			string uniqueId;
 			if (sequenceNumber != null)
 			{
-				Quatezo_JQ.Quatezo_H6G(Execute("UIDL " + Number(sequenceNumber.Value)), out number, out uniqueId);
-				if (number != sequenceNumber.Value) throw new Pop3Exception(Quatezo_OQ.Quatezo_U7G, MailClientExceptionStatus.InvalidResponse);
+				Pop3ResponseParser.ParseNumberAndUniqueId(Execute("UIDL " + Number(sequenceNumber.Value)), out number, out uniqueId);
+				if (number != sequenceNumber.Value) throw new Pop3Exception(Pop3Strings.MessageNumberMismatch, MailClientExceptionStatus.InvalidResponse);
 				result[number] = uniqueId;
 				return result;
 			}
 			Execute("UIDL");
 			foreach (string line in ReadLines())
 			{
-				Quatezo_JQ.Quatezo_H6G(line, out number, out uniqueId);
+				Pop3ResponseParser.ParseNumberAndUniqueId(line, out number, out uniqueId);
 				result[number] = uniqueId;
 			}
 			return result;
@@ -650,10 +650,10 @@ namespace Quatezo.Net.Mail
 			MemoryStream data = new MemoryStream();
 			Download("TOP " + Number(sequenceNumber) + " 0", data);
 			data.Position = 0;
-			Quatezo_WL envelope = new Quatezo_WL { Quatezo_QZB = Quatezo_DN.D };
+			MimeMessage envelope = new MimeMessage { LoadOptions = MimeLoadOptions.D };
 			try
 			{
-				envelope.Quatezo_W4C(data);
+				envelope.Load(data);
 			}
 			catch (Exception e)
 			{
@@ -675,13 +675,13 @@ namespace Quatezo.Net.Mail
 
 		private static void CheckNumber(int sequenceNumber)
 		{
-			if (sequenceNumber <= 0 || sequenceNumber == int.MaxValue) throw new ArgumentOutOfRangeException("sequenceNumber", sequenceNumber, Quatezo_OQ.Quatezo_NOF);
+			if (sequenceNumber <= 0 || sequenceNumber == int.MaxValue) throw new ArgumentOutOfRangeException("sequenceNumber", sequenceNumber, Pop3Strings.SequenceNumberOutOfRange);
 		}
 
 		private static void CheckOutput(Stream output)
 		{
 			if (output == null) throw new ArgumentNullException("output");
-			if (!output.CanWrite) throw new ArgumentException(Quatezo_OQ.Quatezo_MJF, "output");
+			if (!output.CanWrite) throw new ArgumentException(Pop3Strings.StreamNotWritable, "output");
 		}
 
 		#endregion

@@ -11,7 +11,7 @@ namespace Quatezo.Net.Mail
         private int sequenceNumber;
         private long size;
         private string uniqueId;
-        private readonly Quatezo_WL envelope;
+        private readonly MimeMessage envelope;
         private readonly bool headersParsed;
         private readonly Exception headersParsingError;
 
@@ -80,14 +80,14 @@ namespace Quatezo.Net.Mail
             this.sequenceNumber = sequenceNumber;
             this.size = size;
             this.uniqueId = uniqueId;
-            envelope = new Quatezo_WL();
+            envelope = new MimeMessage();
         }
 
         /// <summary>
         /// HeadersParsed is true only when an envelope is supplied; otherwise an empty one is used
         /// so the header properties never see a null envelope.
         /// </summary>
-        internal Pop3Message(int sequenceNumber, string uniqueId, long size, Quatezo_WL envelope, Exception headersParsingError)
+        internal Pop3Message(int sequenceNumber, string uniqueId, long size, MimeMessage envelope, Exception headersParsingError)
         {
             this.sequenceNumber = sequenceNumber;
             this.size = size;
@@ -99,7 +99,7 @@ namespace Quatezo.Net.Mail
             }
             else
             {
-                this.envelope = new Quatezo_WL();
+                this.envelope = new MimeMessage();
             }
             // Stored independently, so a parsing error can be present while HeadersParsed is
             // false.
@@ -114,7 +114,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_MEF;
+                return envelope.Date;
             }
         }
 
@@ -122,7 +122,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_FLF;
+                return envelope.Bcc;
             }
         }
 
@@ -130,7 +130,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_ELF;
+                return envelope.CC;
             }
         }
 
@@ -138,7 +138,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_ALF;
+                return envelope.From;
             }
         }
 
@@ -146,7 +146,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_BLF;
+                return envelope.Sender;
             }
         }
 
@@ -154,7 +154,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_CLF;
+                return envelope.ReplyTo;
             }
         }
 
@@ -162,7 +162,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_DLF;
+                return envelope.To;
             }
         }
 
@@ -170,7 +170,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_LEF;
+                return envelope.MessageId;
             }
         }
 
@@ -178,7 +178,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_GLF;
+                return envelope.InReplyTo;
             }
         }
 
@@ -186,7 +186,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_P4D;
+                return envelope.Subject;
             }
         }
 
@@ -194,7 +194,7 @@ namespace Quatezo.Net.Mail
         {
             get
             {
-                return envelope.Quatezo_PJF;
+                return envelope.Headers;
             }
         }
     }

@@ -98,7 +98,7 @@ namespace Quatezo.Net.Mail
 
         public IEnumerator<Pop3Message> GetEnumerator()
         {
-            return global::Quatezo_D.Quatezo_Q3B<Pop3Message>(((IEnumerable)this).GetEnumerator());
+            return global::EnumerableHelper.As<Pop3Message>(((IEnumerable)this).GetEnumerator());
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace Quatezo.Net.Mail
             // Decryption changes the message in place.
             if (message == null) { throw new ArgumentNullException("message"); }
 
-            message.Quatezo_U9C();
+            message.Decrypt();
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Quatezo.Net.Mail
 
             // Encryption changes the message in place and replaces its body with the encrypted
             // form.
-            message.Quatezo_R9C(encryptionAlgorithm, certificates);
+            message.Encrypt(encryptionAlgorithm, certificates);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Quatezo.Net.Mail
 
             CertificateWrapper[] certificates = ConvertCertificates(inputCerts);
 
-            message.Quatezo_ECD(algorithm, certificates);
+            message.Sign(algorithm, certificates);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace Quatezo.Net.Mail
         {
             if (message == null) { throw new ArgumentNullException("message"); }
 
-            return message.Quatezo_Q8F();
+            return message.Validate();
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Quatezo.Net.Mail
 		private bool authenticated;
 		private bool disposed;
 		private Quatezo_X proxy;
-		private Quatezo_TQ sendFlags;
+		private SmtpSendFlags sendFlags;
 
 		public SmtpClient()
 		{
@@ -62,18 +62,18 @@ namespace Quatezo.Net.Mail
 
 		#region Transport callbacks
 
-		internal void Quatezo_JRE(TraceEventType eventType, Quatezo_OM category, string message)
+		internal void Trace(TraceEventType eventType, MailTraceCategory category, string message)
 		{
 			session.Trace(eventType, message);
 		}
 
-		internal void Quatezo_JRE(TraceEventType eventType, Quatezo_OM category, string message, byte[] data, int offset, int count)
+		internal void Trace(TraceEventType eventType, MailTraceCategory category, string message, byte[] data, int offset, int count)
 		{
 			session.Trace(eventType, message, data, offset, count);
 		}
 
 		/// <summary>Each line of a server reply, as the transport reads it.</summary>
-		internal void Quatezo_WBF(string line)
+		internal void TraceResponseLine(string line)
 		{
 			session.Trace(TraceEventType.Verbose, "Response: " + line);
 		}
@@ -82,7 +82,7 @@ namespace Quatezo.Net.Mail
 		/// Called by the transport while it waits: stops the operation when it was aborted or the
 		/// server has been silent longer than the timeout.
 		/// </summary>
-		internal void Quatezo_X9E()
+		internal void CheckAbort()
 		{
 			if (session.Aborted) throw new SmtpException("The operation was aborted.", MailClientExceptionStatus.OperationAborted);
 			if (session.TimedOut) throw new SmtpException("The operation has timed out.", MailClientExceptionStatus.Timeout);
@@ -338,11 +338,11 @@ namespace Quatezo.Net.Mail
 			if (message == null) throw new ArgumentNullException("message");
 			MemoryStream data = new MemoryStream();
 			message.CopyTo(data);
-			Quatezo_WL header = new Quatezo_WL { Quatezo_QZB = Quatezo_DN.D };
-			header.Quatezo_W4C(new MemoryStream(data.GetBuffer(), 0, (int) data.Length));
-			MailAddress sender = header.Quatezo_BLF ?? (header.Quatezo_ALF.Count > 0 ? header.Quatezo_ALF[0] : null);
+			MimeMessage header = new MimeMessage { LoadOptions = MimeLoadOptions.D };
+			header.Load(new MemoryStream(data.GetBuffer(), 0, (int) data.Length));
+			MailAddress sender = header.Sender ?? (header.From.Count > 0 ? header.From[0] : null);
 			data.Position = 0;
-			Send(data, sender == null ? null : sender.Address, Recipients(header.Quatezo_DLF, header.Quatezo_ELF, header.Quatezo_FLF));
+			Send(data, sender == null ? null : sender.Address, Recipients(header.To, header.CC, header.Bcc));
 		}
 
 		/// <summary>
@@ -357,12 +357,12 @@ namespace Quatezo.Net.Mail
 			if (options.PickupDirectoryPath != null)
 			{
 				if (!Directory.Exists(options.PickupDirectoryPath))
-					throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, Quatezo_SL.Quatezo_B9F, options.PickupDirectoryPath));
+					throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, MailStrings.PickupDirectoryNotFound, options.PickupDirectoryPath));
 				mail.Save(Path.Combine(options.PickupDirectoryPath, Guid.NewGuid().ToString("N") + ".eml"));
 				return;
 			}
-			if (options.UseIisPickupDirectory) throw new InvalidOperationException(Quatezo_SL.Quatezo_A9F);
-			if (options.ServerName == null) throw new InvalidOperationException(Quatezo_SL.Quatezo_F9F);
+			if (options.UseIisPickupDirectory) throw new InvalidOperationException(MailStrings.CannotDeterminePickupDirectory);
+			if (options.ServerName == null) throw new InvalidOperationException(MailStrings.ServerTypeNotSpecified);
 
 			using (SmtpClient client = new SmtpClient())
 			{
@@ -391,7 +391,7 @@ namespace Quatezo.Net.Mail
 
 		private void Send(Stream data, string sender, List<string> recipients)
 		{
-			if (string.IsNullOrEmpty(sender) && (sendFlags & Quatezo_TQ.B) == 0) throw new ArgumentException("The sender is not specified.", "sender");
+			if (string.IsNullOrEmpty(sender) && (sendFlags & SmtpSendFlags.B) == 0) throw new ArgumentException("The sender is not specified.", "sender");
 			if (recipients.Count == 0) throw new ArgumentException("No recipient is specified.", "recipients");
 			Run(true, delegate
 			{
@@ -435,7 +435,7 @@ namespace Quatezo.Net.Mail
 			long length = data.Length - data.Position;
 			DotStuffingReader reader = new DotStuffingReader(data, true);
 			// Dot-stuffing adds at most one byte to each line of at least two.
-			byte[] buffer = new byte[(sendFlags & Quatezo_TQ.C) != 0 ? length * 2 + 1 : 4096];
+			byte[] buffer = new byte[(sendFlags & SmtpSendFlags.C) != 0 ? length * 2 + 1 : 4096];
 			long sent = 0;
 			int count;
 			while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
@@ -595,7 +595,7 @@ namespace Quatezo.Net.Mail
 			session.Touch();
 			SmtpResponse response;
 			while ((response = connection.ReadResponse()) == null)
-				Quatezo_X9E();
+				CheckAbort();
 			return response;
 		}
 

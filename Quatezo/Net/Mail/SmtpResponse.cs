@@ -52,7 +52,7 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// Clears the reply before the transport reads the next one into it.
 		/// </summary>
-		internal void Quatezo_XAG()
+		internal void Reset()
 		{
 			code = 0;
 			description = null;
@@ -61,9 +61,9 @@ namespace Quatezo.Net.Mail
 
 		/// <summary>
 		/// Takes the code from the first line (ending at firstLineEnd) of the text read so far; the
-		/// first line is the whole reply until <see cref="Quatezo_LDH"/> sees the last one.
+		/// first line is the whole reply until <see cref="SetLastLine"/> sees the last one.
 		/// </summary>
-		internal void Quatezo_IDH(string text, int firstLineEnd)
+		internal void SetFirstLine(string text, int firstLineEnd)
 		{
 			if (!int.TryParse(text.Substring(0, 3), NumberStyles.None, CultureInfo.InvariantCulture, out code))
 				throw new SmtpException("Invalid SMTP response.", MailClientExceptionStatus.InvalidResponse);
@@ -74,7 +74,7 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// Ends a multi-line reply with its last line, which starts at lastLineStart.
 		/// </summary>
-		internal void Quatezo_LDH(string text, int lastLineStart)
+		internal void SetLastLine(string text, int lastLineStart)
 		{
 			int end = text.IndexOf("\r\n", lastLineStart, StringComparison.Ordinal);
 			description = null;

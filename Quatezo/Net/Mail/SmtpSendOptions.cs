@@ -170,11 +170,11 @@ namespace Quatezo.Net.Mail
 		{
 			// Each flag property sets or clears only its own bit in SendFlags and leaves the other
 			// bits as they are.
-			get { return (SendFlags & Quatezo_TQ.B) != 0; }
+			get { return (SendFlags & SmtpSendFlags.B) != 0; }
 			set
 				{
-					if (value) SendFlags |= Quatezo_TQ.B;
-					else SendFlags &= ~Quatezo_TQ.B;
+					if (value) SendFlags |= SmtpSendFlags.B;
+					else SendFlags &= ~SmtpSendFlags.B;
 				}
 		}
 
@@ -184,15 +184,15 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public bool SendWithNoBuffer
 		{
-			get { return (SendFlags & Quatezo_TQ.C) != 0; }
+			get { return (SendFlags & SmtpSendFlags.C) != 0; }
 			set
 				{
-					if (value) SendFlags |= Quatezo_TQ.C;
-					else SendFlags &= ~Quatezo_TQ.C;
+					if (value) SendFlags |= SmtpSendFlags.C;
+					else SendFlags &= ~SmtpSendFlags.C;
 				}
 		}
 
-		internal Quatezo_TQ SendFlags;
+		internal SmtpSendFlags SendFlags;
 
 		/// <summary>
 		/// Gets or sets the e-mail address which will be shown on From field during sending.

@@ -5,23 +5,23 @@ namespace Quatezo.Net.Mail
 {
 	/// <summary>
 	/// A Content-Transfer-Encoding value. One not in TransferEncoding keeps its text and is not
-	/// valid (Quatezo_NNF).
+	/// valid (IsValid).
 	/// </summary>
 	[Serializable]
-	internal sealed class Quatezo_UM : IMailHeader
+	internal sealed class ContentTransferEncoding : IMailHeader
 	{
 		private static readonly string[] Names = { "binary", "7bit", "8bit", "quoted-printable", "base64", "x-uuencode" };
 
 		private readonly TransferEncoding encoding;
 		private readonly string text;
 
-		public Quatezo_UM(TransferEncoding encoding)
+		public ContentTransferEncoding(TransferEncoding encoding)
 		{
 			this.encoding = encoding;
-			text = Quatezo_NNF ? Names[(int) encoding] : encoding.ToString();
+			text = IsValid ? Names[(int) encoding] : encoding.ToString();
 		}
 
-		private Quatezo_UM(string text)
+		private ContentTransferEncoding(string text)
 		{
 			this.text = text.Trim();
 			int index = Array.IndexOf(Names, this.text.ToLowerInvariant());
@@ -29,17 +29,17 @@ namespace Quatezo.Net.Mail
 			encoding = (TransferEncoding) index;
 		}
 
-		internal static Quatezo_UM Parse(string text)
+		internal static ContentTransferEncoding Parse(string text)
 		{
-			return new Quatezo_UM(text);
+			return new ContentTransferEncoding(text);
 		}
 
-		public bool Quatezo_NNF
+		public bool IsValid
 		{
 			get { return Enum.IsDefined(typeof (TransferEncoding), encoding); }
 		}
 
-		public TransferEncoding Quatezo_YSC
+		public TransferEncoding TransferEncoding
 		{
 			get { return encoding; }
 		}

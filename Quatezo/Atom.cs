@@ -1,13 +1,12 @@
 namespace Quatezo {
     /// <summary>
-    /// A quoted string read from a header value by Quatezo_WM; ToString gives its text without the
-    /// quotes and backslashes.
+    /// An atom read from a header value by PString.
     /// </summary>
-    internal class Quatezo_PL
+    internal class Atom
     {
         readonly string text;
 
-        public Quatezo_PL(string text) {
+        public Atom(string text) {
             this.text = text;
         }
 

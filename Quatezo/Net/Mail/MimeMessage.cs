@@ -8,11 +8,11 @@ namespace Quatezo.Net.Mail
 	/// In-Reply-To lists are never null: a missing field is added empty (and not written).
 	/// </summary>
 	[Serializable]
-	internal class Quatezo_WL : MimeEntity
+	internal class MimeMessage : MimeEntity
 	{
-		private Quatezo_DN options;
+		private MimeLoadOptions options;
 
-		public Quatezo_DN Quatezo_QZB
+		public MimeLoadOptions LoadOptions
 		{
 			get { return options; }
 			set { options = value; }
@@ -21,20 +21,15 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// Reads the message from the stream.
 		/// </summary>
-		public void Quatezo_W4C(Stream stream)
+		public void Load(Stream stream)
 		{
-			Load(stream, options != Quatezo_DN.D);
-		}
-
-		public MailHeaderCollection Quatezo_PJF
-		{
-			get { return Headers; }
+			Load(stream, options != MimeLoadOptions.D);
 		}
 
 		/// <summary>
 		/// The text of the first text/plain part, else of the first text part, else null.
 		/// </summary>
-		public string Quatezo_QLF
+		public string BodyText
 		{
 			get
 			{
@@ -57,7 +52,7 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// The decoded subject, or an empty string.
 		/// </summary>
-		public string Quatezo_P4D
+		public string Subject
 		{
 			get
 			{
@@ -67,47 +62,47 @@ namespace Quatezo.Net.Mail
 			set { Headers.Set("Subject", value); }
 		}
 
-		public MailDateTime Quatezo_MEF
+		public MailDateTime Date
 		{
 			get { return Value("Date") as MailDateTime; }
 		}
 
-		public MailAddressCollection Quatezo_ALF
+		public MailAddressCollection From
 		{
 			get { return Addresses("From"); }
 		}
 
-		public MailAddress Quatezo_BLF
+		public MailAddress Sender
 		{
 			get { return Value("Sender") as MailAddress; }
 		}
 
-		public MailAddressCollection Quatezo_CLF
+		public MailAddressCollection ReplyTo
 		{
 			get { return Addresses("Reply-To"); }
 		}
 
-		public MailAddressCollection Quatezo_DLF
+		public MailAddressCollection To
 		{
 			get { return Addresses("To"); }
 		}
 
-		public MailAddressCollection Quatezo_ELF
+		public MailAddressCollection CC
 		{
 			get { return Addresses("Cc"); }
 		}
 
-		public MailAddressCollection Quatezo_FLF
+		public MailAddressCollection Bcc
 		{
 			get { return Addresses("Bcc"); }
 		}
 
-		public MessageIdentifier Quatezo_LEF
+		public MessageIdentifier MessageId
 		{
 			get { return Value("Message-ID") as MessageIdentifier; }
 		}
 
-		public MessageIdentifierCollection Quatezo_GLF
+		public MessageIdentifierCollection InReplyTo
 		{
 			get
 			{

@@ -1,9 +1,9 @@
 namespace Quatezo.Net.Mail
 {
 	/// <summary>
-	/// How Quatezo_WL loads a message.
+	/// How MimeMessage loads a message.
 	/// </summary>
-	internal enum Quatezo_DN
+	internal enum MimeLoadOptions
 	{
 		/// <summary>The whole MIME tree is read.</summary>
 		A = 0,

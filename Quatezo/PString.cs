@@ -7,31 +7,27 @@ namespace Quatezo {
     /// Cursor over an unfolded header value (RFC 5322): reads atoms, quoted strings, comments and
     /// single characters, and skips white space and comments (CFWS).
     /// </summary>
-    internal class Quatezo_WM
+    internal class PString
     {
         readonly string text;
         int position;
 
-        public Quatezo_WM(string text) {
+        public PString(string text) {
             this.text = text ?? "";
         }
 
-        public bool Quatezo_ERF {
-            get { return position >= text.Length; }
-        }
-
         public bool Eof {
-            get { return Quatezo_ERF; }
+            get { return position >= text.Length; }
         }
 
         /// <summary>
         /// The character at the cursor, or '\0' at the end.
         /// </summary>
-        public char Quatezo_CRF {
+        public char Current {
             get { return position < text.Length ? text[position] : '\0'; }
         }
 
-        public int Quatezo_U2C {
+        public int Position {
             get { return position; }
             set { position = value; }
         }
@@ -39,8 +35,8 @@ namespace Quatezo {
         /// <summary>
         /// Reads one character; at the end the value is cut short, which is a MimeException.
         /// </summary>
-        public char Quatezo_TVF() {
-            if (Quatezo_ERF) {
+        public char ReadCharacter() {
+            if (Eof) {
                 throw new MimeException("Header value ends unexpectedly.");
             }
             return text[position++];
@@ -49,8 +45,8 @@ namespace Quatezo {
         /// <summary>
         /// Skips white space only, so a comment after it stays to be read.
         /// </summary>
-        public void Quatezo_VVF() {
-            while (!Quatezo_ERF && IsWhiteSpace(text[position])) {
+        public void SkipWhiteSpace() {
+            while (!Eof && IsWhiteSpace(text[position])) {
                 position++;
             }
         }
@@ -58,8 +54,8 @@ namespace Quatezo {
         /// <summary>
         /// Skips white space, comments and any of the given characters, in any order.
         /// </summary>
-        public void Quatezo_RVF(char[] characters) {
-            while (!Quatezo_ERF) {
+        public void Skip(char[] characters) {
+            while (!Eof) {
                 char ch = text[position];
                 if (ch == '(') {
                     ReadComment();
@@ -74,14 +70,14 @@ namespace Quatezo {
         }
 
         public void ParseCharacter(params char[] characters) {
-            Quatezo_RVF(characters);
+            Skip(characters);
         }
 
         /// <summary>
         /// Reads the given character, which must be at the cursor.
         /// </summary>
-        public void Quatezo_XVF(char ch) {
-            if (Quatezo_ERF || text[position] != ch) {
+        public void Expect(char ch) {
+            if (Eof || text[position] != ch) {
                 throw new MimeException(String.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "'{0}' expected at position {1} of '{2}'.", ch, position, text));
             }
@@ -91,9 +87,9 @@ namespace Quatezo {
         /// <summary>
         /// Skips CFWS and reads the given character if it comes next; a missing one is tolerated.
         /// </summary>
-        public void Quatezo_EWF(char ch) {
-            Quatezo_RVF(new char[0]);
-            if (!Quatezo_ERF && text[position] == ch) {
+        public void SkipOptional(char ch) {
+            Skip(new char[0]);
+            if (!Eof && text[position] == ch) {
                 position++;
             }
         }
@@ -101,7 +97,7 @@ namespace Quatezo {
         /// <summary>
         /// True for atext (RFC 5322 3.2.3) and for any non-ASCII character (RFC 6532).
         /// </summary>
-        public static bool Quatezo_SVF(char ch) {
+        public static bool IsAtomCharacter(char ch) {
             if (ch > 127) {
                 return true;
             }
@@ -114,32 +110,32 @@ namespace Quatezo {
         /// <summary>
         /// Reads the atom at the cursor; it is empty when the cursor is not on an atom character.
         /// </summary>
-        public Quatezo_LL Quatezo_UVF() {
+        public Atom ReadAtom() {
             int start = position;
-            while (!Quatezo_ERF && Quatezo_SVF(text[position])) {
+            while (!Eof && IsAtomCharacter(text[position])) {
                 position++;
             }
-            return new Quatezo_LL(text.Substring(start, position - start));
+            return new Atom(text.Substring(start, position - start));
         }
 
         /// <summary>
         /// Reads the quoted string at the cursor. A backslash keeps the next character; a missing
         /// closing quote ends the string at the end of the value.
         /// </summary>
-        public Quatezo_PL Quatezo_GRF() {
-            Quatezo_XVF('"');
+        public QuotedString ReadQuotedString() {
+            Expect('"');
             StringBuilder builder = new StringBuilder();
-            while (!Quatezo_ERF) {
+            while (!Eof) {
                 char ch = text[position++];
                 if (ch == '"') {
                     break;
                 }
-                if (ch == '\\' && !Quatezo_ERF) {
+                if (ch == '\\' && !Eof) {
                     ch = text[position++];
                 }
                 builder.Append(ch);
             }
-            return new Quatezo_PL(builder.ToString());
+            return new QuotedString(builder.ToString());
         }
 
         /// <summary>
@@ -147,12 +143,12 @@ namespace Quatezo {
         /// the outer parentheses.
         /// </summary>
         public string ReadComment() {
-            Quatezo_XVF('(');
+            Expect('(');
             StringBuilder builder = new StringBuilder();
             int depth = 1;
-            while (!Quatezo_ERF) {
+            while (!Eof) {
                 char ch = text[position++];
-                if (ch == '\\' && !Quatezo_ERF) {
+                if (ch == '\\' && !Eof) {
                     ch = text[position++];
                 }
                 else if (ch == '(') {

@@ -4,20 +4,15 @@ using System.Collections.Generic;
 /// <summary>
 /// Typed views of the untyped enumerators of ArrayList-based collections.
 /// </summary>
-internal static class Quatezo_D
+internal static class EnumerableHelper
 {
 	/// <summary>
 	/// Casts each item as it is read, so a change to the collection fails the way the underlying
 	/// enumerator does.
 	/// </summary>
-	public static IEnumerator<T> Quatezo_Q3B<T>(IEnumerator enumerator)
+	public static IEnumerator<T> As<T>(IEnumerator enumerator)
 	{
 		while (enumerator.MoveNext())
 			yield return (T) enumerator.Current;
-	}
-
-	public static IEnumerator<T> As<T>(IEnumerator enumerator)
-	{
-		return Quatezo_Q3B<T>(enumerator);
 	}
 }

@@ -2,7 +2,7 @@
 /// How an SMTP client sends (<see cref="Quatezo.Net.Mail.SmtpSendOptions"/>).
 /// </summary>
 [System.Flags]
-internal enum Quatezo_TQ
+internal enum SmtpSendFlags
 {
 	A = 0,
 	/// <summary>AllowNullSender: an empty sender goes as MAIL FROM:&lt;&gt;.</summary>

@@ -7,7 +7,7 @@ namespace Quatezo {
     /// Writes header fields, folding each line that grows past the limit at its last space or tab
     /// (RFC 5322 2.2.3). A line without such a place stays long. WriteLine ends a field with CRLF.
     /// </summary>
-    internal class Quatezo_ZM : TextWriter
+    internal class HeaderWriter : TextWriter
     {
         readonly TextWriter output;
         readonly StringBuilder line = new StringBuilder();
@@ -15,7 +15,7 @@ namespace Quatezo {
         int lineLimit = 76;
         Encoding charset;
 
-        public Quatezo_ZM(TextWriter output) : base(System.Globalization.CultureInfo.InvariantCulture) {
+        public HeaderWriter(TextWriter output) : base(System.Globalization.CultureInfo.InvariantCulture) {
             this.output = output;
             NewLine = "\r\n";
         }
@@ -23,7 +23,7 @@ namespace Quatezo {
         /// <summary>
         /// The longest line written where a fold is possible.
         /// </summary>
-        public int Quatezo_PXF {
+        public int MaxLineLength {
             get { return lineLimit; }
             set { lineLimit = value; }
         }
@@ -31,7 +31,7 @@ namespace Quatezo {
         /// <summary>
         /// The charset encoded words are written in; null lets each text pick its own.
         /// </summary>
-        public Encoding Quatezo_UXF {
+        public Encoding Charset {
             get { return charset; }
             set { charset = value; }
         }
@@ -39,7 +39,7 @@ namespace Quatezo {
         /// <summary>
         /// The column of the next character.
         /// </summary>
-        public int Quatezo_AYF {
+        public int Column {
             get { return line.Length; }
         }
 

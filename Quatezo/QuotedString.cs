@@ -1,12 +1,13 @@
 namespace Quatezo {
     /// <summary>
-    /// An atom read from a header value by Quatezo_WM.
+    /// A quoted string read from a header value by PString; ToString gives its text without the
+    /// quotes and backslashes.
     /// </summary>
-    internal class Quatezo_LL
+    internal class QuotedString
     {
         readonly string text;
 
-        public Quatezo_LL(string text) {
+        public QuotedString(string text) {
             this.text = text;
         }
 

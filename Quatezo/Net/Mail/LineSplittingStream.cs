@@ -4,17 +4,17 @@ using System.IO;
 namespace Quatezo.Net.Mail
 {
 	/// <summary>
-	/// Write-only stream that hands what is written to Quatezo_RIG one line at a time. A line ends at
+	/// Write-only stream that hands what is written to ProcessLine one line at a time. A line ends at
 	/// LF; the LF and a CR right before it are not passed, a lone CR is. Close passes an unfinished
 	/// last line with lineEnd false.
 	/// </summary>
-	internal abstract class Quatezo_ZP : Stream
+	internal abstract class LineSplittingStream : Stream
 	{
 		byte[] _line = new byte[256];
 		int _count;
 		bool _closed;
 
-		protected abstract void Quatezo_RIG(byte[] buffer, int offset, int count, bool lineEnd);
+		protected abstract void ProcessLine(byte[] buffer, int offset, int count, bool lineEnd);
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
@@ -34,7 +34,7 @@ namespace Quatezo.Net.Mail
 					int length = lf - offset;
 					if (length > 0 && buffer [lf - 1] == '\r')
 						length--;
-					Quatezo_RIG (buffer, offset, length, true);
+					ProcessLine (buffer, offset, length, true);
 				}
 				else
 				{
@@ -43,7 +43,7 @@ namespace Quatezo.Net.Mail
 					if (_line [length - 1] == '\r')
 						length--;
 					_count = 0;
-					Quatezo_RIG (_line, 0, length, true);
+					ProcessLine (_line, 0, length, true);
 				}
 				offset = lf + 1;
 			}
@@ -66,7 +66,7 @@ namespace Quatezo.Net.Mail
 				{
 					int length = _count;
 					_count = 0;
-					Quatezo_RIG (_line, 0, length, false);
+					ProcessLine (_line, 0, length, false);
 				}
 			}
 			base.Close ();

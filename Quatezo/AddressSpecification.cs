@@ -8,25 +8,25 @@ namespace Quatezo {
     /// '@' part, and ToString then writes the local part alone.
     /// </summary>
     [Serializable]
-    internal class Quatezo_SM
+    internal class AddressSpecification
     {
         #region Fields
 
         readonly string localPart;
         readonly string domain;
 
-        static Quatezo_SM emptyAddress;
+        static AddressSpecification emptyAddress;
 
         /// <summary>
         /// Created on first use and then shared, so callers get the same instance each time.
         /// </summary>
-        internal static Quatezo_SM Quatezo_NVF
+        internal static AddressSpecification Empty
         {
             get
             {
                 if (emptyAddress == null)
                 {
-                    emptyAddress = new Quatezo_SM("", (String)null);
+                    emptyAddress = new AddressSpecification("", (String)null);
                 }
                 return emptyAddress;
             }
@@ -38,7 +38,7 @@ namespace Quatezo {
         /// True only for an empty local part with no domain, which is the shape of the shared empty
         /// address.
         /// </summary>
-        internal bool Quatezo_U8D
+        internal bool IsEmpty
         {
             get { return localPart.Length == 0 && domain == null; }
         }
@@ -48,7 +48,7 @@ namespace Quatezo {
         /// <summary>
         /// The local part must not be null. The domain may be null to mean no domain.
         /// </summary>
-        internal Quatezo_SM(string localPart, string domain)
+        internal AddressSpecification(string localPart, string domain)
         {
             if (localPart == null)
             {
@@ -59,7 +59,7 @@ namespace Quatezo {
         }
 
 
-        internal string Quatezo_OVF
+        internal string LocalPart
         {
             get
             {
@@ -68,7 +68,7 @@ namespace Quatezo {
         }
 
 
-        internal string Quatezo_BU
+        internal string Domain
         {
             get
             {
@@ -88,7 +88,7 @@ namespace Quatezo {
             return builder.ToString();
         }
 
-        public void Quatezo_G3C(TextWriter writer) {
+        public void Encode(TextWriter writer) {
             if (localPart.Length > 0) {
                 writer.Write(localPart.ToString());
             }
@@ -102,49 +102,49 @@ namespace Quatezo {
         /// Reads domain text up to ',', ';', ':' or the end. Outside angle brackets a '&lt;' also
         /// ends it; inside them only '&gt;' does.
         /// </summary>
-        static string ReadDomainText(Quatezo_WM reader, bool inAngleBrackets) {
+        static string ReadDomainText(PString reader, bool inAngleBrackets) {
             int commentPosition = -1;
             StringBuilder builder = new StringBuilder();
             while (true) {
-                Quatezo_LL token;
-                if (reader.Quatezo_ERF || reader.Quatezo_CRF == ',' || reader.Quatezo_CRF == ';' || reader.Quatezo_CRF == ':') {
+                Atom token;
+                if (reader.Eof || reader.Current == ',' || reader.Current == ';' || reader.Current == ':') {
                     if (!inAngleBrackets) {
                         break;
                     }
-                    reader.Quatezo_RVF(new char[] { ',', ';' });
+                    reader.Skip(new char[] { ',', ';' });
                     break;
                 }
-                if (!inAngleBrackets && reader.Quatezo_CRF == '<' || inAngleBrackets && reader.Quatezo_CRF == '>') {
+                if (!inAngleBrackets && reader.Current == '<' || inAngleBrackets && reader.Current == '>') {
                     break;
                 }
                 // Comments are skipped only outside angle brackets. The position before the
                 // comment is kept so that a trailing comment can be left unread.
-                if (!inAngleBrackets && reader.Quatezo_CRF == '(') {
-                    commentPosition = reader.Quatezo_U2C;
-                    reader.Quatezo_RVF(new char[0]);
+                if (!inAngleBrackets && reader.Current == '(') {
+                    commentPosition = reader.Position;
+                    reader.Skip(new char[0]);
                     continue;
                 }
-                if (!Quatezo_WM.Quatezo_SVF(reader.Quatezo_CRF)) {
-                    builder.Append(reader.Quatezo_CRF);
-                    reader.Quatezo_TVF();
+                if (!PString.IsAtomCharacter(reader.Current)) {
+                    builder.Append(reader.Current);
+                    reader.ReadCharacter();
                 }
                 else {
-                    token = reader.Quatezo_UVF();
+                    token = reader.ReadAtom();
                     builder.Append(token);
                 }
                 // Text after a comment means the comment sat inside the domain, so there is
                 // nothing to rewind to.
                 commentPosition = -1;
                 if (inAngleBrackets) {
-                    reader.Quatezo_RVF(new char[0]);
+                    reader.Skip(new char[0]);
                 }
                 else {
-                    reader.Quatezo_VVF();
+                    reader.SkipWhiteSpace();
                 }
             }
             // Puts the reader back at the start of a trailing comment so the caller still sees it.
             if (commentPosition >= 0) {
-                reader.Quatezo_U2C = commentPosition;
+                reader.Position = commentPosition;
             }
             return builder.ToString();
         }
@@ -153,84 +153,84 @@ namespace Quatezo {
         /// The brackets are not kept, and a backslash keeps the next character literally, so
         /// '[1\]2]' gives '1]2'.
         /// </summary>
-        static string ReadDomainLiteral(Quatezo_WM reader) {
-            reader.Quatezo_XVF('[');
+        static string ReadDomainLiteral(PString reader) {
+            reader.Expect('[');
             StringBuilder builder = new StringBuilder();
             while (true) {
-                reader.Quatezo_RVF(new char[0]);
-                char ch = reader.Quatezo_TVF();
+                reader.Skip(new char[0]);
+                char ch = reader.ReadCharacter();
                 if (ch == ']') {
                     break;
                 }
                 if (ch == '\\') {
-                    ch = reader.Quatezo_TVF();
+                    ch = reader.ReadCharacter();
                 }
                 builder.Append(ch);
             }
             return builder.ToString();
         }
 
-        static string ReadDomain(Quatezo_WM reader, bool inAngleBrackets) {
-            reader.Quatezo_RVF(new char[0]);
-            if (reader.Quatezo_CRF == '[') {
+        static string ReadDomain(PString reader, bool inAngleBrackets) {
+            reader.Skip(new char[0]);
+            if (reader.Current == '[') {
                 return ReadDomainLiteral(reader);
             }
             return ReadDomainText(reader, inAngleBrackets);
         }
 
-        static void SkipRoute(Quatezo_WM reader, bool inAngleBrackets) {
-            reader.Quatezo_RVF(new char[0]);
-            if (reader.Quatezo_CRF != '@') {
+        static void SkipRoute(PString reader, bool inAngleBrackets) {
+            reader.Skip(new char[0]);
+            if (reader.Current != '@') {
                 return;
             }
-            reader.Quatezo_TVF();
-            while (reader.Quatezo_CRF != ':') {
+            reader.ReadCharacter();
+            while (reader.Current != ':') {
                 string routeDomain = ReadDomain(reader, inAngleBrackets);
                 // An empty read may mean the reader did not move, so one character is consumed to
                 // keep the loop from repeating forever.
                 if (routeDomain.Length == 0) {
-                    reader.Quatezo_TVF();
+                    reader.ReadCharacter();
                 }
                 if (inAngleBrackets) {
-                    reader.Quatezo_RVF(new char[] { '>' });
+                    reader.Skip(new char[] { '>' });
                 }
-                reader.Quatezo_RVF(new char[] { ',', ';', '@' });
-                if (reader.Quatezo_ERF) {
+                reader.Skip(new char[] { ',', ';', '@' });
+                if (reader.Eof) {
                     return;
                 }
             }
-            reader.Quatezo_XVF(':');
-            reader.Quatezo_RVF(new char[0]);
+            reader.Expect(':');
+            reader.Skip(new char[0]);
         }
 
         /// <summary>
         /// Stops before '@' or '&gt;' without consuming it, leaving it for ReadLocalPart.
         /// </summary>
-        static string ReadDotAtomText(Quatezo_WM reader) {
+        static string ReadDotAtomText(PString reader) {
             StringBuilder builder = new StringBuilder();
             while (true) {
-                if (reader.Quatezo_ERF || reader.Quatezo_CRF == '@' || reader.Quatezo_CRF == '>') {
+                if (reader.Eof || reader.Current == '@' || reader.Current == '>') {
                     break;
                 }
-                if (reader.Quatezo_CRF == '.') {
+                if (reader.Current == '.') {
                     builder.Append('.');
-                    reader.Quatezo_TVF();
-                    reader.Quatezo_VVF();
+                    reader.ReadCharacter();
+                    reader.SkipWhiteSpace();
                 }
-                else if (reader.Quatezo_CRF == ':') {
+                else if (reader.Current == ':') {
                     // Text before a ':' is dropped, so 'team:joe' yields 'joe'.
                     builder.Length = 0;
-                    reader.Quatezo_TVF();
-                    reader.Quatezo_RVF(new char[0]);
+                    reader.ReadCharacter();
+                    reader.Skip(new char[0]);
                 }
-                else if (!Quatezo_WM.Quatezo_SVF(reader.Quatezo_CRF)) {
-                    builder.Append(reader.Quatezo_CRF);
-                    reader.Quatezo_TVF();
+                else if (!PString.IsAtomCharacter(reader.Current)) {
+                    builder.Append(reader.Current);
+                    reader.ReadCharacter();
                 }
                 else {
-                    Quatezo_LL atom = reader.Quatezo_UVF();
+                    Atom atom = reader.ReadAtom();
                     builder.Append(atom);
-                    reader.Quatezo_RVF(new char[0]);
+                    reader.Skip(new char[0]);
                 }
             }
             // A trailing ';' is removed, so 'joe;' yields 'joe'.
@@ -240,20 +240,20 @@ namespace Quatezo {
             return builder.ToString();
         }
 
-        static string ReadLocalPart(Quatezo_WM reader) {
-            reader.Quatezo_RVF(new char[0]);
+        static string ReadLocalPart(PString reader) {
+            reader.Skip(new char[0]);
             StringBuilder builder = new StringBuilder();
             while (true) {
-                if (reader.Quatezo_ERF) {
+                if (reader.Eof) {
                     // A '>' at the end of the collected text is not part of the local part.
                     if (builder.Length > 0 && builder[builder.Length - 1] == '>') {
                         builder.Length -= 1;
                     }
                     return builder.ToString();
                 }
-                switch (reader.Quatezo_CRF) {
+                switch (reader.Current) {
                     case '"':
-                        Quatezo_PL quoted = reader.Quatezo_GRF();
+                        QuotedString quoted = reader.ReadQuotedString();
                         builder.Append(quoted.ToString());
                         break;
                     case '>':
@@ -267,7 +267,7 @@ namespace Quatezo {
                         builder.Append(text.ToString());
                         break;
                 }
-                reader.Quatezo_RVF(new char[0]);
+                reader.Skip(new char[0]);
             }
         }
 
@@ -276,40 +276,40 @@ namespace Quatezo {
         /// read before the end or a '&gt;'. Returns the shared empty address when both sides of an
         /// '@' are empty.
         /// </summary>
-        public static Quatezo_SM Quatezo_L3C(Quatezo_WM reader) {
-            reader.Quatezo_RVF(new char[0]);
+        public static AddressSpecification Parse(PString reader) {
+            reader.Skip(new char[0]);
             bool inAngleBrackets = false;
-            if (reader.Quatezo_CRF == '<') {
-                reader.Quatezo_TVF();
-                reader.Quatezo_RVF(new char[0]);
+            if (reader.Current == '<') {
+                reader.ReadCharacter();
+                reader.Skip(new char[0]);
                 inAngleBrackets = true;
             }
-            if (reader.Quatezo_CRF == '@') {
+            if (reader.Current == '@') {
                 SkipRoute(reader, inAngleBrackets);
             }
             string localPart = ReadLocalPart(reader);
-            if (reader.Quatezo_ERF) {
+            if (reader.Eof) {
                 if (localPart.Length == 0) {
                     return null;
                 }
-                return new Quatezo_SM(localPart, (String)null);
+                return new AddressSpecification(localPart, (String)null);
             }
-            if (reader.Quatezo_CRF == '>') {
-                reader.Quatezo_TVF();
+            if (reader.Current == '>') {
+                reader.ReadCharacter();
                 if (localPart.Length == 0) {
                     return null;
                 }
-                return new Quatezo_SM(localPart, (String)null);
+                return new AddressSpecification(localPart, (String)null);
             }
-            reader.Quatezo_XVF('@');
+            reader.Expect('@');
             string domain = ReadDomain(reader, inAngleBrackets);
             if (inAngleBrackets) {
-                reader.Quatezo_EWF('>');
+                reader.SkipOptional('>');
             }
             string address;
             if (domain.Length == 0) {
                 if (localPart.Length == 0) {
-                    return Quatezo_NVF;
+                    return Empty;
                 }
                 address = localPart;
             }
@@ -318,7 +318,7 @@ namespace Quatezo {
                 // 'joe@host'.
                 localPart = localPart.TrimEnd(new char[] { '@' });
                 domain = domain.TrimStart(new char[] { '@' });
-                return new Quatezo_SM(localPart, domain);
+                return new AddressSpecification(localPart, domain);
             }
             else {
                 // With no local part, the domain text alone reaches the string constructor. That
@@ -328,14 +328,14 @@ namespace Quatezo {
             // Trimming '@' from both ends keeps the string constructor from producing an empty
             // local part or an empty domain.
             address = address.Trim(new char[] { '@' });
-            return new Quatezo_SM(address);
+            return new AddressSpecification(address);
         }
 
         /// <summary>
         /// The first piece before an '@' is the local part and the second is the domain; further
         /// pieces are dropped, so 'a@b@c' gives 'a' and 'b'. Without an '@' the domain stays null.
         /// </summary>
-        internal Quatezo_SM(string address)
+        internal AddressSpecification(string address)
         {
             string text = address;
             string[] parts;

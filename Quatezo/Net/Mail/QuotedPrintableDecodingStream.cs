@@ -6,13 +6,13 @@ namespace Quatezo.Net.Mail
 	/// Decodes quoted-printable input one line at a time and writes the raw bytes to the output
 	/// stream.
 	/// </summary>
-	internal class Quatezo_FQ : Quatezo_ZP
+	internal class QuotedPrintableDecodingStream : LineSplittingStream
 	{
 		readonly Stream _output;
 		readonly bool _closeOutput;
 		bool _closing = false;
 
-		public Quatezo_FQ(Stream output, bool closeOutput)
+		public QuotedPrintableDecodingStream(Stream output, bool closeOutput)
 		{
 			_output = output;
 			_closeOutput = closeOutput;
@@ -35,7 +35,7 @@ namespace Quatezo.Net.Mail
 			_output.Flush ();
 		}
 
-		protected override void Quatezo_RIG(byte[] buffer, int offset, int count,
+		protected override void ProcessLine(byte[] buffer, int offset, int count,
 			bool lineEnd)
 		{
 			// At a line end or on close, trailing spaces and tabs are dropped. A trailing '=' is a
@@ -63,8 +63,8 @@ namespace Quatezo.Net.Mail
 			{
 				if (buffer [i] == (byte)'=')
 				{
-					var high = Quatezo_XP.Quatezo_C1F (buffer [i + 1]);
-					var low = Quatezo_XP.Quatezo_C1F (buffer [i + 2]);
+					var high = MimeUtils.ParseHexDigit (buffer [i + 1]);
+					var low = MimeUtils.ParseHexDigit (buffer [i + 2]);
 					if (high >= 0 && low >= 0)
 					{
 						if (i > start)

@@ -5,7 +5,7 @@ namespace Quatezo.Net.Mail
 	/// <summary>
 	/// Encodes bytes as quoted-printable, inserting "=\r\n" soft breaks to keep output lines short.
 	/// </summary>
-	internal class Quatezo_GQ : Quatezo_ZP
+	internal class QuotedPrintableEncodingStream : LineSplittingStream
 	{
 		static readonly byte[] SoftLineBreak =
 			{
@@ -27,7 +27,7 @@ namespace Quatezo.Net.Mail
 		bool _closing = false;
 		readonly bool _escapeLineStart;
 
-		public Quatezo_GQ(Stream output, bool binary, bool escapeLineStart)
+		public QuotedPrintableEncodingStream(Stream output, bool binary, bool escapeLineStart)
 		{
 			_output = output;
 			_binary = binary;
@@ -46,7 +46,7 @@ namespace Quatezo.Net.Mail
 			_output.Flush ();
 		}
 
-		protected override void Quatezo_RIG(byte[] buffer, int offset, int count,
+		protected override void ProcessLine(byte[] buffer, int offset, int count,
 			bool lineEnd)
 		{
 			for (int i = 0; i < count; i++)

@@ -1,7 +1,7 @@
 /// <summary>
 /// The category of a mail transport's trace line.
 /// </summary>
-internal enum Quatezo_OM
+internal enum MailTraceCategory
 {
 	Info = 0
 }

@@ -6,7 +6,7 @@ namespace Quatezo.Net.Mail
 	/// Removes dot-stuffing from dot-terminated data, detects the lone "." terminator and counts
 	/// the bytes written.
 	/// </summary>
-	internal class Quatezo_IQ : Quatezo_ZP
+	internal class DotUnstuffingStream : LineSplittingStream
 	{
 		readonly Stream _output;
 		long _bytesWritten = 0L;
@@ -15,7 +15,7 @@ namespace Quatezo.Net.Mail
 		bool _atLineStart = true;
 		bool _splitOnCarriageReturn;
 
-		public bool Quatezo_Y5G
+		public bool SplitOnCarriageReturn
 		{
 			get
 			{
@@ -28,12 +28,12 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		public Quatezo_IQ(Stream output)
+		public DotUnstuffingStream(Stream output)
 		{
 			_output = output;
 		}
 
-		public long Quatezo_Z5G
+		public long BytesWritten
 		{
 			get
 			{
@@ -41,7 +41,7 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		public bool Quatezo_A6G
+		public bool TerminatorFound
 		{
 			get
 			{
@@ -49,7 +49,7 @@ namespace Quatezo.Net.Mail
 			}
 		}
 
-		public bool Quatezo_B6G
+		public bool DataAfterTerminator
 		{
 			get
 			{
@@ -66,12 +66,12 @@ namespace Quatezo.Net.Mail
 		/// <summary>
 		/// Clears only the terminator flag; the byte count and the trailing-data flag are kept.
 		/// </summary>
-		public void Quatezo_C6G()
+		public void ResetTerminator()
 		{
 			_terminatorFound = false;
 		}
 
-		protected override void Quatezo_RIG(byte[] buffer, int offset, int count,
+		protected override void ProcessLine(byte[] buffer, int offset, int count,
 			bool lineEnd)
 		{
 			// Any chunk after the terminator marks trailing data. A later terminator clears the
@@ -87,7 +87,7 @@ namespace Quatezo.Net.Mail
 				{
 					if (buffer [offset + i] == '\r')
 					{
-						Quatezo_RIG (buffer, offset, i, true);
+						ProcessLine (buffer, offset, i, true);
 						i++;
 						offset += i;
 						count -= i;

@@ -3,12 +3,12 @@ using System;
 /// <summary>
 /// Represents a mail exchange host with its preference.
 /// </summary>
-internal class Quatezo_QQ : System.IComparable
+internal class MailExchange : System.IComparable
 {
     readonly int preference;
     readonly string exchange;
 
-    public Quatezo_QQ(int preference, string exchange)
+    public MailExchange(int preference, string exchange)
     {
         if (exchange == null) {
             throw new ArgumentNullException("exchange");
@@ -21,7 +21,7 @@ internal class Quatezo_QQ : System.IComparable
     /// <summary>
     /// Gets preference.
     /// </summary>
-    public int Quatezo_Q9G
+    public int Preference
     {
         get { return preference; }
     }
@@ -29,7 +29,7 @@ internal class Quatezo_QQ : System.IComparable
     /// <summary>
     /// Gets MX host.
     /// </summary>
-    public string Quatezo_R9G
+    public string Exchange
     {
         get { return exchange; }
     }
@@ -46,12 +46,12 @@ internal class Quatezo_QQ : System.IComparable
     /// </summary>
     public int CompareTo(object obj)
     {
-        var other = obj as Quatezo_QQ;
+        var other = obj as MailExchange;
         // A null object or another type returns -1, so this host sorts before it.
         if (other == null) {
             return -1;
         }
 
-        return preference.CompareTo(other.Quatezo_Q9G);
+        return preference.CompareTo(other.Preference);
     }
 }

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace Quatezo.Net.Mail
 {
-	internal static class Quatezo_JQ
+	internal static class Pop3ResponseParser
 	{
 		/// <summary>
 		/// At most 9 digits fit in an int and 18 in a long, so the conversions cannot overflow.
@@ -17,7 +17,7 @@ namespace Quatezo.Net.Mail
 		static readonly Regex NumberAndIdPattern = new Regex (
 			@"([0-9]{1,9})\s{1,8}(\S*)");
 
-		public static void Quatezo_F6G(string response, out int number, out long size)
+		public static void ParseNumberAndSize(string response, out int number, out long size)
 		{
 			// The first match anywhere in the text is used. For example, "+OK 3 1200" gives 3 and
 			// 1200.
@@ -31,7 +31,7 @@ namespace Quatezo.Net.Mail
 				System.Globalization.CultureInfo.InvariantCulture);
 		}
 
-		public static void Quatezo_H6G(string response, out int number, out string uniqueId)
+		public static void ParseNumberAndUniqueId(string response, out int number, out string uniqueId)
 		{
 			var match = NumberAndIdPattern.Match (response);
 			if (!match.Success)

@@ -9,7 +9,7 @@ using Quatezo.Net.Mail;
 /// <summary>
 /// Secure Sockets Layer or Transport Layer Security client and connection functionality.
 /// </summary>
-internal class Quatezo_NQ
+internal class Pop3Connection
 {
     /// <summary>
     /// Count of unconsumed bytes at the start of inputBuffer. The line reader leaves them there,
@@ -32,7 +32,7 @@ internal class Quatezo_NQ
     /// <summary>
     /// Gets the underlying socket.
     /// </summary>
-    public Quatezo_Y Quatezo_YPC
+    public Quatezo_Y Socket
     {
         get { return socket; }
     }
@@ -40,7 +40,7 @@ internal class Quatezo_NQ
     /// <summary>
     /// Gets the local endpoint to which the client is bound.
     /// </summary>
-    public System.Net.EndPoint Quatezo_XOC
+    public System.Net.EndPoint LocalEndPoint
     {
         get { return socket.Quatezo_XOC; }
     }
@@ -48,7 +48,7 @@ internal class Quatezo_NQ
     /// <summary>
     /// Gets the remote endpoint of the server.
     /// </summary>
-    public System.Net.EndPoint Quatezo_YOC
+    public System.Net.EndPoint RemoteEndPoint
     {
         get { return remoteEndPoint; }
     }
@@ -56,7 +56,7 @@ internal class Quatezo_NQ
     /// <summary>
     /// Gets the TLS socket.
     /// </summary>
-    public Quatezo_UJ Quatezo_LQF
+    public Quatezo_UJ SecureSocket
     {
         get { return tlsSocket; }
     }
@@ -68,7 +68,7 @@ internal class Quatezo_NQ
     Quatezo_KI debugCallback;
     Quatezo_KI tlsDebugHandler;
 
-    public Quatezo_NQ(Quatezo.Net.Mail.Pop3Client pop3Client, Quatezo_X proxy, string host, int port)
+    public Pop3Connection(Quatezo.Net.Mail.Pop3Client pop3Client, Quatezo_X proxy, string host, int port)
     {
         client = pop3Client;
 
@@ -79,7 +79,7 @@ internal class Quatezo_NQ
         Quatezo_Y connectingSocket = proxy.Quatezo_RNC();
         System.IAsyncResult asyncResult = connectingSocket.Quatezo_ZNC(host, port, null, null);
         try {
-            // The connect is started asynchronously and waited on here, so Quatezo_X9E runs about
+            // The connect is started asynchronously and waited on here, so CheckAbort runs about
             // every millisecond while it is pending.
             WaitForCompletion(asyncResult);
             connectingSocket.Quatezo_AOC(asyncResult);
@@ -93,10 +93,10 @@ internal class Quatezo_NQ
             throw;
         }
 
-        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection succeeded.");
+        client.Trace(System.Diagnostics.TraceEventType.Verbose, MailTraceCategory.Info, "Connection succeeded.");
     }
 
-    public void Quatezo_W9E()
+    public void Close()
     {
         // The closed flag lets repeated calls return at once, so the transport is closed only
         // once.
@@ -119,9 +119,9 @@ internal class Quatezo_NQ
         }
     }
 
-    public void Quatezo_BCF(Quatezo_JI level, Quatezo_KI callback)
+    public void SetDebug(Quatezo_JI level, Quatezo_KI callback)
     {
-        // The callback and level are stored even before the TLS upgrade, because Quatezo_CCF calls
+        // The callback and level are stored even before the TLS upgrade, because UpgradeToSecure calls
         // this method again to apply them to the new TLS socket.
         debugCallback = callback;       // Set log callback.
         traceLevel = level;  // Set protocol trace detail level.
@@ -165,21 +165,21 @@ internal class Quatezo_NQ
         debug(this.client, e);
     }
 
-    public void Quatezo_CCF(Quatezo_SJ clientCertificate)
+    public void UpgradeToSecure(Quatezo_SJ clientCertificate)
     {
-        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Upgrading connection to TLS/SSL.");
+        client.Trace(System.Diagnostics.TraceEventType.Verbose, MailTraceCategory.Info, "Upgrading connection to TLS/SSL.");
         
         // The TLS layer wraps the socket that is already connected. From here on Poll, Receive and
-        // Quatezo_G7G use tlsSocket instead of the raw socket.
+        // Send use tlsSocket instead of the raw socket.
         tlsSocket = new Quatezo_UJ(socket);
-        Quatezo_BCF(traceLevel, debugCallback); // Apply trace details.
+        SetDebug(traceLevel, debugCallback); // Apply trace details.
 
         // Configure client certificate.
         tlsSocket.Quatezo_IPD = clientCertificate;
         
         // Propagate timeout.
         tlsSocket.Quatezo_UOC = client.Timeout;
-        tlsSocket.Waiting = client.Quatezo_X9E;
+        tlsSocket.Waiting = client.CheckAbort;
 
         try {
             tlsSocket.Quatezo_TSE();
@@ -192,13 +192,13 @@ internal class Quatezo_NQ
             throw;
         }
 
-        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection upgraded to TLS/SSL.");
+        client.Trace(System.Diagnostics.TraceEventType.Verbose, MailTraceCategory.Info, "Connection upgraded to TLS/SSL.");
     }
 
     void WaitForCompletion(System.IAsyncResult asyncResult)
     {
         while (!asyncResult.IsCompleted) {
-            client.Quatezo_X9E();
+            client.CheckAbort();
             System.Threading.Thread.Sleep(1);
         }
     }
@@ -218,7 +218,7 @@ internal class Quatezo_NQ
     /// Reads data from the underlying transport layer.
     /// </summary>
     /// <returns>Number of bytes received.</returns>
-    public int Quatezo_XRE(Quatezo_IQ output, bool allowTrailingData)
+    public int ReadData(DotUnstuffingStream output, bool allowTrailingData)
     {
         // Take over unconsumed head of input buffer.
         int count;
@@ -232,20 +232,20 @@ internal class Quatezo_NQ
             count = Receive(inputBuffer, 0, inputBuffer.Length);
         }
 
-        long streamBytesWritten = output.Quatezo_Z5G;
+        long streamBytesWritten = output.BytesWritten;
         output.Write(inputBuffer, 0, count);
         // The returned count is the number of bytes the output accepted, measured by the change in
-        // Quatezo_Z5G, not the number of bytes written to it.
-        count = (int)(output.Quatezo_Z5G - streamBytesWritten);
+        // BytesWritten, not the number of bytes written to it.
+        count = (int)(output.BytesWritten - streamBytesWritten);
 
-        if (output.Quatezo_A6G) {
+        if (output.TerminatorFound) {
             // The argument is in microseconds: 10 * 1000 is a 10 ms check for data arriving after
             // the end of data.
             bool dataAvailable = Poll(10 * 1000);
             if (dataAvailable) {
                 // Check for connection closure.
                 if ((tlsSocket != null ? tlsSocket.Quatezo_VOC : socket.Quatezo_VOC) == 0) {
-                    client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+                    client.Trace(System.Diagnostics.TraceEventType.Verbose, MailTraceCategory.Info, "Connection closed.");
                     throw new Quatezo.Net.Mail.Pop3Exception("The server has closed the connection.",
                         MailClientExceptionStatus.ConnectionClosed);
                 }
@@ -255,14 +255,14 @@ internal class Quatezo_NQ
                         MailClientExceptionStatus.InvalidResponse);
                 }
 
-                output.Quatezo_C6G();
+                output.ResetTerminator();
             }
         }
         else {
             if (allowTrailingData) {
                 bool moreData = Poll(10 * 1000);
-                if (output.Quatezo_B6G && !moreData) {
-                    output.Quatezo_C6G();
+                if (output.DataAfterTerminator && !moreData) {
+                    output.ResetTerminator();
                 }
             }
         }
@@ -270,7 +270,7 @@ internal class Quatezo_NQ
         return count;
     }
 
-    public string Quatezo_YBF(out int bytesRead)
+    public string ReadLine(out int bytesRead)
     {
         string response;
         // bytesRead counts only bytes received in this call. Bytes already in the buffer are not
@@ -311,17 +311,17 @@ internal class Quatezo_NQ
     int Receive(byte[] buffer, int offset, int count)
     {
         while (true) {
-            if (client.Quatezo_A7G) {
-                client.Quatezo_X9E();
+            if (client.IsAborted) {
+                client.CheckAbort();
             }
 
-            // Each wait lasts at most 1 s (1,000,000 µs), and Quatezo_X9E runs between waits, so a
+            // Each wait lasts at most 1 s (1,000,000 µs), and CheckAbort runs between waits, so a
             // silent server does not block without end.
             bool readable = Poll(1 * 1000 * 1000);
             if (readable)
                 break;
 
-            client.Quatezo_X9E();
+            client.CheckAbort();
         }
 
         int received;
@@ -335,12 +335,12 @@ internal class Quatezo_NQ
         // A zero-byte receive after the socket was reported readable means the peer closed the
         // connection.
         if (received == 0) {
-            client.Quatezo_JRE(System.Diagnostics.TraceEventType.Verbose, Quatezo_OM.Info, "Connection closed.");
+            client.Trace(System.Diagnostics.TraceEventType.Verbose, MailTraceCategory.Info, "Connection closed.");
             throw new Quatezo.Net.Mail.Pop3Exception("The server has closed the connection.",
                 MailClientExceptionStatus.ConnectionClosed);
         }
 
-        client.Quatezo_JRE(System.Diagnostics.TraceEventType.Transfer, Quatezo_OM.Info, "Received data: ", buffer, offset,
+        client.Trace(System.Diagnostics.TraceEventType.Transfer, MailTraceCategory.Info, "Received data: ", buffer, offset,
             received);
 
         return received;
@@ -348,7 +348,7 @@ internal class Quatezo_NQ
     /// <summary>
     /// Writes data to the underlying transport layer.
     /// </summary>
-    public void Quatezo_G7G(byte[] data)
+    public void Send(byte[] data)
     {
         int offset = 0, remaining = data.Length;
         // The send may take only part of the data, so the loop continues from the new offset until
@@ -364,7 +364,7 @@ internal class Quatezo_NQ
                     System.Net.Sockets.SocketFlags.None);
             }
 
-            client.Quatezo_JRE(System.Diagnostics.TraceEventType.Transfer, Quatezo_OM.Info, "Sent data: ", data, offset,
+            client.Trace(System.Diagnostics.TraceEventType.Transfer, MailTraceCategory.Info, "Sent data: ", data, offset,
                 sent);
 
             offset += sent;

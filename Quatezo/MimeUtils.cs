@@ -7,12 +7,12 @@ namespace Quatezo {
     /// Small helpers of the MIME readers and writers: hex digits, quoting, charsets and the RFC 2047
     /// Q encoding.
     /// </summary>
-    internal static class Quatezo_XP
+    internal static class MimeUtils
     {
         /// <summary>
         /// The value of a hex digit, either case, or -1.
         /// </summary>
-        public static int Quatezo_C1F(byte value) {
+        public static int ParseHexDigit(byte value) {
             if (value >= '0' && value <= '9') {
                 return value - '0';
             }
@@ -29,7 +29,7 @@ namespace Quatezo {
         /// Puts the text between the two marks, with a backslash before each backslash and mark
         /// inside it.
         /// </summary>
-        public static string Quatezo_SXF(string text, char open, char close) {
+        public static string Quote(string text, char open, char close) {
             StringBuilder builder = new StringBuilder(text.Length + 2);
             builder.Append(open);
             foreach (char ch in text) {
@@ -47,7 +47,7 @@ namespace Quatezo {
         /// the fallback (when it is an Encoding), then us-ascii for ASCII text, else UTF-8. An
         /// encoding is taken only when it gives the text back unchanged.
         /// </summary>
-        public static Encoding Quatezo_VXF(Encoding preferred, object fallback, string text, out byte[] bytes) {
+        public static Encoding SelectEncoding(Encoding preferred, object fallback, string text, out byte[] bytes) {
             Encoding[] candidates = { preferred, fallback as Encoding, IsAscii(text) ? Encoding.ASCII : null };
             foreach (Encoding candidate in candidates) {
                 if (candidate == null) {
@@ -66,7 +66,7 @@ namespace Quatezo {
         /// The RFC 2047 Q encoding: letters, digits and "!*+-/" stay, a space becomes '_' and every
         /// other byte "=XX". The result is safe in a phrase as well as in unstructured text.
         /// </summary>
-        public static string Quatezo_YXF(byte[] bytes, int offset, int count) {
+        public static string EncodeQ(byte[] bytes, int offset, int count) {
             const string hex = "0123456789ABCDEF";
             StringBuilder builder = new StringBuilder(count * 3);
             for (int i = offset; i < offset + count; i++) {
@@ -113,8 +113,8 @@ namespace Quatezo {
         /// </summary>
         internal static void DecodeEscapes(string text, char escape, bool underscoreIsSpace, Stream output) {
             for (int i = 0; i < text.Length; i++) {
-                int high = text[i] == escape && i + 2 < text.Length ? Quatezo_C1F((byte)text[i + 1]) : -1;
-                int low = high >= 0 ? Quatezo_C1F((byte)text[i + 2]) : -1;
+                int high = text[i] == escape && i + 2 < text.Length ? ParseHexDigit((byte)text[i + 1]) : -1;
+                int low = high >= 0 ? ParseHexDigit((byte)text[i + 2]) : -1;
                 if (low >= 0) {
                     output.WriteByte((byte)(high * 16 + low));
                     i += 2;

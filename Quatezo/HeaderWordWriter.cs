@@ -2,20 +2,20 @@ using Quatezo;
 using System;
 using System.IO;
 namespace Quatezo {
-    internal abstract class Quatezo_VM
+    internal abstract class HeaderWordWriter
     {
         /// <summary>
         /// Writes a header word as plain text, a quoted string or encoded words. The line limit
-        /// comes from an Quatezo_ZM writer; any other writer has no limit.
+        /// comes from an HeaderWriter writer; any other writer has no limit.
         /// </summary>
-        public static void Quatezo_G3C(TextWriter writer, string text, bool ignoreSpecials, bool alwaysQuote) {
-            Quatezo_ZM headerWriter = writer as Quatezo_ZM;
+        public static void WriteWord(TextWriter writer, string text, bool ignoreSpecials, bool alwaysQuote) {
+            HeaderWriter headerWriter = writer as HeaderWriter;
             int maxLineLength;
             if (headerWriter == null) {
                 maxLineLength = Int32.MaxValue;
             }
             else {
-                maxLineLength = headerWriter.Quatezo_PXF;
+                maxLineLength = headerWriter.MaxLineLength;
             }
             bool encode = true;
             // Text longer than the limit less 10 is always encoded. With a limit of 76, at most 66
@@ -31,14 +31,14 @@ namespace Quatezo {
                     // Spaces never force quoting. With ignoreSpecials set, only non-ASCII text or
                     // length changes the form.
                     if (!ignoreSpecials && text[i] != ' ') {
-                        needsQuotes = needsQuotes || !Quatezo_WM.Quatezo_SVF(text[i]);
+                        needsQuotes = needsQuotes || !PString.IsAtomCharacter(text[i]);
                     }
                 }
                 if (needsQuotes && !encode) {
                     // The quoted form, with both quote marks, must fit within the limit less 30.
                     // With 76, up to 44 characters are quoted and longer text is encoded.
                     if (text.Length + 2 <= maxLineLength - 30) {
-                        writer.Write(Quatezo_XP.Quatezo_SXF(text, '"', '"'));
+                        writer.Write(MimeUtils.Quote(text, '"', '"'));
                         return;
                     }
                     encode = true;
@@ -47,30 +47,30 @@ namespace Quatezo {
             // Plain text containing '=?' is encoded as well, since a reader could take it for the
             // start of an encoded word.
             if (encode || text.IndexOf("=?") >= 0) {
-                Quatezo_TXF(writer, headerWriter, text);
+                WriteEncodedWords(writer, headerWriter, text);
                 return;
             }
             writer.Write(text);
         }
 
         /// <summary>
-        /// Uses the charset returned by Quatezo_XP.Quatezo_VXF and picks B or Q, whichever is
+        /// Uses the charset returned by MimeUtils.SelectEncoding and picks B or Q, whichever is
         /// shorter. A tie picks Q.
         /// </summary>
-        public static void Quatezo_TXF(TextWriter writer, Quatezo_ZM headerWriter, string text) {
+        public static void WriteEncodedWords(TextWriter writer, HeaderWriter headerWriter, string text) {
             byte[] bytes;
             System.Text.Encoding encoding;
             if (headerWriter != null) {
-                encoding = headerWriter.Quatezo_UXF;
+                encoding = headerWriter.Charset;
             }
             else {
                 encoding = null;
             }
-            encoding = Quatezo_XP.Quatezo_VXF(encoding, null, text, out bytes);
+            encoding = MimeUtils.SelectEncoding(encoding, null, text, out bytes);
             string charsetName = encoding.WebName.ToLower(
                 System.Globalization.CultureInfo.InvariantCulture);
             string base64 = Convert.ToBase64String(bytes, 0, bytes.Length);
-            string quotedPrintable = Quatezo_XP.Quatezo_YXF(bytes, 0, bytes.Length);
+            string quotedPrintable = MimeUtils.EncodeQ(bytes, 0, bytes.Length);
             string encodingName, encodedText;
             bool isQEncoding;
             if (base64.Length < quotedPrintable.Length) {
@@ -114,7 +114,7 @@ namespace Quatezo {
                             end += 4;
                         }
                     }
-                    while (end < encodedText.Length && (headerWriter == null || headerWriter.Quatezo_AYF + end - start + 2 < headerWriter.Quatezo_PXF));
+                    while (end < encodedText.Length && (headerWriter == null || headerWriter.Column + end - start + 2 < headerWriter.MaxLineLength));
                     if (end > encodedText.Length) {
                         end = encodedText.Length;
                     }
