@@ -8,7 +8,7 @@ using Quatezo.Net;
 /// Download side of a data connection. It reads block headers or raw data, polls the control
 /// channel, and on Close either aborts or finishes the transfer.
 /// </summary>
-class Quatezo_ZV : FtpStreamBase
+class FtpDownloadStream : FtpStreamBase
 {
     bool endOfData;
     bool closed;
@@ -16,7 +16,7 @@ class Quatezo_ZV : FtpStreamBase
     int blockRemaining;
     int lastResponseCheck;
 
-    public Quatezo_ZV(Quatezo.Net.Ftp ftp, FtpStreamBase parent, string filePath, long position, long length)
+    public FtpDownloadStream(Quatezo.Net.Ftp ftp, FtpStreamBase parent, string filePath, long position, long length)
         : base(ftp, parent, filePath, position, length, null) {
     }
 
@@ -32,24 +32,24 @@ class Quatezo_ZV : FtpStreamBase
     /// </summary>
     void CheckServerResponse() {
 
-	    FtpResponse response = Quatezo_DXI.Quatezo_DSI(true);
+	    FtpResponse response = m_control.PollResponse(true);
 
         if (response != null) {
 
             // Once a final reply has arrived, any further reply is an error.
-            if (Quatezo_AKC.Group != 1) {
+            if (m_clonedResponse.Group != 1) {
                 
-                Quatezo_AKC = response;
-                Quatezo_FOC(Quatezo_GV.K);
-                throw new FtpException(Quatezo_AKC);
+                m_clonedResponse = response;
+                ForceClose(ForceCloseReason.K);
+                throw new FtpException(m_clonedResponse);
             }
 
-            Quatezo_AKC = response;
+            m_clonedResponse = response;
 	        
-            if (Quatezo_AKC.Group != 1 && Quatezo_AKC.Group != 2) {
+            if (m_clonedResponse.Group != 1 && m_clonedResponse.Group != 2) {
                 
-                Quatezo_FOC(Quatezo_GV.M);
-                throw new FtpException(Quatezo_AKC);
+                ForceClose(ForceCloseReason.M);
+                throw new FtpException(m_clonedResponse);
             }
 	    }
     }
@@ -58,19 +58,19 @@ class Quatezo_ZV : FtpStreamBase
 
         try {
 			
-	        if (Quatezo_KSC == null)
+	        if (m_socket == null)
 		        throw new ObjectDisposedException("FtpStream");
             
             if (endOfData)
                 return 0;
 
-            Quatezo_Y socket = Quatezo_KSC;
+            BaseSocket socket = m_socket;
 
-	        if (Quatezo_PPF != null)
-		        socket = Quatezo_PPF;
+	        if (m_secureSocket != null)
+		        socket = m_secureSocket;
 
             // Check if there is a new response from the server yet
-            int now = Quatezo_DXI.Quatezo_TRE();
+            int now = m_control.UpdateLastActivity();
 
             int elapsed = now - lastResponseCheck;
 
@@ -86,14 +86,14 @@ class Quatezo_ZV : FtpStreamBase
 
                 // Waits in slices for readable data, polling the control channel between slices,
                 // so a server error is not missed while the data channel is idle.
-                if (socket.Quatezo_HNC(1000000, Quatezo_W.Read))
+                if (socket.Poll(1000000, PollMode.Read))
                     break;
 
                 CheckServerResponse();
-                Quatezo_DXI.Quatezo_I9E();
+                m_control.CheckAbort();
             }
 			
-	        if (Quatezo_U2I == FtpTransferMode.Block) {
+	        if (m_transferMode == FtpTransferMode.Block) {
 		        
                 // A new 3-byte header is read only once the previous block's payload is used up.
                 if (blockRemaining == 0) {
@@ -105,10 +105,10 @@ class Quatezo_ZV : FtpStreamBase
 		            do {
 			            int received;
 
-                        if (Quatezo_PPF != null)
-			                received = Quatezo_PPF.Quatezo_COC(header, header.Length - remaining, remaining, SocketFlags.None);
+                        if (m_secureSocket != null)
+			                received = m_secureSocket.Receive(header, header.Length - remaining, remaining, SocketFlags.None);
 		                else
-                            received = Quatezo_KSC.Quatezo_COC(header, header.Length - remaining, remaining, SocketFlags.None);
+                            received = m_socket.Receive(header, header.Length - remaining, remaining, SocketFlags.None);
 
 		                // Zero bytes means the peer closed the connection partway through a
 		                // header.
@@ -130,7 +130,7 @@ class Quatezo_ZV : FtpStreamBase
 
 			            case 64: // EOF
 				            endOfData = true;
-				            Quatezo_OWE = Environment.TickCount;
+				            m_lastOpenTick = Environment.TickCount;
 				            return 0;
 						
 			            default:
@@ -144,22 +144,22 @@ class Quatezo_ZV : FtpStreamBase
             }
 
             // Get the payload
-	        if (Quatezo_PPF != null)
-                count = Quatezo_PPF.Quatezo_COC(buffer, offset, count, SocketFlags.None);
+	        if (m_secureSocket != null)
+                count = m_secureSocket.Receive(buffer, offset, count, SocketFlags.None);
 	        else
-                count = Quatezo_KSC.Quatezo_COC(buffer, offset, count, SocketFlags.None);
+                count = m_socket.Receive(buffer, offset, count, SocketFlags.None);
 
             if (count > 0)
-                Quatezo_DXI.Quatezo_UQE(TraceEventType.Transfer, Quatezo_YQ.Info, "Received {0} bytes of data.", count);
+                m_control.ReportDebugInformation(TraceEventType.Transfer, FtpTraceType.Info, "Received {0} bytes of data.", count);
 			
-	        if (Quatezo_U2I == FtpTransferMode.Block)
+	        if (m_transferMode == FtpTransferMode.Block)
                 blockRemaining -= count;
             
-	        Quatezo_K6G += count;
+	        m_transferred += count;
             
 	        // In stream mode, a zero-byte read is the only end-of-data signal.
 	        if (count == 0) {
-                Quatezo_DXI.Quatezo_UQE(TraceEventType.Verbose, Quatezo_YQ.Info, "{0} bytes transferred.", Quatezo_K6G);
+                m_control.ReportDebugInformation(TraceEventType.Verbose, FtpTraceType.Info, "{0} bytes transferred.", m_transferred);
                 endOfData = true;
             }
 			
@@ -168,11 +168,11 @@ class Quatezo_ZV : FtpStreamBase
 		} catch {
 	
 	        // Abort data connection
-	        if (Quatezo_KSC != null) {
+	        if (m_socket != null) {
 
                 // Marks the failure so Close reports it instead of sending an abort.
                 failed = true;
-                Quatezo_KSC.Quatezo_QKC();
+                m_socket.Close();
             }
 
 	        throw;
@@ -199,7 +199,7 @@ class Quatezo_ZV : FtpStreamBase
 
 		} catch (Exception ex) {
 
-            Quatezo_DXI.Quatezo_UQE(TraceEventType.Error, Quatezo_YQ.Info, "Error while reading data: {0}", ex);
+            m_control.ReportDebugInformation(TraceEventType.Error, FtpTraceType.Info, "Error while reading data: {0}", ex);
 			throw;
 		}
     }
@@ -213,23 +213,23 @@ class Quatezo_ZV : FtpStreamBase
 
             // Data is still pending and the server reply is still preliminary. The transfer must
             // be aborted or reported as failed instead of closed normally.
-            if (endOfData != true && Quatezo_AKC.Group == 1) {
+            if (endOfData != true && m_clonedResponse.Group == 1) {
 
                 if (failed != true) {
 
-                    Quatezo_DXI.Quatezo_UQE(TraceEventType.Verbose, Quatezo_YQ.Info, "Aborting downloading data connection.");
+                    m_control.ReportDebugInformation(TraceEventType.Verbose, FtpTraceType.Info, "Aborting downloading data connection.");
 
-                    Quatezo_DXI.Quatezo_GTI(this, Quatezo_K6G);
+                    m_control.AbortTransfer(this, m_transferred);
                 }
                 else {
 
-                    Quatezo_DXI.Quatezo_UQE(TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection failed.");
-                    Quatezo_DXI.Quatezo_YTI();
+                    m_control.ReportDebugInformation(TraceEventType.Verbose, FtpTraceType.Info, "Data connection failed.");
+                    m_control.FinishTransfer();
                 }
 
                 // The mode falls back to stream after an unfinished block transfer.
-                Quatezo_U2I = FtpTransferMode.Stream;
-                Quatezo_KSC = null;
+                m_transferMode = FtpTransferMode.Stream;
+                m_socket = null;
 
                 closed = true;
                 return;
@@ -237,7 +237,7 @@ class Quatezo_ZV : FtpStreamBase
 
             try {
 
-                if (Quatezo_U2I == FtpTransferMode.Block) {
+                if (m_transferMode == FtpTransferMode.Block) {
 
                     // The end-of-file block was received, so the socket is kept. The finally block
                     // still reports the transfer.
@@ -246,46 +246,46 @@ class Quatezo_ZV : FtpStreamBase
                         return;
                     }
                     
-                    Quatezo_U2I = FtpTransferMode.Stream;
+                    m_transferMode = FtpTransferMode.Stream;
                 }
 
                 try {
 
                     // A failed shutdown is only logged, and the socket is still closed below.
-                    if (Quatezo_PPF == null && Quatezo_KSC != null)
-                        Quatezo_KSC.Quatezo_FOC(SocketShutdown.Both);
+                    if (m_secureSocket == null && m_socket != null)
+                        m_socket.Shutdown(SocketShutdown.Both);
 
                 } catch (Exception ex) {
                     
-                    Quatezo_DXI.Quatezo_UQE(TraceEventType.Transfer, Quatezo_YQ.Info, "Error while closing data connection: {0}", ex);
+                    m_control.ReportDebugInformation(TraceEventType.Transfer, FtpTraceType.Info, "Error while closing data connection: {0}", ex);
                 }
                 
-                if (Quatezo_PPF != null) {
+                if (m_secureSocket != null) {
                     
-                    Quatezo_PPF.Quatezo_QKC();
-                    Quatezo_PPF = null;
-                    Quatezo_KSC = null;
+                    m_secureSocket.Close();
+                    m_secureSocket = null;
+                    m_socket = null;
                     
-                    Quatezo_HWD = true;
+                    m_isTransferClosed = true;
                 }
-                else if (Quatezo_KSC != null) {
+                else if (m_socket != null) {
                     
-                    Quatezo_KSC.Quatezo_QKC();
-                    Quatezo_KSC = null;
+                    m_socket.Close();
+                    m_socket = null;
                     
-                    Quatezo_HWD = true;
+                    m_isTransferClosed = true;
                 }
 
             } finally {
 
 	            closed = true;
                 // The byte count passed here is 0, while upload passes its total.
-                Quatezo_DXI.Quatezo_YTI(this, Quatezo_AKC, Quatezo_ZJC, 0L, Quatezo_T2I, false, true);
+                m_control.FinishTransfer(this, m_clonedResponse, m_ftpPath, 0L, m_remoteFile, false, true);
             }
 
         } catch (Exception ex) {
 
-            Quatezo_DXI.Quatezo_UQE(TraceEventType.Error, Quatezo_YQ.Info, "Error while closing data connection: {0}", ex);
+            m_control.ReportDebugInformation(TraceEventType.Error, FtpTraceType.Info, "Error while closing data connection: {0}", ex);
             throw;
         }
     }

@@ -1,7 +1,7 @@
 /// <summary>
 /// Kinds of trace line: informational text, a sent command or a server reply.
 /// </summary>
-internal enum Quatezo_YQ {
+internal enum FtpTraceType {
     Info = 0,
     Command = 1,
     Response = 2

@@ -10,13 +10,13 @@ using System.Net.Security;
 /// Upload side of a data connection. It sends the payload in stream or block mode and polls the
 /// control channel so an early server reply ends the upload.
 /// </summary>
-class Quatezo_YV : FtpStreamBase
+class FtpUploadStream : FtpStreamBase
 {
     bool delayClose;
     bool closed;
     int lastResponseCheck;
 
-    public Quatezo_YV(Quatezo.Net.Ftp ftp, FtpStreamBase parent, string filePath, long position, long length, string command)
+    public FtpUploadStream(Quatezo.Net.Ftp ftp, FtpStreamBase parent, string filePath, long position, long length, string command)
         : base(ftp, parent, filePath, position, length, command) {
     }
 
@@ -30,19 +30,19 @@ class Quatezo_YV : FtpStreamBase
     /// Called when the transfer changes state. On abort, it records whether Close must pause before
     /// shutting the socket, then applies a per-server-type step.
     /// </summary>
-    public override void Quatezo_NBF(Quatezo_SJ source, RemoteCertificateValidationCallback message, TransferState state, bool delay) {
+    public override void SecureDataConnection(TlsParameters source, RemoteCertificateValidationCallback message, TransferState state, bool delay) {
 
-        base.Quatezo_NBF(source, message, state, delay);
+        base.SecureDataConnection(source, message, state, delay);
 
         if (state == TransferState.Aborted) {
             
             delayClose = delay;
 
-            switch (Quatezo_DXI.ServerType) {
+            switch (m_control.ServerType) {
                 case FtpServerType.GlobalScape:
                     // Sends a zero-length write on the data channel for this server type when the
                     // transfer is aborted.
-                    Quatezo_PPF.Quatezo_XNC(new byte[0]);
+                    m_secureSocket.SendAll(new byte[0]);
                     break;
 
                 case FtpServerType.Nofeel:
@@ -57,26 +57,26 @@ class Quatezo_YV : FtpStreamBase
 
         // A null socket means the connection was already torn down, so the stream counts as
         // disposed.
-        if (Quatezo_KSC == null)
+        if (m_socket == null)
             throw new ObjectDisposedException("FtpStream");
 
         try {
 
-            if (Quatezo_PPF != null) {
+            if (m_secureSocket != null) {
                 
-                Quatezo_PPF.Quatezo_XNC(buffer, offset, count, SocketFlags.None);
+                m_secureSocket.SendAll(buffer, offset, count, SocketFlags.None);
 
                 // Data arriving on the upload channel is unexpected, so readable bytes abort the
                 // upload.
-                if (Quatezo_KSC.Quatezo_HNC(1, Quatezo_W.Read) && Quatezo_PPF.Quatezo_VOC > 0)
+                if (m_socket.Poll(1, PollMode.Read) && m_secureSocket.Available > 0)
                     throw new FtpException("Incoming data detected during upload.", FtpExceptionStatus.SocketError);
             }
             else
-                Quatezo_KSC.Quatezo_XNC(buffer, offset, count, SocketFlags.None);
+                m_socket.SendAll(buffer, offset, count, SocketFlags.None);
 
             // The byte total grows only after a send succeeds, so a failed send is not counted.
-            Quatezo_K6G += count;
-            Quatezo_DXI.Quatezo_TRE();
+            m_transferred += count;
+            m_control.UpdateLastActivity();
 
         } catch (SocketException ex) {
             
@@ -84,21 +84,21 @@ class Quatezo_YV : FtpStreamBase
             // transfer quietly and reports it as finished instead of throwing.
             if (ex.ErrorCode == 10054 || ex.ErrorCode == 10053) {
                 
-                Quatezo_DXI.Quatezo_UQE(TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection closed: {0}", ex);
+                m_control.ReportDebugInformation(TraceEventType.Verbose, FtpTraceType.Info, "Data connection closed: {0}", ex);
 
-                Quatezo_KSC.Quatezo_QKC();
-                Quatezo_KSC = null;
+                m_socket.Close();
+                m_socket = null;
                 
                 closed = true;
                 // The last two flags differ from the normal close report in Close.
-                Quatezo_DXI.Quatezo_YTI(this, Quatezo_AKC, Quatezo_ZJC, Quatezo_K6G + Quatezo_S2I, Quatezo_T2I, true, false);
+                m_control.FinishTransfer(this, m_clonedResponse, m_ftpPath, m_transferred + m_position, m_remoteFile, true, false);
             }
             else {
                 
                 // Any other socket error closes the socket before it is rethrown, so a later call
                 // fails as disposed.
-                Quatezo_KSC.Quatezo_QKC();
-                Quatezo_KSC = null;
+                m_socket.Close();
+                m_socket = null;
                 
                 throw;
             }
@@ -119,13 +119,13 @@ class Quatezo_YV : FtpStreamBase
             
             lastResponseCheck = now;
 
-            FtpResponse response = Quatezo_DXI.Quatezo_DSI(true);
+            FtpResponse response = m_control.PollResponse(true);
 
             // Any reply during an upload ends it. A 2xx reply means the server claimed success
             // before all data was sent.
             if (response != null) {
                 
-                Quatezo_FOC(Quatezo_GV.J);
+                ForceClose(ForceCloseReason.J);
 
                 if (response.Group == 2)
                     throw new FtpException(FtpMessages.PrematureSuccessResponse, FtpExceptionStatus.OperationFailed);
@@ -153,22 +153,22 @@ class Quatezo_YV : FtpStreamBase
 
             // Block mode frames each chunk with a 3-byte header. Quatezo_I1C must hold Quatezo_V2I
             // + 3 bytes.
-            if (Quatezo_U2I == FtpTransferMode.Block) {
+            if (m_transferMode == FtpTransferMode.Block) {
                 
                 while (count > 0) {
 
                     // The byte count field is 16 bits, so a block carries at most 65535 bytes.
-                    int blockSize = Math.Min(count, Quatezo_V2I);
+                    int blockSize = Math.Min(count, BufferSize);
 
-                    Quatezo_I1C[0] = 0;                     // descriptor code
+                    m_buffer[0] = 0;                     // descriptor code
                     // Big-endian length. For example, 1000 bytes gives 0x03 then 0xE8.
-                    Quatezo_I1C[1] = (byte)(blockSize >> 8 & 255);    // byte count high
-                    Quatezo_I1C[2] = (byte)(blockSize & 255);      // byte count low
+                    m_buffer[1] = (byte)(blockSize >> 8 & 255);    // byte count high
+                    m_buffer[2] = (byte)(blockSize & 255);      // byte count low
 
-                    Array.Copy(buffer, offset, Quatezo_I1C, 3, blockSize);
+                    Array.Copy(buffer, offset, m_buffer, 3, blockSize);
 
-                    SendData(Quatezo_I1C, 0, blockSize + 3);
-                    Quatezo_DXI.Quatezo_UQE(TraceEventType.Transfer, Quatezo_YQ.Info, "Sent {0} bytes of data.", blockSize + 3);
+                    SendData(m_buffer, 0, blockSize + 3);
+                    m_control.ReportDebugInformation(TraceEventType.Transfer, FtpTraceType.Info, "Sent {0} bytes of data.", blockSize + 3);
 
                     count -= blockSize;
                     offset += blockSize;
@@ -180,14 +180,14 @@ class Quatezo_YV : FtpStreamBase
             else {
                 
                 SendData(buffer, offset, count);
-                Quatezo_DXI.Quatezo_UQE(TraceEventType.Transfer, Quatezo_YQ.Info, "Sent {0} bytes of data.", count);
+                m_control.ReportDebugInformation(TraceEventType.Transfer, FtpTraceType.Info, "Sent {0} bytes of data.", count);
 
                 CheckServerResponse();
             }
 
         } catch (Exception ex) {
 
-            Quatezo_DXI.Quatezo_UQE(TraceEventType.Error, Quatezo_YQ.Info, "Error while writing data: {0}", ex);
+            m_control.ReportDebugInformation(TraceEventType.Error, FtpTraceType.Info, "Error while writing data: {0}", ex);
             throw;
         }
     }
@@ -198,23 +198,23 @@ class Quatezo_YV : FtpStreamBase
         if (closed)
             return;
 
-        Quatezo_DXI.Quatezo_UQE(TraceEventType.Verbose, Quatezo_YQ.Info, "Closing uploading data connection.");
+        m_control.ReportDebugInformation(TraceEventType.Verbose, FtpTraceType.Info, "Closing uploading data connection.");
         
         try {
 
             try {
 
-                if (Quatezo_U2I == FtpTransferMode.Block) {
+                if (m_transferMode == FtpTransferMode.Block) {
 
                     // Descriptor 64 marks end of file. An empty EOF block ends the data without
                     // closing the socket.
-                    Quatezo_I1C[0] = 64;
-                    Quatezo_I1C[1] = 0;
-                    Quatezo_I1C[2] = 0;
+                    m_buffer[0] = 64;
+                    m_buffer[1] = 0;
+                    m_buffer[2] = 0;
 
-                    SendData(Quatezo_I1C, 0, 3);
+                    SendData(m_buffer, 0, 3);
 
-                    Quatezo_OWE = Environment.TickCount;
+                    m_lastOpenTick = Environment.TickCount;
                     closed = true;
                     // This early return still passes through the finally block, so closed is set
                     // and the transfer is reported.
@@ -223,10 +223,10 @@ class Quatezo_YV : FtpStreamBase
 
                 try {
 
-                    if (Quatezo_PPF == null) {
+                    if (m_secureSocket == null) {
 
-                        if (Quatezo_PPF != null && Quatezo_DXI.ServerType == FtpServerType.GlobalScape)
-                            Quatezo_PPF.Quatezo_XNC(new byte[0]);
+                        if (m_secureSocket != null && m_control.ServerType == FtpServerType.GlobalScape)
+                            m_secureSocket.SendAll(new byte[0]);
 
                         if (delayClose)
                             Thread.Sleep(500);
@@ -234,41 +234,41 @@ class Quatezo_YV : FtpStreamBase
 
                     // Shutting down the send side signals end of data in stream mode before the
                     // socket is closed.
-                    if (Quatezo_PPF == null && Quatezo_KSC != null)
-                        Quatezo_KSC.Quatezo_FOC(SocketShutdown.Send);
+                    if (m_secureSocket == null && m_socket != null)
+                        m_socket.Shutdown(SocketShutdown.Send);
 
                 } catch (Exception ex) {
                     
                     // A failed shutdown is only logged, so the socket is still closed below.
-                    Quatezo_DXI.Quatezo_UQE(TraceEventType.Transfer, Quatezo_YQ.Info, "Error while closing data connection: {0}", ex);
+                    m_control.ReportDebugInformation(TraceEventType.Transfer, FtpTraceType.Info, "Error while closing data connection: {0}", ex);
                 }
 
-                if (Quatezo_PPF != null) {
+                if (m_secureSocket != null) {
                     
-                    Quatezo_PPF.Quatezo_QKC();
-                    Quatezo_PPF = null;
-                    Quatezo_KSC = null;
+                    m_secureSocket.Close();
+                    m_secureSocket = null;
+                    m_socket = null;
                 }
-                else if (Quatezo_KSC != null) {
+                else if (m_socket != null) {
                     
-                    Quatezo_KSC.Quatezo_QKC();
-                    Quatezo_KSC = null;
+                    m_socket.Close();
+                    m_socket = null;
                 }
                 
                 // This runs only when the data connection was actually released.
-                Quatezo_HWD = true;
+                m_isTransferClosed = true;
 
             } finally {
                 
                 closed = true;
-                Quatezo_DXI.Quatezo_YTI(this, Quatezo_AKC, Quatezo_ZJC, Quatezo_K6G + Quatezo_S2I, Quatezo_T2I, false, false);
+                m_control.FinishTransfer(this, m_clonedResponse, m_ftpPath, m_transferred + m_position, m_remoteFile, false, false);
             }
 
-            Quatezo_DXI.Quatezo_UQE(TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection closed.");
+            m_control.ReportDebugInformation(TraceEventType.Verbose, FtpTraceType.Info, "Data connection closed.");
 
         } catch (Exception ex) {
 
-            Quatezo_DXI.Quatezo_UQE(TraceEventType.Error, Quatezo_YQ.Info, "Error while closing data connection: {0}", ex);
+            m_control.ReportDebugInformation(TraceEventType.Error, FtpTraceType.Info, "Error while closing data connection: {0}", ex);
             throw;
         }
     }

@@ -12,34 +12,34 @@ class ImapConnection
     private const int BufferSize = 32768;
     private bool _disposed = false;
 
-    private Quatezo_Y _socket;
+    private BaseSocket _socket;
     private byte[] _buffer = new byte[BufferSize];
     private EndPoint _remoteEndPoint;
 
-    private Quatezo_JI _debugLevel = Quatezo_JI.Quatezo_CTA;
-    private Quatezo_KI _debugHandler;
+    private DebugLevel _debugLevel = DebugLevel.Verbose;
+    private SocketDebugEventHandler _debugHandler;
 
     private int _bufferedCount;
 
     private ImapClient _client;
-    private Quatezo_UJ _secureSocket;
-    private Quatezo_KI _secureDebugHandler;
-    private Quatezo_LK _compressor;
-    private Quatezo_OK _decompressor;
+    private TlsSocket _secureSocket;
+    private SocketDebugEventHandler _secureDebugHandler;
+    private DeflateCompressor _compressor;
+    private DeflateDecompressor _decompressor;
     private byte[] _compressedBuffer;
     private byte[] _compressOutputBuffer;
     #endregion
 
     #region Internal properties
 
-    public Quatezo_Y Socket
+    public BaseSocket Socket
     {
         get { return _socket; }
     }
 
     public EndPoint LocalEndPoint
     {
-        get { return _socket.Quatezo_XOC; }
+        get { return _socket.LocalEndPoint; }
     }
 
     public EndPoint RemoteEndPoint
@@ -47,7 +47,7 @@ class ImapConnection
         get { return _remoteEndPoint; }
     }
 
-    public Quatezo_UJ SecureSocket
+    public TlsSocket SecureSocket
     {
         get { return _secureSocket; }
     }
@@ -55,7 +55,7 @@ class ImapConnection
 
     #region Constructors
 
-    public ImapConnection(ImapClient client, Quatezo_X proxy, string host, int port)
+    public ImapConnection(ImapClient client, IProxySocketFactory proxy, string host, int port)
     {
         if (proxy == null)
         {
@@ -64,22 +64,22 @@ class ImapConnection
 
         _client = client;
         // The proxy builds the socket; with no proxy given a default WebProxyEx is used.
-        Quatezo_Y connection = proxy.Quatezo_RNC();
+        BaseSocket connection = proxy.CreateClientSocket();
 
-        var result = connection.Quatezo_ZNC(host, port, null, null);
+        var result = connection.BeginConnect(host, port, null, null);
 
         try
         {
             // Busy-waits on the async connect so CheckAbort keeps running; on failure the socket
             // is closed before rethrowing.
             WaitForCompletion(result);
-            connection.Quatezo_AOC(result);
-            _remoteEndPoint = connection.Quatezo_YOC;
+            connection.EndConnect(result);
+            _remoteEndPoint = connection.RemoteEndPoint;
             _socket = connection;
         }
         catch
         {
-            connection.Quatezo_CMC();
+            connection.Close();
             throw;
         }
 
@@ -100,21 +100,21 @@ class ImapConnection
         // repeated calls do nothing.
         if (_secureSocket != null)
         {
-            _secureSocket.Quatezo_CMC();
+            _secureSocket.Close();
 
             _disposed = true;
             GC.SuppressFinalize(this);
         }
         else
         {
-            _socket.Quatezo_CMC();
+            _socket.Close();
 
             _disposed = true;
             GC.SuppressFinalize(this);
         }
     }
 
-    public void SetDebug(Quatezo_JI level, Quatezo_KI handler)
+    public void SetDebug(DebugLevel level, SocketDebugEventHandler handler)
     {
         _debugHandler = handler;
         _debugLevel = level;
@@ -136,29 +136,29 @@ class ImapConnection
             }
 
             _secureDebugHandler = OnSecureSocketDebug;
-            _secureSocket.Quatezo_HYE = level;
+            _secureSocket.LogLevel = level;
             _secureSocket.Debug += _secureDebugHandler;
         }
         else
         {
             if (handler != null)
             {
-                _secureSocket.Quatezo_HYE = level;
+                _secureSocket.LogLevel = level;
             }
             else
             {
-                _secureSocket.Quatezo_HYE = Quatezo_JI.Quatezo_ATA;
+                _secureSocket.LogLevel = DebugLevel.None;
                 _secureSocket.Debug -= _secureDebugHandler;
                 _secureDebugHandler = null;
             }
         }
     }
 
-    private void OnSecureSocketDebug(object sender, Quatezo_FI e)
+    private void OnSecureSocketDebug(object sender, SocketDebugEventArgs e)
     {
         // Read once into a local so a concurrent SetDebug(…, null) cannot null it between check
         // and call.
-        Quatezo_KI debugEvent = _debugHandler;
+        SocketDebugEventHandler debugEvent = _debugHandler;
 
         if (debugEvent == null)
         {
@@ -168,26 +168,26 @@ class ImapConnection
         debugEvent(_client, e);
     }
 
-    public void UpgradeToSecure(Quatezo_SJ parameters)
+    public void UpgradeToSecure(TlsParameters parameters)
     {
         _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Upgrading connection to TLS/SSL.");
 
         // Debug settings are applied before the handshake so its traffic is traced too.
-        _secureSocket = new Quatezo_UJ(_socket);
+        _secureSocket = new TlsSocket(_socket);
         SetDebug(_debugLevel, _debugHandler);
-        _secureSocket.Quatezo_IPD = parameters;
-        _secureSocket.Quatezo_UOC = _client.Timeout;
+        _secureSocket.Parameters = parameters;
+        _secureSocket.Timeout = _client.Timeout;
         _secureSocket.Waiting = _client.CheckAbort;
 
         try
         {
-            _secureSocket.Quatezo_TSE();
+            _secureSocket.StartSecure();
         }
         catch
         {
             // On a failed handshake _secureSocket is reset to null, so Poll and the read and write
             // paths fall back to the plain socket.
-            _secureSocket.Quatezo_CMC();
+            _secureSocket.Close();
             _secureSocket = null;
             throw;
         }
@@ -210,7 +210,7 @@ class ImapConnection
 
     internal bool Poll(int microSeconds)
     {
-        Quatezo_Y connection = _socket;
+        BaseSocket connection = _socket;
 
         // Once upgraded, all I/O must go through the secure socket, not the wrapped plain one.
         if (_secureSocket != null)
@@ -218,7 +218,7 @@ class ImapConnection
             connection = _secureSocket;
         }
 
-        return connection.Quatezo_TNC(microSeconds, Quatezo_W.Quatezo_D4B);
+        return connection.Poll(microSeconds, PollMode.Read);
     }
     #endregion
 
@@ -285,8 +285,8 @@ class ImapConnection
 
     public void EnableCompression()
     {
-        _compressor = new Quatezo_LK();
-        _decompressor = new Quatezo_OK();
+        _compressor = new DeflateCompressor();
+        _decompressor = new DeflateDecompressor();
 
         // Compressed input buffer is 1.5 times BufferSize, 49152 bytes.
         _compressedBuffer = new byte[BufferSize + BufferSize / 2];
@@ -302,7 +302,7 @@ class ImapConnection
             #region Ensure there is data to read
 
             // Wait until data is available unless decompressed data is already pending.
-            if (_decompressor == null || _decompressor.Quatezo_MB != Quatezo_TK.B)
+            if (_decompressor == null || _decompressor.State != CompressorState.B)
             {
                 while (true)
                 {
@@ -325,11 +325,11 @@ class ImapConnection
             {
                 if (_secureSocket != null)
                 {
-                    receivedBytes = _secureSocket.Quatezo_OOC(buffer, offset, count, SocketFlags.None);
+                    receivedBytes = _secureSocket.Receive(buffer, offset, count, SocketFlags.None);
                 }
                 else
                 {
-                    receivedBytes = _socket.Quatezo_OOC(buffer, offset, count, SocketFlags.None);
+                    receivedBytes = _socket.Receive(buffer, offset, count, SocketFlags.None);
                 }
 
                 if (receivedBytes > 0)
@@ -341,17 +341,17 @@ class ImapConnection
 
             // Compressed input is fed until the decompressor has output or the socket returns zero
             // bytes.
-            if (_decompressor.Quatezo_MB == Quatezo_TK.A)
+            if (_decompressor.State == CompressorState.A)
             {
                 while (true)
                 {
                     if (_secureSocket != null)
                     {
-                        receivedBytes = _secureSocket.Quatezo_OOC(_compressedBuffer, 0, _compressedBuffer.Length, SocketFlags.None);
+                        receivedBytes = _secureSocket.Receive(_compressedBuffer, 0, _compressedBuffer.Length, SocketFlags.None);
                     }
                     else
                     {
-                        receivedBytes = _socket.Quatezo_OOC(_compressedBuffer, 0, _compressedBuffer.Length, SocketFlags.None);
+                        receivedBytes = _socket.Receive(_compressedBuffer, 0, _compressedBuffer.Length, SocketFlags.None);
                     }
 
                     if (receivedBytes == 0)
@@ -359,9 +359,9 @@ class ImapConnection
                         break;
                     }
 
-                    _decompressor.Quatezo_E1E(_compressedBuffer, 0, receivedBytes, Quatezo_SK.A);
+                    _decompressor.Feed(_compressedBuffer, 0, receivedBytes, FlushMode.A);
 
-                    if (_decompressor.Quatezo_MB != Quatezo_TK.A)
+                    if (_decompressor.State != CompressorState.A)
                     {
                         break;
                     }
@@ -370,18 +370,18 @@ class ImapConnection
                 }
             }
 
-            switch (_decompressor.Quatezo_MB)
+            switch (_decompressor.State)
             {
-                case Quatezo_TK.B:
-                    receivedBytes = _decompressor.Quatezo_JSE(buffer, offset, count);
+                case CompressorState.B:
+                    receivedBytes = _decompressor.Drain(buffer, offset, count);
                     break;
-                case Quatezo_TK.A:
+                case CompressorState.A:
                     receivedBytes = 0;
                     break;
                 // Any other state ends compression for reading; the loop restarts and later reads
                 // go straight to the socket.
                 default:
-                    _decompressor.Quatezo_U2B();
+                    _decompressor.Finish();
                     _decompressor = null;
                     continue;
             }
@@ -409,13 +409,13 @@ class ImapConnection
             return;
         }
 
-        _compressor.Quatezo_E1E(buffer, offset, count, Quatezo_SK.B);
+        _compressor.Feed(buffer, offset, count, FlushMode.B);
 
         // Output is drained in chunks of BufferSize / 8 (4096 bytes) until the compressor stops
         // reporting pending data.
-        while (_compressor.Quatezo_MB == Quatezo_TK.B)
+        while (_compressor.State == CompressorState.B)
         {
-            int length = _compressor.Quatezo_JSE(_compressOutputBuffer, 0, _compressOutputBuffer.Length);
+            int length = _compressor.Drain(_compressOutputBuffer, 0, _compressOutputBuffer.Length);
             SendCore(_compressOutputBuffer, 0, length);
         }
     }
@@ -430,11 +430,11 @@ class ImapConnection
 
             if (_secureSocket != null)
             {
-                sentBytes = _secureSocket.Quatezo_JOC(buffer, offset, count, SocketFlags.None);
+                sentBytes = _secureSocket.Send(buffer, offset, count, SocketFlags.None);
             }
             else
             {
-                sentBytes = _socket.Quatezo_JOC(buffer, offset, count, SocketFlags.None);
+                sentBytes = _socket.Send(buffer, offset, count, SocketFlags.None);
             }
 
             _client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Sent data: ", buffer, offset, sentBytes);

@@ -26,13 +26,13 @@ internal class Pop3Connection
     private bool closed;
 
     const int BufferSize = 4 * 1024;
-    readonly Quatezo_Y socket;
+    readonly BaseSocket socket;
     readonly System.Net.EndPoint remoteEndPoint;
 
     /// <summary>
     /// Gets the underlying socket.
     /// </summary>
-    public Quatezo_Y Socket
+    public BaseSocket Socket
     {
         get { return socket; }
     }
@@ -42,7 +42,7 @@ internal class Pop3Connection
     /// </summary>
     public System.Net.EndPoint LocalEndPoint
     {
-        get { return socket.Quatezo_XOC; }
+        get { return socket.LocalEndPoint; }
     }
 
     /// <summary>
@@ -56,19 +56,19 @@ internal class Pop3Connection
     /// <summary>
     /// Gets the TLS socket.
     /// </summary>
-    public Quatezo_UJ SecureSocket
+    public TlsSocket SecureSocket
     {
         get { return tlsSocket; }
     }
 
     readonly Quatezo.Net.Mail.Pop3Client client;
 
-    Quatezo_JI traceLevel = Quatezo_JI.Verbose;
-    Quatezo_UJ tlsSocket;
-    Quatezo_KI debugCallback;
-    Quatezo_KI tlsDebugHandler;
+    DebugLevel traceLevel = DebugLevel.Verbose;
+    TlsSocket tlsSocket;
+    SocketDebugEventHandler debugCallback;
+    SocketDebugEventHandler tlsDebugHandler;
 
-    public Pop3Connection(Quatezo.Net.Mail.Pop3Client pop3Client, Quatezo_X proxy, string host, int port)
+    public Pop3Connection(Quatezo.Net.Mail.Pop3Client pop3Client, IProxySocketFactory proxy, string host, int port)
     {
         client = pop3Client;
 
@@ -76,20 +76,20 @@ internal class Pop3Connection
         if (proxy == null)
             proxy = new Quatezo.Net.WebProxyEx();
 
-        Quatezo_Y connectingSocket = proxy.Quatezo_RNC();
-        System.IAsyncResult asyncResult = connectingSocket.Quatezo_ZNC(host, port, null, null);
+        BaseSocket connectingSocket = proxy.CreateClientSocket();
+        System.IAsyncResult asyncResult = connectingSocket.BeginConnect(host, port, null, null);
         try {
             // The connect is started asynchronously and waited on here, so CheckAbort runs about
             // every millisecond while it is pending.
             WaitForCompletion(asyncResult);
-            connectingSocket.Quatezo_AOC(asyncResult);
-            remoteEndPoint = connectingSocket.Quatezo_YOC;
+            connectingSocket.EndConnect(asyncResult);
+            remoteEndPoint = connectingSocket.RemoteEndPoint;
             // The field is assigned only after the connect has finished. On failure the half-open
             // socket is closed and the original exception is rethrown.
             socket = connectingSocket;
         }
         catch {
-            connectingSocket.Quatezo_CMC();
+            connectingSocket.Close();
             throw;
         }
 
@@ -107,19 +107,19 @@ internal class Pop3Connection
         // if no upgrade happened.
         if (tlsSocket != null) {
             // Close TLS/SSL layer.
-            tlsSocket.Quatezo_CMC();
+            tlsSocket.Close();
             closed = true;
             GC.SuppressFinalize(this);
         }
         else {
             // Close raw socket.
-            socket.Quatezo_CMC();
+            socket.Close();
             closed = true;
             GC.SuppressFinalize(this);
         }
     }
 
-    public void SetDebug(Quatezo_JI level, Quatezo_KI callback)
+    public void SetDebug(DebugLevel level, SocketDebugEventHandler callback)
     {
         // The callback and level are stored even before the TLS upgrade, because UpgradeToSecure calls
         // this method again to apply them to the new TLS socket.
@@ -138,22 +138,22 @@ internal class Pop3Connection
             tlsDebugHandler = OnTlsDebug;
 
             // Set internal TLS callback for local tracing.
-            tlsSocket.Quatezo_HYE = level;
+            tlsSocket.LogLevel = level;
             tlsSocket.Debug += tlsDebugHandler;
         }
         else {
             if (callback != null) {
-                tlsSocket.Quatezo_HYE = level; // Set trace detail level.
+                tlsSocket.LogLevel = level; // Set trace detail level.
                 return;
             }
 
             tlsSocket.Debug -= tlsDebugHandler;
             tlsDebugHandler =  null;
-            tlsSocket.Quatezo_HYE = Quatezo_JI.None;     // Disable local tracing.
+            tlsSocket.LogLevel = DebugLevel.None;     // Disable local tracing.
         }
     }
 
-    void OnTlsDebug(object sender, Quatezo_FI e)
+    void OnTlsDebug(object sender, SocketDebugEventArgs e)
     {
         // The callback is read into a local so that clearing it at the same moment cannot cause a
         // null call.
@@ -165,27 +165,27 @@ internal class Pop3Connection
         debug(this.client, e);
     }
 
-    public void UpgradeToSecure(Quatezo_SJ clientCertificate)
+    public void UpgradeToSecure(TlsParameters clientCertificate)
     {
         client.Trace(System.Diagnostics.TraceEventType.Verbose, MailTraceCategory.Info, "Upgrading connection to TLS/SSL.");
         
         // The TLS layer wraps the socket that is already connected. From here on Poll, Receive and
         // Send use tlsSocket instead of the raw socket.
-        tlsSocket = new Quatezo_UJ(socket);
+        tlsSocket = new TlsSocket(socket);
         SetDebug(traceLevel, debugCallback); // Apply trace details.
 
         // Configure client certificate.
-        tlsSocket.Quatezo_IPD = clientCertificate;
+        tlsSocket.Parameters = clientCertificate;
         
         // Propagate timeout.
-        tlsSocket.Quatezo_UOC = client.Timeout;
+        tlsSocket.Timeout = client.Timeout;
         tlsSocket.Waiting = client.CheckAbort;
 
         try {
-            tlsSocket.Quatezo_TSE();
+            tlsSocket.StartSecure();
         }
         catch {
-            tlsSocket.Quatezo_CMC();
+            tlsSocket.Close();
             // After a failed handshake tlsSocket is reset to null, so the object reports no TLS
             // layer.
             tlsSocket = null;
@@ -205,13 +205,13 @@ internal class Pop3Connection
 
     bool Poll(int microSeconds)
     {
-        Quatezo_Y target = socket;
+        BaseSocket target = socket;
         
         if (tlsSocket != null)
             target = tlsSocket;
 
         // The readability check goes to whichever layer currently carries the traffic.
-        return target.Quatezo_TNC(microSeconds, Quatezo_W.Read);
+        return target.Poll(microSeconds, PollMode.Read);
     }
 
     /// <summary>
@@ -244,7 +244,7 @@ internal class Pop3Connection
             bool dataAvailable = Poll(10 * 1000);
             if (dataAvailable) {
                 // Check for connection closure.
-                if ((tlsSocket != null ? tlsSocket.Quatezo_VOC : socket.Quatezo_VOC) == 0) {
+                if ((tlsSocket != null ? tlsSocket.Available : socket.Available) == 0) {
                     client.Trace(System.Diagnostics.TraceEventType.Verbose, MailTraceCategory.Info, "Connection closed.");
                     throw new Quatezo.Net.Mail.Pop3Exception("The server has closed the connection.",
                         MailClientExceptionStatus.ConnectionClosed);
@@ -326,10 +326,10 @@ internal class Pop3Connection
 
         int received;
         if (tlsSocket != null)
-            received = tlsSocket.Quatezo_OOC(buffer, offset, count, 
+            received = tlsSocket.Receive(buffer, offset, count, 
                 System.Net.Sockets.SocketFlags.None);
         else
-            received = socket.Quatezo_OOC(buffer, offset, count, 
+            received = socket.Receive(buffer, offset, count, 
                 System.Net.Sockets.SocketFlags.None);
 
         // A zero-byte receive after the socket was reported readable means the peer closed the
@@ -356,11 +356,11 @@ internal class Pop3Connection
         while (remaining > 0) {
             int sent;
             if (tlsSocket != null) {
-                sent = tlsSocket.Quatezo_JOC(data, offset, remaining,
+                sent = tlsSocket.Send(data, offset, remaining,
                     System.Net.Sockets.SocketFlags.None);
             }
             else {
-                sent = socket.Quatezo_JOC(data, offset, remaining,
+                sent = socket.Send(data, offset, remaining,
                     System.Net.Sockets.SocketFlags.None);
             }
 

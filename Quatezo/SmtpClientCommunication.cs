@@ -39,7 +39,7 @@ class SmtpConnection
 	readonly byte[] receiveBuffer = new byte[BufferSize]; // enough for line and stream chunk
 	string pending = "";
 
-	readonly Quatezo_Y socket;
+	readonly BaseSocket socket;
 	readonly EndPoint remoteEndPoint;
 	/// <summary>
 	/// The same object is returned by every ReadResponse call and is reset when the next response
@@ -51,21 +51,21 @@ class SmtpConnection
 	string responseText;
 	int firstLineEnd;
 	readonly SmtpClient client;
-	Quatezo_UJ secureSocket;
+	TlsSocket secureSocket;
 	string lastLinePrefix;
 	int readState;
-	Quatezo_JI debugLevel = Quatezo_JI.Quatezo_NU;
-	Quatezo_KI debugHandler;
-	Quatezo_KI secureDebugHandler;
+	DebugLevel debugLevel = DebugLevel.Verbose;
+	SocketDebugEventHandler debugHandler;
+	SocketDebugEventHandler secureDebugHandler;
 
-	public Quatezo_Y Socket
+	public BaseSocket Socket
 	{
 		get { return socket; }
 	}
 
 	public EndPoint LocalEndPoint
 	{
-		get { return socket.Quatezo_XOC; }
+		get { return socket.LocalEndPoint; }
 	}
 
 	public EndPoint RemoteEndPoint
@@ -73,32 +73,32 @@ class SmtpConnection
 		get { return remoteEndPoint; }
 	}
 
-	public Quatezo_UJ SecureSocket
+	public TlsSocket SecureSocket
 	{
 		get { return secureSocket; }
 	}
 
-	public SmtpConnection(SmtpClient owner, Quatezo_X proxy, string host, int port)
+	public SmtpConnection(SmtpClient owner, IProxySocketFactory proxy, string host, int port)
 	{
 		// A null proxy is replaced with a new WebProxyEx.
 		if (proxy == null)
 			proxy = new Quatezo.Net.WebProxyEx();
 		client = owner;
 
-		Quatezo_Y s = proxy.Quatezo_RNC();
+		BaseSocket s = proxy.CreateClientSocket();
 
 		// Connects asynchronously and waits in WaitForCompletion, which calls into the client
 		// every millisecond. The socket field is assigned only after a successful connect. On
 		// failure the socket is closed and the exception is rethrown.
-		IAsyncResult r = s.Quatezo_ZNC(host, port, null, null);
+		IAsyncResult r = s.BeginConnect(host, port, null, null);
 		try {
 			WaitForCompletion(r);
-			s.Quatezo_AOC(r);
-			remoteEndPoint = s.Quatezo_YOC;
+			s.EndConnect(r);
+			remoteEndPoint = s.RemoteEndPoint;
 			socket = s;
 		}
 		catch {
-			s.Quatezo_CMC();
+			s.Close();
 			throw;
 		}
 
@@ -113,13 +113,13 @@ class SmtpConnection
 		// After an upgrade only the secure socket is closed. Further calls do nothing once
 		// disposed is set.
 		if (secureSocket != null) {
-			secureSocket.Quatezo_CMC();
+			secureSocket.Close();
 			disposed = true;
 			GC.SuppressFinalize(this);
 			return;
 		}
 
-		socket.Quatezo_CMC();
+		socket.Close();
 		disposed = true;
 		GC.SuppressFinalize(this);
 	}
@@ -128,7 +128,7 @@ class SmtpConnection
 	/// The level and handler are stored even when no secure socket exists yet, so UpgradeToSecure
 	/// can apply them later. A null handler sets the secure level to 0 and detaches the handler.
 	/// </summary>
-	public void SetDebug(Quatezo_JI level, Quatezo_KI handler)
+	public void SetDebug(DebugLevel level, SocketDebugEventHandler handler)
 	{
 		debugHandler = handler;
 		debugLevel = level;
@@ -141,48 +141,48 @@ class SmtpConnection
 				return;
 
 			secureDebugHandler = OnSecureSocketDebug;
-			secureSocket.Quatezo_HYE = level;
+			secureSocket.LogLevel = level;
 			secureSocket.Debug += secureDebugHandler;
 		}
 		else {
 			if (handler != null) {
-				secureSocket.Quatezo_HYE = level;
+				secureSocket.LogLevel = level;
 			}
 			else {
-				secureSocket.Quatezo_HYE = 0;
+				secureSocket.LogLevel = 0;
 				secureSocket.Debug -= secureDebugHandler;
 				secureDebugHandler = null;
 			}
 		}
 	}
 
-	void OnSecureSocketDebug(object sender, Quatezo_FI e)
+	void OnSecureSocketDebug(object sender, SocketDebugEventArgs e)
 	{
 		// Copied to a local so the null check and the call both use the same delegate.
-		Quatezo_KI handler = debugHandler;
+		SocketDebugEventHandler handler = debugHandler;
 		if (handler == null)
 			return;
 
 		handler(client, e);
 	}
 
-	public void UpgradeToSecure(Quatezo_SJ parameters)
+	public void UpgradeToSecure(TlsParameters parameters)
 	{
 		client.Trace(TraceEventType.Verbose, MailTraceCategory.Info, "Upgrading connection to TLS/SSL.");
 
-		secureSocket = new Quatezo_UJ(socket);
+		secureSocket = new TlsSocket(socket);
 		// Runs after secureSocket is assigned and before the handshake, so the handshake's debug
 		// output reaches the handler.
 		SetDebug(debugLevel, debugHandler);
-		secureSocket.Quatezo_IPD = parameters;
-		secureSocket.Quatezo_UOC = client.Timeout;
+		secureSocket.Parameters = parameters;
+		secureSocket.Timeout = client.Timeout;
 		secureSocket.Waiting = client.CheckAbort;
 
 		try {
-			secureSocket.Quatezo_TSE();
+			secureSocket.StartSecure();
 		}
 		catch {
-			secureSocket.Quatezo_CMC();
+			secureSocket.Close();
 			// Reset so that Send, Receive and Close fall back to the plain socket after a failed
 			// handshake.
 			secureSocket = null;
@@ -208,9 +208,9 @@ class SmtpConnection
 		while (count > 0) {
 			int sent;
 			if (secureSocket != null)
-				sent = secureSocket.Quatezo_JOC(buf, offset, count, SocketFlags.None);
+				sent = secureSocket.Send(buf, offset, count, SocketFlags.None);
 			else
-				sent = socket.Quatezo_JOC(buf, offset, count, SocketFlags.None);
+				sent = socket.Send(buf, offset, count, SocketFlags.None);
 
 			client.Trace(TraceEventType.Transfer, MailTraceCategory.Info, "Sent data: ", buf, offset, sent);
 
@@ -223,9 +223,9 @@ class SmtpConnection
 	{
 		int received;
 		if (secureSocket != null)
-			received = secureSocket.Quatezo_OOC(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None);
+			received = secureSocket.Receive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None);
 		else
-			received = socket.Quatezo_OOC(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None);
+			received = socket.Receive(receiveBuffer, 0, receiveBuffer.Length, SocketFlags.None);
 
 		// Zero bytes means the peer closed the connection.
 		if (received == 0) {
@@ -240,11 +240,11 @@ class SmtpConnection
 
 	bool Poll()
 	{
-		Quatezo_Y activeSocket = socket;
+		BaseSocket activeSocket = socket;
 		if (secureSocket != null)
 			activeSocket = secureSocket;
 
-		return activeSocket.Quatezo_TNC(1000, default(Quatezo_W));
+		return activeSocket.Poll(1000, default(PollMode));
 	}
 
 	/// <summary>

@@ -1138,13 +1138,13 @@ namespace Quatezo.IO {
 			if (_loopState == LoopState.Running) {
 				_loopState = LoopState.Cancelling;
 			}
-			Quatezo_KDI();
+			RequestAbort();
 		}
 
 		/// <summary>
 		/// Called by Cancel; a file system that can abort a running data transfer overrides it.
 		/// </summary>
-		internal virtual void Quatezo_KDI() {
+		internal virtual void RequestAbort() {
 		}
 
 		/// <summary>

@@ -20,9 +20,6 @@ namespace Quatezo.IO
         // The names the FTP client uses for the arrays above.
         internal static char[] WildcardChars => MaskChars;
         internal static char[] InvalidMaskChars => invalidSearchPatternChars;
-        internal static char[] Quatezo_BDI => s_wildcardRemotePathInvalidChars;
-        internal static char[] Quatezo_HNI => s_invalidPathChars;
-        internal static char[] Quatezo_GNI => DirectorySeparatorChars;
 
         /// <summary>
         /// Turns a '*'/'?' mask into an anchored regex, e.g. "a?.t*" becomes "^a.\.t.*$". "*.*" is

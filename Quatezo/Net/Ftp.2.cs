@@ -15,76 +15,76 @@ namespace Quatezo.Net
 {
     public partial class Ftp : FileSystem, IRemoteFileSystem
     {
-        private Encoding Quatezo_DRC = Encoding.Default;
-        internal global::Quatezo_RV Quatezo_HPC = global::Quatezo_RV.H;
+        private Encoding commandEncoding = Encoding.Default;
+        internal global::FtpSessionOptions sessionOptions = global::FtpSessionOptions.H;
 
         public Ftp()
         {
-            Quatezo_O8E();
+            Initialize();
         }
 
         public Ftp(IContainer container)
         {
             if (container == null)
                 throw new ArgumentNullException(nameof(container));
-            Quatezo_O8E();
+            Initialize();
             container.Add(this);
         }
 
-        private readonly object Quatezo_R2B = new object();
+        private readonly object syncRoot = new object();
         /// <summary>
         /// These are default option values. Times are in milliseconds: a 60 s command timeout, a
         /// 600 s keep-alive interval and a 3000 ms abort timeout.
         /// </summary>
-        private FtpFeatures Quatezo_U7E = (FtpFeatures)1535;
-        private FtpProxy Quatezo_CRC = new FtpProxy();
-        private int Quatezo_MSC = 60 * 1000;
+        private FtpFeatures enabledFeatures = (FtpFeatures)1535;
+        private FtpProxy configuredProxy = new FtpProxy();
+        private int commandTimeout = 60 * 1000;
         private bool Quatezo_MQI = true;
-        private int Quatezo_LQI = 600 * 1000;
-        private int Quatezo_NQI = 16384;
+        private int noopInterval = 600 * 1000;
+        private int uploadChunkSize = 16384;
         internal global::Quatezo_KA Quatezo_OQI = global::Quatezo_KA.Quatezo_BRC;
-        private int Quatezo_T7E = 3000;
-        private IPAddress Quatezo_PQI = IPAddress.None;
-        private byte[] Quatezo_BDH = new byte[0x10000];
+        private int abortTimeout = 3000;
+        private IPAddress activeModeAddress = IPAddress.None;
+        private byte[] transferBuffer = new byte[0x10000];
         private bool Quatezo_TQI = true;
-        private global::Quatezo_JI Quatezo_M8E = (global::Quatezo_JI)2;
+        private global::DebugLevel tlsDebugLevel = (global::DebugLevel)2;
         private bool Quatezo_P4I = true;
-        private bool Quatezo_ETI = true;
+        private bool sendBreakOnAbort = true;
         private bool Quatezo_KTI = true;
 
         private bool Quatezo_NUI = true;
         #region Diagnostics implementation
 
-        internal void Quatezo_UQE(TraceEventType eventType, global::Quatezo_YQ category, String message, byte[] data, int offset, int count)
+        internal void Trace(TraceEventType eventType, global::FtpTraceType category, String message, byte[] data, int offset, int count)
         {
             XTrace.WriteLine(null, this, eventType, UniqueId, message, category.ToString(), data, offset, count);
         }
 
-        internal void Quatezo_UQE(TraceEventType eventType, global::Quatezo_YQ category, String format, params object[] args)
+        internal void ReportDebugInformation(TraceEventType eventType, global::FtpTraceType category, String format, params object[] args)
         {
             XTrace.WriteLine(null, this, eventType, category.ToString(), UniqueId, format, args);
         }
 
         #endregion
 
-        internal global::Quatezo_JI Quatezo_JI { get { return Quatezo_M8E; } set { lock (this) { Quatezo_M8E = value; if (Quatezo_B6G != null) Quatezo_B6G.Quatezo_LBF(value, Quatezo_L8E); if (Quatezo_WQD != null) Quatezo_WQD.Quatezo_LBF(value, Quatezo_L8E); } } }
+        internal global::DebugLevel TlsDebugLevel { get { return tlsDebugLevel; } set { lock (this) { tlsDebugLevel = value; if (controlClient != null) controlClient.AttachDebug(value, tlsDebugHandler); if (dataStream != null) dataStream.SetLogCallback(value, tlsDebugHandler); } } }
 
         internal event TlsDebugCertificatValidationHandler TlsDebug
         {
-            add { lock (this) { Quatezo_L8E += value; if (Quatezo_B6G != null) Quatezo_B6G.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); if (Quatezo_WQD != null) Quatezo_WQD.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); } }
-            remove { lock (this) { Quatezo_L8E -= value; if (Quatezo_B6G != null) Quatezo_B6G.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); if (Quatezo_WQD != null) Quatezo_WQD.Quatezo_LBF(Quatezo_M8E, Quatezo_L8E); } }
+            add { lock (this) { tlsDebugHandler += value; if (controlClient != null) controlClient.AttachDebug(tlsDebugLevel, tlsDebugHandler); if (dataStream != null) dataStream.SetLogCallback(tlsDebugLevel, tlsDebugHandler); } }
+            remove { lock (this) { tlsDebugHandler -= value; if (controlClient != null) controlClient.AttachDebug(tlsDebugLevel, tlsDebugHandler); if (dataStream != null) dataStream.SetLogCallback(tlsDebugLevel, tlsDebugHandler); } }
         }
 
-        internal virtual void Quatezo_O7G(FtpTraceStreamEventArgs e)
+        internal virtual void OnTlsDebug(FtpTraceStreamEventArgs e)
         {
-            TlsDebugCertificatValidationHandler h = Quatezo_L8E;
+            TlsDebugCertificatValidationHandler h = tlsDebugHandler;
             if (h != null)
                 h(this, e);
         }
 
-        private bool Quatezo_TRI()
+        private bool CanAcquireLock()
         {
-            return !Quatezo_X7E;
+            return !operationInProgress;
         }
 
 
@@ -93,73 +93,73 @@ namespace Quatezo.Net
         /// ObjectDisposedException if the object is disposed while waiting. Nested use is skipped
         /// when this flag is set.
         /// </summary>
-        private void Quatezo_R8E()
+        private void AcquireLock()
         {
-            if (Quatezo_VQI)
+            if (skipCommandResponses)
                 return;
             while (true)
             {
                 bool creationFlag = false;
                 try
                 {
-                    Monitor.Enter(Quatezo_R2B, ref creationFlag);
-                    if (Quatezo_P1B == RemoteFileSystemState.Disposed)
-                        throw new ObjectDisposedException(Quatezo_RS, "Ftp object was disposed.");
-                    if (Quatezo_TRI())
+                    Monitor.Enter(syncRoot, ref creationFlag);
+                    if (sessionState == RemoteFileSystemState.Disposed)
+                        throw new ObjectDisposedException(ComponentName, "Ftp object was disposed.");
+                    if (CanAcquireLock())
                     {
-                        Quatezo_X7E = true;
+                        operationInProgress = true;
                         break;
                     }
                 }
                 finally
                 {
                     if (creationFlag)
-                        Monitor.Exit(Quatezo_R2B);
+                        Monitor.Exit(syncRoot);
                 }
                 Thread.Sleep(1);
             }
         }
 
-        private void Quatezo_T8E()
+        private void ReleaseLock()
         {
-            if (Quatezo_VQI)
+            if (skipCommandResponses)
                 return;
             var creationFlag = false;
             try
             {
-                Monitor.Enter(Quatezo_R2B, ref creationFlag);
+                Monitor.Enter(syncRoot, ref creationFlag);
                 // Releasing a lock that isn't held is an error only while connected. After a
                 // disconnect or dispose, the flags have already been cleared by the reset.
-                if (!Quatezo_X7E && (Quatezo_P1B != RemoteFileSystemState.Disconnected && Quatezo_P1B != RemoteFileSystemState.Disposed))
+                if (!operationInProgress && (sessionState != RemoteFileSystemState.Disconnected && sessionState != RemoteFileSystemState.Disposed))
                 {
-                    Quatezo_UQE(TraceEventType.Error, global::Quatezo_YQ.Info, "Ftp object is not locked.");
+                    ReportDebugInformation(TraceEventType.Error, global::FtpTraceType.Info, "Ftp object is not locked.");
                     throw new InvalidOperationException("Ftp object is not locked.");
                 }
-                Quatezo_X7E = false;
-                Quatezo_Y7E = false;
+                operationInProgress = false;
+                abortRequested = false;
             }
             finally
             {
                 if (creationFlag)
-                    Monitor.Exit(Quatezo_R2B);
+                    Monitor.Exit(syncRoot);
             }
         }
 
 
-        private void Quatezo_W8E(bool thisIsSource, bool raiseProgress, TransferState state, string path, Stream stream, FileSystem otherFileSystem, string otherPath, long thisSize, long otherSize, long totalSize, Stream otherStream)
+        private void SetTransferState(bool thisIsSource, bool raiseProgress, TransferState state, string path, Stream stream, FileSystem otherFileSystem, string otherPath, long thisSize, long otherSize, long totalSize, Stream otherStream)
         {
-            if (Quatezo_V7E != state)
+            if (currentTransferState != state)
             {
                 var creationFlag = false;
                 try
                 {
-                    Monitor.Enter(Quatezo_R2B, ref creationFlag);
-                    Quatezo_V7E = state;
+                    Monitor.Enter(syncRoot, ref creationFlag);
+                    currentTransferState = state;
                 }
                 finally
                 {
                     if (creationFlag)
-                        Monitor.Exit(Quatezo_R2B);
+                        Monitor.Exit(syncRoot);
                 }
                 if (raiseProgress)
                 {
@@ -178,21 +178,21 @@ namespace Quatezo.Net
         /// only allowed moves are to Connecting or Disposed. A command may only be sent from Ready
         /// or Authenticating, which means the previous reply must have been read.
         /// </summary>
-        private void Quatezo_Z8E(RemoteFileSystemState newState)
+        private void SetState(RemoteFileSystemState newState)
         {
-            if (Quatezo_P1B == newState)
+            if (sessionState == newState)
                 return;
-            RemoteFileSystemState oldState = Quatezo_P1B;
+            RemoteFileSystemState oldState = sessionState;
             switch (oldState)
             {
                 case RemoteFileSystemState.Disposed:
-                    throw new ObjectDisposedException(Quatezo_RS);
+                    throw new ObjectDisposedException(ComponentName);
                 case RemoteFileSystemState.Disconnected:
                     switch (newState)
                     {
                         case RemoteFileSystemState.Connecting:
                         case RemoteFileSystemState.Disposed:
-                            Quatezo_P1B = newState;
+                            sessionState = newState;
                             OnStateChanged(new RemoteFileSystemStateChangedEventArgs(oldState, newState));
                             return;
                         default:
@@ -214,24 +214,24 @@ namespace Quatezo.Net
                     }
                     break;
             }
-            Quatezo_P1B = newState;
+            sessionState = newState;
             OnStateChanged(new RemoteFileSystemStateChangedEventArgs(oldState, newState));
         }
 
-        private void Quatezo_C9E()
+        private void EnsureConnected()
         {
-            if (!Quatezo_A8E)
+            if (!connected)
                 throw new InvalidOperationException("Not connected to the server.");
         }
 
-        private void Quatezo_O8E()
+        private void Initialize()
         {
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
                 throw new NotSupportedException("This version of Ultimate FTP does not support .NET Compact Framework. Please use the CF version instead.");
             else
             {
-                UniqueId = Interlocked.Increment(ref Quatezo_SOC);
-                Quatezo_DQD();
+                UniqueId = Interlocked.Increment(ref lastUniqueId);
+                ResetSession();
             }
         }
 
@@ -245,133 +245,133 @@ namespace Quatezo.Net
             bool creationFlag = false;
             try
             {
-                Monitor.Enter(Quatezo_R2B, ref creationFlag);
-                if (Quatezo_P1B != RemoteFileSystemState.Disposed)
+                Monitor.Enter(syncRoot, ref creationFlag);
+                if (sessionState != RemoteFileSystemState.Disposed)
                 {
-                    oldState = Quatezo_P1B;
-                    Quatezo_P1B = RemoteFileSystemState.Disposed;
+                    oldState = sessionState;
+                    sessionState = RemoteFileSystemState.Disposed;
                     OnStateChanged(new RemoteFileSystemStateChangedEventArgs(oldState, RemoteFileSystemState.Disposed));
                 }
             }
             finally
             {
                 if (creationFlag)
-                    Monitor.Exit(Quatezo_R2B);
+                    Monitor.Exit(syncRoot);
             }
             if (disposing)
-                Quatezo_FOC(global::Quatezo_GV.A);
+                ForceClose(global::ForceCloseReason.A);
             else
-                Quatezo_DQD();
+                ResetSession();
             base.Dispose(disposing);
 
         }
 
-        private void Quatezo_FOC(global::Quatezo_GV reason)
+        private void ForceClose(global::ForceCloseReason reason)
         {
-            var session = Quatezo_B6G;
+            var session = controlClient;
             if (session != null)
-                session.Quatezo_H9E();
-            var socksSession = Quatezo_WQD;
+                session.Close();
+            var socksSession = dataStream;
             if (null != socksSession)
-                socksSession.Quatezo_FOC(reason);
-            Quatezo_W8E(false, false, TransferState.None, null, null, null, null, -1, 0, 0, null);
+                socksSession.ForceClose(reason);
+            SetTransferState(false, false, TransferState.None, null, null, null, null, -1, 0, 0, null);
             // After Dispose, the state must not move to Disconnected, because Disposed has to
             // remain final.
-            if (Quatezo_P1B != RemoteFileSystemState.Disposed)
+            if (sessionState != RemoteFileSystemState.Disposed)
             {
-                Quatezo_Z8E(RemoteFileSystemState.Disconnected);
-                Quatezo_DQD();
+                SetState(RemoteFileSystemState.Disconnected);
+                ResetSession();
             }
         }
 
-        private void Quatezo_DQD()
+        private void ResetSession()
         {
             var creationFlag = false;
             try
             {
-                Monitor.Enter(Quatezo_R2B, ref creationFlag);
-                Quatezo_B6G = null;
-                Quatezo_W7E = null;
-                Quatezo_X7E = false;
-                Quatezo_Y7E = false;
-                Quatezo_Z7E = 0;
-                Quatezo_A8E = false;
-                Quatezo_B8E = false;
-                Quatezo_YQC = null;
-                Quatezo_R3C = null;
-                Quatezo_WQI = false;
-                Quatezo_E8E = FtpFeatures.None;
-                Quatezo_XQI = FileTransferType.Binary;
-                Quatezo_YQI = -1;
-                Quatezo_ZQI = FtpTransferMode.Stream;
-                Quatezo_ARI = FtpTransferMode.Stream;
-                Quatezo_BRI = null;
-                Quatezo_CRI = null;
-                Quatezo_DRI = null;
-                Quatezo_ERI = 0;
-                Quatezo_FRI = 0;
-                Quatezo_GRI = FtpServerType.GenericFtp;
-                Quatezo_HRI = 0;
+                Monitor.Enter(syncRoot, ref creationFlag);
+                controlClient = null;
+                runningTransfer = null;
+                operationInProgress = false;
+                abortRequested = false;
+                lastActivityTick = 0;
+                connected = false;
+                loggedIn = false;
+                connectedHost = null;
+                tlsParameters = null;
+                utf8Commands = false;
+                serverFeatures = FtpFeatures.None;
+                fileTransferType = FileTransferType.Binary;
+                sentTransferType = -1;
+                configuredTransferMode = FtpTransferMode.Stream;
+                sentTransferMode = FtpTransferMode.Stream;
+                proxySettings = null;
+                userSuffix = null;
+                passwordSuffix = null;
+                lastNoopTick = 0;
+                pendingNoopCount = 0;
+                detectedServerType = FtpServerType.GenericFtp;
+                sslTestTimeout = 0;
                 Quatezo_IRI = global::Quatezo_FV.C;
                 Quatezo_JRI = global::Quatezo_FV.C;
                 Quatezo_ORI = global::Quatezo_FV.C;
-                Quatezo_KRI = true;
+                preTransferAllowed = true;
                 Quatezo_QOC = null;
-                Quatezo_ZQC = 0;
-                Quatezo_TLC = null;
-                Quatezo_K8E = false;
-                Quatezo_MRI = global::Quatezo_EV.C;
+                connectedPort = 0;
+                loggedInUser = null;
+                controlConnectionSecured = false;
+                dataProtectionLevel = global::DataProtectionLevel.C;
                 Quatezo_P2D = null;
-                Quatezo_LRI = global::Quatezo_HV.C;
+                protectionBufferSizeSupport = global::ProtectionBufferSizeSupport.C;
                 Quatezo_ITE = null;
-                Quatezo_JCH = SecurityMode.None;
-                Quatezo_COE = null;
-                Quatezo_BOE = null;
-                Quatezo_NRI = null;
+                sessionSecurityMode = SecurityMode.None;
+                responseDecryptor = null;
+                commandEncryptor = null;
+                cachedWorkingDirectory = null;
             }
             finally
             {
                 if (creationFlag)
-                    Monitor.Exit(Quatezo_R2B);
+                    Monitor.Exit(syncRoot);
             }
         }
 
-        internal int Quatezo_TRE()
+        internal int UpdateLastActivity()
         {
             // While an abort is pending, the timestamp is frozen so that the abort timeout is
             // measured from the abort request and not from later activity.
-            if (!Quatezo_Y7E)
-                Quatezo_Z7E = Environment.TickCount;
-            return Quatezo_Z7E;
+            if (!abortRequested)
+                lastActivityTick = Environment.TickCount;
+            return lastActivityTick;
         }
 
-        internal void Quatezo_I9E()
+        internal void CheckAbort()
         {
             int i;
             bool creationFlag = false;
             try
             {
-                Monitor.Enter(Quatezo_R2B, ref creationFlag);
+                Monitor.Enter(syncRoot, ref creationFlag);
                 // The Environment.TickCount difference stays correct across the int wraparound,
                 // because the subtraction wraps as well.
-                i = Environment.TickCount - Quatezo_Z7E;
+                i = Environment.TickCount - lastActivityTick;
                 // The command timeout is checked while no transfer is running, or always when this
                 // flag bit is set. A value of 0 or less disables it.
-                if ((object)Quatezo_W7E == null || ((Quatezo_HPC & global::Quatezo_RV.H) != 0))
+                if ((object)runningTransfer == null || ((sessionOptions & global::FtpSessionOptions.H) != 0))
                 {
-                    if (Quatezo_MSC > 0 && i > Quatezo_MSC)
+                    if (commandTimeout > 0 && i > commandTimeout)
                     {
-                        Quatezo_UQE(TraceEventType.Information, global::Quatezo_YQ.Info, "Timing out.");
+                        ReportDebugInformation(TraceEventType.Information, global::FtpTraceType.Info, "Timing out.");
                         throw new FtpException("Timeout exceeded.", FtpExceptionStatus.Timeout);
                     }
                 }
                 // Once an abort has been requested, the shorter abort timeout (3000 ms by default)
                 // is measured from the tick recorded when the abort started.
-                if (Quatezo_Y7E)
+                if (abortRequested)
                 {
-                    if (Quatezo_T7E > 0 && i > Quatezo_T7E)
+                    if (abortTimeout > 0 && i > abortTimeout)
                     {
-                        Quatezo_UQE(TraceEventType.Information, global::Quatezo_YQ.Info, "Timing out because of an abort method.");
+                        ReportDebugInformation(TraceEventType.Information, global::FtpTraceType.Info, "Timing out because of an abort method.");
                         throw new FileOperationException("Abort timeout exceeded.", FileOperationExceptionStatus.AbortTimeout);
                     }
                 }
@@ -379,25 +379,25 @@ namespace Quatezo.Net
             finally
             {
                 if (creationFlag)
-                    Monitor.Exit(Quatezo_R2B);
+                    Monitor.Exit(syncRoot);
             }
         }
 
-        internal override Exception WrapException(Exception exception) { return Quatezo_L9E(exception); }
+        internal override Exception WrapException(Exception exception) { return HandleException(exception); }
 
-        internal Exception Quatezo_L9E(Exception exception)
+        internal Exception HandleException(Exception exception)
         {
-            if (Quatezo_VQI)
+            if (skipCommandResponses)
                 return exception;
             // At low trace levels only the message is logged. Higher levels log the full exception
             // with its stack trace.
             if ((int)XTrace.Level <= 8)
-                Quatezo_UQE(TraceEventType.Error, global::Quatezo_YQ.Info, exception.Message);
+                ReportDebugInformation(TraceEventType.Error, global::FtpTraceType.Info, exception.Message);
             else
-                Quatezo_UQE(TraceEventType.Error, global::Quatezo_YQ.Info, exception.ToString());
+                ReportDebugInformation(TraceEventType.Error, global::FtpTraceType.Info, exception.ToString());
             // An unrelated exception caught after a concurrent Dispose is replaced, so the caller
             // learns that the object was disposed during the operation.
-            if (Quatezo_P1B == RemoteFileSystemState.Disposed && (exception as ObjectDisposedException) == null)
+            if (sessionState == RemoteFileSystemState.Disposed && (exception as ObjectDisposedException) == null)
                 throw new FtpException("Ftp object was disposed while an operation was in progress.", exception, FtpExceptionStatus.OperationFailed);
             
             return exception;
@@ -405,28 +405,28 @@ namespace Quatezo.Net
 
 
 
-        internal override void Quatezo_KDI()
+        internal override void RequestAbort()
         {
             var creationFlag = false;
             try
             {
-                Monitor.Enter(Quatezo_R2B, ref creationFlag);
-                if (Quatezo_X7E && !Quatezo_Y7E)
+                Monitor.Enter(syncRoot, ref creationFlag);
+                if (operationInProgress && !abortRequested)
                 {
                     // The timestamp is taken before the abort flag is set, because once the flag
                     // is set, this method stops updating it.
-                    Quatezo_TRE();
-                    Quatezo_Y7E = true;
+                    UpdateLastActivity();
+                    abortRequested = true;
                 }
             }
             finally
             {
                 if (creationFlag)
-                    Monitor.Exit(Quatezo_R2B);
+                    Monitor.Exit(syncRoot);
             }
         }
 
-        private static string Quatezo_ZRI(string command, Encoding encoding, ICryptoTransform transform)
+        private static string EncryptCommandArgument(string command, Encoding encoding, ICryptoTransform transform)
         {
             // Only the argument after the first space is transformed; the verb stays readable. A
             // command with no argument is sent as it is.
@@ -451,50 +451,50 @@ namespace Quatezo.Net
             return command.Substring(0, i + 1) + Convert.ToBase64String(buffer).TrimEnd('=');
         }
 
-        private void Quatezo_DAF(string command) { Quatezo_DAF(command, null); }
+        private void WriteCommand(string command) { WriteCommand(command, null); }
 
-        private void Quatezo_DAF(string command, string logText)
+        private void WriteCommand(string command, string logText)
         {
-            if (Quatezo_P1B == RemoteFileSystemState.Disposed)
-                throw new ObjectDisposedException(Quatezo_RS);
+            if (sessionState == RemoteFileSystemState.Disposed)
+                throw new ObjectDisposedException(ComponentName);
             try
             {
-                Quatezo_Z8E(RemoteFileSystemState.Sending);
-                Quatezo_TRE();
+                SetState(RemoteFileSystemState.Sending);
+                UpdateLastActivity();
                 string msg;
-                if (Quatezo_BOE != null)
-                    msg = Quatezo_ZRI(command, Quatezo_TWF(), Quatezo_BOE);
+                if (commandEncryptor != null)
+                    msg = EncryptCommandArgument(command, GetCommandEncoding(), commandEncryptor);
                 else
                     msg = command;
-                byte[] data = Quatezo_TWF().GetBytes(msg + "\r\n");
-                Quatezo_B6G.Quatezo_WKC(data);
+                byte[] data = GetCommandEncoding().GetBytes(msg + "\r\n");
+                controlClient.SendRequest(data);
                 if (logText != null)
-                    Quatezo_VAF(logText);
+                    OnCommandSent(logText);
                 else
-                    Quatezo_VAF(command);
-                Quatezo_Z8E(RemoteFileSystemState.ReceivingReply);
+                    OnCommandSent(command);
+                SetState(RemoteFileSystemState.ReceivingReply);
             }
             catch (FtpException fex)
             {
                 // Only a closed connection tears down the session here. Other FTP errors leave the
                 // control connection usable.
                 if (fex.Status == FtpExceptionStatus.ConnectionClosed)
-                    Quatezo_FOC(global::Quatezo_GV.B);
+                    ForceClose(global::ForceCloseReason.B);
                 throw;
             }
             catch (SocketException sex)
             {
-                Quatezo_FOC(global::Quatezo_GV.C);
+                ForceClose(global::ForceCloseReason.C);
                 throw new FtpException(sex, FtpExceptionStatus.SendFailure);
             }
         }
 
-        private bool Quatezo_BSI(FtpResponse response)
+        private bool IsNoopResponse(FtpResponse response)
         {
             // NOOP replies are consumed only while keep-alive NOOPs are outstanding (the counter
             // is above zero). Each match decrements the counter, so a real reply with the same
             // code is not swallowed once all NOOPs are accounted for.
-            if (Quatezo_FRI > 0 && Quatezo_CSI &&
+            if (pendingNoopCount > 0 && sendNoopDuringTransfer &&
                 (
                     ((response.Code >= 211 && response.Code <= 213) || (response.Code == 200 && (
                         response.Description.StartsWith("OK", StringComparison.Ordinal)
@@ -508,35 +508,35 @@ namespace Quatezo.Net
                 )
             )
             {
-                Quatezo_UQE(TraceEventType.Verbose, global::Quatezo_YQ.Info, "NOOP response detected.");
-                Quatezo_FRI--;
+                ReportDebugInformation(TraceEventType.Verbose, global::FtpTraceType.Info, "NOOP response detected.");
+                pendingNoopCount--;
                 return true;
             }
             return false;
         }
 
-        internal FtpResponse Quatezo_DSI(bool noWait)
+        internal FtpResponse PollResponse(bool noWait)
         {
-            switch (Quatezo_P1B)
+            switch (sessionState)
             {
                 case RemoteFileSystemState.Disposed:
-                    throw new ObjectDisposedException(Quatezo_RS);
+                    throw new ObjectDisposedException(ComponentName);
                 case RemoteFileSystemState.Ready:
                 case RemoteFileSystemState.ReceivingReply:
                     int now, elapsed;
-                    if (Quatezo_CSI)
+                    if (sendNoopDuringTransfer)
                     {
                         now = Environment.TickCount;
-                        elapsed = (now - Quatezo_ERI);
+                        elapsed = (now - lastNoopTick);
                         // If the connection has sat idle longer than the keep-alive interval (600
                         // s by default), a NOOP is sent and counted, so its reply can later be
                         // recognised and dropped.
-                        if (elapsed > Quatezo_LQI)
+                        if (elapsed > noopInterval)
                         {
-                            Quatezo_VAF("NOOP");
-                            Quatezo_B6G.Quatezo_RFF();
-                            Quatezo_ERI = now;
-                            Quatezo_FRI++;
+                            OnCommandSent("NOOP");
+                            controlClient.SendNoopCommand();
+                            lastNoopTick = now;
+                            pendingNoopCount++;
                         }
                     }
                     int wait;
@@ -544,27 +544,27 @@ namespace Quatezo.Net
                         wait = 0;
                     else
                         wait = 1;
-                    if (!Quatezo_B6G.Quatezo_FSI(wait))
+                    if (!controlClient.PollRead(wait))
                         return null;
                     FtpResponse response;
                     try
                     {
-                        response = Quatezo_B6G.Quatezo_OLG();
+                        response = controlClient.ReadControlResponse();
                     }
                     catch (FtpException fex)
                     {
                         if (fex.Status == FtpExceptionStatus.ConnectionClosed)
-                            Quatezo_FOC(global::Quatezo_GV.B);
+                            ForceClose(global::ForceCloseReason.B);
                         throw;
                     }
                     catch (SocketException sex)
                     {
-                        Quatezo_FOC(global::Quatezo_GV.C);
+                        ForceClose(global::ForceCloseReason.C);
                         throw new FtpException(sex, FtpExceptionStatus.SocketError);
                     }
                     // A keep-alive reply is reported as "no response", just like the case where
                     // nothing was available to read.
-                    if (response != null && Quatezo_BSI(response))
+                    if (response != null && IsNoopResponse(response))
                         response = null;
                     if (response != null)
                     {
@@ -573,7 +573,7 @@ namespace Quatezo.Net
                             case 2:
                             case 4:
                             case 5:
-                                Quatezo_Z8E(RemoteFileSystemState.Ready);
+                                SetState(RemoteFileSystemState.Ready);
                                 break;
                         }
                     }
@@ -582,9 +582,9 @@ namespace Quatezo.Net
             throw new InvalidOperationException("No response from the server is expected.");
         }
 
-        internal bool Quatezo_GSI(ref string line)
+        internal bool TryDecryptResponseLine(ref string line)
         {
-            if (Quatezo_COE == null)
+            if (responseDecryptor == null)
                 return false;
             // A line needs a three-digit code, a separator and at least one character of payload
             // before it is treated as encoded.
@@ -601,31 +601,31 @@ namespace Quatezo.Net
             string s = line.Substring(4);
             s = s.PadRight((s.Length + 3) / 4 * 4, '=');
             byte[] buffer = Convert.FromBase64String(s);
-            Quatezo_COE.TransformBlock(buffer, 0, buffer.Length, buffer, 0);
-            s = Quatezo_TWF().GetString(buffer, 0, buffer.Length);
+            responseDecryptor.TransformBlock(buffer, 0, buffer.Length, buffer, 0);
+            s = GetCommandEncoding().GetString(buffer, 0, buffer.Length);
             line = line.Substring(0, 4) + s.TrimEnd('\0');
             return true;
         }
 
-        internal FtpResponse Quatezo_EAF(int expectedGroup, bool skipNoop)
+        internal FtpResponse ReadResponse(int expectedGroup, bool skipNoop)
         {
-            if (Quatezo_P1B != RemoteFileSystemState.ReceivingReply)
-                if (Quatezo_P1B == RemoteFileSystemState.Disposed)
-                    throw new ObjectDisposedException(Quatezo_RS);
+            if (sessionState != RemoteFileSystemState.ReceivingReply)
+                if (sessionState == RemoteFileSystemState.Disposed)
+                    throw new ObjectDisposedException(ComponentName);
                 else
                     throw new InvalidOperationException("No response from the server is expected.");
             try
             {
-                Quatezo_TRE();
+                UpdateLastActivity();
                 FtpResponse response;
                 while (true)
                 {
-                    response = Quatezo_B6G.Quatezo_OLG();
+                    response = controlClient.ReadControlResponse();
                     if (response != null)
                     {
-                        if (skipNoop && Quatezo_BSI(response))
+                        if (skipNoop && IsNoopResponse(response))
                         {
-                            Quatezo_TRE();
+                            UpdateLastActivity();
                             continue;
                         }
                         // Group 1 replies are preliminary, so the state stays ReceivingReply and
@@ -633,9 +633,9 @@ namespace Quatezo.Net
                         // in Authenticating, which still allows the next command to be sent.
                         if (response.Group != 1)
                             if (response.Group == 3)
-                                Quatezo_Z8E(RemoteFileSystemState.Authenticating);
+                                SetState(RemoteFileSystemState.Authenticating);
                             else
-                                Quatezo_Z8E(RemoteFileSystemState.Ready);
+                                SetState(RemoteFileSystemState.Ready);
                         // Passing expectedGroup 0 accepts any final reply. Otherwise, a reply from
                         // a different group, including a preliminary one, is thrown as an
                         // FtpException.
@@ -646,29 +646,29 @@ namespace Quatezo.Net
                     }
                     // Each empty read checks the command timeout and the abort timeout, so this
                     // loop cannot spin forever on a silent server.
-                    Quatezo_I9E();
+                    CheckAbort();
                 }
                 return response;
             }
             catch (FtpException fex)
             {
                 if (fex.Status == FtpExceptionStatus.ConnectionClosed)
-                    Quatezo_FOC(global::Quatezo_GV.B);
+                    ForceClose(global::ForceCloseReason.B);
                 throw;
             }
             catch (SocketException sex)
             {
-                Quatezo_FOC(global::Quatezo_GV.C);
+                ForceClose(global::ForceCloseReason.C);
                 throw new FtpException(sex, FtpExceptionStatus.SocketError);
             }
         }
 
-        internal FtpResponse Quatezo_EAF(int expectedGroup)
+        internal FtpResponse ReadResponse(int expectedGroup)
         {
-            return Quatezo_EAF(expectedGroup, false);
+            return ReadResponse(expectedGroup, false);
         }
 
-        private void Quatezo_JSI(FileTransferType transferType)
+        private void SetTransferType(FileTransferType transferType)
         {
             char c;
             switch (transferType)
@@ -682,27 +682,27 @@ namespace Quatezo.Net
                 default:
                     throw new ArgumentOutOfRangeException(nameof(transferType), transferType, "Argument is out of range of valid values.");
             }
-            Quatezo_DAF("TYPE " + c);
-            Quatezo_EAF(2);
-            Quatezo_YQI = (int)transferType;
+            WriteCommand("TYPE " + c);
+            ReadResponse(2);
+            sentTransferType = (int)transferType;
         }
 
-        private void Quatezo_MSI(FtpTransferMode transferMode)
+        private void SetTransferMode(FtpTransferMode transferMode)
         {
             switch (transferMode)
             {
                 case FtpTransferMode.ZlibCompressed:
                     // Mode Z is used only if the server advertised it and the feature mask allows
                     // it. Block mode is used only on MsFtp7. Anything else falls back to Stream.
-                    if ((Quatezo_E8E & Quatezo_U7E & FtpFeatures.ModeZ) == FtpFeatures.None)
+                    if ((serverFeatures & enabledFeatures & FtpFeatures.ModeZ) == FtpFeatures.None)
                         transferMode = FtpTransferMode.Stream;
                     break;
                 case FtpTransferMode.Block:
-                    if (Quatezo_GRI != FtpServerType.MsFtp7)
+                    if (detectedServerType != FtpServerType.MsFtp7)
                         transferMode = FtpTransferMode.Stream;
                     break;
             }
-            if (Quatezo_ARI == transferMode)
+            if (sentTransferMode == transferMode)
                 return;
             char c;
             switch (transferMode)
@@ -719,45 +719,45 @@ namespace Quatezo.Net
                 default:
                     throw new ArgumentOutOfRangeException(nameof(transferMode), transferMode, "Argument is out of range of valid values.");
             }
-            Quatezo_DAF("MODE " + c);
-            var response = Quatezo_EAF(0);
+            WriteCommand("MODE " + c);
+            var response = ReadResponse(0);
             // The cached mode is updated only on a 2xx reply, so a refused MODE is simply retried
             // with the next transfer.
             if (response.Group == 2)
-                Quatezo_ARI = transferMode;
+                sentTransferMode = transferMode;
         }
 
-        private void Quatezo_NSI(string command)
+        private void SendPreTransferCommand(string command)
         {
             // After a 5xx reply PRET is disabled for the rest of the session, but the current call
             // still throws.
-            if (Quatezo_KRI)
+            if (preTransferAllowed)
             {
-                Quatezo_DAF("PRET " + command);
-                var response = Quatezo_EAF(0);
+                WriteCommand("PRET " + command);
+                var response = ReadResponse(0);
                 if (response.Group == 2)
                     return;
                 if (response.Group == 5)
-                    Quatezo_KRI = false;
+                    preTransferAllowed = false;
                 throw new FtpException(response);
             }
         }
 
-        private void Quatezo_W0H(EndPoint endPoint)
+        private void SendPortCommand(EndPoint endPoint)
         {
             var eP = endPoint as IPEndPoint;
             if (eP == null)
                 throw new FtpException("Unable to transfer data because the FTP control channel is running over a non-TCP socket.", FtpExceptionStatus.OperationFailed);
             // A configured address overrides the local address sent in the data port command. Only
             // the port of the local endpoint is kept.
-            if (Quatezo_PQI != IPAddress.None)
-                eP = new IPEndPoint(Quatezo_PQI, eP.Port);
-            var cmd = global::Quatezo_SV.Quatezo_QSI(eP);
-            Quatezo_DAF(cmd);
-            Quatezo_EAF(2);
+            if (activeModeAddress != IPAddress.None)
+                eP = new IPEndPoint(activeModeAddress, eP.Port);
+            var cmd = global::FtpProtocolHelper.FormatPortCommand(eP);
+            WriteCommand(cmd);
+            ReadResponse(2);
         }
 
-        private static bool Quatezo_RSI(IPAddress address)
+        private static bool IsPrivateAddress(IPAddress address)
         {
             if (address.AddressFamily != AddressFamily.InterNetwork)
                 return false;
@@ -780,10 +780,10 @@ namespace Quatezo.Net
             return false;
         }
 
-        private EndPoint Quatezo_TSI()
+        private EndPoint EnterPassiveMode()
         {
             string method = "PASV";
-            var serverEndPoint = Quatezo_B6G.Quatezo_VSI.Quatezo_LOC as IPEndPoint;
+            var serverEndPoint = controlClient.CoreSocket.RemoteEndPoint as IPEndPoint;
             if (serverEndPoint != null)
             {
                 // Any address family other than IPv4 uses EPSV, since a PASV reply can only carry
@@ -791,31 +791,31 @@ namespace Quatezo.Net
                 if (serverEndPoint.Address.AddressFamily != AddressFamily.InterNetwork)
                     method = "EPSV";
             }
-            Quatezo_DAF(method);
-            var response = Quatezo_EAF(2);
+            WriteCommand(method);
+            var response = ReadResponse(2);
             // For this server type a second 2xx reply may follow the passive reply. If one arrives
             // within the wait, the state is forced back to ReceivingReply so that it can be read
             // and discarded.
-            if (Quatezo_GRI == FtpServerType.EdiPubnet && Quatezo_B6G.Quatezo_FSI(500000))
+            if (detectedServerType == FtpServerType.EdiPubnet && controlClient.PollRead(500000))
             {
-                Quatezo_P1B = RemoteFileSystemState.ReceivingReply;
-                Quatezo_EAF(2);
+                sessionState = RemoteFileSystemState.ReceivingReply;
+                ReadResponse(2);
             }
-            var rEP = global::Quatezo_SV.Quatezo_WSI(serverEndPoint, method, response.RawResponse);
+            var rEP = global::FtpProtocolHelper.ParsePassiveReply(serverEndPoint, method, response.RawResponse);
             // The received passive address is returned unchanged for non-IPv4 control connections
             // and whenever a proxy is in use, because then the control peer address is not the
             // data host.
-            if (serverEndPoint == null || (serverEndPoint.AddressFamily != AddressFamily.InterNetwork) || (Quatezo_BRI.ProxyType != FtpProxyType.None))
+            if (serverEndPoint == null || (serverEndPoint.AddressFamily != AddressFamily.InterNetwork) || (proxySettings.ProxyType != FtpProxyType.None))
                 return rEP;
-            var useServerAddress = Quatezo_XSI;
+            var useServerAddress = alwaysUseServerAddress;
             // A reply naming a private or loopback address from a server reached at a public
             // address usually comes from a server behind NAT. In that case the control
             // connection's address is used with the received port.
-            if (!useServerAddress && (Quatezo_HPC & global::Quatezo_RV.L) == 0)
-                useServerAddress = !Quatezo_RSI(serverEndPoint.Address) && Quatezo_RSI(rEP.Address);
+            if (!useServerAddress && (sessionOptions & global::FtpSessionOptions.L) == 0)
+                useServerAddress = !IsPrivateAddress(serverEndPoint.Address) && IsPrivateAddress(rEP.Address);
             if (useServerAddress)
             {
-                Quatezo_UQE(TraceEventType.Information, 0, "Using server address {0} instead of received address {1}.", serverEndPoint.Address, rEP.Address);
+                ReportDebugInformation(TraceEventType.Information, 0, "Using server address {0} instead of received address {1}.", serverEndPoint.Address, rEP.Address);
                 return new IPEndPoint(serverEndPoint.Address, rEP.Port);
             }
             return rEP;
@@ -823,30 +823,30 @@ namespace Quatezo.Net
 
 
 
-        private void Quatezo_YSI(bool protect)
+        private void SetDataProtection(bool protect)
         {
-            var level = (global::Quatezo_EV)(protect ? 1 : 0);
-            if (level != Quatezo_MRI)
+            var level = (global::DataProtectionLevel)(protect ? 1 : 0);
+            if (level != dataProtectionLevel)
             {
                 // A failed PBSZ is tolerated for these server or security modes. With explicit
                 // security a failed PROT is tolerated too, and the level is still recorded as
                 // changed.
-                Quatezo_DAF("PBSZ 0");
-                var response = Quatezo_EAF(0);
-                if (Quatezo_LRI != global::Quatezo_HV.B && Quatezo_JCH != SecurityMode.Explicit && response.Group != 2)
+                WriteCommand("PBSZ 0");
+                var response = ReadResponse(0);
+                if (protectionBufferSizeSupport != global::ProtectionBufferSizeSupport.B && sessionSecurityMode != SecurityMode.Explicit && response.Group != 2)
                     throw new FtpException(response);
                 if (protect)
-                    Quatezo_DAF("PROT P");
+                    WriteCommand("PROT P");
                 else
-                    Quatezo_DAF("PROT C");
-                response = Quatezo_EAF(0);
-                if (Quatezo_JCH != SecurityMode.Explicit && response.Group != 2)
+                    WriteCommand("PROT C");
+                response = ReadResponse(0);
+                if (sessionSecurityMode != SecurityMode.Explicit && response.Group != 2)
                     throw new FtpException(response);
-                Quatezo_MRI = level;
+                dataProtectionLevel = level;
             }
         }
 
-        private void Quatezo_BTI(string command, long offset)
+        private void SendRestartOffset(string command, long offset)
         {
             // APPE appends at the end of the file, so no restart offset is sent for it.
             if (command.StartsWith("APPE", StringComparison.Ordinal))
@@ -855,26 +855,26 @@ namespace Quatezo.Net
                 offset = 0;
             // A zero offset is sent only when a non-zero offset is still pending, so that it can
             // be cleared on the server. A 3xx reply is required.
-            if (Quatezo_PRI == offset && offset == 0)
+            if (sentRestartOffset == offset && offset == 0)
                 return;
-            Quatezo_DAF("REST " + offset);
-            Quatezo_EAF(3);
-            Quatezo_PRI = offset;
+            WriteCommand("REST " + offset);
+            ReadResponse(3);
+            sentRestartOffset = offset;
         }
 
-        private void Quatezo_CTI()
+        private void SendAbort()
         {
             // The abort is sent in the special form only when that option is on, a proxy is in use
             // and the server is not FileZilla.
             bool flag = true;
-            if (!Quatezo_ETI)
+            if (!sendBreakOnAbort)
                 flag = false;
-            else if (this.Quatezo_BRI.ProxyType == FtpProxyType.None)
+            else if (this.proxySettings.ProxyType == FtpProxyType.None)
                 flag = false;
-            else if (Quatezo_GRI == FtpServerType.FileZilla)
+            else if (detectedServerType == FtpServerType.FileZilla)
                 flag = false;
-            Quatezo_B6G.Quatezo_FTI(flag);
-            Quatezo_VAF("ABOR");
+            controlClient.SendAbortCommand(flag);
+            OnCommandSent("ABOR");
         }
 
     }

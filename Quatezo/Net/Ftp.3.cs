@@ -30,7 +30,7 @@ namespace Quatezo.Net
 
       FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
       // -1 means the whole stream from its current position is appended.
-      return Quatezo_JUC(callback, state, global::Quatezo_QV.Quatezo_VYI, sourceStream, remotePath, -1);
+      return BeginInvokeMethod(callback, state, global::FtpMethodInfoStore.AppendFileFromStream, sourceStream, remotePath, -1);
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ namespace Quatezo.Net
       FileSystemPath.ValidateLocalPath(localPath, "localPath");
       FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
       // Offset 0 and length -1 mean the whole local file is appended.
-      return Quatezo_JUC(callback, state, global::Quatezo_QV.Quatezo_UYI, localPath, remotePath, 0, -1);
+      return BeginInvokeMethod(callback, state, global::FtpMethodInfoStore.AppendFileFromPath, localPath, remotePath, 0, -1);
     }
 
     /// <summary>
@@ -101,7 +101,7 @@ namespace Quatezo.Net
 
     #region SendCommand
 
-    internal Quatezo_JV UploadStream (string command, string argument, string remotePath, FileSystem sourceFileSystem, string sourcePath, Stream sourceStream, long remoteOffset, long localOffset, long length, bool fireEvents)
+    internal UploadResult UploadStream (string command, string argument, string remotePath, FileSystem sourceFileSystem, string sourcePath, Stream sourceStream, long remoteOffset, long localOffset, long length, bool fireEvents)
     {
       if (command == null)
       {
@@ -119,7 +119,7 @@ namespace Quatezo.Net
           throw new ArgumentNullException("remotePath");
         }
       } else {
-        if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0) {
+        if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0) {
           throw new ArgumentException("Illegal characters in path.", "remotePath");
         }
         if (remotePath.Length == 0) {
@@ -173,48 +173,48 @@ namespace Quatezo.Net
         {
           // A skipped transfer is reported with -1 bytes and no result value, and no transfer is
           // started.
-          return new Quatezo_JV { Quatezo_NWI = null, Quatezo_S2C = -1L };
+          return new UploadResult { Response = null, BytesTransferred = -1L };
         }
         // The handler may change the destination path, so the path from the event is used from
         // here on.
         remotePath = progressArgs.DestinationPath;
       }
 
-      Quatezo_R8E();
+      AcquireLock();
 
       try
       {
         // determine the least common denominator to use for transfer acceptance testing,
         // and combine unsupported flags with the disabled feature flags
-        Quatezo_C9E();
+        EnsureConnected();
 
         // initiate transfer process
-        Quatezo_WQD = new global::Quatezo_YV(this, Quatezo_WQD, command, remoteOffset, length, remotePath);
-        Quatezo_UQI = new global::Quatezo_YU(Quatezo_WQD);
-        Quatezo_UQI.Quatezo_SOI = Quatezo_SQI;
-        Quatezo_UQI.Quatezo_UOI = Quatezo_RQI;
+        dataStream = new global::FtpUploadStream(this, dataStream, command, remoteOffset, length, remotePath);
+        throttledStream = new global::ThrottledStream(dataStream);
+        throttledStream.MaxDownloadSpeed = maxDownloadSpeed;
+        throttledStream.MaxUploadSpeed = maxUploadSpeed;
 
-        Quatezo_OTI(false, false, command, Quatezo_WQD, sourceFileSystem, sourcePath, remoteOffset, localOffset, TransferState.Writing, remotePath, sourceStream, length, null);
+        StartTransfer(false, false, command, dataStream, sourceFileSystem, sourcePath, remoteOffset, localOffset, TransferState.Writing, remotePath, sourceStream, length, null);
       }
       catch (Exception ex)
       {
         // If setup fails, the state taken at the start is released before the error is passed on
         // and rethrown.
-        Quatezo_T8E();
-        Quatezo_L9E(ex);
+        ReleaseLock();
+        HandleException(ex);
 
         throw;
       }
 
       long transferred = 0L;
-      Quatezo_JV result;
+      UploadResult result;
 
       try
       {
         // start sending data to the server
-        if (Quatezo_ARI == FtpTransferMode.ZlibCompressed)
+        if (sentTransferMode == FtpTransferMode.ZlibCompressed)
         {
-          global::Quatezo_BV stream = new global::Quatezo_BV();
+          global::ZlibCompressor stream = new global::ZlibCompressor();
           byte[] inputBuffer = new byte[49152];
           Int32 inputBufferUsed = 0;
           Int32 bytesRead = 0;
@@ -226,11 +226,11 @@ namespace Quatezo.Net
 
             // The compressor is driven as a state machine. In state A, input is read and fed in,
             // and a zero-byte read passes the C flag to finish the stream. In state B, output is
-            // drained into the send buffer until Quatezo_NQI bytes are collected. State C falls
+            // drained into the send buffer until uploadChunkSize bytes are collected. State C falls
             // through to flush what remains.
-            switch (stream.Quatezo_MB)
+            switch (stream.State)
             {
-              case global::Quatezo_TK.A:
+              case global::CompressorState.A:
                 bytesRead = inputBuffer.Length;
 
                 if (length >= 0L)
@@ -251,19 +251,19 @@ namespace Quatezo.Net
 
                 if (bytesRead == 0)
                 {
-                  stream.Quatezo_P0E(inputBuffer, 0, 0, global::Quatezo_SK.C);
+                  stream.Feed(inputBuffer, 0, 0, global::FlushMode.C);
                 }
                 else
                 {
-                  stream.Quatezo_P0E(inputBuffer, 0, bytesRead, global::Quatezo_SK.A);
+                  stream.Feed(inputBuffer, 0, bytesRead, global::FlushMode.A);
                 }
 
                 continue;
 
-              case global::Quatezo_TK.B:
-                inputBufferUsed += stream.Quatezo_URE(Quatezo_BDH, inputBufferUsed, Quatezo_NQI - inputBufferUsed);
+              case global::CompressorState.B:
+                inputBufferUsed += stream.Drain(transferBuffer, inputBufferUsed, uploadChunkSize - inputBufferUsed);
 
-                if (inputBufferUsed < Quatezo_NQI)
+                if (inputBufferUsed < uploadChunkSize)
                 {
                   // Output keeps being collected until the send buffer is full, so each write
                   // carries a full block when possible.
@@ -271,7 +271,7 @@ namespace Quatezo.Net
                 }
                 break;
 
-              case global::Quatezo_TK.C:
+              case global::CompressorState.C:
                 break;
             }
 
@@ -281,15 +281,15 @@ namespace Quatezo.Net
               break;
             }
 
-            Quatezo_UQI.Write(Quatezo_BDH, 0, inputBufferUsed);
+            throttledStream.Write(transferBuffer, 0, inputBufferUsed);
             // The buffer is reset so the next drain starts filling it at offset zero.
             inputBufferUsed = 0;
 
-            Quatezo_TRE();
+            UpdateLastActivity();
 
-            lock (Quatezo_R2B)
+            lock (syncRoot)
             {
-              if (Quatezo_Y7E)
+              if (abortRequested)
               {
                 cancel = true;
                 break;
@@ -304,14 +304,14 @@ namespace Quatezo.Net
 
           // The bytesRead argument here is whatever the last read left, not a total; transferred
           // holds the total.
-          progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, Quatezo_V7E, transferred, bytesRead, sourceFileSystem, sourcePath, null, this, remotePath, null, sourceStream, remoteOffset, localOffset, length, null, false);
+          progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, currentTransferState, transferred, bytesRead, sourceFileSystem, sourcePath, null, this, remotePath, null, sourceStream, remoteOffset, localOffset, length, null, false);
           OnProgress(progressArgs);
         }
         else
         {
           while (true)
           {
-            Int32 bytesRead = Quatezo_NQI;
+            Int32 bytesRead = uploadChunkSize;
             if (length >= 0L)
             {
               bytesRead = (Int32)Math.Min(length - transferred, bytesRead);
@@ -319,35 +319,35 @@ namespace Quatezo.Net
 
             if (bytesRead != 0)
             {
-              bytesRead = sourceStream.Read(Quatezo_BDH, 0, bytesRead);
+              bytesRead = sourceStream.Read(transferBuffer, 0, bytesRead);
             }
 
             // A zero-byte read is treated as the end of the source. A final progress event is
             // fired with the running total before the loop ends.
             if (bytesRead == 0)
             {
-              progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, Quatezo_V7E, transferred, bytesRead, sourceFileSystem, sourcePath, null, this, remotePath, null, sourceStream, remoteOffset, localOffset, length, null, false);
+              progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, currentTransferState, transferred, bytesRead, sourceFileSystem, sourcePath, null, this, remotePath, null, sourceStream, remoteOffset, localOffset, length, null, false);
               OnProgress(progressArgs);
               break;
             }
 
             // Data is written before the total is increased, so a failed write is not counted as
             // transferred.
-            Quatezo_UQI.Write(Quatezo_BDH, 0, bytesRead);
+            throttledStream.Write(transferBuffer, 0, bytesRead);
             transferred += bytesRead;
 
-            Quatezo_TRE();
+            UpdateLastActivity();
 
             if (bytesRead > 0)
             {
-              progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, Quatezo_V7E, transferred, bytesRead, sourceFileSystem, sourcePath, null, this, remotePath, null, sourceStream, remoteOffset, localOffset, length, null, false);
+              progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, currentTransferState, transferred, bytesRead, sourceFileSystem, sourcePath, null, this, remotePath, null, sourceStream, remoteOffset, localOffset, length, null, false);
               OnProgress(progressArgs);
             }
             // Cancellation is checked after each block under the lock, so at most one block is
             // sent after a cancel request.
-            lock (Quatezo_R2B)
+            lock (syncRoot)
             {
-              if (Quatezo_Y7E)
+              if (abortRequested)
               {
                 throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.Canceled);
               }
@@ -355,26 +355,26 @@ namespace Quatezo.Net
           }
         }
 
-        result = new Quatezo_JV { Quatezo_NWI = Quatezo_WQD.Quatezo_NWI, Quatezo_S2C = transferred };
+        result = new UploadResult { Response = dataStream.ActiveResponse, BytesTransferred = transferred };
       }
       catch (Exception ex)
       {
-        Quatezo_L9E(ex);
+        HandleException(ex);
         throw;
       }
       finally
       {
         // In Block mode the transfer object is kept for later transfers; in every other mode it is
         // dropped.
-        if (Quatezo_ARI != FtpTransferMode.Block)
+        if (sentTransferMode != FtpTransferMode.Block)
         {
-          Quatezo_WQD = null;
+          dataStream = null;
         }
         // The data stream is closed on every path, including after a cancel or an error.
-        if (Quatezo_UQI != null)
+        if (throttledStream != null)
         {
-          Quatezo_UQI.Close();
-          Quatezo_UQI = null;
+          throttledStream.Close();
+          throttledStream = null;
         }
       }
 
@@ -392,18 +392,18 @@ namespace Quatezo.Net
     private long DownloadStream(string command, bool listing, string remotePath, long remoteLength, FileSystem destinationFileSystem, string destinationPath, Stream destinationStream, long remoteOffset, bool fireEvents, bool verify)
     {
       // assert the length of the remote file
-      if (Quatezo_UHI && remoteLength == -1L)
+      if (querySizeBeforeDownload && remoteLength == -1L)
       {
         try
         {
           // If the size lookup fails, only a trace is written, and remoteLength stays -1, meaning
           // unknown.
-          remoteLength = Quatezo_TVI(remotePath);
+          remoteLength = QueryFileLength(remotePath);
         }
         catch (FtpException)
         {
           // Can't get file size, but ignore it...
-          Quatezo_UQE(TraceEventType.Verbose, global::Quatezo_YQ.Info, "Unable to obtain file information. FileLength is not available.");
+          ReportDebugInformation(TraceEventType.Verbose, global::FtpTraceType.Info, "Unable to obtain file information. FileLength is not available.");
         }
       }
       // The length is turned into the number of bytes left after the offset. For example, 1000
@@ -438,24 +438,24 @@ namespace Quatezo.Net
       }
 
       // Only a listing parser as the destination enables the early stop further down.
-      global::Quatezo_TV listParser = destinationStream as global::Quatezo_TV;
+      global::FtpListingStream listParser = destinationStream as global::FtpListingStream;
 
-      Quatezo_R8E();
+      AcquireLock();
 
       // initiate transfer process
       try
       {
-        Quatezo_WQD = new global::Quatezo_ZV(this, Quatezo_WQD, command, remoteOffset, remoteLength);
-        Quatezo_UQI = new global::Quatezo_YU(Quatezo_WQD);
-        Quatezo_UQI.Quatezo_SOI = Quatezo_SQI;
-        Quatezo_UQI.Quatezo_UOI = Quatezo_RQI;
+        dataStream = new global::FtpDownloadStream(this, dataStream, command, remoteOffset, remoteLength);
+        throttledStream = new global::ThrottledStream(dataStream);
+        throttledStream.MaxDownloadSpeed = maxDownloadSpeed;
+        throttledStream.MaxUploadSpeed = maxUploadSpeed;
 
-        Quatezo_OTI(true, listing, command, Quatezo_WQD, destinationFileSystem, destinationPath, remoteOffset, 0, verify ? TransferState.WriteComplete : TransferState.Reading, remotePath, null, remoteLength, destinationStream);
+        StartTransfer(true, listing, command, dataStream, destinationFileSystem, destinationPath, remoteOffset, 0, verify ? TransferState.WriteComplete : TransferState.Reading, remotePath, null, remoteLength, destinationStream);
       }
       catch (Exception ex)
       {
-        Quatezo_T8E();
-        Quatezo_L9E(ex);
+        ReleaseLock();
+        HandleException(ex);
         throw;
       }
 
@@ -464,22 +464,22 @@ namespace Quatezo.Net
       // start reading the response
       try
       {
-        Stream inputStream = Quatezo_UQI;
-        if (Quatezo_ARI == FtpTransferMode.ZlibCompressed)
+        Stream inputStream = throttledStream;
+        if (sentTransferMode == FtpTransferMode.ZlibCompressed)
         {
           // In zlib mode the incoming data is wrapped so it is decompressed before being written
           // to the destination.
-          inputStream = new global::Quatezo_AV(inputStream, false);
+          inputStream = new global::ZlibInputStream(inputStream, false);
         }
 
         bool cancel = false;
         int count;
-        while ((count = inputStream.Read(Quatezo_BDH, 0, Quatezo_QQI)) > 0)
+        while ((count = inputStream.Read(transferBuffer, 0, downloadChunkSize)) > 0)
         {
-          destinationStream.Write(Quatezo_BDH, 0, count);
+          destinationStream.Write(transferBuffer, 0, count);
 
           transferred += count;
-          Quatezo_TRE();
+          UpdateLastActivity();
           if (isRetrieve)
           {
             progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, verify ? TransferState.WriteComplete : TransferState.Reading, transferred, count, this, remotePath, null, destinationFileSystem, destinationPath, null, null, remoteOffset, 0L, remoteLength, destinationStream, false);
@@ -488,14 +488,14 @@ namespace Quatezo.Net
 
           // The listing parser can signal that it has enough data, which stops reading before the
           // server closes the stream.
-          if (listParser != null && listParser.Quatezo_QEI)
+          if (listParser != null && listParser.IsCancelled)
           {
             break;
           }
 
-          lock (Quatezo_R2B)
+          lock (syncRoot)
           {
-            if (Quatezo_Y7E)
+            if (abortRequested)
             {
               cancel = true;
               break;
@@ -510,19 +510,19 @@ namespace Quatezo.Net
       }
       catch (Exception ex)
       {
-        Quatezo_L9E(ex);
+        HandleException(ex);
         throw;
       }
       finally
       {
-        if (Quatezo_UQI != null)
+        if (throttledStream != null)
         {
-          Quatezo_UQI.Close();
-          Quatezo_UQI = null;
+          throttledStream.Close();
+          throttledStream = null;
         }
-        if (Quatezo_ARI != FtpTransferMode.Block)
+        if (sentTransferMode != FtpTransferMode.Block)
         {
-          Quatezo_WQD = null;
+          dataStream = null;
         }
       }
 
@@ -542,49 +542,49 @@ namespace Quatezo.Net
 
     private FtpResponse SendSimpleCommand (string command)
     {
-      Quatezo_R8E();
+      AcquireLock();
       try {
         // determine the least common denominator to use for transfer acceptance testing,
         // and combine unsupported flags with the disabled feature flags
-        Quatezo_C9E();
+        EnsureConnected();
 
-        Quatezo_DAF(command);
+        WriteCommand(command);
 
         // The reply is read with the argument 2, the same value GetRemoteChecksum passes.
-        return Quatezo_EAF(2);
+        return ReadResponse(2);
       } catch (Exception ex) {
-        Quatezo_L9E(ex);
+        HandleException(ex);
         throw;
       } finally {
-        Quatezo_T8E();
+        ReleaseLock();
       }
     }
 
     internal string[] GetRawList(string path, FtpListingCommand listingType)
     {
       string listCommand;
-      global::Quatezo_TV listParser;
+      global::FtpListingStream listParser;
 
       ArrayList lines = new ArrayList();
 
       try
       {
-        Quatezo_C9E();
+        EnsureConnected();
 
         switch (listingType)
         {
           case FtpListingCommand.List:
             listCommand = "LIST";
 
-            if (Quatezo_VWI) {
+            if (showHiddenFiles) {
               listCommand += " -la";
             }
             break;
 
           case FtpListingCommand.MachineProcessingList:
-            // MLSD uses the path in the form Quatezo_QAF returns, instead of passing it on
+            // MLSD uses the path in the form RemoveListOptions returns, instead of passing it on
             // unchanged.
-            path = Quatezo_QAF(path);
+            path = RemoveListOptions(path);
             listCommand = "MLSD";
 
             break;
@@ -605,11 +605,11 @@ namespace Quatezo.Net
 
         // The parser appends each parsed line to the lines list, which is returned after the
         // download completes.
-        listParser = new global::Quatezo_TV(this, null, false, null, Quatezo_XWI, listingType, lines);
+        listParser = new global::FtpListingStream(this, null, false, null, listItemReceived, listingType, lines);
       }
       catch (Exception ex)
       {
-        Quatezo_L9E(ex);
+        HandleException(ex);
         throw;
       }
 
@@ -619,7 +619,7 @@ namespace Quatezo.Net
       return (string[])lines.ToArray(typeof(string));
     }
 
-    private string Quatezo_YWI(FtpChecksumType type, string remotePath, int offset, long count)
+    private string QueryRemoteChecksum(FtpChecksumType type, string remotePath, int offset, long count)
     {
       string checksumCommand;
       FtpFeatures requiredFeature;
@@ -628,7 +628,7 @@ namespace Quatezo.Net
         throw new ArgumentNullException("remotePath");
       }
 
-      if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0) {
+      if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0) {
         throw new ArgumentException("Illegal characters in path.", "remotePath");
       }
 
@@ -664,14 +664,14 @@ namespace Quatezo.Net
           throw new ArgumentOutOfRangeException("type", type, "Argument is out of range of valid values.");
       }
 
-      Quatezo_R8E();
+      AcquireLock();
 
       try {
-        Quatezo_C9E();
+        EnsureConnected();
 
         // The command is sent only when the feature bit is set in both masks; otherwise the
         // operation fails as unsupported without contacting the server.
-        if ((Quatezo_E8E & Quatezo_U7E & requiredFeature) != 0) {
+        if ((serverFeatures & enabledFeatures & requiredFeature) != 0) {
           // A path containing spaces is quoted so the server does not split it into separate
           // arguments.
           if (remotePath.IndexOf(' ') >= 0) {
@@ -684,16 +684,16 @@ namespace Quatezo.Net
             // The range end is offset plus count. For example, offset 100 and count 50 give end
             // 150, while a Gene6 server is sent 50 because it expects a length in that position.
             end = count + offset;
-            if (Quatezo_GRI == FtpServerType.Gene6) {
+            if (detectedServerType == FtpServerType.Gene6) {
               end = count;
             }
 
-            Quatezo_DAF(String.Format("{0} {1} {2} {3}", checksumCommand, remotePath, offset, end));
+            WriteCommand(String.Format("{0} {1} {2} {3}", checksumCommand, remotePath, offset, end));
           } else {
-            Quatezo_DAF(String.Format("{0} {1}", checksumCommand, remotePath));
+            WriteCommand(String.Format("{0} {1}", checksumCommand, remotePath));
           }
 
-          var response = Quatezo_EAF(2);
+          var response = ReadResponse(2);
           // The reply is lowercased with the invariant culture so it compares equal to the locally
           // computed hex checksum.
           var checksum = response.Description.ToLower(CultureInfo.InvariantCulture);
@@ -702,24 +702,24 @@ namespace Quatezo.Net
 
         throw new FtpException("The requested operation is not supported.", FtpExceptionStatus.OperationFailed);
       } catch(Exception ex) {
-        Quatezo_L9E(ex);
+        HandleException(ex);
 
         throw;
       } finally {
-        Quatezo_T8E();
+        ReleaseLock();
       }
     }
 
     private SocketException TestConnection()
     {
-      Quatezo_R8E();
+      AcquireLock();
 
       try {
-        Quatezo_C9E();
+        EnsureConnected();
 
-        global::Quatezo_Y connection = Quatezo_B6G.Quatezo_VSI;
-        if (!(connection is global::Quatezo_MA)) {
-          if (connection.Quatezo_GNC() != global::Quatezo_V.B) {
+        global::BaseSocket connection = controlClient.CoreSocket;
+        if (!(connection is global::TcpSocket)) {
+          if (connection.GetState() != global::SocketStatus.B) {
             // For connections other than the socket-backed type, any state other than the expected
             // one is reported as a connection reset (10054) rather than thrown.
             return new SocketException(10054);
@@ -729,7 +729,7 @@ namespace Quatezo.Net
 
         // The socket's blocking mode is saved first so that the success path can put it back after
         // the probe.
-        Socket socket = ((global::Quatezo_MA)connection).Quatezo_LPC;
+        Socket socket = ((global::TcpSocket)connection).UnderlyingSocket;
         bool wasBlocking = socket.Blocking;
         try {
           socket.Blocking = false;
@@ -741,7 +741,7 @@ namespace Quatezo.Net
           int errorCode = socketException.NativeErrorCode;
           // WSAEWOULDBLOCK
           if (errorCode != 10035) {
-            Quatezo_FOC(global::Quatezo_GV.B);
+            ForceClose(global::ForceCloseReason.B);
 
             return socketException;
           }
@@ -750,11 +750,11 @@ namespace Quatezo.Net
 
         return null;
       } catch(Exception ex) {
-        Quatezo_L9E(ex);
+        HandleException(ex);
 
         throw;
       } finally {
-        Quatezo_T8E();
+        ReleaseLock();
       }
     }
 
@@ -769,14 +769,14 @@ namespace Quatezo.Net
     /// <param name="length">The length, in bytes, to transfer. Specify a value of <c>-1</c> to transfer to the end of the file from the specified offset.</param>
     /// <param name="resume">Indicates whether this is a resume operation.</param>
     /// <returns>The result of the transfer, holding the number of bytes sent.</returns>
-    internal Quatezo_JV RootAppendFile (string command, string remotePath, string localPath, long remoteOffset, long localOffset, long length, bool resume)
+    internal UploadResult RootAppendFile (string command, string remotePath, string localPath, long remoteOffset, long localOffset, long length, bool resume)
     {
       if (localPath == null)
       {
         throw new ArgumentNullException("localPath");
       }
 
-      if (localPath.IndexOfAny(FileSystemPath.Quatezo_HNI) >= 0)
+      if (localPath.IndexOfAny(FileSystemPath.s_invalidPathChars) >= 0)
       {
         throw new ArgumentException("Illegal characters in path.", "localPath");
       }
@@ -797,7 +797,7 @@ namespace Quatezo.Net
       OnProgress(progressArgs);
       if (progressArgs.Skip)
       {
-        return new Quatezo_JV { Quatezo_NWI = null, Quatezo_S2C = -1L };
+        return new UploadResult { Response = null, BytesTransferred = -1L };
       }
 
       // file properties may have been modified...
@@ -813,7 +813,7 @@ namespace Quatezo.Net
         throw new FtpException("Local path is not a file path or you do not have permission to access it.", accessException, FtpExceptionStatus.OperationFailed);
       }
 
-      Quatezo_JV result;
+      UploadResult result;
       try {
         if (localOffset > 0L) {
           inStream.Seek(localOffset, SeekOrigin.Begin);
@@ -822,14 +822,14 @@ namespace Quatezo.Net
         // The resume flag is set only for the duration of this upload and cleared in finally, even
         // if the upload throws.
         if (resume) {
-          Quatezo_VQI = true;
+          skipCommandResponses = true;
         }
 
         // The remote path is passed both as the command argument and as the target path.
         result = UploadStream(command, remotePath, remotePath, DiskFileSystem.Default, localPath, inStream, remoteOffset, localOffset, length, false);
       } finally {
         if (resume) {
-          Quatezo_VQI = false;
+          skipCommandResponses = false;
         }
         if (inStream != null) {
           inStream.Close();
@@ -837,7 +837,7 @@ namespace Quatezo.Net
       }
 
       // If the length was -1, the event reports the actual number of bytes sent as the total.
-      progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, TransferState.LoadComplete, result.Quatezo_S2C, 0L, DiskFileSystem.Default, localPath, null, this, remotePath, null, null, localOffset, remoteOffset, (length == -1L) ? result.Quatezo_S2C : length, null, false);
+      progressArgs = new FileSystemProgressEventArgs(AsyncStateObject, TransferState.LoadComplete, result.BytesTransferred, 0L, DiskFileSystem.Default, localPath, null, this, remotePath, null, null, localOffset, remoteOffset, (length == -1L) ? result.BytesTransferred : length, null, false);
       OnProgress(progressArgs);
 
       return result;
@@ -858,7 +858,7 @@ namespace Quatezo.Net
         throw new ArgumentNullException("localPath");
       }
 
-      if (localPath.IndexOfAny(FileSystemPath.Quatezo_HNI) >= 0)
+      if (localPath.IndexOfAny(FileSystemPath.s_invalidPathChars) >= 0)
       {
         throw new ArgumentException("Illegal characters in path.", "localPath");
       }
@@ -917,13 +917,13 @@ namespace Quatezo.Net
         throw new ArgumentOutOfRangeException("count", count, "Argument is out of range of valid values.");
       }
 
-      global::Quatezo_XN crc = null;
+      global::Crc32Calculator crc = null;
       HashAlgorithm hashAlgorithm = null;
 
       switch (type)
       {
         case FtpChecksumType.Crc:
-          crc = new global::Quatezo_XN();
+          crc = new global::Crc32Calculator();
           break;
 
         case FtpChecksumType.MD5:
@@ -961,14 +961,14 @@ namespace Quatezo.Net
             buffer = new byte[4];
             // The CRC value is written most significant byte first. For example, 0x1A2B3C4D
             // becomes the bytes 1A 2B 3C 4D, which gives the hex string "1a2b3c4d".
-            buffer[3] = (byte)((crc.Quatezo_RNG) & 0xFF);
-            buffer[2] = (byte)((crc.Quatezo_RNG >> 8) & 0xFF);
-            buffer[1] = (byte)((crc.Quatezo_RNG >> 16) & 0xFF);
-            buffer[0] = (byte)((crc.Quatezo_RNG >> 24) & 0xFF);
+            buffer[3] = (byte)((crc.Value) & 0xFF);
+            buffer[2] = (byte)((crc.Value >> 8) & 0xFF);
+            buffer[1] = (byte)((crc.Value >> 16) & 0xFF);
+            buffer[0] = (byte)((crc.Value >> 24) & 0xFF);
             break;
           }
 
-          crc.Quatezo_URE(buffer, 0, bytesRead);
+          crc.Update(buffer, 0, bytesRead);
         } else {
           if (bytesRead == 0) {
             break;
@@ -1003,16 +1003,16 @@ namespace Quatezo.Net
     /// </summary>
     internal FtpProxy ProxySettings {
       get { 
-        return Quatezo_BRI;
+        return proxySettings;
       }
     }
 
     internal Encoding GetCommandEncoding() {
       // When the flag is set, commands are encoded as UTF-8, overriding the configured encoding.
-      if (Quatezo_WQI) {
+      if (utf8Commands) {
         return Encoding.UTF8;
       }
-      return Quatezo_DRC;
+      return commandEncoding;
     }
 
     /// <summary>
@@ -1021,7 +1021,7 @@ namespace Quatezo.Net
     /// <value>The desired timeout, in milliseconds. Specify a value of <c>-1</c> to specify infinity.</value>
     internal Int32 SslTestTimeout {
       get {
-        return Quatezo_HRI;
+        return sslTestTimeout;
       }
     }
 

@@ -19,16 +19,16 @@ namespace Quatezo.Net
 		public override IFileInfoCollection ListDirectory(string arguments, SearchCondition searchCondition, bool alwaysIncludeDirectories)
 		{
 			string command;
-			Quatezo_UV response;
+			FtpFileInfoCollector response;
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 				// The working directory is only queried when no arguments are given and no cached
 				// value exists. That cached value becomes the base path for the listing result.
-				if (string.IsNullOrEmpty(arguments) && Quatezo_NRI == null)
+				if (string.IsNullOrEmpty(arguments) && cachedWorkingDirectory == null)
 				{
-					Quatezo_NRI = Quatezo_SV.Quatezo_WUI(Quatezo_CAF("PWD").RawResponse);
+					cachedWorkingDirectory = FtpProtocolHelper.ParseWorkingDirectory(SendSimpleCommand("PWD").RawResponse);
 				}
 
 				FtpListingCommand listingCommand;
@@ -36,18 +36,18 @@ namespace Quatezo.Net
 				// The listing command is chosen from the intersection of two feature sets, so MLSD
 				// is sent only when both of them carry the Mlsd flag. Otherwise the code falls
 				// back to LIST.
-				if ((Quatezo_E8E & Quatezo_U7E & FtpFeatures.Mlsd) != 0)
+				if ((serverFeatures & enabledFeatures & FtpFeatures.Mlsd) != 0)
 				{
 					command = "MLSD";
-					// The MLSD argument is passed through Quatezo_QAF before use. It is then also
+					// The MLSD argument is passed through RemoveListOptions before use. It is then also
 					// handed on as the listing path below.
-					arguments = Quatezo_QAF(arguments);
+					arguments = RemoveListOptions(arguments);
 					listingCommand = FtpListingCommand.MachineProcessingList;
 				}
 				else
 				{
 					command = "LIST";
-					if (Quatezo_VWI)
+					if (showHiddenFiles)
 					{
 						command += " -la";
 					}
@@ -63,19 +63,19 @@ namespace Quatezo.Net
 				// The result object is built before the command is sent, so that it can receive
 				// the data. When arguments is null, the cached working directory is used as the
 				// listing path.
-				response = new Quatezo_UV(this, searchCondition, alwaysIncludeDirectories, arguments ?? Quatezo_NRI, Quatezo_XWI, listingCommand);
+				response = new FtpFileInfoCollector(this, searchCondition, alwaysIncludeDirectories, arguments ?? cachedWorkingDirectory, listItemReceived, listingCommand);
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 
-			// This call runs outside the try block, so any failure here skips Quatezo_L9E. Only
+			// This call runs outside the try block, so any failure here skips HandleException. Only
 			// failures during setup go through that handler.
-			Quatezo_QWI(command, true, null, 0, null, null, response, 0, false, false);
+			DownloadStream(command, true, null, 0, null, null, response, 0, false, false);
 
-			return response.Quatezo_L0I();
+			return response.GetItems();
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -119,15 +119,15 @@ namespace Quatezo.Net
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 
-			return Quatezo_QWI("RETR " + remotePath, false, remotePath, -1, null, null, outputStream, remoteOffset, true, false);
+			return DownloadStream("RETR " + remotePath, false, remotePath, -1, null, null, outputStream, remoteOffset, true, false);
 		}
 
 		/// <summary>
@@ -151,7 +151,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 			
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -166,7 +166,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("localPath");
 			}
 
-			if (localPath.IndexOfAny(FileSystemPath.Quatezo_HNI) >= 0)
+			if (localPath.IndexOfAny(FileSystemPath.s_invalidPathChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "localPath");
 			}
@@ -209,7 +209,7 @@ namespace Quatezo.Net
 			{
 				try
 				{
-					Quatezo_C9E();
+					EnsureConnected();
 
 					try
 					{
@@ -235,11 +235,11 @@ namespace Quatezo.Net
 				}
 				catch (Exception exception)
 				{
-					Quatezo_L9E(exception);
+					HandleException(exception);
 					throw;
 				}
 
-				transferredBytes = Quatezo_QWI("RETR " + remotePath, false, remotePath, -1, Quatezo.IO.DiskFileSystem.Default, localPath, localStream, remoteOffset, false, false);
+				transferredBytes = DownloadStream("RETR " + remotePath, false, remotePath, -1, Quatezo.IO.DiskFileSystem.Default, localPath, localStream, remoteOffset, false, false);
 			}
 			finally
 			{
@@ -299,7 +299,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -309,25 +309,25 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
 				try
 				{
-					Quatezo_C9E();
+					EnsureConnected();
 
-					Quatezo_BNG(Quatezo_ZUI(remotePath));
+					MakeDirectory(TrimTrailingSeparator(remotePath));
 				}
 				catch (Exception exception)
 				{
-					Quatezo_L9E(exception);
+					HandleException(exception);
 					throw;
 				}
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -399,13 +399,13 @@ namespace Quatezo.Net
 		{
 			// The credentials are stored before any validation or server exchange. They are stored
 			// even if the logon later fails.
-			Quatezo_G4I = new object[] { userName, password, account };
+			authenticationParameters = new object[] { userName, password, account };
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
 				// An empty user name switches to anonymous logon. The default password applies
 				// only in that case, so a supplied password is kept.
@@ -421,18 +421,18 @@ namespace Quatezo.Net
 
 				FtpResponse response = null;
 
-				// When Quatezo_CRI is set, the USER command carries a suffix. The reply is then
+				// When userSuffix is set, the USER command carries a suffix. The reply is then
 				// read in a loop that retries on an InvalidResponse error after calling
 				// DataAfterTerminator.Quatezo_IAG; any other FtpException ends the logon.
-				Quatezo_DAF("USER " + userName + Quatezo_CRI);
+				WriteCommand("USER " + userName + userSuffix);
 
-				if (Quatezo_CRI != null)
+				if (userSuffix != null)
 				{
 					do
 					{
 						try
 						{
-							response = Quatezo_EAF(0);
+							response = ReadResponse(0);
 
 							break;
 						}
@@ -440,7 +440,7 @@ namespace Quatezo.Net
 						{
 							if (exception.Status == FtpExceptionStatus.InvalidResponse)
 							{
-								Quatezo_B6G.Quatezo_IAG();
+								controlClient.Reset();
 
 								continue;
 							}
@@ -451,19 +451,19 @@ namespace Quatezo.Net
 				}
 				else
 				{
-					response = Quatezo_EAF(0);
+					response = ReadResponse(0);
 				}
 
 				// A group 2 reply to USER means no password is needed, so logon completes here
 				// without PASS or ACCT.
 				if (response.Group == 2)
 				{
-					Quatezo_CRI = "";
-					Quatezo_DRI = "";
+					userSuffix = "";
+					passwordSuffix = "";
 
-					Quatezo_TLC = userName;
+					loggedInUser = userName;
 
-					Quatezo_B8E = true;
+					loggedIn = true;
 
 					return response.RawResponse;
 				}
@@ -478,31 +478,31 @@ namespace Quatezo.Net
 				// edi wrapper
 				if (response.RawResponse.IndexOf("edi.pubnet.org", StringComparison.Ordinal) >= 0)
 				{
-					Quatezo_GRI = FtpServerType.EdiPubnet;
+					detectedServerType = FtpServerType.EdiPubnet;
 				}
 
 				// If the reply yields a hash algorithm, an offset and a host, the password is
 				// transformed before it is sent. Only the plain branch passes a masked copy of the
 				// PASS line along with the real one.
-				if (Quatezo_SV.Quatezo_A0I(response, out HashAlgorithm key, out int offset) is string remoteHost)
+				if (FtpProtocolHelper.ParseOneTimePasswordChallenge(response, out HashAlgorithm key, out int offset) is string remoteHost)
 				{
-					password = FtpSession.Quatezo_Q2I(key, offset, password, remoteHost);
+					password = FtpSession.Digest(key, offset, password, remoteHost);
 
-					var loginRequest = "PASS " + password + Quatezo_DRI;
+					var loginRequest = "PASS " + password + passwordSuffix;
 
-					Quatezo_DAF(loginRequest);
+					WriteCommand(loginRequest);
 				}
 				else
 				{
-					var loginRequest = "PASS " + password + Quatezo_DRI;
+					var loginRequest = "PASS " + password + passwordSuffix;
 					// The masked copy keeps the same length as the real command, with every
 					// character after "PASS " replaced by '*'.
 					var loginRequestMasked = "PASS ".PadRight(loginRequest.Length, '*');
 
-					Quatezo_DAF(loginRequest, loginRequestMasked);
+					WriteCommand(loginRequest, loginRequestMasked);
 				}
 
-				response = Quatezo_EAF(0);
+				response = ReadResponse(0);
 
 				// Logon completes after PASS. The server type is refined from the description
 				// prefix, then three follow-up steps run before the suffixes are cleared and the
@@ -516,25 +516,25 @@ namespace Quatezo.Net
 
 					if (response.Description.IndexOf("Connect:Enterprise UNIX", StringComparison.Ordinal) == 0)
 					{
-						Quatezo_GRI = FtpServerType.ConnectEnterpriseUnix;
+						detectedServerType = FtpServerType.ConnectEnterpriseUnix;
 					}
 					else if (response.Description.IndexOf("CONNECT:Enterprise for UNIX", StringComparison.Ordinal) == 0)
 					{
-						Quatezo_GRI = FtpServerType.ConnectEnterpriseUnix;
+						detectedServerType = FtpServerType.ConnectEnterpriseUnix;
 					}
 
 					// These three calls run only on the PASS and ACCT success paths. They are
 					// skipped when USER alone succeeds.
-					Quatezo_LUI();
-					Quatezo_PUI();
-					Quatezo_RUI();
+					EnableUtf8();
+					ProtectDataConnections();
+					ClearCachedDirectory();
 
-					Quatezo_CRI = "";
-					Quatezo_DRI = "";
+					userSuffix = "";
+					passwordSuffix = "";
 
-					Quatezo_TLC = userName;
+					loggedInUser = userName;
 
-					Quatezo_B8E = true;
+					loggedIn = true;
 
 					return response.RawResponse;
 				}
@@ -548,29 +548,29 @@ namespace Quatezo.Net
 				// Send ACCT (account) command to the server if the server requires it.
 				//
 
-				if (Quatezo_GRI == FtpServerType.BlueCoat && Quatezo_CRC.ProxyType == FtpProxyType.User && !string.IsNullOrEmpty(Quatezo_CRC.Password))
+				if (detectedServerType == FtpServerType.BlueCoat && configuredProxy.ProxyType == FtpProxyType.User && !string.IsNullOrEmpty(configuredProxy.Password))
 				{
-					Quatezo_DAF("ACCT " + Quatezo_CRC.Password);
+					WriteCommand("ACCT " + configuredProxy.Password);
 				}
 				else
 				{
-					Quatezo_DAF("ACCT " + (string.IsNullOrEmpty(account) ? "unknown" : account));
+					WriteCommand("ACCT " + (string.IsNullOrEmpty(account) ? "unknown" : account));
 				}
 
-				response = Quatezo_EAF(0);
+				response = ReadResponse(0);
 
 				if (response.Group == 2)
 				{
-					Quatezo_LUI();
-					Quatezo_PUI();
-					Quatezo_RUI();
+					EnableUtf8();
+					ProtectDataConnections();
+					ClearCachedDirectory();
 
-					Quatezo_CRI = "";
-					Quatezo_DRI = "";
+					userSuffix = "";
+					passwordSuffix = "";
 
-					Quatezo_TLC = userName;
+					loggedInUser = userName;
 
-					Quatezo_B8E = true;
+					loggedIn = true;
 
 					return response.RawResponse;
 				}
@@ -580,12 +580,12 @@ namespace Quatezo.Net
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -601,22 +601,22 @@ namespace Quatezo.Net
 		/// <exception cref="AuthenticationException">Is thrown if authentication failed.</exception>
 		public void Reinitialize()
 		{
-			Quatezo_UJ tlsAdapter = null;
+			TlsSocket tlsAdapter = null;
 
-			Quatezo_IK ignoredErrors = 0;
+			TlsOptions ignoredErrors = 0;
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
 				// Implicit TLS cannot be reinitialized. With explicit TLS, the adapter is kept so
 				// the TLS layer can be shut down after REIN.
-				switch (Quatezo_JCH)
+				switch (sessionSecurityMode)
 				{
 					case SecurityMode.Explicit:
-						tlsAdapter = Quatezo_B6G.Quatezo_XPF;
+						tlsAdapter = controlClient.SecureSocket;
 						break;
 
 					case SecurityMode.Implicit:
@@ -625,7 +625,7 @@ namespace Quatezo.Net
 
 				if (tlsAdapter != null)
 				{
-					switch (Quatezo_GRI)
+					switch (detectedServerType)
 					{
 						// These server types reject REIN over explicit TLS before any command is
 						// sent.
@@ -638,19 +638,19 @@ namespace Quatezo.Net
 					// The original error mask is saved here and put back in finally. This keeps
 					// the extra flags, added only for the duration of REIN, from outliving the
 					// call.
-					ignoredErrors = tlsAdapter.Quatezo_WOD.Quatezo_Z7A;
+					ignoredErrors = tlsAdapter.Parameters.Options;
 
-					tlsAdapter.Quatezo_WOD.Quatezo_Z7A |= Quatezo_IK.Quatezo_TG;
+					tlsAdapter.Parameters.Options |= TlsOptions.Quatezo_TG;
 
-					if ((Quatezo_HPC & Quatezo_RV.E) != 0)
+					if ((sessionOptions & FtpSessionOptions.E) != 0)
 					{
-						tlsAdapter.Quatezo_WOD.Quatezo_Z7A |= Quatezo_IK.Quatezo_S3;
+						tlsAdapter.Parameters.Options |= TlsOptions.Quatezo_S3;
 					}
 				}
 
-				Quatezo_DAF("REIN");
+				WriteCommand("REIN");
 
-				FtpResponse response = Quatezo_EAF(0);
+				FtpResponse response = ReadResponse(0);
 
 				// A group 1 reply to REIN is followed by one more read, because the final reply
 				// may arrive after an earlier transfer reply. The check below then tests that
@@ -658,7 +658,7 @@ namespace Quatezo.Net
 				if (response.Group == 1)
 				{
 					// Possibly out of band 226 response.
-					response = Quatezo_EAF(0);
+					response = ReadResponse(0);
 				}
 
 				if (response.Group != 2)
@@ -670,37 +670,37 @@ namespace Quatezo.Net
 				{
 					// After a successful REIN, the TLS layer is removed and the security mode is
 					// reset to None, because the server returns to its initial state.
-					Quatezo_B6G.Quatezo_JXI();
+					controlClient.Downgrade();
 
 					tlsAdapter = null;
 
-					Quatezo_K8E = false;
+					controlConnectionSecured = false;
 				}
 
-				Quatezo_JCH = SecurityMode.None;
+				sessionSecurityMode = SecurityMode.None;
 
 				// HOST is re-sent only when a host name is set and both feature sets include Host.
 				// Its reply is read but not checked.
-				if (Quatezo_YQC != null && (Quatezo_E8E & Quatezo_U7E & FtpFeatures.Host) != 0)
+				if (connectedHost != null && (serverFeatures & enabledFeatures & FtpFeatures.Host) != 0)
 				{
-					Quatezo_DAF("HOST " + Quatezo_YQC);
+					WriteCommand("HOST " + connectedHost);
 
-					Quatezo_EAF(0);
+					ReadResponse(0);
 				}
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
 				if (tlsAdapter != null)
 				{
-					tlsAdapter.Quatezo_WOD.Quatezo_Z7A = ignoredErrors;
+					tlsAdapter.Parameters.Options = ignoredErrors;
 				}
 
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -712,7 +712,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -722,32 +722,32 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			Quatezo_R8E();
+			AcquireLock();
 
-			remotePath = Quatezo_ZUI(remotePath);
+			remotePath = TrimTrailingSeparator(remotePath);
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
 				// With MFMT, the time is sent in UTC. The fallback first issues a plain MDTM,
 				// which must return group 2, and then the two-argument MDTM form with the time as
 				// given. Any non-2 reply to that second command is reported as unsupported.
-				if ((Quatezo_E8E & Quatezo_U7E & FtpFeatures.Mfmt) != 0)
+				if ((serverFeatures & enabledFeatures & FtpFeatures.Mfmt) != 0)
 				{
-					Quatezo_DAF("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss")  + " " + remotePath);
+					WriteCommand("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss")  + " " + remotePath);
 
-					Quatezo_EAF(2);
+					ReadResponse(2);
 				}
 				else
 				{
-					Quatezo_DAF("MDTM " + remotePath);
+					WriteCommand("MDTM " + remotePath);
 
-					Quatezo_EAF(2);
+					ReadResponse(2);
 
-					Quatezo_DAF("MDTM " + newDateTime.ToString("yyyyMMddHHmmss") + " " + remotePath);
+					WriteCommand("MDTM " + newDateTime.ToString("yyyyMMddHHmmss") + " " + remotePath);
 
-					FtpResponse response = Quatezo_EAF(0);
+					FtpResponse response = ReadResponse(0);
 
 					if (response.Group != 2)
 					{
@@ -757,12 +757,12 @@ namespace Quatezo.Net
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -774,7 +774,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -784,22 +784,22 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
-				return Quatezo_TVI(remotePath);
+				return QueryFileLength(remotePath);
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -818,7 +818,7 @@ namespace Quatezo.Net
 				return false;
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -828,22 +828,22 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
-				return Quatezo_UVI(remotePath);
+				return QueryFileExists(remotePath);
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -862,7 +862,7 @@ namespace Quatezo.Net
 				return true;
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -872,22 +872,22 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
-				return Quatezo_WVI(remotePath);
+				return QueryDirectoryExists(remotePath);
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -917,32 +917,32 @@ namespace Quatezo.Net
 				throw new ArgumentException("Command cannot be empty.", "command");
 			}
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
 				// Only the command is sent here. The caller must read the reply with ReadResponse,
 				// or the next command will receive it.
-				Quatezo_DAF(command);
+				WriteCommand(command);
 
 				//
 				// The working directory may change, so it has to be re-checked.
 				//
 				if (command.StartsWith("cwd ", StringComparison.InvariantCultureIgnoreCase))
 				{
-					Quatezo_NRI = null;
+					cachedWorkingDirectory = null;
 				}
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -960,22 +960,22 @@ namespace Quatezo.Net
 		/// <exception cref="AuthenticationException">Is thrown if authentication failed.</exception>
 		public FtpResponse ReadResponse()
 		{
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
-				return Quatezo_EAF(0);
+				return ReadResponse(0);
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -987,7 +987,7 @@ namespace Quatezo.Net
 		/// <exception cref="FtpException">Connection has been closed or a socket error occurred.</exception>
 		public void CheckSession()
 		{
-			SocketException socketException = Quatezo_DFF();
+			SocketException socketException = TestConnection();
 
 			if (socketException != null)
 			{
@@ -1017,23 +1017,23 @@ namespace Quatezo.Net
 		/// <exception cref="ObjectDisposedException">Is thrown if the object has been disposed.</exception>
 		public FtpConnectionState GetConnectionState()
 		{
-			if (Quatezo_P1B == RemoteFileSystemState.Disposed)
+			if (sessionState == RemoteFileSystemState.Disposed)
 			{
-				throw new ObjectDisposedException(Quatezo_RS);
+				throw new ObjectDisposedException(ComponentName);
 			}
 
-			// When Quatezo_A8E is false, the state reports not connected with error code 0, and
+			// When connected is false, the state reports not connected with error code 0, and
 			// the socket is never probed.
-			if (!Quatezo_A8E)
+			if (!connected)
 			{
 				return new FtpConnectionState(false, 0);
 			}
 
-			SocketException socketException = Quatezo_DFF();
+			SocketException socketException = TestConnection();
 
 			if (socketException == null)
 			{
-				return FtpConnectionState.Quatezo_O2I;
+				return FtpConnectionState.ConnectedState;
 			}
 
 			return new FtpConnectionState(false, socketException.NativeErrorCode);
@@ -1059,28 +1059,28 @@ namespace Quatezo.Net
 				throw new ArgumentOutOfRangeException("timeLimit", timeLimit, "Argument is out of range of valid values.");
 			}
 
-			Quatezo_R8E();
+			AcquireLock();
 
 			try
 			{
-				Quatezo_C9E();
+				EnsureConnected();
 
-				Quatezo_Y controlConnection = Quatezo_B6G.Quatezo_VSI;
+				BaseSocket controlConnection = controlClient.CoreSocket;
 
 				// The ReceivingReply state (a command sent, its reply not read) first polls briefly
 				// and returns null if nothing is ready. Transferring and Closing are forced back to
 				// Ready. All of these then fall through to the Ready case.
-				switch (Quatezo_P1B)
+				switch (sessionState)
 				{
 					case RemoteFileSystemState.ReceivingReply:
-						if (!controlConnection.Quatezo_HNC(1, Quatezo_W.Quatezo_B0D))
+						if (!controlConnection.Poll(1, PollMode.Read))
 						{
 							return null;
 						}
 
 						// When the poll succeeds but reports no data, the server has closed the
 						// control connection.
-						if (controlConnection.Quatezo_VOC == 0)
+						if (controlConnection.Available == 0)
 						{
 							throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 						}
@@ -1088,41 +1088,41 @@ namespace Quatezo.Net
 						goto case RemoteFileSystemState.Ready;
 
 					case RemoteFileSystemState.Transferring:
-						Quatezo_Z8E(RemoteFileSystemState.Ready);
+						SetState(RemoteFileSystemState.Ready);
 						goto case RemoteFileSystemState.Ready;
 
 					case RemoteFileSystemState.Closing:
-						Quatezo_Z8E(RemoteFileSystemState.Ready);
+						SetState(RemoteFileSystemState.Ready);
 						goto case RemoteFileSystemState.Ready;
 
 					default:
-						throw new InvalidOperationException(string.Format("Cannot flush control connection because the Ftp object is {0}.", Quatezo_P1B.ToString().ToLower()));
+						throw new InvalidOperationException(string.Format("Cannot flush control connection because the Ftp object is {0}.", sessionState.ToString().ToLower()));
 
 					case RemoteFileSystemState.Ready:
 						// timeLimit is given in seconds and the poll takes microseconds.
 						// For example, 5 becomes 5000000.
-						if (!controlConnection.Quatezo_HNC(timeLimit * 1000000, Quatezo_W.Quatezo_B0D))
+						if (!controlConnection.Poll(timeLimit * 1000000, PollMode.Read))
 						{
 							// Status requested but server has not issued any response within timeLimit.
-							Quatezo_Z8E(RemoteFileSystemState.ReceivingReply);
+							SetState(RemoteFileSystemState.ReceivingReply);
 
 							return null;
 						}
 
 						// When the poll succeeds but reports no data, the server has closed the
 						// control connection.
-						if (controlConnection.Quatezo_VOC == 0)
+						if (controlConnection.Available == 0)
 						{
 							throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 						}
 
-						FtpResponse response = Quatezo_EAF(0);
+						FtpResponse response = ReadResponse(0);
 
 						// A group 1 or 3 reply is preliminary, so one more reply is read and
 						// returned in its place.
 						if (response.Group == 1 || response.Group == 3)
 						{
-							return Quatezo_EAF(0);
+							return ReadResponse(0);
 						}
 
 						return response;
@@ -1130,12 +1130,12 @@ namespace Quatezo.Net
 			}
 			catch (Exception exception)
 			{
-				Quatezo_L9E(exception);
+				HandleException(exception);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -1151,9 +1151,9 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("sourceStream");
 			}
 
-			FtpResponse response = Quatezo_KWI("STOU", null, null, null, null, sourceStream, 0, 0, -1, true).Quatezo_NWI;
+			FtpResponse response = UploadStream("STOU", null, null, null, null, sourceStream, 0, 0, -1, true).Response;
 
-			return Quatezo_SV.Quatezo_PZI(response.Description);
+			return FtpProtocolHelper.ParseUniqueFileName(response.Description);
 		}
 
 		/// <summary>
@@ -1177,7 +1177,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("localPath");
 			}
 			
-			if (localPath.IndexOfAny(FileSystemPath.Quatezo_HNI) >= 0)
+			if (localPath.IndexOfAny(FileSystemPath.s_invalidPathChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "localPath");
 			}
@@ -1187,9 +1187,9 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "localPath");
 			}
 
-			FtpResponse response = Quatezo_ZWI("STOU", null, localPath, 0, 0, -1, false).Quatezo_NWI;
+			FtpResponse response = RootAppendFile("STOU", null, localPath, 0, 0, -1, false).Response;
 
-			return Quatezo_SV.Quatezo_PZI(response.Description);
+			return FtpProtocolHelper.ParseUniqueFileName(response.Description);
 		}
 
 		/// <summary>
@@ -1204,7 +1204,7 @@ namespace Quatezo.Net
 		/// <exception cref="AuthenticationException">Is thrown if authentication failed.</exception>
 		public void KeepAlive()
 		{
-			Quatezo_CAF("NOOP");
+			SendSimpleCommand("NOOP");
 		}
 
 		/// <summary>
@@ -1219,9 +1219,9 @@ namespace Quatezo.Net
 		/// <exception cref="AuthenticationException">Is thrown if authentication failed.</exception>
 		public string GetSystemName()
 		{
-			string systemName = Quatezo_CAF("SYST").RawResponse;
+			string systemName = SendSimpleCommand("SYST").RawResponse;
 
-			return Quatezo_SV.Quatezo_QZI(systemName);
+			return FtpProtocolHelper.ParseSystemName(systemName);
 		}
 
 		/// <summary>
@@ -1250,7 +1250,7 @@ namespace Quatezo.Net
 				throw new ArgumentException("Command cannot be empty.", "command");
 			}
 
-			FtpResponse response = Quatezo_CAF("SITE " + command);
+			FtpResponse response = SendSimpleCommand("SITE " + command);
 
 			return response.RawResponse;
 		}
@@ -1263,7 +1263,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 			
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -1273,7 +1273,7 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			Quatezo_CAF("DELE " + remotePath);
+			SendSimpleCommand("DELE " + remotePath);
 		}
 
 		/// <inheritdoc/>
@@ -1281,7 +1281,7 @@ namespace Quatezo.Net
 		{
 			// Matching the cached directory returns without any command. This includes null when
 			// the cache is empty, which returns before the null check.
-			if (remotePath == Quatezo_NRI)
+			if (remotePath == cachedWorkingDirectory)
 			{
 				return;
 			}
@@ -1293,20 +1293,20 @@ namespace Quatezo.Net
 
 			// Trailing separators are trimmed only when Alririix_I4I is set and the path is longer
 			// than one character, so "/" alone is kept.
-			if (Quatezo_I4I && remotePath.Length > 1)
+			if (cacheWorkingDirectory && remotePath.Length > 1)
 			{
-				remotePath = remotePath.TrimEnd(FileSystemPath.Quatezo_GNI);
+				remotePath = remotePath.TrimEnd(FileSystemPath.DirectorySeparatorChars);
 			}
 
 			// An empty path, possibly left empty after trimming, sends CWD with no argument.
 			if (remotePath.Length == 0)
 			{
-				Quatezo_CAF("CWD");
+				SendSimpleCommand("CWD");
 
 				return;
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -1317,33 +1317,33 @@ namespace Quatezo.Net
 			{
 				if (remotePath == "..")
 				{
-					Quatezo_CAF("CDUP");
+					SendSimpleCommand("CDUP");
 
-					if (Quatezo_I4I && Quatezo_NRI != null)
+					if (cacheWorkingDirectory && cachedWorkingDirectory != null)
 					{
-						Quatezo_NRI = FileSystemPath.GetRemoteDirectoryName(Quatezo_NRI);
+						cachedWorkingDirectory = FileSystemPath.GetRemoteDirectoryName(cachedWorkingDirectory);
 
 						return;
 					}
 
-					Quatezo_NRI = null;
+					cachedWorkingDirectory = null;
 
 					return;
 				}
 
-				Quatezo_CAF(Quatezo_OVI(remotePath));
+				SendSimpleCommand(GetChangeDirectoryCommand(remotePath));
 
 				if (IsPathRooted(remotePath))
 				{
-					Quatezo_NRI = remotePath;
+					cachedWorkingDirectory = remotePath;
 				}
-				else if (Quatezo_I4I && Quatezo_NRI != null)
+				else if (cacheWorkingDirectory && cachedWorkingDirectory != null)
 				{
-					Quatezo_NRI = FileSystemPath.Combine(Quatezo_NRI, remotePath);
+					cachedWorkingDirectory = FileSystemPath.Combine(cachedWorkingDirectory, remotePath);
 				}
 				else
 				{
-					Quatezo_NRI = null;
+					cachedWorkingDirectory = null;
 				}
 			}
 		}
@@ -1356,7 +1356,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -1366,13 +1366,13 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			Quatezo_CAF("RMD " + remotePath);
+			SendSimpleCommand("RMD " + remotePath);
 		}
 
 		/// <inheritdoc/>
 		public override string GetCurrentDirectory()
 		{
-			FtpResponse response = Quatezo_CAF("PWD");
+			FtpResponse response = SendSimpleCommand("PWD");
 
 			// A 230 reply to PWD yields an empty directory instead of a parsed path. In this case
 			// the cache is left unchanged.
@@ -1381,14 +1381,14 @@ namespace Quatezo.Net
 				return "";
 			}
 
-			string currentDirectory = Quatezo_SV.Quatezo_WUI(response.RawResponse);
+			string currentDirectory = FtpProtocolHelper.ParseWorkingDirectory(response.RawResponse);
 
 			if (currentDirectory == null)
 			{
 				throw new FtpException(string.Format("Unable to parse server response to {0} command.", "PWD"), FtpExceptionStatus.InvalidResponse);
 			}
 
-			Quatezo_NRI = currentDirectory;
+			cachedWorkingDirectory = currentDirectory;
 
 			return currentDirectory;
 		}
@@ -1401,7 +1401,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("remotePath");
 			}
 
-			if (remotePath.IndexOfAny(FileSystemPath.Quatezo_BDI) >= 0)
+			if (remotePath.IndexOfAny(FileSystemPath.s_wildcardRemotePathInvalidChars) >= 0)
 			{
 				throw new ArgumentException("Illegal characters in path.", "remotePath");
 			}
@@ -1411,24 +1411,24 @@ namespace Quatezo.Net
 				throw new ArgumentException("Path cannot be empty.", "remotePath");
 			}
 
-			remotePath = Quatezo_ZUI(remotePath);
+			remotePath = TrimTrailingSeparator(remotePath);
 
 			// For this server type, the time is read from an MLST fact listing. All other servers
 			// use MDTM.
-			if (Quatezo_GRI == FtpServerType.VShell)
+			if (detectedServerType == FtpServerType.VShell)
 			{
-				string listing = Quatezo_CAF("MLST " + Quatezo_QAF(remotePath)).RawResponse;
+				string listing = SendSimpleCommand("MLST " + RemoveListOptions(remotePath)).RawResponse;
 
-				string listingNormalized = Quatezo_SV.Quatezo_CVI(listing);
+				string listingNormalized = FtpProtocolHelper.ParseMachineListingFacts(listing);
 
 				FtpFileInfo info = FtpFileInfo.Parse(this, listingNormalized, FtpListingCommand.MachineProcessingList);
 
 				return info.LastWriteTime;
 			}
 
-			string fileTime = Quatezo_CAF("MDTM " + remotePath).RawResponse;
+			string fileTime = SendSimpleCommand("MDTM " + remotePath).RawResponse;
 
-			return Quatezo_SV.Quatezo_JVI(fileTime);
+			return FtpProtocolHelper.ParseModificationTime(fileTime);
 		}
 
 		/// <summary>
@@ -1443,7 +1443,7 @@ namespace Quatezo.Net
 		/// <exception cref="InvalidOperationException">Is thrown if object is not connected to a server or close to being connected (or disconnected from a server).</exception>
 		public long UploadFile(Stream sourceStream, string remotePath)
 		{
-			return Quatezo_KWI("STOR", remotePath, remotePath, null, null, sourceStream, 0, 0, -1, true).Quatezo_S2C;
+			return UploadStream("STOR", remotePath, remotePath, null, null, sourceStream, 0, 0, -1, true).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1459,7 +1459,7 @@ namespace Quatezo.Net
 		/// <exception cref="FtpException">Local path is not a file path or you do not have permission to access it.</exception>
 		public long UploadFile(string localPath, string remotePath)
 		{
-			return Quatezo_ZWI("STOR", remotePath, localPath, 0, 0, -1, false).Quatezo_S2C;
+			return RootAppendFile("STOR", remotePath, localPath, 0, 0, -1, false).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1476,7 +1476,7 @@ namespace Quatezo.Net
 		/// <exception cref="InvalidOperationException">Is thrown if object is not connected to a server or close to being connected (or disconnected from a server).</exception>
 		public long UploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length)
 		{
-			return Quatezo_KWI("STOR", remotePath, remotePath, null, null, sourceStream, remoteOffset, 0, length, true).Quatezo_S2C;
+			return UploadStream("STOR", remotePath, remotePath, null, null, sourceStream, remoteOffset, 0, length, true).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1495,7 +1495,7 @@ namespace Quatezo.Net
 		/// <exception cref="FtpException">Local path is not a file path or you do not have permission to access it.</exception>
 		public long UploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length)
 		{
-			return Quatezo_ZWI("STOR", remotePath, localPath, remoteOffset, localOffset, length, false).Quatezo_S2C;
+			return RootAppendFile("STOR", remotePath, localPath, remoteOffset, localOffset, length, false).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1510,7 +1510,7 @@ namespace Quatezo.Net
 		/// <exception cref="InvalidOperationException">Is thrown if object is not connected to a server or close to being connected (or disconnected from a server).</exception>
 		public long AppendFile(Stream sourceStream, string remotePath)
 		{
-			return Quatezo_KWI("APPE", remotePath, remotePath, null, null, sourceStream, 0, 0, -1, true).Quatezo_S2C;
+			return UploadStream("APPE", remotePath, remotePath, null, null, sourceStream, 0, 0, -1, true).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1526,7 +1526,7 @@ namespace Quatezo.Net
 		/// <exception cref="FtpException">Local path is not a file path or you do not have permission to access it.</exception>
 		public long AppendFile(string localPath, string remotePath)
 		{
-			return Quatezo_ZWI("APPE", remotePath, localPath, 0, 0, -1, false).Quatezo_S2C;
+			return RootAppendFile("APPE", remotePath, localPath, 0, 0, -1, false).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1542,7 +1542,7 @@ namespace Quatezo.Net
 		/// <exception cref="InvalidOperationException">Is thrown if object is not connected to a server or close to being connected (or disconnected from a server).</exception>
 		public long AppendFile(Stream sourceStream, string remotePath, long length)
 		{
-			return Quatezo_KWI("APPE", remotePath, remotePath, null, null, sourceStream, 0, 0, length, true).Quatezo_S2C;
+			return UploadStream("APPE", remotePath, remotePath, null, null, sourceStream, 0, 0, length, true).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1560,7 +1560,7 @@ namespace Quatezo.Net
 		/// <exception cref="FtpException">Local path is not a file path or you do not have permission to access it.</exception>
 		public long AppendFile(string localPath, string remotePath, long localOffset, long length)
 		{
-			return Quatezo_ZWI("APPE", remotePath, localPath, 0, localOffset, length, false).Quatezo_S2C;
+			return RootAppendFile("APPE", remotePath, localPath, 0, localOffset, length, false).BytesTransferred;
 		}
 
 		/// <summary>
@@ -1590,7 +1590,7 @@ namespace Quatezo.Net
 			// begins there.
 			data.Seek(localOffset, SeekOrigin.Begin);
 
-			long transferredBytes = Quatezo_KWI("APPE", remotePath, remotePath, null, null, data, 0, localOffset, length, true).Quatezo_S2C;
+			long transferredBytes = UploadStream("APPE", remotePath, remotePath, null, null, data, 0, localOffset, length, true).BytesTransferred;
 
 			data.Seek(position, SeekOrigin.Begin);
 
@@ -1613,9 +1613,9 @@ namespace Quatezo.Net
 			{
 				// The feature flags are read under the lock. Only the first feature set is checked
 				// here, unlike the command paths, which use the intersection of both.
-				Monitor.Enter(Quatezo_R2B, ref lockTaken);
+				Monitor.Enter(syncRoot, ref lockTaken);
 
-				if (!Quatezo_A8E)
+				if (!connected)
 				{
 					throw new InvalidOperationException("Not logged on.");
 				}
@@ -1624,17 +1624,17 @@ namespace Quatezo.Net
 
 				// The result lists CRC, then MD5, then SHA1, containing only the types whose flags
 				// are set. If none are set, it is an empty array.
-				if ((Quatezo_E8E & FtpFeatures.XcrcChecksum) != 0)
+				if ((serverFeatures & FtpFeatures.XcrcChecksum) != 0)
 				{
 					types.Add(FtpChecksumType.Crc);
 				}
 
-				if ((Quatezo_E8E & FtpFeatures.Xmd5Hash) != 0)
+				if ((serverFeatures & FtpFeatures.Xmd5Hash) != 0)
 				{
 					types.Add(FtpChecksumType.MD5);
 				}
 
-				if ((Quatezo_E8E & FtpFeatures.Xsha1Hash) != 0)
+				if ((serverFeatures & FtpFeatures.Xsha1Hash) != 0)
 				{
 					types.Add(FtpChecksumType.SHA1);
 				}
@@ -1645,7 +1645,7 @@ namespace Quatezo.Net
 			{
 				if (lockTaken)
 				{
-					Monitor.Exit(Quatezo_R2B);
+					Monitor.Exit(syncRoot);
 				}
 			}
 
@@ -1665,7 +1665,7 @@ namespace Quatezo.Net
 		/// <exception cref="InvalidOperationException">Is thrown if object is not connected to a server or close to being connected (or disconnected from a server).</exception>
 		public string GetRemoteChecksum(FtpChecksumType type, string remotePath)
 		{
-			return Quatezo_YWI(type, remotePath, 0, -1);
+			return QueryRemoteChecksum(type, remotePath, 0, -1);
 		}
 
 		/// <summary>
@@ -1689,7 +1689,7 @@ namespace Quatezo.Net
 				throw new ArgumentOutOfRangeException("count", count, "Argument is out of range of valid values.");
 			}
 
-			return Quatezo_YWI(type, remotePath, offset, count);
+			return QueryRemoteChecksum(type, remotePath, offset, count);
 		}
 
 		/// <summary>
@@ -1700,7 +1700,7 @@ namespace Quatezo.Net
 		/// <returns>Checksum.</returns>
 		public static string CalculateLocalChecksum(FtpChecksumType type, string localPath)
 		{
-			return Quatezo_CXI(type, localPath, 0, -1);
+			return RootChecksum(type, localPath, 0, -1);
 		}
 
 		/// <summary>
@@ -1718,7 +1718,7 @@ namespace Quatezo.Net
 				throw new ArgumentOutOfRangeException("count", count, "Argument is out of range of valid values.");
 			}
 
-			return Quatezo_CXI(type, localPath, offset, count);
+			return RootChecksum(type, localPath, offset, count);
 		}
 
 		/// <summary>
@@ -1735,7 +1735,7 @@ namespace Quatezo.Net
 				throw new ArgumentNullException("input");
 			}
 
-			return Quatezo_CXI(type, input, -1);
+			return RootChecksum(type, input, -1);
 		}
 
 		/// <summary>
@@ -1755,7 +1755,7 @@ namespace Quatezo.Net
 				throw new ArgumentOutOfRangeException("count", count, "Argument is out of range of valid values.");
 			}
 
-			return Quatezo_CXI(type, input, count);
+			return RootChecksum(type, input, count);
 		}
 
 		/// <summary>

@@ -69,7 +69,7 @@ namespace Quatezo.Net
 
 			// The argument array must match the order that the SetFilePermissionsString job reads:
 			// path first, then the permission string.
-			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetFilePermissionsString, new object[] { remotePath, permissions });
+			return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.SetFilePermissionsString, new object[] { remotePath, permissions });
 		}
 
 		/// <summary>
@@ -146,7 +146,7 @@ namespace Quatezo.Net
 		{
 			// The method tag passed here must match the one the job was started with, or the end
 			// call is rejected.
-			EndAsyncMethodCore(asyncResult, Quatezo_QV.SetFilePermissions);
+			EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.SetFilePermissions);
 		}
 
 		/// <summary>
@@ -210,7 +210,7 @@ namespace Quatezo.Net
 		public IAsyncResult BeginGetServerTimeDifference(AsyncCallback callback, object state)
 		{
 			// This job takes no arguments, but an empty array is still passed rather than null.
-			return BeginAsyncMethodCore(callback, state, Quatezo_QV.GetServerTimeDifference, new object[0]);
+			return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.GetServerTimeDifference, new object[0]);
 		}
 
 		/// <summary>
@@ -272,7 +272,7 @@ namespace Quatezo.Net
 		{
 			// The job's result is boxed, so the cast fails if the job under this tag ever returns
 			// anything other than a TimeSpan.
-			return (TimeSpan) EndAsyncMethodCore(asyncResult, Quatezo_QV.GetServerTimeDifference);
+			return (TimeSpan) EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.GetServerTimeDifference);
 		}
 
 		/// <summary>
@@ -397,7 +397,7 @@ namespace Quatezo.Net
 
 			// The arguments must stay in this order: path, permissions, recursion mode, search
 			// condition. The worker for SetMultipleFilesPermissions reads them by position.
-			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetMultipleFilesPermissions, new object[] { remotePath, permissions, recursive, searchCondition });
+			return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.SetMultipleFilesPermissions, new object[] { remotePath, permissions, recursive, searchCondition });
 		}
 
 		/// <summary>
@@ -531,7 +531,7 @@ namespace Quatezo.Net
 
 			// This queues under the Int32 tag, so a separate worker reads the second argument as
 			// an int.
-			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetMultipleFilesPermissionsInt32, new object[] { remotePath, permissions, recursive, searchCondition });
+			return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.SetMultipleFilesPermissionsInt32, new object[] { remotePath, permissions, recursive, searchCondition });
 		}
 
 		/// <summary>
@@ -668,7 +668,7 @@ namespace Quatezo.Net
 
 			// This queues under the String tag. The argument order is the same as in the other two
 			// variants.
-			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetMultipleFilesPermissionsString, new object[] { remotePath, permissions, recursive, searchCondition });
+			return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.SetMultipleFilesPermissionsString, new object[] { remotePath, permissions, recursive, searchCondition });
 		}
 
 		/// <summary>
@@ -792,7 +792,7 @@ namespace Quatezo.Net
 		public void EndSetMultipleFilesPermissions(IAsyncResult asyncResult)
 		{
 			// All three permission variants are ended with this single method tag.
-			EndAsyncMethodCore(asyncResult, Quatezo_QV.SetMultipleFilesPermissions);
+			EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.SetMultipleFilesPermissions);
 		}
 
 		private enum CallbackType

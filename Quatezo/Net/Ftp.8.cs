@@ -18,7 +18,7 @@ namespace Quatezo.Net
 
 		public override char[] DirectorySeparators { get { return new[] { '/' }; } }
 
-		public override char[] InvalidPathChars { get { return FileSystemPath.Quatezo_BDI; } }
+		public override char[] InvalidPathChars { get { return FileSystemPath.s_wildcardRemotePathInvalidChars; } }
 
 		public override string NormalizePath(string path) { return FileSystemPath.NormalizePath(path, '/'); }
 
@@ -75,18 +75,18 @@ namespace Quatezo.Net
 		public override IFileInfo GetFileInfo(string path)
 		{
 			FileSystemPath.ValidateRemotePath(path, "path");
-			if ((Quatezo_E8E & Quatezo_U7E & FtpFeatures.Mlsd) != 0)
+			if ((serverFeatures & enabledFeatures & FtpFeatures.Mlsd) != 0)
 			{
 				FtpResponse response;
 				try
 				{
-					response = Quatezo_CAF("MLST " + path);
+					response = SendSimpleCommand("MLST " + path);
 				}
 				catch (FtpException ex) when (ex.Response != null && ex.Response.Group == 5)
 				{
 					return null;
 				}
-				return FtpFileInfo.Parse(this, Quatezo_SV.Quatezo_CVI(response.RawResponse), FtpListingCommand.MachineProcessingList);
+				return FtpFileInfo.Parse(this, FtpProtocolHelper.ParseMachineListingFacts(response.RawResponse), FtpListingCommand.MachineProcessingList);
 			}
 			string name = GetFileName(path);
 			foreach (IFileInfo item in ListDirectory(GetDirectoryName(path)))
@@ -100,24 +100,24 @@ namespace Quatezo.Net
 		{
 			FileSystemPath.ValidateRemotePath(path, "path");
 			FileSystemPath.ValidateRemotePath(newPath, "newPath");
-			Quatezo_R8E();
+			AcquireLock();
 			try
 			{
-				Quatezo_C9E();
-				Quatezo_DAF("RNFR " + path);
-				Quatezo_EAF(3);
-				Quatezo_DAF("RNTO " + newPath);
-				Quatezo_EAF(2);
-				Quatezo_NRI = null;
+				EnsureConnected();
+				WriteCommand("RNFR " + path);
+				ReadResponse(3);
+				WriteCommand("RNTO " + newPath);
+				ReadResponse(2);
+				cachedWorkingDirectory = null;
 			}
 			catch (Exception ex)
 			{
-				Quatezo_L9E(ex);
+				HandleException(ex);
 				throw;
 			}
 			finally
 			{
-				Quatezo_T8E();
+				ReleaseLock();
 			}
 		}
 
@@ -139,7 +139,7 @@ namespace Quatezo.Net
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 			if (string.IsNullOrEmpty(permissions))
 				throw new ArgumentException("Permissions cannot be empty.", "permissions");
-			Quatezo_CAF("SITE CHMOD " + permissions + " " + remotePath);
+			SendSimpleCommand("SITE CHMOD " + permissions + " " + remotePath);
 		}
 
 		/// <summary>Occurs when a BeginSetFilePermissions call completes.</summary>
@@ -155,7 +155,7 @@ namespace Quatezo.Net
 		public IAsyncResult BeginSetFilePermissions(string remotePath, int permissions, AsyncCallback callback, object state)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			return BeginAsyncMethodCore(callback, state, Quatezo_QV.SetFilePermissions, new object[] { remotePath, permissions });
+			return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.SetFilePermissions, new object[] { remotePath, permissions });
 		}
 
 		/// <summary>Downloads the rest of a remote file, appending to the local file from its length.</summary>
@@ -201,36 +201,36 @@ namespace Quatezo.Net
 		public object[] GetConnectionParameters() { return connectionParameters; }
 
 		/// <summary>The user name, password and account of the last Authenticate.</summary>
-		public object[] GetAuthenticationParameters() { return Quatezo_G4I; }
+		public object[] GetAuthenticationParameters() { return authenticationParameters; }
 
-		long Quatezo_TVI(string remotePath)
+		long QueryFileLength(string remotePath)
 		{
 			// The size depends on the transfer type (servers may refuse it in ASCII), so it is asked in the type a transfer uses.
-			if (Quatezo_YQI != (int)Quatezo_XQI)
-				Quatezo_JSI(Quatezo_XQI);
-			Quatezo_DAF("SIZE " + remotePath);
-			return long.Parse(Quatezo_EAF(2).Description.Trim(), System.Globalization.CultureInfo.InvariantCulture);
+			if (sentTransferType != (int)fileTransferType)
+				SetTransferType(fileTransferType);
+			WriteCommand("SIZE " + remotePath);
+			return long.Parse(ReadResponse(2).Description.Trim(), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
-		void Quatezo_BNG(string remotePath)
+		void MakeDirectory(string remotePath)
 		{
-			Quatezo_DAF("MKD " + remotePath);
-			Quatezo_EAF(2);
+			WriteCommand("MKD " + remotePath);
+			ReadResponse(2);
 		}
 
 		// A path with its trailing separator removed (not the root).
-		static string Quatezo_ZUI(string remotePath)
+		static string TrimTrailingSeparator(string remotePath)
 		{
 			return remotePath.Length > 1 ? remotePath.TrimEnd('/') : remotePath;
 		}
 
-		static string Quatezo_OVI(string remotePath)
+		static string GetChangeDirectoryCommand(string remotePath)
 		{
 			return "CWD " + remotePath;
 		}
 
 		// The path argument of MLSD/MLST: LIST options ("-la") are dropped.
-		static string Quatezo_QAF(string arguments)
+		static string RemoveListOptions(string arguments)
 		{
 			if (string.IsNullOrEmpty(arguments))
 				return arguments;
@@ -245,36 +245,36 @@ namespace Quatezo.Net
 		// MLST facts of a path, or null when the server does not know it (5xx).
 		string MachineListing(string remotePath)
 		{
-			Quatezo_DAF("MLST " + remotePath);
-			FtpResponse response = Quatezo_EAF(0);
-			return response.Group == 2 ? Quatezo_SV.Quatezo_CVI(response.RawResponse).ToLowerInvariant() : null;
+			WriteCommand("MLST " + remotePath);
+			FtpResponse response = ReadResponse(0);
+			return response.Group == 2 ? FtpProtocolHelper.ParseMachineListingFacts(response.RawResponse).ToLowerInvariant() : null;
 		}
 
-		bool Quatezo_UVI(string remotePath)
+		bool QueryFileExists(string remotePath)
 		{
-			if ((Quatezo_E8E & Quatezo_U7E & FtpFeatures.Mlsd) != 0)
+			if ((serverFeatures & enabledFeatures & FtpFeatures.Mlsd) != 0)
 			{
 				string facts = MachineListing(remotePath);
 				return facts != null && facts.Contains("type=file;");
 			}
-			Quatezo_DAF("MDTM " + remotePath);
-			return Quatezo_EAF(0).Group == 2;
+			WriteCommand("MDTM " + remotePath);
+			return ReadResponse(0).Group == 2;
 		}
 
-		bool Quatezo_WVI(string remotePath)
+		bool QueryDirectoryExists(string remotePath)
 		{
-			if ((Quatezo_E8E & Quatezo_U7E & FtpFeatures.Mlsd) != 0)
+			if ((serverFeatures & enabledFeatures & FtpFeatures.Mlsd) != 0)
 			{
 				string facts = MachineListing(remotePath);
 				return facts != null && (facts.Contains("type=dir;") || facts.Contains("type=cdir;") || facts.Contains("type=pdir;"));
 			}
-			Quatezo_DAF("PWD");
-			string current = Quatezo_SV.Quatezo_WUI(Quatezo_EAF(2).RawResponse);
-			Quatezo_DAF("CWD " + remotePath);
-			if (Quatezo_EAF(0).Group != 2)
+			WriteCommand("PWD");
+			string current = FtpProtocolHelper.ParseWorkingDirectory(ReadResponse(2).RawResponse);
+			WriteCommand("CWD " + remotePath);
+			if (ReadResponse(0).Group != 2)
 				return false;
-			Quatezo_DAF("CWD " + current);
-			Quatezo_EAF(2);
+			WriteCommand("CWD " + current);
+			ReadResponse(2);
 			return true;
 		}
 
@@ -294,29 +294,29 @@ namespace Quatezo.Net
 			Ftp ftp = new Ftp();
 			CopySettingsTo(ftp);
 			ftp.connectionParameters = connectionParameters;
-			ftp.Quatezo_G4I = Quatezo_G4I;
-			ftp.Quatezo_CRC = Quatezo_CRC;
-			ftp.Quatezo_DRC = Quatezo_DRC;
-			ftp.Quatezo_MSC = Quatezo_MSC;
+			ftp.authenticationParameters = authenticationParameters;
+			ftp.configuredProxy = configuredProxy;
+			ftp.commandEncoding = commandEncoding;
+			ftp.commandTimeout = commandTimeout;
 			ftp.mode = mode;
-			ftp.Quatezo_XQI = Quatezo_XQI;
-			ftp.Quatezo_ZQI = Quatezo_ZQI;
-			ftp.Quatezo_SQI = Quatezo_SQI;
-			ftp.Quatezo_RQI = Quatezo_RQI;
+			ftp.fileTransferType = fileTransferType;
+			ftp.configuredTransferMode = configuredTransferMode;
+			ftp.maxDownloadSpeed = maxDownloadSpeed;
+			ftp.maxUploadSpeed = maxUploadSpeed;
 			return ftp;
 		}
 
 		// Forgets an abort request that no operation took up.
 		internal override void ResetState()
 		{
-			lock (Quatezo_R2B)
-				Quatezo_Y7E = false;
+			lock (syncRoot)
+				abortRequested = false;
 		}
 
 		/// <summary>Uploads a stream into a remote file, written from destinationOffset (REST, STOR).</summary>
 		public override long TransferDataFromStreamToFile(IFileSystem sourceFileSystem, IFileInfo sourceFile, Stream source, long sourceOffset, IFileInfo destinationFile, long destinationOffset, long length)
 		{
-			return Quatezo_KWI("STOR", destinationFile.FullName, destinationFile.FullName, sourceFileSystem as FileSystem, sourceFile == null ? null : sourceFile.FullName, source, destinationOffset, sourceOffset, length, false).Quatezo_S2C;
+			return UploadStream("STOR", destinationFile.FullName, destinationFile.FullName, sourceFileSystem as FileSystem, sourceFile == null ? null : sourceFile.FullName, source, destinationOffset, sourceOffset, length, false).BytesTransferred;
 		}
 
 		public override long TransferDataFromStreamToFile(IFileSystem sourceFileSystem, IFileInfo sourceFile, Stream source, IFileInfo destinationFile)
@@ -332,7 +332,7 @@ namespace Quatezo.Net
 
 		internal override long TransferDataFromFileToStream(IFileInfo sourceFile, IFileSystem destinationFileSystem, IFileInfo destFile, Stream destinationStream, bool forComparison, long offset)
 		{
-			return Quatezo_QWI("RETR " + sourceFile.FullName, false, sourceFile.FullName, -1, destinationFileSystem as FileSystem, destFile == null ? null : destFile.FullName, destinationStream, offset, false, forComparison);
+			return DownloadStream("RETR " + sourceFile.FullName, false, sourceFile.FullName, -1, destinationFileSystem as FileSystem, destFile == null ? null : destFile.FullName, destinationStream, offset, false, forComparison);
 		}
 
 		// An End method ends each Begin form of its method: the overloads share one End.
@@ -393,7 +393,7 @@ namespace Quatezo.Net
 		/// <summary>Ends a <see cref="BeginAppendFile(Stream,string)"/>: the bytes appended.</summary>
 		public long EndAppendFile(IAsyncResult asyncResult)
 		{
-			return (long)EndAsyncMethodCore(asyncResult, Quatezo_QV.Quatezo_UYI);
+			return (long)EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.AppendFileFromPath);
 		}
 
 		#region The IRemoteFileSystem Begin/End pairs
@@ -422,56 +422,56 @@ namespace Quatezo.Net
 		protected virtual void OnDownloadFileCompleted(IAsyncResult asyncResult) { RaiseCompleted(DownloadFileCompleted, asyncResult); }
 		protected virtual void OnUploadFileCompleted(IAsyncResult asyncResult) { RaiseCompleted(UploadFileCompleted, asyncResult); }
 
-		public IAsyncResult BeginKeepAlive(AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.KeepAlive, new object[0]); }
+		public IAsyncResult BeginKeepAlive(AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.KeepAlive, new object[0]); }
 		public IAsyncResult BeginKeepAlive(object state) { return BeginKeepAlive(OnKeepAliveCompleted, state); }
 		public IAsyncResult BeginKeepAlive() { return BeginKeepAlive(OnKeepAliveCompleted, null); }
-		public void EndKeepAlive(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.KeepAlive); }
+		public void EndKeepAlive(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.KeepAlive); }
 
-		public IAsyncResult BeginConnect(string serverName, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.Connect, new object[] { serverName }); }
+		public IAsyncResult BeginConnect(string serverName, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.Connect, new object[] { serverName }); }
 		public IAsyncResult BeginConnect(string serverName, object state) { return BeginConnect(serverName, OnConnectCompleted, state); }
 		public IAsyncResult BeginConnect(string serverName) { return BeginConnect(serverName, OnConnectCompleted, null); }
-		public IAsyncResult BeginConnect(string serverName, int serverPort, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.ConnectToPort, new object[] { serverName, serverPort }); }
+		public IAsyncResult BeginConnect(string serverName, int serverPort, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.ConnectToPort, new object[] { serverName, serverPort }); }
 		public IAsyncResult BeginConnect(string serverName, int serverPort, object state) { return BeginConnect(serverName, serverPort, OnConnectCompleted, state); }
 		public IAsyncResult BeginConnect(string serverName, int serverPort) { return BeginConnect(serverName, serverPort, OnConnectCompleted, null); }
-		public void EndConnect(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.Connect); }
+		public void EndConnect(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.Connect); }
 
-		public IAsyncResult BeginDisconnect(AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.Disconnect, new object[0]); }
+		public IAsyncResult BeginDisconnect(AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.Disconnect, new object[0]); }
 		public IAsyncResult BeginDisconnect(object state) { return BeginDisconnect(OnDisconnectCompleted, state); }
 		public IAsyncResult BeginDisconnect() { return BeginDisconnect(OnDisconnectCompleted, null); }
-		public void EndDisconnect(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.Disconnect); }
+		public void EndDisconnect(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.Disconnect); }
 
-		public IAsyncResult BeginAuthenticate(string userName, string password, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.Authenticate, new object[] { userName, password }); }
+		public IAsyncResult BeginAuthenticate(string userName, string password, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.Authenticate, new object[] { userName, password }); }
 		public IAsyncResult BeginAuthenticate(string userName, string password, object state) { return BeginAuthenticate(userName, password, OnAuthenticateCompleted, state); }
 		public IAsyncResult BeginAuthenticate(string userName, string password) { return BeginAuthenticate(userName, password, OnAuthenticateCompleted, null); }
-		public void EndAuthenticate(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, Quatezo_QV.Authenticate); }
+		public void EndAuthenticate(IAsyncResult asyncResult) { EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.Authenticate); }
 
-		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFileToStream, new object[] { remotePath, outputStream }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.DownloadFileToStream, new object[] { remotePath, outputStream }); }
 		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, object state) { return BeginDownloadFile(remotePath, outputStream, OnDownloadFileCompleted, state); }
 		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream) { return BeginDownloadFile(remotePath, outputStream, OnDownloadFileCompleted, null); }
-		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFile, new object[] { remotePath, localPath }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.DownloadFile, new object[] { remotePath, localPath }); }
 		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, object state) { return BeginDownloadFile(remotePath, localPath, OnDownloadFileCompleted, state); }
 		public IAsyncResult BeginDownloadFile(string remotePath, string localPath) { return BeginDownloadFile(remotePath, localPath, OnDownloadFileCompleted, null); }
-		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFileToStreamFromOffset, new object[] { remotePath, outputStream, remoteOffset }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.DownloadFileToStreamFromOffset, new object[] { remotePath, outputStream, remoteOffset }); }
 		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset, object state) { return BeginDownloadFile(remotePath, outputStream, remoteOffset, OnDownloadFileCompleted, state); }
 		public IAsyncResult BeginDownloadFile(string remotePath, Stream outputStream, long remoteOffset) { return BeginDownloadFile(remotePath, outputStream, remoteOffset, OnDownloadFileCompleted, null); }
-		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.DownloadFileFromOffset, new object[] { remotePath, localPath, remoteOffset, localOffset }); }
+		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.DownloadFileFromOffset, new object[] { remotePath, localPath, remoteOffset, localOffset }); }
 		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset, object state) { return BeginDownloadFile(remotePath, localPath, remoteOffset, localOffset, OnDownloadFileCompleted, state); }
 		public IAsyncResult BeginDownloadFile(string remotePath, string localPath, long remoteOffset, long localOffset) { return BeginDownloadFile(remotePath, localPath, remoteOffset, localOffset, OnDownloadFileCompleted, null); }
-		public long EndDownloadFile(IAsyncResult asyncResult) { return (long)EndAsyncMethodCore(asyncResult, Quatezo_QV.DownloadFile); }
+		public long EndDownloadFile(IAsyncResult asyncResult) { return (long)EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.DownloadFile); }
 
-		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFileFromStream, new object[] { sourceStream, remotePath }); }
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.UploadFileFromStream, new object[] { sourceStream, remotePath }); }
 		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, object state) { return BeginUploadFile(sourceStream, remotePath, OnUploadFileCompleted, state); }
 		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath) { return BeginUploadFile(sourceStream, remotePath, OnUploadFileCompleted, null); }
-		public IAsyncResult BeginUploadFile(string localPath, string remotePath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFile, new object[] { localPath, remotePath }); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.UploadFile, new object[] { localPath, remotePath }); }
 		public IAsyncResult BeginUploadFile(string localPath, string remotePath, object state) { return BeginUploadFile(localPath, remotePath, OnUploadFileCompleted, state); }
 		public IAsyncResult BeginUploadFile(string localPath, string remotePath) { return BeginUploadFile(localPath, remotePath, OnUploadFileCompleted, null); }
-		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFileFromStreamToOffset, new object[] { sourceStream, remotePath, remoteOffset, length }); }
+		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.UploadFileFromStreamToOffset, new object[] { sourceStream, remotePath, remoteOffset, length }); }
 		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, object state) { return BeginUploadFile(sourceStream, remotePath, remoteOffset, length, OnUploadFileCompleted, state); }
 		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length) { return BeginUploadFile(sourceStream, remotePath, remoteOffset, length, OnUploadFileCompleted, null); }
-		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, Quatezo_QV.UploadFileToOffset, new object[] { localPath, remotePath, localOffset, remoteOffset, length }); }
+		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, AsyncCallback callback, object state) { return BeginAsyncMethodCore(callback, state, FtpMethodInfoStore.UploadFileToOffset, new object[] { localPath, remotePath, localOffset, remoteOffset, length }); }
 		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, object state) { return BeginUploadFile(localPath, remotePath, localOffset, remoteOffset, length, OnUploadFileCompleted, state); }
 		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length) { return BeginUploadFile(localPath, remotePath, localOffset, remoteOffset, length, OnUploadFileCompleted, null); }
-		public long EndUploadFile(IAsyncResult asyncResult) { return (long)EndAsyncMethodCore(asyncResult, Quatezo_QV.UploadFile); }
+		public long EndUploadFile(IAsyncResult asyncResult) { return (long)EndAsyncMethodCore(asyncResult, FtpMethodInfoStore.UploadFile); }
 
 		#endregion
 	}

@@ -36,7 +36,7 @@ namespace Quatezo.Net {
         Int32 transferTimeout;
         FtpClient commandClient;
         FtpClient responseReader;
-        Quatezo_TV listParser;
+        FtpListingStream listParser;
         RemoteFileSystemState state;
         TransferState transferState;
         FtpClient controlChannel;
@@ -71,7 +71,7 @@ namespace Quatezo.Net {
         Timer progressTimer;
         ManualResetEvent syncEvent;
         Timer idleTimer;
-        Quatezo_Y socket;
+        BaseSocket socket;
         SecurityMode securityMode;
         ICryptoTransform encryptor;
         ICryptoTransform decryptor;

@@ -215,7 +215,7 @@ namespace Quatezo.Net
 			// The arguments are packed in this order and tagged UploadFilesFromPath, and the
 			// worker unpacks them by that tag. Changing the order or the tag breaks the call. The
 			// completion event is raised only if the callback passed in raises it.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesFromPath, new object[] {localPath, remoteDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.UploadFilesFromPath, new object[] {localPath, remoteDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -261,7 +261,7 @@ namespace Quatezo.Net
 		{
 			// The tag UploadFilesFromNames tells the worker that the second slot holds a string
 			// array of names.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesFromNames, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.UploadFilesFromNames, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -308,7 +308,7 @@ namespace Quatezo.Net
 		{
 			// The tag UploadFilesFromInfos tells the worker that the second slot holds IFileInfo
 			// objects instead of names.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesFromInfos, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.UploadFilesFromInfos, new object[] {localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -353,7 +353,7 @@ namespace Quatezo.Net
 		{
 			// This overload takes no TransferOptions, so only three values are packed, and the
 			// worker reads them by the UploadFilesByPattern tag.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.UploadFilesByPattern, new object[] {localDirectoryPath, remoteDirectoryPath, searchPattern});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.UploadFilesByPattern, new object[] {localDirectoryPath, remoteDirectoryPath, searchPattern});
 		}
 
 		/// <summary>
@@ -389,7 +389,7 @@ namespace Quatezo.Net
 		{
 			// Every upload overload ends through this one method, which always passes
 			// UploadFilesFromPath as the key, whatever tag the matching Begin call used.
-			EndInvokeMethod(asyncResult, Quatezo_QV.UploadFilesFromPath);
+			EndInvokeMethod(asyncResult, FtpMethodInfoStore.UploadFilesFromPath);
 		}
 
 		#endregion
@@ -409,7 +409,7 @@ namespace Quatezo.Net
 		{
 			// The packed order is remote path, local directory, then options, matched by the
 			// DownloadFilesFromPath tag.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesFromPath, new object[] {remotePath, localDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.DownloadFilesFromPath, new object[] {remotePath, localDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -452,7 +452,7 @@ namespace Quatezo.Net
         public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, string[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, AsyncCallback callback, object state)
 		{
 			// The tag DownloadFilesFromNames marks the second slot as a string array.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesFromNames, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.DownloadFilesFromNames, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -495,7 +495,7 @@ namespace Quatezo.Net
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, IFileInfo[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, AsyncCallback callback, object state)
 		{
 			// The tag DownloadFilesFromInfos marks the second slot as IFileInfo objects.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesFromInfos, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.DownloadFilesFromInfos, new object[] {remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions});
 		}
 
 		/// <summary>
@@ -538,7 +538,7 @@ namespace Quatezo.Net
 		{
 			// No options are packed for the pattern form, so the worker reads three values by the
 			// DownloadFilesByPattern tag.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.DownloadFilesByPattern, new object[] {remoteDirectoryPath, localDirectoryPath, searchPattern});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.DownloadFilesByPattern, new object[] {remoteDirectoryPath, localDirectoryPath, searchPattern});
 		}
 
 		/// <summary>
@@ -573,7 +573,7 @@ namespace Quatezo.Net
 		public void EndDownloadFiles(IAsyncResult asyncResult)
 		{
 			// Every download overload ends here with DownloadFilesFromPath as the key.
-			EndInvokeMethod(asyncResult, Quatezo_QV.DownloadFilesFromPath);
+			EndInvokeMethod(asyncResult, FtpMethodInfoStore.DownloadFilesFromPath);
 		}
 
 		#endregion
@@ -585,7 +585,7 @@ namespace Quatezo.Net
 		{
 			// The options object is handed to the worker as is. Whether it gets the move flag
 			// depends on the worker, not this method.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, TransferOptions options, object state)
@@ -593,86 +593,86 @@ namespace Quatezo.Net
 			// This calls BeginInvokeMethod directly with OnMoveFilesCompleted rather than chaining
 			// through the callback overload, and the effect is the same: MoveFilesCompleted fires
 			// on completion.
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpMethodInfoStore.MoveFilesWithOptions, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, TransferOptions options)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesWithOptions, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, options });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpMethodInfoStore.MoveFilesWithOptions, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, options });
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, string searchPattern, AsyncCallback callback, object state)
 		{
 			// Pattern moves pack the pattern string in place of options, under the
 			// MoveFilesByPattern tag.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, string searchPattern, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpMethodInfoStore.MoveFilesByPattern, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, string searchPattern)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesByPattern, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpMethodInfoStore.MoveFilesByPattern, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath, searchPattern });
 		}
 
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, IFileInfo[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, AsyncCallback callback, object state)
 		{
 			// The tag MoveFilesFromInfos marks the second slot as IFileInfo objects.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, IFileInfo[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpMethodInfoStore.MoveFilesFromInfos, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, IFileInfo[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesFromInfos, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpMethodInfoStore.MoveFilesFromInfos, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
 		}
 
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, AsyncCallback callback, object state)
 		{
 			// The tag MoveFilesFromNames marks the second slot as a string array.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpMethodInfoStore.MoveFilesFromNames, new object[] {remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string[] remoteFilesToTransfer, string destinationRemoteDirectoryPath, TransferOptions options)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveFilesFromNames, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpMethodInfoStore.MoveFilesFromNames, new object[] { remoteDirectoryPath, remoteFilesToTransfer, destinationRemoteDirectoryPath, options });
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, AsyncCallback callback, object state)
 		{
 			// Only two values are packed. MoveAllFiles carries no filter and no options.
-			return BeginInvokeMethod(callback, state, Quatezo_QV.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
+			return BeginInvokeMethod(callback, state, FtpMethodInfoStore.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath, object state)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, state, Quatezo_QV.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
+			return BeginInvokeMethod(OnMoveFilesCompleted, state, FtpMethodInfoStore.MoveAllFiles, new object[] {remoteDirectoryPath, destinationRemoteDirectoryPath});
 		}
 
 		public IAsyncResult BeginMoveFiles(string remoteDirectoryPath, string destinationRemoteDirectoryPath)
 		{
-			return BeginInvokeMethod(OnMoveFilesCompleted, null, Quatezo_QV.MoveAllFiles, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath });
+			return BeginInvokeMethod(OnMoveFilesCompleted, null, FtpMethodInfoStore.MoveAllFiles, new object[] { remoteDirectoryPath, destinationRemoteDirectoryPath });
 		}
 
 		public void EndMoveFiles(IAsyncResult asyncResult)
 		{
 			// Every move overload ends here with MoveFilesWithOptions as the key, whatever tag the
 			// Begin call used.
-			EndInvokeMethod(asyncResult, Quatezo_QV.MoveFilesWithOptions);
+			EndInvokeMethod(asyncResult, FtpMethodInfoStore.MoveFilesWithOptions);
 		}
 
 		#endregion
@@ -684,13 +684,13 @@ namespace Quatezo.Net
     	#region Non-Public Properties
 
     	/// <summary>
-    	/// An internal switch stored in Quatezo_VQI. Reads and writes pass straight through, with
+    	/// An internal switch stored in skipCommandResponses. Reads and writes pass straight through, with
     	/// no locking or checks.
     	/// </summary>
     	internal bool SkipCommandResponses
     	{
-    		get { return Quatezo_VQI; }
-    		set { Quatezo_VQI = value; }
+    		get { return skipCommandResponses; }
+    		set { skipCommandResponses = value; }
     	}
 
     	#endregion
@@ -701,7 +701,7 @@ namespace Quatezo.Net
         {
             // The trace is written before handlers run, so the log keeps the command even if a
             // CommandResponse handler throws.
-            Trace(TraceEventType.Information, Quatezo_YQ.Command, command);
+            Trace(TraceEventType.Information, FtpTraceType.Command, command);
 			// Response is null on purpose. Handlers tell a sent command from a received reply by
 			// which of the two fields is set.
 			OnCommandResponse(new CommandResponseEventArgs(command, null));
@@ -709,13 +709,13 @@ namespace Quatezo.Net
 
         internal void OnResponseReceived(string response)
         {
-            Trace(TraceEventType.Information, Quatezo_YQ.Response, response);
+            Trace(TraceEventType.Information, FtpTraceType.Response, response);
 			// Command is null here, the mirror of OnCommandSent, so exactly one of the two fields
 			// is set in each event.
 			OnCommandResponse(new CommandResponseEventArgs(null, response));
         }
 
-        internal void Trace(TraceEventType type, Quatezo_YQ traceType, string message)
+        internal void Trace(TraceEventType type, FtpTraceType traceType, string message)
         {
             // The enum name from ToString, such as Command or Response, is the category string, so
             // renaming an enum member changes what appears in the trace. UniqueId ties each line

@@ -160,7 +160,7 @@ namespace Quatezo.Net
             {
                 throw new ArgumentNullException("rawList");
             }
-            Quatezo_UV parser = new Quatezo_UV(this, listingType);
+            FtpFileInfoCollector parser = new FtpFileInfoCollector(this, listingType);
             for (int i = 0; i < rawList.Length; i++)
             {
                 parser.ParseLine(rawList[i]);
@@ -272,14 +272,6 @@ namespace Quatezo.Net
                 return _items;
             }
         }
-
-        /// <summary>
-        /// Used while filling from a listing: duplicate names are skipped silently instead of
-        /// throwing as Add does. It takes no lock.
-        /// </summary>
-        internal int Quatezo_ADI { get { return unfilteredCount; } set { unfilteredCount = value; } }
-
-        internal void Quatezo_AIF(FtpFileInfo item) { AddIfNew(item); }
 
         internal void AddIfNew(FtpFileInfo item)
         {

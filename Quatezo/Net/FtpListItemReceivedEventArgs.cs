@@ -55,10 +55,6 @@ namespace Quatezo.Net
 			get { return _abort; }
 		}
 
-		internal bool Quatezo_QEI { get { return _abort; } }
-
-		internal bool Quatezo_RXI { get { return _skip; } }
-
 		internal FtpListItemReceivedEventArgs(FtpListingCommand listType, string rawLine, FtpFileInfo fileInfo)
 		{
 			_listType = listType;

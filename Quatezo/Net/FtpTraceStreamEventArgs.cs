@@ -6,7 +6,7 @@ using Quatezo.NetworkSecure;
 namespace Quatezo.Net
 {
 	[Serializable]
-	internal class FtpTraceStreamEventArgs : Quatezo_FI
+	internal class FtpTraceStreamEventArgs : SocketDebugEventArgs
 	{
 		private readonly NetworkSecureTunnelMode _tunnelMode;
 
@@ -15,7 +15,7 @@ namespace Quatezo.Net
 			get { return _tunnelMode; }
 		}
 
-		public FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, Quatezo_FI binaryInfo)
+		public FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, SocketDebugEventArgs binaryInfo)
 			: base(binaryInfo.TunnelType, binaryInfo.TraceFormat, binaryInfo.TraceDirection)
 		{
 			_tunnelMode = tunnelMode;
@@ -24,7 +24,7 @@ namespace Quatezo.Net
 		/// <summary>
 		/// The whole buffer, from 0 to its length, is passed as the trace payload.
 		/// </summary>
-		internal FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, Quatezo_FI binaryInfo, byte[] buffer)
+		internal FtpTraceStreamEventArgs(NetworkSecureTunnelMode tunnelMode, SocketDebugEventArgs binaryInfo, byte[] buffer)
 			: base(binaryInfo.TunnelType, binaryInfo.TraceFormat, binaryInfo.TraceDirection, buffer, 0, buffer.Length)
 		{
 			_tunnelMode = tunnelMode;

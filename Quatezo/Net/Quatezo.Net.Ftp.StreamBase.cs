@@ -66,7 +66,7 @@ namespace Quatezo.Net
 		{
 		}
 
-		public bool ReuseDataSocket(FtpTransferMode mode, Quatezo_X socketFactory, Quatezo_EV encryptionMode)
+		public bool ReuseDataSocket(FtpTransferMode mode, IProxySocketFactory socketFactory, DataProtectionLevel encryptionMode)
 		{
 			// Only an open block-mode connection with the same mode and encryption can carry
 			// another transfer.
@@ -76,7 +76,7 @@ namespace Quatezo.Net
 				// right elapsed time across the wrap.
 				int timebase = unchecked(Environment.TickCount - m_lastOpenTick); // in case of wrap-around
 				// Reuse is allowed for under 300000 ms, which is 5 minutes after the last open.
-				if (m_socket.GetState() == Quatezo_V.Connected && timebase < 300000)
+				if (m_socket.GetState() == SocketStatus.Connected && timebase < 300000)
 				{
 					return true;
 				}
@@ -109,9 +109,9 @@ namespace Quatezo.Net
 				m_socket = m_control.m_socketFactory.CreateSocket(m_control.m_proxy);
 			}
 
-			if ((m_control.Diagnostics & Quatezo_RV.DebugInterceptStream2) != 0)
+			if ((m_control.sessionOptions & FtpSessionOptions.DebugInterceptStream2) != 0)
 			{
-				Quatezo_MA proxySocket = m_socket as Quatezo_MA;
+				TcpSocket proxySocket = m_socket as TcpSocket;
 				if (proxySocket != null)
 				{
 					proxySocket.SendBufferSize = (256*1024);
@@ -132,9 +132,9 @@ namespace Quatezo.Net
 			return false;
 		}
 
-		private Quatezo_JI m_logLevel = Quatezo_JI.Info;
+		private DebugLevel m_logLevel = DebugLevel.Info;
 
-		public void SetLogCallback(Quatezo_JI logLevel, TlsDebugCertificatValidationHandler logCallback)
+		public void SetLogCallback(DebugLevel logLevel, TlsDebugCertificatValidationHandler logCallback)
 		{
 			m_logCallback = logCallback;
 			m_logLevel = logLevel;
@@ -155,7 +155,7 @@ namespace Quatezo.Net
 					return;
 				}
 
-				m_debugHandler = new Quatezo_KI(OnSocketDebug);
+				m_debugHandler = new SocketDebugEventHandler(OnSocketDebug);
 				m_secureSocket.LogLevel = logLevel;
 				m_secureSocket.Debug += m_debugHandler;
 				return;
@@ -169,12 +169,12 @@ namespace Quatezo.Net
 
 			// A null callback turns logging off and detaches the handler so the socket stops
 			// raising events.
-			m_secureSocket.LogLevel = Quatezo_JI.Off;
+			m_secureSocket.LogLevel = DebugLevel.Off;
 			m_secureSocket.Debug -= m_debugHandler;
 			m_debugHandler = null;
 		}
 
-		private void OnSocketDebug(object sender, Quatezo_FI e)
+		private void OnSocketDebug(object sender, SocketDebugEventArgs e)
 		{
 			// Copied into a local so a concurrent SetLogCallback(null) cannot null it between the
 			// check and the call.
@@ -203,19 +203,19 @@ namespace Quatezo.Net
 			get { return m_validateCertificate; }
 		}
 
-		public virtual void BeginSecurePendingDataConnection(Quatezo_SJ parameters, RemoteCertificateValidationCallback validateCertificate, TransferState transferState, bool client)
+		public virtual void BeginSecurePendingDataConnection(TlsParameters parameters, RemoteCertificateValidationCallback validateCertificate, TransferState transferState, bool client)
 		{
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Securing data connection.");
-			m_secureSocket = new Quatezo_UJ(m_socket);
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceType.Info, "Securing data connection.");
+			m_secureSocket = new TlsSocket(m_socket);
 			// Re-applies any stored log settings now that a secure socket exists to attach them
 			// to.
 			SetLogCallback(m_logLevel, m_logCallback);
 
-			m_secureSocket.SecureSocketStreamParameters = parameters;
+			m_secureSocket.Parameters = parameters;
 			// A resumed TLS session keeps its earlier validation callback.
-			if ((parameters.Flags & Quatezo_IK.Resumed) == 0)
+			if ((parameters.Options & TlsOptions.Resumed) == 0)
 			{
-				m_secureSocket.SecureSocketStreamParameters.ValidateCertificate = validateCertificate;
+				m_secureSocket.Parameters.ValidateCertificate = validateCertificate;
 			}
 
 			bool forceNoCloseNotifyReceive = true;
@@ -223,12 +223,12 @@ namespace Quatezo.Net
 			switch (m_control.ServerType)
 			{
 				case FtpServerType.Servu:
-					m_secureSocket.SecureSocketStreamParameters.Flags |= Quatezo_IK.DeferTlsSessionClose;
+					m_secureSocket.Parameters.Options |= TlsOptions.DeferTlsSessionClose;
 					break;
 
 				case FtpServerType.VsFtpd:
 					// vsFTPd fails if CCC was issued
-					if (m_control.Protection <= Quatezo_EV.Clear)
+					if (m_control.Protection <= DataProtectionLevel.Clear)
 					{
 						forceNoCloseNotifyReceive = false;
 					}
@@ -240,7 +240,7 @@ namespace Quatezo.Net
 			// Authenticating...
 			try
 			{
-				m_secureSocket.BeginSecure();
+				m_secureSocket.StartSecure();
 
 				if (forceNoCloseNotifyReceive)
 				{
@@ -261,7 +261,7 @@ namespace Quatezo.Net
 			}
 
 			// Authentication done.
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection secured.");
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceType.Info, "Data connection secured.");
 		}
 
 		protected void WaitForAsyncResult(IAsyncResult ar, int interval)
@@ -297,9 +297,9 @@ namespace Quatezo.Net
 			}
 		}
 
-		public EndPoint BeginAcceptData(Quatezo_Y socket)
+		public EndPoint BeginAcceptData(BaseSocket socket)
 		{
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Accepting data connection.");
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceType.Info, "Accepting data connection.");
 			m_control.CheckConnected();
 				
 			IAsyncResult ar = m_socket.BeginAccept(socket, null, null);
@@ -333,16 +333,16 @@ namespace Quatezo.Net
 				{
 					// Closing the listener cancels a pending accept.
 					m_socket.Close();
-					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection not accepted.");
+					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceType.Info, "Data connection not accepted.");
 				}
 				else
 				{
-					Quatezo_Y remote = m_socket.EndListenOneConnection(result);
+					BaseSocket remote = m_socket.EndListenOneConnection(result);
 					// The listening socket is no longer needed once the one connection has been
 					// accepted; the accepted socket takes its place.
 					m_socket.Close();
 					m_socket = remote;
-					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, "Data connection accepted from {0}.", m_socket.RemoteEndPoint);
+					m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceType.Info, "Data connection accepted from {0}.", m_socket.RemoteEndPoint);
 				}
 			}
 			catch
@@ -362,7 +362,7 @@ namespace Quatezo.Net
 			m_clonedResponse = response;
 		}
 
-		internal void ForceClose(Quatezo_GV reason)
+		internal void ForceClose(ForceCloseReason reason)
 		{
 			// Makes closing idempotent; a stream whose socket was passed to a successor is marked
 			// closed as well.
@@ -375,36 +375,36 @@ namespace Quatezo.Net
 
 			switch (reason)
 			{
-				case Quatezo_GV.ControlConnectionClosed:
+				case ForceCloseReason.ControlConnectionClosed:
 					description = "Control connection was closed, closing current data connection as well.";
 					break;
 
-				case Quatezo_GV.ControlConnectionFailed:
-				case Quatezo_GV.ControlConnectionReuse:
+				case ForceCloseReason.ControlConnectionFailed:
+				case ForceCloseReason.ControlConnectionReuse:
 					description = "Control connection failed, closing current data connection.";
 					break;
 
-				case Quatezo_GV.UnableToAbort:
+				case ForceCloseReason.UnableToAbort:
 					description = "Unable to abort, closing data connection instead.";
 					break;
 
-				case Quatezo_GV.LocalIntervention:
+				case ForceCloseReason.LocalIntervention:
 					description = "Error while initializing data connection.";
 					break;
 
-				case Quatezo_GV.ReadModeFinalGet:
+				case ForceCloseReason.ReadModeFinalGet:
 					description = "Closing currently open block mode data connection.";
 					break;
 
-				case Quatezo_GV.WriteModePrematureReply:
+				case ForceCloseReason.WriteModePrematureReply:
 					description = "Premature server response while transfering data. Closing data connection.";
 					break; 
 
-				case Quatezo_GV.WriteModeUnexpectedReply:
+				case ForceCloseReason.WriteModeUnexpectedReply:
 					description = "Unexpected server response while transfering data. Closing data connection.";
 					break;
 
-				case Quatezo_GV.WriteModeServerError:
+				case ForceCloseReason.WriteModeServerError:
 					description = "Error received from the server while transfering data. Closing data connection.";
 					break;
 				
@@ -413,7 +413,7 @@ namespace Quatezo.Net
 					break;
 			}
 
-			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, Quatezo_YQ.Info, description);
+			m_control.ReportDebugInformation(System.Diagnostics.TraceEventType.Verbose, FtpTraceType.Info, description);
 			
 			try
 			{
@@ -439,7 +439,7 @@ namespace Quatezo.Net
 
 		protected bool m_isTransferClosed;
 		protected Ftp m_control;
-		protected Quatezo_Y m_socket;
+		protected BaseSocket m_socket;
 		protected FtpResponse m_clonedResponse;
 		protected long m_transferred;
 		protected string m_ftpPath;
@@ -447,33 +447,15 @@ namespace Quatezo.Net
 		protected long m_position;
 		protected string m_remoteFile;
 		protected FtpTransferMode m_transferMode;
-		protected Quatezo_EV m_encryptionMode;
+		protected DataProtectionLevel m_encryptionMode;
 		protected int m_lastOpenTick;
 		protected byte[] m_buffer;
-		protected Quatezo_UJ m_secureSocket;
+		protected TlsSocket m_secureSocket;
 
 		private RemoteCertificateValidationCallback m_validateCertificate;
 		private TlsDebugCertificatValidationHandler m_logCallback;
-		private Quatezo_KI m_debugHandler;
-
-		// The names the upload and download streams and the Ftp partials use.
-		internal Ftp Quatezo_DXI { get { return m_control; } }
-		protected Quatezo_Y Quatezo_KSC { get { return m_socket; } set { m_socket = value; } }
-		protected Quatezo_UJ Quatezo_PPF { get { return m_secureSocket; } set { m_secureSocket = value; } }
-		protected FtpResponse Quatezo_AKC { get { return m_clonedResponse; } set { m_clonedResponse = value; } }
-		internal FtpResponse Quatezo_NWI { get { return m_clonedResponse; } }
-		protected long Quatezo_K6G { get { return m_transferred; } set { m_transferred = value; } }
-		protected FtpTransferMode Quatezo_U2I { get { return m_transferMode; } set { m_transferMode = value; } }
-		protected int Quatezo_OWE { get { return m_lastOpenTick; } set { m_lastOpenTick = value; } }
-		protected byte[] Quatezo_I1C { get { return m_buffer; } }
-		protected int Quatezo_V2I { get { return BufferSize; } }
-		protected bool Quatezo_HWD { get { return m_isTransferClosed; } set { m_isTransferClosed = value; } }
-		protected long Quatezo_S2I { get { return m_position; } }
-		protected string Quatezo_T2I { get { return m_remoteFile; } }
-		protected string Quatezo_ZJC { get { return m_ftpPath; } }
-		internal void Quatezo_FOC(Quatezo_GV reason) { ForceClose(reason); }
-		internal void Quatezo_LBF(Quatezo_JI level, TlsDebugCertificatValidationHandler callback) { SetLogCallback(level, callback); }
-		public virtual void Quatezo_NBF(Quatezo_SJ parameters, RemoteCertificateValidationCallback validateCertificate, TransferState transferState, bool client) { BeginSecurePendingDataConnection(parameters, validateCertificate, transferState, client); }
+		private SocketDebugEventHandler m_debugHandler;
+		public virtual void SecureDataConnection(TlsParameters parameters, RemoteCertificateValidationCallback validateCertificate, TransferState transferState, bool client) { BeginSecurePendingDataConnection(parameters, validateCertificate, transferState, client); }
 
 		protected FtpStreamBase(Ftp session, FtpStreamBase previousStream, string remoteFile, long index, long length, string remotePath)
 		{
@@ -484,7 +466,7 @@ namespace Quatezo.Net
 				// A still-connected socket is handed over, and the old stream gives up its
 				// references and is marked closed so its disposal can't close the shared
 				// connection.
-				if (previousStream.m_socket != null && previousStream.m_socket.GetState() == Quatezo_V.Connected)
+				if (previousStream.m_socket != null && previousStream.m_socket.GetState() == SocketStatus.Connected)
 				{
 					m_lastOpenTick = previousStream.m_lastOpenTick;
 					m_transferMode = previousStream.m_transferMode;
@@ -499,7 +481,7 @@ namespace Quatezo.Net
 				else
 				{
 					// A dead connection from the previous stream is closed rather than reused.
-					previousStream.ForceClose(Quatezo_GV.ReadModeFinalGet);
+					previousStream.ForceClose(ForceCloseReason.ReadModeFinalGet);
 				}
 			}
 			
@@ -516,7 +498,7 @@ namespace Quatezo.Net
 			{
 				// Releases the data connection unless it was already closed or handed to a
 				// following stream.
-				ForceClose(Quatezo_GV.StreamClosed);
+				ForceClose(ForceCloseReason.StreamClosed);
 			}
 		}
 	}

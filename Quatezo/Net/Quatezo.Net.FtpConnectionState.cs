@@ -14,8 +14,6 @@ namespace Quatezo.Net
 		/// </summary>
 		internal static readonly FtpConnectionState ConnectedState = new FtpConnectionState(true, 0);
 
-		internal static FtpConnectionState Quatezo_O2I { get { return ConnectedState; } }
-
 		private readonly bool m_connected;
 		private readonly int m_nativeErrorCode;
 

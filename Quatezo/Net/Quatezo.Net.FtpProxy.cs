@@ -305,7 +305,7 @@ namespace Quatezo.Net
 					break;
 			}
 
-			ipEndPoint = Quatezo_MA.ParseEndPoint(m_server, m_port);
+			ipEndPoint = TcpSocket.ParseEndPoint(m_server, m_port);
 
 			// An IPv6 literal must be wrapped in brackets, or its colons would be taken as the
 			// port separator by Uri; a host name (null end point) or IPv4 address goes in as is.
@@ -385,7 +385,7 @@ namespace Quatezo.Net
 			Uri uri;
 			// Builds an ftp URI for the host using the same IPv6 bracket rule as RefreshProxy,
 			// then defers to the Uri overload.
-			IPEndPoint ipEndPoint = Quatezo_MA.ParseEndPoint(hostName, port);
+			IPEndPoint ipEndPoint = TcpSocket.ParseEndPoint(hostName, port);
 
 			if (ipEndPoint == null || ipEndPoint.AddressFamily == AddressFamily.InterNetwork)
 			{
@@ -562,11 +562,11 @@ namespace Quatezo.Net
 		/// socket-level proxy, since for them the proxy is addressed through FTP commands rather
 		/// than at the socket.
 		/// </summary>
-		internal Quatezo_Y Core(WebProxyEx socketFactory) { return CreateSocket(socketFactory); }
+		internal BaseSocket Core(WebProxyEx socketFactory) { return CreateSocket(socketFactory); }
 
-		internal Quatezo_Y Core() { return CreateSocket(null); }
+		internal BaseSocket Core() { return CreateSocket(null); }
 
-		internal Quatezo_Y CreateSocket(WebProxyEx socketFactory)
+		internal BaseSocket CreateSocket(WebProxyEx socketFactory)
 		{
 			ProxyKind type;
 
@@ -608,7 +608,7 @@ namespace Quatezo.Net
 			p.SocketFactory = socketFactory;
 			p.Encoding = m_encoding;
 
-			Quatezo_X factory = p;
+			IProxySocketFactory factory = p;
 			return factory.CreateSocket();
 		}
 	}

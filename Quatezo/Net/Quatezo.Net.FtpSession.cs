@@ -6,12 +6,11 @@ namespace Quatezo.Net
 {
 	internal class FtpSession
 	{
+
 		/// <summary>
 		/// One-time-password digest: the lower-cased seed followed by the pass phrase is hashed,
 		/// and each round folds the 16-byte hash to 8 bytes by XOR of its two halves.
 		/// </summary>
-		public static string Quatezo_Q2I(System.Security.Cryptography.HashAlgorithm hash, int iterations, string passPhrase, string seed) { return Digest(hash, iterations, passPhrase, seed); }
-
 		public static string Digest(System.Security.Cryptography.HashAlgorithm hash, int iterations, string passPhrase, string seed)
 		{
 			byte[] passPhraseBuf = System.Text.Encoding.Default.GetBytes(passPhrase);

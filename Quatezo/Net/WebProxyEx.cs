@@ -8,7 +8,7 @@ namespace Quatezo.Net
 	/// Makes the sockets a client connects with: through a SOCKS4, SOCKS4A, SOCKS5 or HTTP CONNECT proxy server, or,
 	/// with none set, a direct connection.
 	/// </summary>
-	public class WebProxyEx : Quatezo_X
+	public class WebProxyEx : IProxySocketFactory
 	{
 		readonly ProxyType type;
 
@@ -39,17 +39,17 @@ namespace Quatezo.Net
 		/// <summary>Makes the socket to the proxy server (or the direct socket); null for a plain socket.</summary>
 		public WebProxyEx SocketFactory { get; set; }
 
-		Quatezo_Y Quatezo_X.Quatezo_RNC()
+		BaseSocket IProxySocketFactory.CreateClientSocket()
 		{
 			if (type != ProxyType.None)
-				return new Quatezo_MA(type, this);
-			return SocketFactory != null ? ((Quatezo_X)SocketFactory).Quatezo_RNC() : new Quatezo_MA();
+				return new TcpSocket(type, this);
+			return SocketFactory != null ? ((IProxySocketFactory)SocketFactory).CreateClientSocket() : new TcpSocket();
 		}
 
-		Quatezo_Y Quatezo_X.CreateSocket() { return ((Quatezo_X)this).Quatezo_RNC(); }
+		BaseSocket IProxySocketFactory.CreateSocket() { return ((IProxySocketFactory)this).CreateClientSocket(); }
 
 		/// <summary>A socket through the FTP session's proxy settings.</summary>
-		internal Quatezo_Y CreateSocket(FtpProxy proxy)
+		internal BaseSocket CreateSocket(FtpProxy proxy)
 		{
 			return proxy.CreateSocket(this);
 		}

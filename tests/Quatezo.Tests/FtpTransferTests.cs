@@ -295,7 +295,7 @@ namespace Quatezo.Tests
 			{
 				ftp.Proxy = proxy.Settings(type, type == FtpProxyType.HttpConnect ? new NetworkCredential(ProxyServer.User, ProxyServer.Password) : null);
 				ftp.Connect(type == FtpProxyType.Socks4 || type == FtpProxyType.Socks5 ? Dns.GetHostEntry(server.Host).HostName : server.Host, server.Port);
-				Assert.Equal(proxy.Port, ((IPEndPoint)ftp.Quatezo_B6G.RemoteEndPoint).Port);
+				Assert.Equal(proxy.Port, ((IPEndPoint)ftp.controlClient.RemoteEndPoint).Port);
 				ftp.Authenticate(server.User, server.Password);
 				ftp.CreateDirectory(dir);
 				byte[] data = Bytes(100000);

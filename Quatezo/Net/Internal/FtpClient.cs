@@ -35,7 +35,7 @@ namespace Quatezo.Net.Internal
 		private readonly FtpResponse _response = new FtpResponse();
 		private readonly byte[] _readBuffer = new byte[ReadBufferLength];
 		private readonly Ftp _ultimateFtp;
-		private readonly Quatezo_Y _networkCore;
+		private readonly BaseSocket _networkCore;
 		private bool _disposed;
 		/// <summary>
 		/// Text that has been received but not yet split into lines. It may end in the middle of a
@@ -44,7 +44,7 @@ namespace Quatezo.Net.Internal
 		private string _controlReadBuffer = "";
 		private string _readResponseString;
 		private bool _isSecured;
-		private Quatezo_UJ _secureProtocol;
+		private TlsSocket _secureProtocol;
 		private string _readControlCommand;
 		private int _readControlResponseRawLength;
 		/// <summary>
@@ -54,23 +54,10 @@ namespace Quatezo.Net.Internal
 		private int _readControlState;
 		private bool _hasBeenWelcomed;
 		private TlsDebugCertificatValidationHandler _traceHandler;
-		private Quatezo_JI _traceFlags = Quatezo_JI.Errors;
-		private Quatezo_KI _traceStreamHandler;
+		private DebugLevel _traceFlags = DebugLevel.Errors;
+		private SocketDebugEventHandler _traceStreamHandler;
 
 		#region Public Properties
-
-		// The names the Ftp partials use.
-		internal FtpResponse Quatezo_OLG() { return ReadControlResponse(); }
-		internal void Quatezo_WKC(byte[] request) { SendRequest(request); }
-		internal bool Quatezo_FSI(int microSeconds) { return PollRead(microSeconds); }
-		internal void Quatezo_FTI(bool sendBreakCommand) { SendAbortCommand(sendBreakCommand); }
-		internal void Quatezo_RFF() { SendNoopCommand(); }
-		internal Quatezo_Y Quatezo_VSI { get { return CoreSocket; } }
-		internal Quatezo_UJ Quatezo_XPF { get { return SecureSocket; } }
-		internal void Quatezo_H9E() { Close(); }
-		internal void Quatezo_JXI() { Downgrade(); }
-		internal void Quatezo_IAG() { Reset(); }
-		internal void Quatezo_LBF(Quatezo_JI level, TlsDebugCertificatValidationHandler handler) { AttachDebug(level, handler); }
 
 		public FtpResponse ReadResponse()
 		{
@@ -98,12 +85,12 @@ namespace Quatezo.Net.Internal
 			get { return _networkCore.LocalEndPoint; }
 		}
 
-		public Quatezo_Y CoreSocket
+		public BaseSocket CoreSocket
 		{
 			get { return _networkCore; }
 		}
 
-		public Quatezo_UJ SecureSocket
+		public TlsSocket SecureSocket
 		{
 			get { return _secureProtocol; }
 		}
@@ -169,7 +156,7 @@ namespace Quatezo.Net.Internal
 				throw;
 			}
 
-			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Connection established.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, FtpTraceType.Info, "Connection established.");
 		}
 
 		#endregion
@@ -206,7 +193,7 @@ namespace Quatezo.Net.Internal
 		/// The handler and flags are always stored, so that a later Secure call can apply them.
 		/// They only take effect on the secure layer while the connection is secured.
 		/// </summary>
-		public void AttachDebug(Quatezo_JI archiveDebugFlags, TlsDebugCertificatValidationHandler handler)
+		public void AttachDebug(DebugLevel archiveDebugFlags, TlsDebugCertificatValidationHandler handler)
 		{
 			_traceHandler = handler;
 			_traceFlags = archiveDebugFlags;
@@ -226,7 +213,7 @@ namespace Quatezo.Net.Internal
 				}
 
 				_traceStreamHandler = GetTraceHandler;
-				_secureProtocol.SecureDebugFlags = archiveDebugFlags;
+				_secureProtocol.LogLevel = archiveDebugFlags;
 				_secureProtocol.Debug += _traceStreamHandler;
 
 				return;
@@ -236,18 +223,18 @@ namespace Quatezo.Net.Internal
 			// updated, so the relay is never subscribed twice.
 			if (handler != null)
 			{
-				_secureProtocol.SecureDebugFlags = archiveDebugFlags;
+				_secureProtocol.LogLevel = archiveDebugFlags;
 
 				return;
 			}
 
 			// A null handler turns tracing off and unsubscribes the relay.
-			_secureProtocol.SecureDebugFlags = Quatezo_JI.None;
+			_secureProtocol.LogLevel = DebugLevel.None;
 			_secureProtocol.Debug -= _traceStreamHandler;
 			_traceStreamHandler = null;
 		}
 
-		private void GetTraceHandler(object sender, Quatezo_FI e)
+		private void GetTraceHandler(object sender, SocketDebugEventArgs e)
 		{
 			// The handler is copied to a local first, so a concurrent AttachDebug(null) cannot
 			// null it between the check and the call.
@@ -272,11 +259,11 @@ namespace Quatezo.Net.Internal
 			handler(_ultimateFtp, arguments);
 		}
 
-		public void Secure(Quatezo_SJ protocol)
+		public void Secure(TlsParameters protocol)
 		{
-			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Securing control connection.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, FtpTraceType.Info, "Securing control connection.");
 
-			_secureProtocol = new Quatezo_UJ(_networkCore);
+			_secureProtocol = new TlsSocket(_networkCore);
 			// The flag is set before AttachDebug, because AttachDebug only wires up the relay
 			// while the connection is marked secured.
 			_isSecured = true;
@@ -284,8 +271,8 @@ namespace Quatezo.Net.Internal
 			// Tracing is attached before the handshake, so the handshake itself can be traced.
 			AttachDebug(_traceFlags, _traceHandler);
 
-			_secureProtocol.SecureProtocol = protocol;
-			_secureProtocol.ReceiveTimeout = _ultimateFtp.Timeout;
+			_secureProtocol.Parameters = protocol;
+			_secureProtocol.Timeout = _ultimateFtp.Timeout;
 
 			try
 			{
@@ -300,21 +287,21 @@ namespace Quatezo.Net.Internal
 				throw;
 			}
 
-			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Control connection secured.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, FtpTraceType.Info, "Control connection secured.");
 		}
 
 		public void Downgrade()
 		{
-			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Downgrading control connection from TLS/SSL.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, FtpTraceType.Info, "Downgrading control connection from TLS/SSL.");
 
 			// The flag is cleared first, so all later sends and receives use the raw socket. The
 			// secure object is dropped after StopSecure.
 			_isSecured = false;
-			_secureProtocol.ReceiveTimeout = _ultimateFtp.Timeout;
+			_secureProtocol.Timeout = _ultimateFtp.Timeout;
 			_secureProtocol.StopSecure();
 			_secureProtocol = null;
 
-			_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Control connection downgraded.");
+			_ultimateFtp.Trace(TraceEventType.Verbose, FtpTraceType.Info, "Control connection downgraded.");
 		}
 
 		private void WaitForCompletion(IAsyncResult asyncResult)
@@ -343,8 +330,8 @@ namespace Quatezo.Net.Internal
 			// secured connection.
 			if (_isSecured)
 			{
-				_secureProtocol.Send(BreakCommand, 4, 6, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", BreakCommand, 4, 6);
+				_secureProtocol.SendAll(BreakCommand, 4, 6, SocketFlags.None);
+				_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data sent: ", BreakCommand, 4, 6);
 			}
 			else
 			{
@@ -352,12 +339,12 @@ namespace Quatezo.Net.Internal
 				{
 					// In plain mode the prefix goes out as urgent data, and only when the caller
 					// asks for it.
-					_networkCore.Send(BreakCommand, 0, 4, SocketFlags.OutOfBand);
-					_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", BreakCommand, 0, 4);
+					_networkCore.SendAll(BreakCommand, 0, 4, SocketFlags.OutOfBand);
+					_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data sent: ", BreakCommand, 0, 4);
 				}
 
-				_networkCore.Send(BreakCommand, 4, 6, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", BreakCommand, 4, 6);
+				_networkCore.SendAll(BreakCommand, 4, 6, SocketFlags.None);
+				_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data sent: ", BreakCommand, 4, 6);
 			}
 		}
 
@@ -365,14 +352,14 @@ namespace Quatezo.Net.Internal
 		{
 			if (_isSecured)
 			{
-				_secureProtocol.Send(NoopCommand, 0, 6, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", NoopCommand, 0, 6);
+				_secureProtocol.SendAll(NoopCommand, 0, 6, SocketFlags.None);
+				_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data sent: ", NoopCommand, 0, 6);
 
 				return;
 			}
 
-			_networkCore.Send(NoopCommand, 0, 6, SocketFlags.None);
-			_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", NoopCommand, 0, 6);
+			_networkCore.SendAll(NoopCommand, 0, 6, SocketFlags.None);
+			_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data sent: ", NoopCommand, 0, 6);
 		}
 
 		#endregion
@@ -389,20 +376,20 @@ namespace Quatezo.Net.Internal
 		{
 			// With ReadPendingResponses set, any reply still waiting is read first, with a 50000
 			// timeout, so that it is not mistaken for the reply to this request.
-			if ((_ultimateFtp.Options & Quatezo_RV.ReadPendingResponses) != 0)
+			if ((_ultimateFtp.sessionOptions & FtpSessionOptions.ReadPendingResponses) != 0)
 			{
 				ReadControlResponse(50000);
 			}
 
 			if (_isSecured)
 			{
-				_secureProtocol.Send(requestBuffer);
-				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
+				_secureProtocol.SendAll(requestBuffer);
+				_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
 			}
 			else
 			{
-				_networkCore.Send(requestBuffer, 0, requestBuffer.Length, SocketFlags.None);
-				_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
+				_networkCore.SendAll(requestBuffer, 0, requestBuffer.Length, SocketFlags.None);
+				_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data sent: ", requestBuffer, 0, requestBuffer.Length);
 			}
 		}
 
@@ -431,19 +418,19 @@ namespace Quatezo.Net.Internal
 			// A zero-byte receive after a successful poll means the peer closed the connection.
 			if (bytesRead == 0)
 			{
-				_ultimateFtp.Trace(TraceEventType.Verbose, Quatezo_YQ.Info, "Control connection closed.");
+				_ultimateFtp.Trace(TraceEventType.Verbose, FtpTraceType.Info, "Control connection closed.");
 
 				throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 			}
 
-			_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "Data received: ", _readBuffer, 0, bytesRead);
+			_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "Data received: ", _readBuffer, 0, bytesRead);
 
 			return bytesRead;
 		}
 
 		public bool Poll(int timeout)
 		{
-			return (_isSecured ? _secureProtocol : _networkCore).Poll(timeout, Quatezo_W.Read);
+			return (_isSecured ? _secureProtocol : _networkCore).Poll(timeout, PollMode.Read);
 		}
 
 		public bool PollRead(int timeout)
@@ -488,7 +475,7 @@ namespace Quatezo.Net.Internal
 
 						// IsSendlined may rewrite the line. A rewritten line can hold several
 						// lines, so it is split on LF after CRs are removed.
-						if (_ultimateFtp.IsSendlined(ref rawLine))
+						if (_ultimateFtp.TryDecryptResponseLine(ref rawLine))
 						{
 							rawLine = rawLine.Replace("\r", "");
 
@@ -521,7 +508,7 @@ namespace Quatezo.Net.Internal
 				int bytesRead = ReadResponseStream(_readBuffer, timeout);
 				if (bytesRead == 0)
 				{
-					_ultimateFtp.Trace(TraceEventType.Transfer, Quatezo_YQ.Info, "No response available on control connection.");
+					_ultimateFtp.Trace(TraceEventType.Transfer, FtpTraceType.Info, "No response available on control connection.");
 
 					return false;
 				}

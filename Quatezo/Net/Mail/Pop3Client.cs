@@ -556,9 +556,9 @@ namespace Quatezo.Net.Mail
 			capabilities.Clear();
 		}
 
-		private Quatezo_SJ TlsParameters()
+		private TlsParameters TlsParameters()
 		{
-			return new Quatezo_SJ { TargetHost = serverName, ValidateCertificate = ServerCertificateValidationCallback };
+			return new TlsParameters { TargetHost = serverName, ValidateCertificate = ServerCertificateValidationCallback };
 		}
 
 		private void Send(string command)

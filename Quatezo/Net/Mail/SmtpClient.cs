@@ -27,7 +27,7 @@ namespace Quatezo.Net.Mail
 		private readonly List<string> extensions = new List<string>();
 		private bool authenticated;
 		private bool disposed;
-		private Quatezo_X proxy;
+		private IProxySocketFactory proxy;
 		private SmtpSendFlags sendFlags;
 
 		public SmtpClient()
@@ -518,9 +518,9 @@ namespace Quatezo.Net.Mail
 			extensions.Clear();
 		}
 
-		private Quatezo_SJ TlsParameters()
+		private TlsParameters TlsParameters()
 		{
-			return new Quatezo_SJ { TargetHost = serverName, ValidateCertificate = ServerCertificateValidationCallback };
+			return new TlsParameters { TargetHost = serverName, ValidateCertificate = ServerCertificateValidationCallback };
 		}
 
 		/// <summary>EHLO, learning the extensions; HELO when the server knows no EHLO.</summary>

@@ -7,10 +7,10 @@ using Quatezo.Net;
 /// <summary>
 /// The <c>Ftp</c> methods its Begin/End pairs run (003's async dispatcher takes the method).
 /// </summary>
-internal static class Quatezo_QV
+internal static class FtpMethodInfoStore
 {
-	public static readonly MethodInfo Quatezo_UYI = Get("AppendFile", typeof(string), typeof(string), typeof(long), typeof(long));
-	public static readonly MethodInfo Quatezo_VYI = Get("AppendFile", typeof(Stream), typeof(string), typeof(long));
+	public static readonly MethodInfo AppendFileFromPath = Get("AppendFile", typeof(string), typeof(string), typeof(long), typeof(long));
+	public static readonly MethodInfo AppendFileFromStream = Get("AppendFile", typeof(Stream), typeof(string), typeof(long));
 	public static readonly MethodInfo UploadFilesFromPath = Get("UploadFiles", typeof(string), typeof(string), typeof(TransferOptions));
 	public static readonly MethodInfo UploadFilesFromNames = Get("UploadFiles", typeof(string), typeof(string[]), typeof(string), typeof(TransferOptions));
 	public static readonly MethodInfo UploadFilesFromInfos = Get("UploadFiles", typeof(string), typeof(IFileInfo[]), typeof(string), typeof(TransferOptions));

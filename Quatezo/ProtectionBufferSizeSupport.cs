@@ -1,7 +1,7 @@
 /// <summary>
 /// How the server answers PBSZ: B a failed PBSZ is tolerated, C not known yet.
 /// </summary>
-internal enum Quatezo_HV
+internal enum ProtectionBufferSizeSupport
 {
 	A,
 	B,

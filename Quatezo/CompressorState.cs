@@ -1,7 +1,7 @@
 /// <summary>
 /// State of a compressor: A needs input, B has output ready, C has finished.
 /// </summary>
-internal enum Quatezo_TK
+internal enum CompressorState
 {
 	A,
 	B,

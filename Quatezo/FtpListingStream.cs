@@ -3,7 +3,7 @@ using System.Text;
 using Quatezo.Net;
 using Quatezo.IO;
 using System.Collections;
-internal class Quatezo_TV : MemoryStream
+internal class FtpListingStream : MemoryStream
 {
 // Receives the data of a directory listing as it is written, splits it
 // into lines and hands each line on. If a list item received event handler
@@ -28,9 +28,9 @@ internal class Quatezo_TV : MemoryStream
     protected readonly string directoryPath;
 
     // Returns true if event arguments indicated further processing to be cancelled.
-    public bool Quatezo_QEI => cancelled;
+    public bool IsCancelled => cancelled;
 
-    public Quatezo_TV(
+    public FtpListingStream(
         Ftp ftp,
         SearchCondition searchCondition,
         bool includeDirectories,
@@ -45,7 +45,7 @@ internal class Quatezo_TV : MemoryStream
         this.directoryPath = directoryPath;
         if (this.ftp != null)
         {
-            encoding = this.ftp.Quatezo_TWF();
+            encoding = this.ftp.GetCommandEncoding();
         }
 
         this.listItemReceived += listItemReceived;
@@ -107,11 +107,11 @@ internal class Quatezo_TV : MemoryStream
             listItemReceived(ftp, e);
             
             // Did our client cancel?
-            cancelled = e.Quatezo_QEI;
+            cancelled = e.ShouldAbort;
 
             // Accepting an item but clearing both references means the caller adds nothing. It
             // still returns true so that cancellation is read separately.
-            if (e.Quatezo_RXI)
+            if (e.ShouldSkip)
             {
                 // Our client has requested us to cancel the add
                 line = null;
@@ -122,7 +122,7 @@ internal class Quatezo_TV : MemoryStream
         return true;
     }
 
-    public virtual void Quatezo_URE(string line)
+    public virtual void ParseLine(string line)
     {
         // Blank lines, including those made only of line breaks, are ignored.
         if (line.Length == 0)
@@ -173,7 +173,7 @@ internal class Quatezo_TV : MemoryStream
         // depends on it having been set some other way.
         string line = encoding.GetString(buffer, offset, count);
         
-        Quatezo_URE(line);
+        ParseLine(line);
     }
 
     public override void Write(

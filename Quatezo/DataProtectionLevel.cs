@@ -1,7 +1,7 @@
 /// <summary>
 /// Protection level of the data connections (PROT): A clear, B private, C not set yet.
 /// </summary>
-internal enum Quatezo_EV
+internal enum DataProtectionLevel
 {
 	A = 0,
 	Clear = A,

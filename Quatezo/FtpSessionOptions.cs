@@ -1,13 +1,13 @@
 using System;
 
 /// <summary>
-/// Options of an FTP session (<c>Ftp.Quatezo_HPC</c>): E also ignores TLS errors during REIN, H checks the command
+/// Options of an FTP session (<c>Ftp.sessionOptions</c>): E also ignores TLS errors during REIN, H checks the command
 /// timeout during transfers too, L never puts the control connection's address in place of a private passive
 /// address, ReadPendingResponses reads a waiting reply before each command, DebugInterceptStream2 uses larger
 /// data socket buffers.
 /// </summary>
 [Flags]
-internal enum Quatezo_RV
+internal enum FtpSessionOptions
 {
 	None = 0,
 	E = 1,

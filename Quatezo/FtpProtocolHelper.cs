@@ -9,10 +9,10 @@ using Quatezo.Net;
 /// <summary>
 /// Builds and reads the FTP command arguments and replies that carry addresses, paths, times and names.
 /// </summary>
-internal static class Quatezo_SV
+internal static class FtpProtocolHelper
 {
 	/// <summary>The PORT (IPv4) or EPRT command announcing a local end point.</summary>
-	public static string Quatezo_QSI(IPEndPoint endPoint)
+	public static string FormatPortCommand(IPEndPoint endPoint)
 	{
 		if (endPoint.AddressFamily != AddressFamily.InterNetwork)
 			return string.Format(CultureInfo.InvariantCulture, "EPRT |2|{0}|{1}|", endPoint.Address, endPoint.Port);
@@ -24,7 +24,7 @@ internal static class Quatezo_SV
 	/// The end point of a PASV reply ("227 ... (h1,h2,h3,h4,p1,p2)") or of an EPSV reply ("229 ... (|||port|)",
 	/// on the server's own address).
 	/// </summary>
-	public static IPEndPoint Quatezo_WSI(IPEndPoint server, string method, string reply)
+	public static IPEndPoint ParsePassiveReply(IPEndPoint server, string method, string reply)
 	{
 		if (method == "EPSV")
 		{
@@ -43,7 +43,7 @@ internal static class Quatezo_SV
 	}
 
 	/// <summary>The path of a PWD reply ("257 "/a ""quoted"" b" is current"), or null.</summary>
-	public static string Quatezo_WUI(string reply)
+	public static string ParseWorkingDirectory(string reply)
 	{
 		Match m = Regex.Match(reply ?? "", "\"((?:[^\"]|\"\")*)\"");
 		return m.Success ? m.Groups[1].Value.Replace("\"\"", "\"") : null;
@@ -53,7 +53,7 @@ internal static class Quatezo_SV
 	/// The seed of a one-time-password challenge ("331 otp-md5 499 ke1234 ext"), with its hash and count; null
 	/// when the reply asks for a plain password.
 	/// </summary>
-	public static string Quatezo_A0I(FtpResponse response, out HashAlgorithm hash, out int count)
+	public static string ParseOneTimePasswordChallenge(FtpResponse response, out HashAlgorithm hash, out int count)
 	{
 		hash = null;
 		count = 0;
@@ -66,7 +66,7 @@ internal static class Quatezo_SV
 	}
 
 	/// <summary>The file name a STOU reply names ("FILE: name", or the last word).</summary>
-	public static string Quatezo_PZI(string description)
+	public static string ParseUniqueFileName(string description)
 	{
 		Match m = Regex.Match(description ?? "", @"FILE:\s*(\S+)", RegexOptions.IgnoreCase);
 		if (m.Success)
@@ -76,14 +76,14 @@ internal static class Quatezo_SV
 	}
 
 	/// <summary>The system name of a SYST reply ("215 UNIX Type: L8" gives "UNIX Type: L8").</summary>
-	public static string Quatezo_QZI(string reply)
+	public static string ParseSystemName(string reply)
 	{
 		reply = reply.TrimEnd('\r', '\n');
 		return reply.Length > 4 ? reply.Substring(4) : "";
 	}
 
 	/// <summary>The fact line of an MLST reply: its indented second line.</summary>
-	public static string Quatezo_CVI(string reply)
+	public static string ParseMachineListingFacts(string reply)
 	{
 		foreach (string line in reply.Split('\n'))
 		{
@@ -94,7 +94,7 @@ internal static class Quatezo_SV
 	}
 
 	/// <summary>The time of an MDTM reply ("213 20240102030405[.123]", UTC), as local time.</summary>
-	public static DateTime Quatezo_JVI(string reply)
+	public static DateTime ParseModificationTime(string reply)
 	{
 		Match m = Regex.Match(reply, @"^\d{3} (\d{14})(\.\d+)?");
 		if (!m.Success)

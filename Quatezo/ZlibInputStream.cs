@@ -6,9 +6,9 @@ using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 /// Reads a MODE Z download: inflates what it reads from the data stream (zlib format unless raw), and leaves that
 /// stream open.
 /// </summary>
-internal class Quatezo_AV : InflaterInputStream
+internal class ZlibInputStream : InflaterInputStream
 {
-	public Quatezo_AV(Stream compressed, bool raw)
+	public ZlibInputStream(Stream compressed, bool raw)
 		: base(compressed, new Inflater(raw))
 	{
 		IsStreamOwner = false;

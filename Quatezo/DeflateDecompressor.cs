@@ -1,15 +1,15 @@
 /// <summary>
 /// Deflate decompressor (IMAP COMPRESS): feed the compressed bytes, then drain while the state is B.
 /// </summary>
-internal class Quatezo_OK : Quatezo_LK
+internal class DeflateDecompressor : DeflateCompressor
 {
-	public Quatezo_OK()
+	public DeflateDecompressor()
 		: base(true, false)
 	{
 	}
 
 	/// <summary>Ends decompression.</summary>
-	public void Quatezo_U2B()
+	public void Finish()
 	{
 	}
 }

@@ -4,21 +4,21 @@ using System;
 /// One Debug event of a TLS socket: what happened, at which level, in which direction, and the bytes it concerns.
 /// </summary>
 [Serializable]
-internal class Quatezo_FI : EventArgs
+internal class SocketDebugEventArgs : EventArgs
 {
 	readonly string tunnelType;
-	readonly Quatezo_JI traceFormat;
+	readonly DebugLevel traceFormat;
 	readonly int traceDirection;
 	readonly byte[] data;
 	readonly int offset;
 	readonly int count;
 
-	public Quatezo_FI(string tunnelType, Quatezo_JI traceFormat, int traceDirection)
+	public SocketDebugEventArgs(string tunnelType, DebugLevel traceFormat, int traceDirection)
 		: this(tunnelType, traceFormat, traceDirection, null, 0, 0)
 	{
 	}
 
-	public Quatezo_FI(string tunnelType, Quatezo_JI traceFormat, int traceDirection, byte[] data, int offset, int count)
+	public SocketDebugEventArgs(string tunnelType, DebugLevel traceFormat, int traceDirection, byte[] data, int offset, int count)
 	{
 		this.tunnelType = tunnelType;
 		this.traceFormat = traceFormat;
@@ -32,7 +32,7 @@ internal class Quatezo_FI : EventArgs
 	public string TunnelType { get { return tunnelType; } }
 
 	/// <summary>The level the event belongs to.</summary>
-	public Quatezo_JI TraceFormat { get { return traceFormat; } }
+	public DebugLevel TraceFormat { get { return traceFormat; } }
 
 	/// <summary>0 for a step, 1 for bytes sent, 2 for bytes received.</summary>
 	public int TraceDirection { get { return traceDirection; } }

@@ -4,16 +4,16 @@ using ICSharpCode.SharpZipLib.Checksum;
 /// <summary>
 /// CRC-32 of the data fed so far (XCRC).
 /// </summary>
-internal class Quatezo_XN
+internal class Crc32Calculator
 {
 	readonly Crc32 crc = new Crc32();
 
-	public void Quatezo_URE(byte[] buffer, int offset, int count)
+	public void Update(byte[] buffer, int offset, int count)
 	{
 		crc.Update(new ArraySegment<byte>(buffer, offset, count));
 	}
 
-	public uint Quatezo_RNG
+	public uint Value
 	{
 		get { return (uint)crc.Value; }
 	}

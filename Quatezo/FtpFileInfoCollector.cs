@@ -5,7 +5,7 @@ using Quatezo.IO;
 /// Parses each line into an item and collects the accepted ones. A line that may be the first half
 /// of a VMS entry is held back until the next line shows whether it continues.
 /// </summary>
-internal class Quatezo_UV : Quatezo_TV
+internal class FtpFileInfoCollector : FtpListingStream
 {
     private readonly FtpFileInfoCollection items;
     private readonly FtpListingCommand listingCommand;
@@ -15,7 +15,7 @@ internal class Quatezo_UV : Quatezo_TV
     // Number of parsed items, including those that were not accepted
     private int itemCount;
 
-    public Quatezo_UV(
+    public FtpFileInfoCollector(
         FtpFileInfoCollection items,
         FtpListingCommand listingCommand)
         :
@@ -26,7 +26,7 @@ internal class Quatezo_UV : Quatezo_TV
         this.listingCommand = listingCommand;
     }
 
-    public Quatezo_UV(
+    public FtpFileInfoCollector(
         Ftp ftp,
         SearchCondition searchCondition,
         bool includeDirectories,
@@ -47,9 +47,7 @@ internal class Quatezo_UV : Quatezo_TV
         this.listingCommand = listingCommand;
     }
 
-    public void ParseLine(string line) { Quatezo_URE(line); }
-
-    public FtpFileInfoCollection Quatezo_L0I()
+    public FtpFileInfoCollection GetItems()
     {
         if (pendingLine != null)
         {
@@ -61,7 +59,7 @@ internal class Quatezo_UV : Quatezo_TV
 
         // The count includes items that were filtered out or cancelled, so it can be larger than
         // the number of items collected.
-        items.Quatezo_ADI = itemCount;
+        items.unfilteredCount = itemCount;
 
         return items;
     }
@@ -82,7 +80,7 @@ internal class Quatezo_UV : Quatezo_TV
                 FileSystemPath.Combine(directoryPath, item.Name) :
                 item.Name;
 
-            items.Quatezo_AIF(item);
+            items.AddIfNew(item);
         }
 
         pendingLine = null;
@@ -90,7 +88,7 @@ internal class Quatezo_UV : Quatezo_TV
         pendingItem = null;
     }
 
-    public override void Quatezo_URE(string line)
+    public override void ParseLine(string line)
     {
         if (line.Length == 0)
         {

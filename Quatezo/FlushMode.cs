@@ -1,7 +1,7 @@
 /// <summary>
 /// Flush mode when feeding a compressor: A none, B flush what was fed so far, C finish the stream.
 /// </summary>
-internal enum Quatezo_SK
+internal enum FlushMode
 {
 	A,
 	B,

@@ -5,7 +5,7 @@ using ICSharpCode.SharpZipLib.Zip.Compression;
 /// Deflate compressor (IMAP COMPRESS, FTP MODE Z) over SharpZipLib: feed input, then drain output while the state
 /// is B. Raw deflate by default; the zlib header and Adler-32 trailer on request.
 /// </summary>
-internal class Quatezo_LK
+internal class DeflateCompressor
 {
 	readonly Deflater deflater;
 	readonly Inflater inflater;
@@ -13,12 +13,12 @@ internal class Quatezo_LK
 	int outputOffset;
 	int outputCount;
 
-	public Quatezo_LK()
+	public DeflateCompressor()
 		: this(false, false)
 	{
 	}
 
-	protected Quatezo_LK(bool decompress, bool zlibHeader)
+	protected DeflateCompressor(bool decompress, bool zlibHeader)
 	{
 		if (decompress)
 			inflater = new Inflater(!zlibHeader);
@@ -27,25 +27,25 @@ internal class Quatezo_LK
 	}
 
 	/// <summary>A needs input, B has output to drain, C has finished.</summary>
-	public Quatezo_TK Quatezo_MB
+	public CompressorState State
 	{
 		get
 		{
 			if (outputCount > 0)
-				return Quatezo_TK.B;
-			return (deflater != null ? deflater.IsFinished : inflater.IsFinished) ? Quatezo_TK.C : Quatezo_TK.A;
+				return CompressorState.B;
+			return (deflater != null ? deflater.IsFinished : inflater.IsFinished) ? CompressorState.C : CompressorState.A;
 		}
 	}
 
 	/// <summary>Feeds input; B flushes everything fed so far, C ends the stream.</summary>
-	public void Quatezo_E1E(byte[] buffer, int offset, int count, Quatezo_SK flush)
+	public void Feed(byte[] buffer, int offset, int count, FlushMode flush)
 	{
 		if (deflater != null)
 		{
 			deflater.SetInput(buffer, offset, count);
-			if (flush == Quatezo_SK.B)
+			if (flush == FlushMode.B)
 				deflater.Flush();
-			else if (flush == Quatezo_SK.C)
+			else if (flush == FlushMode.C)
 				deflater.Finish();
 		}
 		else
@@ -56,7 +56,7 @@ internal class Quatezo_LK
 	}
 
 	/// <summary>Takes up to count bytes of output; returns how many.</summary>
-	public int Quatezo_JSE(byte[] buffer, int offset, int count)
+	public int Drain(byte[] buffer, int offset, int count)
 	{
 		int n = Math.Min(count, outputCount);
 		Array.Copy(output, outputOffset, buffer, offset, n);

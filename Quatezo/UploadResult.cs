@@ -3,8 +3,8 @@ using Quatezo.Net;
 /// <summary>
 /// Result of an upload: the final reply and the number of bytes sent (-1 when skipped).
 /// </summary>
-internal struct Quatezo_JV
+internal struct UploadResult
 {
-	public FtpResponse Quatezo_NWI;
-	public long Quatezo_S2C;
+	public FtpResponse Response;
+	public long BytesTransferred;
 }

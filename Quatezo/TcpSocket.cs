@@ -10,29 +10,29 @@ using Quatezo.Net;
 /// <see cref="Socket"/> can be probed. Made with a proxy, it connects to the proxy server and asks it for the
 /// connection (SOCKS4, SOCKS4A, SOCKS5 or HTTP CONNECT) when the connect ends.
 /// </summary>
-internal class Quatezo_MA : Quatezo_Y
+internal class TcpSocket : BaseSocket
 {
 	readonly ProxyType proxyType;
 	readonly WebProxyEx proxy;
 	string targetHost;
 	int targetPort;
 
-	public Quatezo_MA()
+	public TcpSocket()
 	{
 	}
 
-	internal Quatezo_MA(Socket connected)
+	internal TcpSocket(Socket connected)
 		: base(connected)
 	{
 	}
 
-	internal Quatezo_MA(ProxyType type, WebProxyEx proxy)
+	internal TcpSocket(ProxyType type, WebProxyEx proxy)
 	{
 		proxyType = type;
 		this.proxy = proxy;
 	}
 
-	public Socket Quatezo_LPC
+	public Socket UnderlyingSocket
 	{
 		get { return socket; }
 	}
@@ -41,26 +41,26 @@ internal class Quatezo_MA : Quatezo_Y
 
 	public int ReceiveBufferSize { get { return socket.ReceiveBufferSize; } set { socket.ReceiveBufferSize = value; } }
 
-	public override IAsyncResult Quatezo_ZNC(string host, int port, AsyncCallback callback, object state)
+	public override IAsyncResult BeginConnect(string host, int port, AsyncCallback callback, object state)
 	{
 		if (proxy == null)
-			return base.Quatezo_ZNC(host, port, callback, state);
+			return base.BeginConnect(host, port, callback, state);
 		targetHost = host;
 		targetPort = port;
-		return base.Quatezo_ZNC(proxy.Host, proxy.Port, callback, state);
+		return base.BeginConnect(proxy.Host, proxy.Port, callback, state);
 	}
 
-	public override IAsyncResult Quatezo_ZNC(EndPoint endPoint, AsyncCallback callback, object state)
+	public override IAsyncResult BeginConnect(EndPoint endPoint, AsyncCallback callback, object state)
 	{
 		if (proxy == null || targetHost != null)
-			return base.Quatezo_ZNC(endPoint, callback, state);
+			return base.BeginConnect(endPoint, callback, state);
 		IPEndPoint target = (IPEndPoint)endPoint;
-		return Quatezo_ZNC(target.Address.ToString(), target.Port, callback, state);
+		return BeginConnect(target.Address.ToString(), target.Port, callback, state);
 	}
 
-	public override void Quatezo_AOC(IAsyncResult asyncResult)
+	public override void EndConnect(IAsyncResult asyncResult)
 	{
-		base.Quatezo_AOC(asyncResult);
+		base.EndConnect(asyncResult);
 		if (proxy == null)
 			return;
 		if (proxyType == ProxyType.Socks5)
@@ -86,7 +86,7 @@ internal class Quatezo_MA : Quatezo_Y
 		WriteText(request, proxy.Credentials == null ? null : proxy.Credentials.UserName, 0);
 		if (byName)
 			WriteText(request, targetHost, 0);
-		Quatezo_XNC(request.ToArray());
+		SendAll(request.ToArray());
 		byte[] reply = Read(8);
 		if (reply[1] != 90)
 			throw new ProxySocketException(string.Format("The SOCKS4 proxy refused the connection to {0}:{1} (code {2}).", targetHost, targetPort, reply[1]));
@@ -97,7 +97,7 @@ internal class Quatezo_MA : Quatezo_Y
 	{
 		NetworkCredential credentials = proxy.Credentials;
 		bool login = credentials != null && !string.IsNullOrEmpty(credentials.UserName);
-		Quatezo_XNC(login ? new byte[] { 5, 2, 0, 2 } : new byte[] { 5, 1, 0 });
+		SendAll(login ? new byte[] { 5, 2, 0, 2 } : new byte[] { 5, 1, 0 });
 		byte method = Read(2)[1];
 		if (method == 2 && login)
 		{
@@ -105,7 +105,7 @@ internal class Quatezo_MA : Quatezo_Y
 			request.WriteByte(1);
 			WriteText(request, credentials.UserName, -1);
 			WriteText(request, credentials.Password, -1);
-			Quatezo_XNC(request.ToArray());
+			SendAll(request.ToArray());
 			if (Read(2)[1] != 0)
 				throw new ProxySocketException("The SOCKS5 proxy refused the user name or password.");
 		}
@@ -129,7 +129,7 @@ internal class Quatezo_MA : Quatezo_Y
 			WriteText(connect, targetHost, -1);
 		}
 		connect.Write(new byte[] { (byte)(targetPort >> 8), (byte)targetPort }, 0, 2);
-		Quatezo_XNC(connect.ToArray());
+		SendAll(connect.ToArray());
 		byte[] reply = Read(4);
 		if (reply[1] != 0)
 			throw new ProxySocketException(string.Format("The SOCKS5 proxy refused the connection to {0}:{1} (code {2}).", targetHost, targetPort, reply[1]));
@@ -145,7 +145,7 @@ internal class Quatezo_MA : Quatezo_Y
 		NetworkCredential credentials = proxy.Credentials;
 		if (credentials != null && !string.IsNullOrEmpty(credentials.UserName) && proxy.AuthenticationMethod == ProxyHttpConnectAuthMethod.Basic)
 			request.Append("Proxy-Authorization: Basic " + Convert.ToBase64String(TextEncoding.GetBytes(credentials.UserName + ":" + credentials.Password)) + "\r\n");
-		Quatezo_XNC(TextEncoding.GetBytes(request.Append("\r\n").ToString()));
+		SendAll(TextEncoding.GetBytes(request.Append("\r\n").ToString()));
 
 		var head = new StringBuilder();
 		while (head.Length < 4 || head.ToString(head.Length - 4, 4) != "\r\n\r\n")

@@ -1,17 +1,14 @@
 /// <summary>
 /// How much the TLS socket reports through its Debug event: none, the main steps, or everything.
 /// </summary>
-internal enum Quatezo_JI
+internal enum DebugLevel
 {
 	A = 0,
 	None = A,
-	Quatezo_ATA = A,
 	Off = A,
 	B = 1,
 	Errors = B,
 	Info = B,
 	C = 2,
 	Verbose = C,
-	Quatezo_CTA = C,
-	Quatezo_NU = C
 }

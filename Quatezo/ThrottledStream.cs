@@ -4,24 +4,24 @@ using System.Threading;
 
 /// <summary>
 /// The data stream as a transfer uses it: passes reads and writes on, waiting where needed so that no more than
-/// <see cref="Quatezo_SOI"/> bytes a second are read or <see cref="Quatezo_UOI"/> written (0: no limit).
+/// <see cref="MaxDownloadSpeed"/> bytes a second are read or <see cref="MaxUploadSpeed"/> written (0: no limit).
 /// </summary>
-internal class Quatezo_YU : Stream
+internal class ThrottledStream : Stream
 {
 	readonly Stream inner;
 	readonly int start = Environment.TickCount;
 	long bytes;
 
-	public Quatezo_YU(Stream inner)
+	public ThrottledStream(Stream inner)
 	{
 		this.inner = inner;
 	}
 
 	/// <summary>Maximum download speed, bytes a second.</summary>
-	public int Quatezo_SOI;
+	public int MaxDownloadSpeed;
 
 	/// <summary>Maximum upload speed, bytes a second.</summary>
-	public int Quatezo_UOI;
+	public int MaxUploadSpeed;
 
 	void Throttle(int count, int limit)
 	{
@@ -36,14 +36,14 @@ internal class Quatezo_YU : Stream
 	public override int Read(byte[] buffer, int offset, int count)
 	{
 		int n = inner.Read(buffer, offset, count);
-		Throttle(n, Quatezo_SOI);
+		Throttle(n, MaxDownloadSpeed);
 		return n;
 	}
 
 	public override void Write(byte[] buffer, int offset, int count)
 	{
 		inner.Write(buffer, offset, count);
-		Throttle(count, Quatezo_UOI);
+		Throttle(count, MaxUploadSpeed);
 	}
 
 	public override void Close()

@@ -1,10 +1,10 @@
 using System;
 
 /// <summary>
-/// Options of a TLS connection (<see cref="Quatezo_SJ.Quatezo_Z7A"/>).
+/// Options of a TLS connection (<see cref="TlsParameters.Options"/>).
 /// </summary>
 [Flags]
-internal enum Quatezo_IK
+internal enum TlsOptions
 {
 	None = 0,
 	Quatezo_TG = 1,

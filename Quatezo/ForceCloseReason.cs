@@ -1,7 +1,7 @@
 /// <summary>
 /// Why a data connection is closed by force.
 /// </summary>
-internal enum Quatezo_GV
+internal enum ForceCloseReason
 {
 	A,
 	ControlConnectionClosed = A,

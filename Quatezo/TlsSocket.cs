@@ -10,9 +10,9 @@ using System.Security.Cryptography.X509Certificates;
 /// A TLS client connection over another socket, through <see cref="SslStream"/>. Reads go through a buffer of
 /// its own, so a poll answers true while decrypted bytes wait, even when the raw socket has nothing to read.
 /// </summary>
-internal class Quatezo_UJ : Quatezo_Y
+internal class TlsSocket : BaseSocket
 {
-	readonly Quatezo_Y inner;
+	readonly BaseSocket inner;
 	SslStream ssl;
 	readonly byte[] readBuffer = new byte[32 * 1024];
 	int readOffset;
@@ -20,23 +20,21 @@ internal class Quatezo_UJ : Quatezo_Y
 	bool endOfStream;
 	IAsyncResult pendingRead;
 
-	public Quatezo_UJ(Quatezo_Y inner)
+	public TlsSocket(BaseSocket inner)
 	{
 		this.inner = inner;
 	}
 
-	public event Quatezo_KI Debug;
+	public event SocketDebugEventHandler Debug;
 
 	/// <summary>Trace level of the Debug event.</summary>
-	public Quatezo_JI Quatezo_HYE { get; set; }
+	public DebugLevel LogLevel { get; set; }
 
 	/// <summary>TLS parameters.</summary>
-	public Quatezo_SJ Quatezo_IPD { get; set; }
-
-	public Quatezo_SJ Quatezo_WOD { get { return Quatezo_IPD; } set { Quatezo_IPD = value; } }
+	public TlsParameters Parameters { get; set; }
 
 	/// <summary>Timeout in milliseconds for the handshake and for each read; 0 or less waits without end.</summary>
-	public int Quatezo_UOC { get; set; }
+	public int Timeout { get; set; }
 
 	/// <summary>
 	/// A waiting client's check, called each second while the handshake waits: it throws the client's own abort or
@@ -45,52 +43,52 @@ internal class Quatezo_UJ : Quatezo_Y
 	public Action Waiting { get; set; }
 
 	/// <summary>The socket under the TLS layer.</summary>
-	public Quatezo_Y Inner { get { return inner; } }
+	public BaseSocket Inner { get { return inner; } }
 
-	public override EndPoint Quatezo_XOC { get { return inner.Quatezo_XOC; } }
+	public override EndPoint LocalEndPoint { get { return inner.LocalEndPoint; } }
 
-	public override EndPoint Quatezo_YOC { get { return inner.Quatezo_YOC; } }
+	public override EndPoint RemoteEndPoint { get { return inner.RemoteEndPoint; } }
 
-	public override int Quatezo_VOC { get { return readCount > 0 ? readCount : inner.Quatezo_VOC; } }
+	public override int Available { get { return readCount > 0 ? readCount : inner.Available; } }
 
-	public override Quatezo_V Quatezo_GNC() { return inner.Quatezo_GNC(); }
+	public override SocketStatus GetState() { return inner.GetState(); }
 
-	void OnDebug(Quatezo_JI level, string text)
+	void OnDebug(DebugLevel level, string text)
 	{
-		Quatezo_KI handler = Debug;
-		if (handler != null && Quatezo_HYE >= level)
-			handler(this, new Quatezo_FI(text, level, 0));
+		SocketDebugEventHandler handler = Debug;
+		if (handler != null && LogLevel >= level)
+			handler(this, new SocketDebugEventArgs(text, level, 0));
 	}
 
 	/// <summary>Runs the TLS handshake as a client.</summary>
-	public void Quatezo_TSE()
+	public void StartSecure()
 	{
-		Quatezo_SJ parameters = Quatezo_IPD ?? new Quatezo_SJ();
+		TlsParameters parameters = Parameters ?? new TlsParameters();
 		string host = parameters.TargetHost;
 		if (host == null)
 		{
-			IPEndPoint remote = inner.Quatezo_YOC as IPEndPoint;
+			IPEndPoint remote = inner.RemoteEndPoint as IPEndPoint;
 			host = remote == null ? "" : remote.Address.ToString();
 		}
 
-		OnDebug(Quatezo_JI.B, "Negotiating TLS with " + host + ".");
+		OnDebug(DebugLevel.B, "Negotiating TLS with " + host + ".");
 		ssl = new SslStream(new SocketStream(this), false, (sender, certificate, chain, errors) => {
 			bool accepted = parameters.ValidateCertificate != null
 				? parameters.ValidateCertificate(sender, certificate, chain, errors)
 				: errors == SslPolicyErrors.None;
-			OnDebug(Quatezo_JI.B, string.Format("Server certificate {0}: {1}, {2}.", certificate == null ? "(none)" : certificate.Subject, errors, accepted ? "accepted" : "rejected"));
+			OnDebug(DebugLevel.B, string.Format("Server certificate {0}: {1}, {2}.", certificate == null ? "(none)" : certificate.Subject, errors, accepted ? "accepted" : "rejected"));
 			return accepted;
 		});
 		IAsyncResult handshake = ssl.BeginAuthenticateAsClient(host, parameters.ClientCertificates, parameters.Protocols, false, null, null);
 		while (Waiting != null && !handshake.AsyncWaitHandle.WaitOne(1000))
 			Waiting();
-		if (!handshake.AsyncWaitHandle.WaitOne(Quatezo_UOC > 0 ? Quatezo_UOC : -1))
+		if (!handshake.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout : -1))
 		{
-			inner.Quatezo_CMC();
+			inner.Close();
 			throw new TimeoutException("The TLS handshake timed out.");
 		}
 		ssl.EndAuthenticateAsClient(handshake);
-		OnDebug(Quatezo_JI.B, string.Format("TLS negotiated: {0}, {1}.", ssl.SslProtocol, ssl.CipherAlgorithm));
+		OnDebug(DebugLevel.B, string.Format("TLS negotiated: {0}, {1}.", ssl.SslProtocol, ssl.CipherAlgorithm));
 	}
 
 	bool ReadCompleted(int microSeconds)
@@ -110,16 +108,16 @@ internal class Quatezo_UJ : Quatezo_Y
 	}
 
 	/// <summary>True while decrypted bytes wait or the peer has closed; write and error polls go to the socket.</summary>
-	public override bool Quatezo_TNC(int microSeconds, Quatezo_W mode)
+	public override bool Poll(int microSeconds, PollMode mode)
 	{
-		if (mode != Quatezo_W.Read)
-			return inner.Quatezo_TNC(microSeconds, mode);
+		if (mode != PollMode.Read)
+			return inner.Poll(microSeconds, mode);
 		return ReadCompleted(microSeconds);
 	}
 
-	public override int Quatezo_OOC(byte[] buffer, int offset, int count, SocketFlags flags)
+	public override int Receive(byte[] buffer, int offset, int count, SocketFlags flags)
 	{
-		if (!ReadCompleted(Quatezo_UOC > 0 ? Quatezo_UOC * 1000 : -1))
+		if (!ReadCompleted(Timeout > 0 ? Timeout * 1000 : -1))
 			throw new SocketException(10060);
 		int n = Math.Min(count, readCount);
 		Array.Copy(readBuffer, readOffset, buffer, offset, n);
@@ -128,30 +126,30 @@ internal class Quatezo_UJ : Quatezo_Y
 		return n;
 	}
 
-	public override int Quatezo_JOC(byte[] buffer, int offset, int count, SocketFlags flags)
+	public override int Send(byte[] buffer, int offset, int count, SocketFlags flags)
 	{
 		ssl.Write(buffer, offset, count);
 		return count;
 	}
 
-	public override void Quatezo_FOC(SocketShutdown how)
+	public override void Shutdown(SocketShutdown how)
 	{
-		inner.Quatezo_FOC(how);
+		inner.Shutdown(how);
 	}
 
 	/// <summary>Sends the TLS close alert and leaves the socket under it open, for the plain protocol to go on.</summary>
 	public void StopSecure()
 	{
-		OnDebug(Quatezo_JI.B, "Closing TLS.");
-		ssl.ShutdownAsync().Wait(Quatezo_UOC > 0 ? Quatezo_UOC : -1);
+		OnDebug(DebugLevel.B, "Closing TLS.");
+		ssl.ShutdownAsync().Wait(Timeout > 0 ? Timeout : -1);
 	}
 
 	/// <summary>Sends the TLS close alert, then closes the socket under it.</summary>
-	public override void Quatezo_CMC()
+	public override void Close()
 	{
 		try
 		{
-			if (ssl != null && ssl.IsAuthenticated && inner.Quatezo_GNC() == Quatezo_V.B)
+			if (ssl != null && ssl.IsAuthenticated && inner.GetState() == SocketStatus.B)
 				StopSecure();
 		}
 		catch (Exception)
@@ -160,44 +158,33 @@ internal class Quatezo_UJ : Quatezo_Y
 		}
 		finally
 		{
-			inner.Quatezo_CMC();
+			inner.Close();
 		}
 	}
-
-	// The names the FTP control and data connections use.
-	public Quatezo_SJ SecureProtocol { get { return Quatezo_IPD; } set { Quatezo_IPD = value; } }
-	public Quatezo_SJ SecureSocketStreamParameters { get { return Quatezo_IPD; } set { Quatezo_IPD = value; } }
-	public Quatezo_JI SecureDebugFlags { get { return Quatezo_HYE; } set { Quatezo_HYE = value; } }
-	public Quatezo_JI LogLevel { get { return Quatezo_HYE; } set { Quatezo_HYE = value; } }
-	public int ReceiveTimeout { get { return Quatezo_UOC; } set { Quatezo_UOC = value; } }
-	public int Timeout { get { return Quatezo_UOC; } set { Quatezo_UOC = value; } }
-	public RemoteCertificateValidationCallback ValidateCertificate { get { return Quatezo_IPD == null ? null : Quatezo_IPD.ValidateCertificate; } }
-	public void StartSecure() { Quatezo_TSE(); }
-	public void BeginSecure() { Quatezo_TSE(); }
-	public void Send(byte[] buffer) { Quatezo_XNC(buffer); }
-	public int Receive(byte[] buffer) { return Quatezo_OOC(buffer, 0, buffer.Length, SocketFlags.None); }
+	public RemoteCertificateValidationCallback ValidateCertificate { get { return Parameters == null ? null : Parameters.ValidateCertificate; } }
+	public int Receive(byte[] buffer) { return Receive(buffer, 0, buffer.Length, SocketFlags.None); }
 
 	/// <summary>The stream SslStream reads and writes: the socket under the TLS layer.</summary>
 	sealed class SocketStream : Stream
 	{
-		readonly Quatezo_UJ owner;
+		readonly TlsSocket owner;
 
-		public SocketStream(Quatezo_UJ owner)
+		public SocketStream(TlsSocket owner)
 		{
 			this.owner = owner;
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			int timeout = owner.Waiting == null ? owner.Quatezo_UOC : 0;
-			if (timeout > 0 && !owner.inner.Quatezo_TNC(timeout * 1000, Quatezo_W.Read))
+			int timeout = owner.Waiting == null ? owner.Timeout : 0;
+			if (timeout > 0 && !owner.inner.Poll(timeout * 1000, PollMode.Read))
 				throw new IOException("The TLS connection timed out.", new SocketException(10060));
-			return owner.inner.Quatezo_OOC(buffer, offset, count, SocketFlags.None);
+			return owner.inner.Receive(buffer, offset, count, SocketFlags.None);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			owner.inner.Quatezo_XNC(buffer, offset, count, SocketFlags.None);
+			owner.inner.SendAll(buffer, offset, count, SocketFlags.None);
 		}
 
 		public override bool CanRead { get { return true; } }

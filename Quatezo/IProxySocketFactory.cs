@@ -1,9 +1,9 @@
 /// <summary>
 /// Makes the sockets a client connects with (a proxy decides which kind).
 /// </summary>
-internal interface Quatezo_X
+internal interface IProxySocketFactory
 {
-	Quatezo_Y Quatezo_RNC();
+	BaseSocket CreateClientSocket();
 
-	Quatezo_Y CreateSocket();
+	BaseSocket CreateSocket();
 }

@@ -1,7 +1,7 @@
 /// <summary>
 /// Socket state: A not connected, B connected.
 /// </summary>
-internal enum Quatezo_V
+internal enum SocketStatus
 {
 	A = 0,
 	B = 1,
