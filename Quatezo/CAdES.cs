@@ -546,7 +546,7 @@ namespace Quatezo
             }
 
             // With option A the certificate collection is left untouched. Any other option first
-            // calls Quatezo_UAD on the collection. Option B goes no further, while every other
+            // calls Clear on the collection. Option B goes no further, while every other
             // option then has each signer add its own certificates and CRLs.
             if (includeOption != CertificateIncludeOption.A && signerInfos.Count > 0)
             {

@@ -151,7 +151,7 @@ class FtpUploadStream : FtpStreamBase
         
         try {
 
-            // Block mode frames each chunk with a 3-byte header. Quatezo_I1C must hold Quatezo_V2I
+            // Block mode frames each chunk with a 3-byte header. m_buffer must hold BufferSize
             // + 3 bytes.
             if (m_transferMode == FtpTransferMode.Block) {
                 

@@ -127,7 +127,7 @@ class ImapConnection
         }
 
         // The handler subscribes at most once; a null handler unsubscribes and sets level
-        // Quatezo_ATA.
+        // None.
         if (_secureDebugHandler == null)
         {
             if (handler == null)

@@ -4,7 +4,7 @@ using System.Security.Authentication;
 using Quatezo.Net;
 using Quatezo.Net.Mail;
 
-#region Class Quatezo_NQ
+#region Class Pop3Connection
 
 /// <summary>
 /// Secure Sockets Layer or Transport Layer Security client and connection functionality.

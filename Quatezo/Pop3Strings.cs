@@ -1,7 +1,7 @@
 using System;
 using Quatezo.Net.Mail;
 
-#region Class Quatezo_OQ
+#region Class Pop3Strings
 
 /// <summary>
 /// Error and status messages used by the POP3 client.
@@ -51,10 +51,6 @@ internal static class Pop3Strings
 
     public const string AbortTimeoutExceeded = "Abort timeout exceeded.";
 
-    /// <summary>
-    /// TimeoutExceeded is also the name of the timeout property on the TLS socket, but it is unrelated
-    /// to this constant.
-    /// </summary>
     public const string TimeoutExceeded = "Timeout exceeded.";
 
     public const string OperationAborted = "The operation was aborted.";

@@ -3,7 +3,7 @@ using System.Reflection;
 using Quatezo.Net;
 using Quatezo.Net.Mail;
 
-#region Class Quatezo_PQ
+#region Class SmtpClientMethods
 
 /// <summary>
 /// Provides easier access to <see cref="Quatezo.Net.Mail.SmtpClient"/> members through reflection.

@@ -423,7 +423,7 @@ namespace Quatezo.Net
 
 				// When userSuffix is set, the USER command carries a suffix. The reply is then
 				// read in a loop that retries on an InvalidResponse error after calling
-				// DataAfterTerminator.Quatezo_IAG; any other FtpException ends the logon.
+				// controlClient.Reset; any other FtpException ends the logon.
 				WriteCommand("USER " + userName + userSuffix);
 
 				if (userSuffix != null)

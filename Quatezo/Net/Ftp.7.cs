@@ -14,7 +14,7 @@ namespace Quatezo.Net
 	{
 		/// <summary>
 		/// Opens the data connection of a transfer and sends its command; returns once the server has answered 1xx.
-		/// The session stays locked until <see cref="Quatezo_YTI(Quatezo_XV,FtpResponse,string,long,string,bool,bool)"/>
+		/// The session stays locked until <see cref="FinishTransfer(FtpStreamBase,FtpResponse,string,long,string,bool,bool)"/>
 		/// or <see cref="AbortTransfer"/> ends the transfer.
 		/// </summary>
 		internal void StartTransfer(bool download, bool listing, string command, FtpStreamBase stream, FileSystem otherFileSystem, string otherPath, long remoteOffset, long localOffset, TransferState state, string remotePath, Stream source, long length, Stream destination)

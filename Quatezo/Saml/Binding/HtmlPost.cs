@@ -6,7 +6,7 @@ namespace Quatezo.Saml.Binding
 {
     /// <summary>
     /// An HTML page whose form posts its hidden fields to the receiver as soon as the browser loads it
-    /// (SAML HTTP-POST binding). Some callers use it as HttpPostFormData, with Url, Add and Write.
+    /// (SAML HTTP-POST binding). Callers set Url, Add fields and Write it.
     /// </summary>
     internal class HtmlPost
     {
