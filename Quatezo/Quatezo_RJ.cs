@@ -6,7 +6,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
     private const int Tls10Version = 0x0301;
     private const int Tls11Version = 0x0302;
 
-    private Quatezo_UJ _owner;
+    private TlsSocket _owner;
     private Quatezo_AE _localFinishedHash;
     private Quatezo_AE _remoteFinishedHash;
     private Quatezo_AE _certificateVerifyHash;
@@ -21,7 +21,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
     private Quatezo_GJ _serverHelloDone;
     private Quatezo_CJ _clientCertificate;
     private Quatezo_HJ _clientKeyExchange;
-    private Quatezo_KE _temporaryRsaKey;
+    private ManagedRsa _temporaryRsaKey;
     private Quatezo_UD _dhKeyAgreement;
     private Quatezo_QJ _cipher;
 
@@ -33,8 +33,8 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
     public string Quatezo_UTE {
         get {
-            // With option Quatezo_IK.B set, sessions are never cached, so no key is returned.
-            if ((Quatezo_WOD.Quatezo_Z7A & Quatezo_IK.B) != 0) {
+            // With option TlsOptions.B set, sessions are never cached, so no key is returned.
+            if ((Quatezo_WOD.Quatezo_Z7A & TlsOptions.B) != 0) {
                 return null;
             }
 
@@ -93,7 +93,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
         }
     }
 
-    public Quatezo_CC Quatezo_XTE {
+    public CertificateChain Quatezo_XTE {
         get {
             Quatezo_CJ certificate = _serverCertificate;
             if (certificate == null) {
@@ -103,7 +103,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
         }
     }
 
-    public Quatezo_CC Quatezo_YTE {
+    public CertificateChain Quatezo_YTE {
         get {
             Quatezo_CJ certificate = _clientCertificate;
             if (certificate == null) {
@@ -113,7 +113,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
         }
     }
 
-    public Quatezo_RJ(Quatezo_UJ owner, Quatezo_Y channel, Quatezo_SJ parameters)
+    public Quatezo_RJ(TlsSocket owner, BaseSocket channel, TlsParameters parameters)
         : base(owner, channel, parameters) {
         _owner = owner;
 
@@ -124,7 +124,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
     /// Asks the configured verifier about the chain and turns each kind of rejection into a fatal
     /// alert. A null hostName skips host matching in the messages and is used for client chains.
     /// </summary>
-    private void VerifyCertificate(string hostName, Quatezo_CC certificates) {
+    private void VerifyCertificate(string hostName, CertificateChain certificates) {
         Quatezo_HK result;
         try {
             if (certificates.Quatezo_Z9C > 0) {
@@ -237,11 +237,11 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
         switch (message.Quatezo_JAA) {
             case Quatezo_KJ.A: // HelloRequest
-                _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
                 break;
             case Quatezo_KJ.B: { // ClientHello
                     _clientHello = (Quatezo_AJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     byte[] sessionId = null;
                     int sessionCipher = -1;
@@ -255,7 +255,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                             _resumed = true;
                             sessionId = _session.Quatezo_UTE;
                             sessionCipher = _session.Quatezo_SUE;
-                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, Quatezo_JI.B);
+                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, DebugLevel.B);
                         }
                     }
 
@@ -278,7 +278,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     _serverHello = new Quatezo_BJ(Quatezo_WOD, _clientHello, sessionCipher, sessionId);
                     SendProtocolMessage(_serverHello);
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.B, Quatezo_JI.C, _serverHello);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.B, DebugLevel.C, _serverHello);
                     Quatezo_WRE();
 
                     // An abbreviated handshake sends ChangeCipherSpec and Finished at once, with
@@ -297,7 +297,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         Quatezo_WI resumedChangeCipherSpec = new Quatezo_WI();
                         SendProtocolMessage(resumedChangeCipherSpec);
-                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, Quatezo_JI.C, resumedChangeCipherSpec);
+                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, resumedChangeCipherSpec);
                         Quatezo_WRE();
 
                         // The hash is spent once it is used for Finished. Its field is set to
@@ -307,7 +307,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         _localFinishedHash = null;
 
                         Quatezo_IJ resumedFinished = new Quatezo_IJ(resumedVerifyData);
-                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, Quatezo_JI.C, resumedFinished);
+                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, resumedFinished);
                         SendProtocolMessage(resumedFinished);
                         Quatezo_WRE();
                         break;
@@ -317,7 +317,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                     if (_serverHello.Quatezo_A7A.Quatezo_XSE != Quatezo_DK.E) {
                         _serverCertificate = new Quatezo_CJ(Quatezo_WOD.Quatezo_XB);
                         SendProtocolMessage(_serverCertificate);
-                        _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, Quatezo_JI.C, _serverCertificate);
+                        _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, DebugLevel.C, _serverCertificate);
                         Quatezo_WRE();
                     }
 
@@ -330,7 +330,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         // _serverKeyExchange stays null, and the client encrypts to the
                         // certificate key.
                         if (_serverHello.Quatezo_A7A.Quatezo_WOE && Quatezo_WOD.Quatezo_XB[0].Quatezo_T7C() > _serverHello.Quatezo_A7A.Quatezo_WSE) {
-                            _temporaryRsaKey = new Quatezo_KE();
+                            _temporaryRsaKey = new ManagedRsa();
                             _temporaryRsaKey.ImportParameters(Quatezo_WOD.Quatezo_NLE);
                             var rsaPublicKey = _temporaryRsaKey.ExportParameters(false);
                             _serverKeyExchange = new Quatezo_FJ(Quatezo_WOD.Quatezo_XB[0], rsaPublicKey, _clientHello.Quatezo_OSD, _serverHello.Quatezo_OSD);
@@ -356,30 +356,30 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     if (_serverKeyExchange != null) {
                         SendProtocolMessage(_serverKeyExchange);
-                        _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.B, Quatezo_JI.C, _serverKeyExchange);
+                        _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.B, DebugLevel.C, _serverKeyExchange);
                         Quatezo_WRE();
                     }
 
                     if (Quatezo_WOD.Quatezo_VUE != Quatezo_GK.A) {
                         Quatezo_EJ certificateRequest = new Quatezo_EJ(Quatezo_WOD.Quatezo_WUE);
                         SendProtocolMessage(certificateRequest);
-                        _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.B, Quatezo_JI.C, certificateRequest);
+                        _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.B, DebugLevel.C, certificateRequest);
                         Quatezo_WRE();
                     }
 
                     _serverHelloDone = new Quatezo_GJ();
                     SendProtocolMessage(_serverHelloDone);
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.B, Quatezo_JI.C, _serverHelloDone);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.B, DebugLevel.C, _serverHelloDone);
                     Quatezo_WRE();
                 }
                 break;
             case Quatezo_KJ.C: { // ServerHello
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a client.", "ServerHello"));
                 }
             case Quatezo_KJ.D: { // Certificate
                     _clientCertificate = (Quatezo_CJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     if (Quatezo_WOD.Quatezo_VUE == Quatezo_GK.A) {
                         throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage);
@@ -394,7 +394,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                 break;
             case Quatezo_KJ.I: { // ClientKeyExchange
                     _clientKeyExchange = (Quatezo_HJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     // Quatezo_GK.C requires a client certificate; a client that sent none is
                     // refused here.
@@ -441,11 +441,11 @@ internal class Quatezo_RJ : Quatezo_PJ {
                                 Array.Clear(preMasterSecret, 0, preMasterSecret.Length);
                                 preMasterSecret = null;
                             }
-                            else if ((Quatezo_WOD.Quatezo_Z7A & Quatezo_IK.E) != 0) {
+                            else if ((Quatezo_WOD.Quatezo_Z7A & TlsOptions.E) != 0) {
                                 // The first two bytes of the pre-master secret carry the version
                                 // the client offered, high byte first: bytes 0x03, 0x01 give
                                 // 0x0301, which is TLS 1.0. The check runs only when the
-                                // Quatezo_IK.E flag is set.
+                                // TlsOptions.E flag is set.
                                 int clientVersion = (preMasterSecret[0] << 8) + preMasterSecret[1];
                                 if (clientVersion != _clientHello.Quatezo_ZME) {
                                     Array.Clear(preMasterSecret, 0, preMasterSecret.Length);
@@ -471,7 +471,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                 }
                 break;
             case Quatezo_KJ.H: { // CertificateVerify
-                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     Quatezo_DJ certificateVerify = (Quatezo_DJ)message;
 
@@ -493,7 +493,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
             case Quatezo_KJ.J: { // Finished
                     Quatezo_IJ finished = (Quatezo_IJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     // A receive cipher that is still waiting means the peer's ChangeCipherSpec has
                     // not been applied, so this Finished arrived without encryption.
@@ -523,7 +523,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         Quatezo_WI changeCipherSpec = new Quatezo_WI();
                         SendProtocolMessage(changeCipherSpec);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, Quatezo_JI.C, changeCipherSpec);
+                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, changeCipherSpec);
                         Quatezo_WRE();
 
                         UpdateHandshakeHashes(buffer, offset, count);
@@ -535,7 +535,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         finished = new Quatezo_IJ(verifyData);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, Quatezo_JI.C, finished);
+                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, finished);
                         SendProtocolMessage(finished);
 
                         Quatezo_WRE();
@@ -543,11 +543,11 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     _cipher = _keyMaterial.Quatezo_A7A;
                     // The Quatezo_HQE flag is set only for TLS 1.0 or lower, with a cipher where
-                    // Quatezo_XOE holds, and only when option Quatezo_IK.D is off.
-                    Quatezo_HQE = ((Quatezo_WOD.Quatezo_Z7A & Quatezo_IK.D) == 0) && _keyMaterial.Quatezo_A7A.Quatezo_XOE && (_serverHello.Quatezo_ZME <= Tls10Version);
+                    // Quatezo_XOE holds, and only when option TlsOptions.D is off.
+                    Quatezo_HQE = ((Quatezo_WOD.Quatezo_Z7A & TlsOptions.D) == 0) && _keyMaterial.Quatezo_A7A.Quatezo_XOE && (_serverHello.Quatezo_ZME <= Tls10Version);
 
                     // Only full handshakes store a session; a resumed one is already in the cache.
-                    if (!_resumed && (Quatezo_WOD.Quatezo_Z7A & Quatezo_IK.B) == 0) {
+                    if (!_resumed && (Quatezo_WOD.Quatezo_Z7A & TlsOptions.B) == 0) {
                         lock (Quatezo_TJ.Quatezo_WTE) {
                             string sessionKey = Quatezo_TJ.Quatezo_VTE(_serverHello.Quatezo_ALE);
                             Quatezo_TJ.Quatezo_L5C(sessionKey, new Quatezo_TJ(sessionKey, _serverHello.Quatezo_ALE, _keyMaterial.Quatezo_HOE, _serverCertificate, _clientCertificate, _serverHello.Quatezo_SLE));
@@ -558,7 +558,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                 }
                 break;
             default: {
-                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, Quatezo_JI.B, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, DebugLevel.B, buffer, offset, count);
                 }
                 break;
         }
@@ -580,18 +580,18 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
         switch (message.Quatezo_JAA) {
             case Quatezo_KJ.A: { // HelloRequest
-                    _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
                     Quatezo_YQE();
                 }
                 break;
             case Quatezo_KJ.B: { // ClientHello
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a server.", "ClientHello"));
                 }
             case Quatezo_KJ.C: { // ServerHello
                     _serverHello = (Quatezo_BJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     // A server version different from the one offered must still be allowed by the
                     // local settings; any unknown value is fatal.
@@ -627,7 +627,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         // client then derives keys from the cached master secret, and the server
                         // sends Finished first.
                         if (Quatezo_XH.Quatezo_E3C(_clientHello.Quatezo_ALE, _serverHello.Quatezo_ALE)) { // We can have resumed the session
-                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, Quatezo_JI.B); // Resuming cached session....
+                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, DebugLevel.B); // Resuming cached session....
 
                             // Server used cached session (client session|connection was freed)
                             _serverCertificate = _session.Quatezo_XTE;
@@ -653,23 +653,23 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, "Received unexpected Certificate while negotiating anonymous cipher.");
                     }
 
-                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
                 }
                 break;
             case Quatezo_KJ.E: { // ServerKeyExchange
                     _serverKeyExchange = (Quatezo_FJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
                 }
                 break;
             case Quatezo_KJ.F: { // CertificateRequest
                     _certificateRequest = (Quatezo_EJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
                 }
                 break;
             case Quatezo_KJ.G: { // ServerHello done
                     _serverHelloDone = (Quatezo_GJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     Quatezo_DK keyExchangeAlgorithm = _serverHello.Quatezo_A7A.Quatezo_XSE;
 
@@ -679,7 +679,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, "Received ServerHelloDone, but another handshake is already pending.");
                     }
 
-                    Quatezo.Security.Certificates.Quatezo_XB serverCertificate = null;
+                    Quatezo.Security.Certificates.CertificateWrapper serverCertificate = null;
                     bool keyExchangeExpected = false;
 
                     if (_serverCertificate == null) {
@@ -700,7 +700,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                                   (_serverHello.Quatezo_A7A.Quatezo_WOE && serverCertificate.Quatezo_T7C() > _serverHello.Quatezo_A7A.Quatezo_WSE);
                     }
 
-                    Quatezo_KE rsaKey = null;
+                    ManagedRsa rsaKey = null;
                     byte[] dhSharedSecret = null,
                            dhPublicValue = null;
 
@@ -711,11 +711,11 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         // Encrypting to the certificate needs a certificate of the default
                         // public-key type, which is taken as RSA here.
-                        if (serverCertificate.Quatezo_ZB != default(Quatezo.Security.Certificates.PublicKeyAlgorithmType)) {
+                        if (serverCertificate.KeyAlgorithm != default(Quatezo.Security.Certificates.PublicKeyAlgorithmType)) {
                             throw new Quatezo.Net.TlsSslException(Quatezo_LJ.BadCertificate);
                         }
 
-                        rsaKey = new Quatezo_KE();
+                        rsaKey = new ManagedRsa();
 
                         var certificateKey = serverCertificate.Quatezo_P4C();
                         rsaKey.ImportParameters(certificateKey);
@@ -730,7 +730,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         }
 
                         if (keyExchangeAlgorithm == Quatezo_DK.B) {
-                            rsaKey = new Quatezo_KE();
+                            rsaKey = new ManagedRsa();
                             var exchangeKey = _serverKeyExchange.Quatezo_P4C();
 
                             // Modulus length in bytes times 8 gives bits; a 128-byte modulus is
@@ -756,7 +756,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     if (_certificateRequest != null) {
                         if (_clientCertificate == null) {
-                            Quatezo_CC clientCertificates;
+                            CertificateChain clientCertificates;
 
                             try {
                                 Quatezo_UQE(System.Diagnostics.TraceEventType.Verbose, "Client certificate authentication was requested.");
@@ -767,7 +767,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                             }
 
                             if (clientCertificates == null || clientCertificates.Quatezo_Z9C == 0) {
-                                _clientCertificate = new Quatezo_CJ(new Quatezo_CC());
+                                _clientCertificate = new Quatezo_CJ(new CertificateChain());
                                 Quatezo_UQE(System.Diagnostics.TraceEventType.Verbose, "No suitable client certificate is available.");
                             }
                             else {
@@ -781,11 +781,11 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         // list.
                         if (_clientCertificate.Quatezo_HAD.Quatezo_Z9C > 0 || _serverHello.Quatezo_ZME >= Tls10Version) {
                             SendProtocolMessage(_clientCertificate);
-                            _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, Quatezo_JI.C, _clientCertificate);
+                            _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, DebugLevel.C, _clientCertificate);
                         } else {
                             Quatezo_VI noCertificateAlert = new Quatezo_VI(Quatezo_MJ.Warning, Quatezo_LJ.NoCertificate);
                             SendProtocolMessage(noCertificateAlert);
-                            _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.B, Quatezo_JI.C, (Quatezo_UI)noCertificateAlert);
+                            _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.B, DebugLevel.C, (Quatezo_UI)noCertificateAlert);
                         }
 
                         Quatezo_WRE();
@@ -801,7 +801,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         _clientKeyExchange = new Quatezo_HJ(_serverHello.Quatezo_ZME, dhPublicValue, dhSharedSecret);
                     }
                     SendProtocolMessage(_clientKeyExchange);
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.B, Quatezo_JI.C, _clientKeyExchange);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.B, DebugLevel.C, _clientKeyExchange);
 
                     _keyMaterial = new Quatezo_NJ(_serverHello.Quatezo_A7A, Quatezo_ZJ.C, _clientHello.Quatezo_OSD, _serverHello.Quatezo_OSD);
                     _keyMaterial.Quatezo_IOE(_clientKeyExchange.Quatezo_OSD);
@@ -819,7 +819,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         var certificateVerify = new Quatezo_DJ(signature);
                         SendProtocolMessage(certificateVerify);
-                        _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.B, Quatezo_JI.C, certificateVerify);
+                        _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.B, DebugLevel.C, certificateVerify);
                     }
 
                     // The new keys are staged only after ClientKeyExchange and CertificateVerify
@@ -829,32 +829,32 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     var changeCipherSpec = new Quatezo_WI();
                     SendProtocolMessage(changeCipherSpec);
-                    _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, Quatezo_JI.C, (Quatezo_UI)changeCipherSpec);
+                    _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, (Quatezo_UI)changeCipherSpec);
 
                     var verifyData = _keyMaterial.Quatezo_LPE(_localFinishedHash, Quatezo_ZJ.C);
                     _localFinishedHash.Clear();
                     _localFinishedHash = null;
 
                     var finished = new Quatezo_IJ(verifyData);
-                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, Quatezo_JI.C, finished);
+                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, finished);
                     SendProtocolMessage(finished);
                     Quatezo_WRE();
                 }
                 break;
             case Quatezo_KJ.H: { // CertificateVerify
-                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a server.", "CertificateVerify"));
                 }
             case Quatezo_KJ.I: { // ClientKeyExchange
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a server.", "ClientKeyExchange"));
                 }
             case Quatezo_KJ.J: { // Finished
                     Quatezo_IJ finished = (Quatezo_IJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, Quatezo_JI.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
 
                     if (Quatezo_RQE != null || Quatezo_GOE == Quatezo_AI.Quatezo_AKE) {
                         throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, "Received Finished, but the preceeding ChangeCipherSpec was missing.");
@@ -876,7 +876,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         var changeCipherSpec = new Quatezo_WI();
                         SendProtocolMessage(changeCipherSpec);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, Quatezo_JI.C, changeCipherSpec);
+                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, changeCipherSpec);
                         Quatezo_WRE();
 
                         verifyData = _keyMaterial.Quatezo_LPE(_localFinishedHash, Quatezo_ZJ.C);
@@ -886,20 +886,20 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         finished = new Quatezo_IJ(verifyData);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, Quatezo_JI.C, finished);
+                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, finished);
                         SendProtocolMessage(finished);
 
                         Quatezo_WRE();
                     }
 
                     _cipher = _keyMaterial.Quatezo_A7A;
-                    Quatezo_HQE = ((Quatezo_WOD.Quatezo_Z7A & Quatezo_IK.D) == 0) && _keyMaterial.Quatezo_A7A.Quatezo_XOE && (_serverHello.Quatezo_ZME <= Tls10Version);
+                    Quatezo_HQE = ((Quatezo_WOD.Quatezo_Z7A & TlsOptions.D) == 0) && _keyMaterial.Quatezo_A7A.Quatezo_XOE && (_serverHello.Quatezo_ZME <= Tls10Version);
 
                     Quatezo_XRE();
                 }
                 break;
             default: {
-                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, Quatezo_JI.B, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, DebugLevel.B, buffer, offset, count);
                 }
                 break;
         }
@@ -908,7 +908,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
     protected override void Quatezo_XQE(byte[] buffer, int offset, int count) {
         // Alerts are two bytes: the level, then the description.
         Quatezo_VI alert = new Quatezo_VI(buffer[offset], buffer[offset + 1]);
-        _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.C, Quatezo_JI.B, buffer, offset, count);
+        _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.C, DebugLevel.B, buffer, offset, count);
 
         // Every fatal alert ends the connection. Among warnings, only CloseNotify is acted on.
         if (alert.Quatezo_RKE == (byte)Quatezo_MJ.Fatal) {
@@ -1004,10 +1004,10 @@ internal class Quatezo_RJ : Quatezo_PJ {
             clientHelloSent = true;
         }
 
-        _owner.Quatezo_BRE(Quatezo_HI.Negotiating, Quatezo_II.A, Quatezo_JI.B);
+        _owner.Quatezo_BRE(Quatezo_HI.Negotiating, Quatezo_II.A, DebugLevel.B);
 
         if (clientHelloSent) {
-            _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.B, Quatezo_JI.C, _clientHello);
+            _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.B, DebugLevel.C, _clientHello);
         }
 
         Quatezo_WRE();
