@@ -1,5 +1,5 @@
 internal class X509Attribute : SetOf, IAsnSerializable {
-    internal X509Attribute() : base(AsnTag.L) {
+    internal X509Attribute() : base(AsnTag.SetOf) {
     }
 
     IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) {
@@ -26,7 +26,7 @@ internal class AttributeValueContainer : IAsnSerializable {
     private readonly AsnRawElement octs = new AsnRawElement();
 
     void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) {
-        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging); // Decode
+        AsnSerializer.CheckTag(AsnTag.Sequence, antecedent, explicitTagging); // Decode
     }
 
     IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) {

@@ -33,7 +33,7 @@ internal class AsnBitString : IAsnSerializable
 
 	void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	{
-		AsnSerializer.CheckTag(AsnTag.E, tag, constructed);
+		AsnSerializer.CheckTag(AsnTag.BitString, tag, constructed);
 	}
 
 	IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
@@ -61,6 +61,6 @@ internal class AsnBitString : IAsnSerializable
 		byte[] contents = new byte[bits.Length + 1];
 		contents[0] = (byte)unusedBits;
 		bits.CopyTo(contents, 1);
-		writer.WritePrimitive(AsnTag.E, contents);
+		writer.WritePrimitive(AsnTag.BitString, contents);
 	}
 }

@@ -43,11 +43,11 @@ internal class AsnCharacterString : IAsnSerializable
 			}
 			switch (kind)
 			{
-				case AsnTag.I:
+				case AsnTag.UTF8String:
 					return Encoding.UTF8.GetString(contents);
-				case AsnTag.N:
+				case AsnTag.BMPString:
 					return Encoding.BigEndianUnicode.GetString(contents);
-				case AsnTag.O:
+				case AsnTag.UniversalString:
 					return new UTF32Encoding(true, false).GetString(contents);
 				default:
 					// T61 and the ASCII kinds: one character a byte.

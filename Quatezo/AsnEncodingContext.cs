@@ -54,7 +54,7 @@ internal class AsnEncodingContext
 	/// </summary>
 	public void EncodeValues(params IAsnSerializable[] elements)
 	{
-		EncodeValues(AsnTag.M, (ICollection)elements);
+		EncodeValues(AsnTag.Sequence, (ICollection)elements);
 	}
 
 	public void EncodeValues(AsnTag tag, params IAsnSerializable[] elements)
@@ -72,7 +72,7 @@ internal class AsnEncodingContext
 		{
 			encodings.Add(GetEncoded(element));
 		}
-		if (tag == AsnTag.L)
+		if (tag == AsnTag.SetOf)
 		{
 			encodings.Sort(CompareEncodings);
 		}

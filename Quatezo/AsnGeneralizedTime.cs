@@ -11,7 +11,7 @@ internal class AsnGeneralizedTime : IAsnSerializable
 
 	void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	{
-		AsnSerializer.CheckTag(AsnTag.R, tag, constructed);
+		AsnSerializer.CheckTag(AsnTag.GeneralizedTime, tag, constructed);
 	}
 
 	IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
@@ -31,6 +31,6 @@ internal class AsnGeneralizedTime : IAsnSerializable
 
 	void IAsnSerializable.Encode(AsnEncodingContext writer)
 	{
-		writer.WritePrimitive(AsnTag.R, text);
+		writer.WritePrimitive(AsnTag.GeneralizedTime, text);
 	}
 }

@@ -87,7 +87,7 @@ internal class AsnInteger : IAsnSerializable
 
 	void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	{
-		AsnSerializer.CheckTag(AsnTag.C, tag, constructed);
+		AsnSerializer.CheckTag(AsnTag.Integer, tag, constructed);
 	}
 
 	IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
@@ -111,6 +111,6 @@ internal class AsnInteger : IAsnSerializable
 
 	void IAsnSerializable.Encode(AsnEncodingContext writer)
 	{
-		writer.WritePrimitive(AsnTag.C, value);
+		writer.WritePrimitive(AsnTag.Integer, value);
 	}
 }

@@ -35,7 +35,7 @@ internal class AsnObjectIdentifier : IAsnSerializable
 
 	void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	{
-		AsnSerializer.CheckTag(AsnTag.G, tag, constructed);
+		AsnSerializer.CheckTag(AsnTag.ObjectIdentifier, tag, constructed);
 	}
 
 	IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
@@ -103,7 +103,7 @@ internal class AsnObjectIdentifier : IAsnSerializable
 		{
 			WriteArc(contents, arcs[i]);
 		}
-		writer.WritePrimitive(AsnTag.G, contents.ToArray());
+		writer.WritePrimitive(AsnTag.ObjectIdentifier, contents.ToArray());
 	}
 
 	private static void WriteArc(MemoryStream contents, BigInteger arc)

@@ -21,7 +21,7 @@ internal class AsnOctetString : IAsnSerializable
 
 	void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	{
-		AsnSerializer.CheckTag(AsnTag.H, tag, constructed);
+		AsnSerializer.CheckTag(AsnTag.OctetString, tag, constructed);
 	}
 
 	IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
@@ -41,6 +41,6 @@ internal class AsnOctetString : IAsnSerializable
 
 	void IAsnSerializable.Encode(AsnEncodingContext writer)
 	{
-		writer.WritePrimitive(AsnTag.H, value);
+		writer.WritePrimitive(AsnTag.OctetString, value);
 	}
 }

@@ -55,7 +55,7 @@ internal class AsnSerializer : Stream
 	/// </summary>
 	public static void CheckTag(AsnTag expected, AsnTag actual, bool constructed)
 	{
-		if (expected == AsnTag.D)
+		if (expected == AsnTag.Any)
 		{
 			return;
 		}
@@ -63,7 +63,7 @@ internal class AsnSerializer : Stream
 		{
 			throw new CryptographicException(string.Format("Unexpected ASN.1 element: tag {0} expected, tag {1} found.", (int)expected, (int)actual));
 		}
-		if ((expected == AsnTag.M || expected == AsnTag.L) && !constructed)
+		if ((expected == AsnTag.Sequence || expected == AsnTag.SetOf) && !constructed)
 		{
 			throw new CryptographicException("Unexpected ASN.1 element: a primitive encoding where a constructed one is required.");
 		}
@@ -129,7 +129,7 @@ internal class AsnSerializer : Stream
 				bool childConstructed;
 				int childTag;
 				ReadTag(data, ref position, contentEnd, out childKind, out childConstructed, out childTag);
-				int childIndex = childKind == AsnTag.S ? 0x10000 + childTag : untagged++;
+				int childIndex = childKind == AsnTag.ContextSpecific ? 0x10000 + childTag : untagged++;
 				IAsnSerializable child = element.GetElementToParse(childKind, childConstructed, childIndex);
 				position = child == null ? Skip(data, childStart, contentEnd) : Parse(child, data, childStart, contentEnd, childIndex);
 			}
@@ -185,7 +185,7 @@ internal class AsnSerializer : Stream
 			}
 			while ((b & 0x80) != 0);
 		}
-		kind = (first & 0xC0) == 0 ? (AsnTag)tagNumber : AsnTag.S;
+		kind = (first & 0xC0) == 0 ? (AsnTag)tagNumber : AsnTag.ContextSpecific;
 	}
 
 	/// <summary>

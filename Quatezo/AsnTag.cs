@@ -4,37 +4,37 @@
 internal enum AsnTag
 {
 	/// <summary>BOOLEAN</summary>
-	B = 1,
+	Boolean = 1,
 	/// <summary>INTEGER</summary>
-	C = 2,
+	Integer = 2,
 	/// <summary>BIT STRING</summary>
-	E = 3,
+	BitString = 3,
 	/// <summary>OCTET STRING</summary>
-	H = 4,
+	OctetString = 4,
 	/// <summary>OBJECT IDENTIFIER</summary>
-	G = 6,
+	ObjectIdentifier = 6,
 	/// <summary>UTF8String</summary>
-	I = 12,
+	UTF8String = 12,
 	/// <summary>SEQUENCE and SEQUENCE OF</summary>
-	M = 16,
+	Sequence = 16,
 	/// <summary>SET and SET OF</summary>
-	L = 17,
+	SetOf = 17,
 	/// <summary>PrintableString</summary>
-	J = 19,
+	PrintableString = 19,
 	/// <summary>TeletexString (T61)</summary>
-	K = 20,
+	TeletexString = 20,
 	/// <summary>IA5String</summary>
-	P = 22,
+	IA5String = 22,
 	/// <summary>UTCTime</summary>
-	Q = 23,
+	UtcTime = 23,
 	/// <summary>GeneralizedTime</summary>
-	R = 24,
+	GeneralizedTime = 24,
 	/// <summary>UniversalString</summary>
-	O = 28,
+	UniversalString = 28,
 	/// <summary>BMPString</summary>
-	N = 30,
+	BMPString = 30,
 	/// <summary>Any tag (CHOICE, ANY); never on the wire.</summary>
-	D = 0x100,
+	Any = 0x100,
 	/// <summary>A context-specific, application or private tag.</summary>
-	S = 0x200,
+	ContextSpecific = 0x200,
 }

@@ -102,7 +102,7 @@ internal class BaseSocket
 	/// <summary>Connection state.</summary>
 	public virtual SocketStatus GetState()
 	{
-		return socket != null && socket.Connected ? SocketStatus.B : SocketStatus.A;
+		return socket != null && socket.Connected ? SocketStatus.Connected : SocketStatus.NotConnected;
 	}
 
 	/// <summary>

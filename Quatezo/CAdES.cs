@@ -29,7 +29,7 @@ namespace Quatezo
 
         void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
         {
-            AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
+            AsnSerializer.CheckTag(AsnTag.Sequence, tagClass, constructed);
         }
 
         IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
@@ -41,7 +41,7 @@ namespace Quatezo
                     // it is the hash value.
                     if (taggedHash == null)
                     {
-                        algorithm = new SubjectIdentifier(SubjectIdentifierType.B);
+                        algorithm = new SubjectIdentifier(SubjectIdentifierType.IssuerAndSerialNumber);
                         return algorithm.GetElement();
                     }
                     else
@@ -51,7 +51,7 @@ namespace Quatezo
                     }
                 case 65536:
                     taggedHash = new TaggedHash();
-                    return new AsnImplicitTaggedValue(taggedHash, 0, AsnTag.M);
+                    return new AsnImplicitTaggedValue(taggedHash, 0, AsnTag.Sequence);
                 case 1:
                     if (taggedHash == null)
                     {
@@ -85,7 +85,7 @@ namespace Quatezo
             if (taggedHash == null)
                 elements = new IAsnSerializable[] { algorithm.GetElement(), hashValue };
             else
-                elements = new IAsnSerializable[] { new AsnImplicitTaggedValue(taggedHash, 0, AsnTag.M), hashValue };
+                elements = new IAsnSerializable[] { new AsnImplicitTaggedValue(taggedHash, 0, AsnTag.Sequence), hashValue };
 
             writer.EncodeValues(elements);
         }
@@ -105,7 +105,7 @@ namespace Quatezo
 
             void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
             {
-                AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
+                AsnSerializer.CheckTag(AsnTag.Sequence, tagClass, constructed);
             }
 
             IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
@@ -117,12 +117,12 @@ namespace Quatezo
                     case 1:
                         // Tag 1 is the optional element when its class is R and the trailing
                         // element when its class is M.
-                        if (tagClass == AsnTag.R)
+                        if (tagClass == AsnTag.GeneralizedTime)
                         {
                             optionalElement = new AsnGeneralizedTime();
                             return optionalElement;
                         }
-                        else if (tagClass == AsnTag.M)
+                        else if (tagClass == AsnTag.Sequence)
                         {
                             trailingElement = new AsnRawElement();
                             return trailingElement;
@@ -131,7 +131,7 @@ namespace Quatezo
                     case 2:
                         // Tag 2 is accepted as the trailing element only after the optional
                         // element has been read.
-                        if (optionalElement != null && tagClass == AsnTag.M)
+                        if (optionalElement != null && tagClass == AsnTag.Sequence)
                         {
                             trailingElement = new AsnRawElement();
                             return trailingElement;
@@ -165,7 +165,7 @@ namespace Quatezo
                 if (trailingElement != null)
                     elements.Add(trailingElement);
 
-                writer.EncodeValues(AsnTag.M, elements);
+                writer.EncodeValues(AsnTag.Sequence, elements);
             }
         }
     }
@@ -310,7 +310,7 @@ namespace Quatezo
 
         public void Sign()
         {
-            Sign(Quatezo.Security.Cryptography.Pkcs.SigningOptions.A);
+            Sign(Quatezo.Security.Cryptography.Pkcs.SigningOptions.Default);
         }
 
         public void Sign(Quatezo.Security.Cryptography.Pkcs.SigningOptions options)
@@ -326,7 +326,7 @@ namespace Quatezo
 
         public Quatezo.Security.Cryptography.Pkcs.SignatureValidationResult Validate()
         {
-            return Validate(false, Quatezo.Security.Certificates.CertificateVerificationOptions.A);
+            return Validate(false, Quatezo.Security.Certificates.CertificateVerificationOptions.Default);
         }
 
         public Quatezo.Security.Cryptography.Pkcs.SignatureValidationResult Validate(bool verifySignatureOnly, Quatezo.Security.Certificates.CertificateVerificationOptions options)
@@ -351,7 +351,7 @@ namespace Quatezo
 
         void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
         {
-            AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
+            AsnSerializer.CheckTag(AsnTag.Sequence, tagClass, constructed);
         }
 
         IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
@@ -361,10 +361,10 @@ namespace Quatezo
                 case 0:		return version;
                 case 1:		return digestAlgorithms;
                 case 2:		encapsulatedContent = new ContentInfoContainer(); return encapsulatedContent;
-                case 65536:	return new AsnImplicitTaggedValue(certificates, 0, AsnTag.L);
+                case 65536:	return new AsnImplicitTaggedValue(certificates, 0, AsnTag.SetOf);
                 case 65537:
                     crls = new RevocationListCollection();
-                    return new AsnImplicitTaggedValue(crls, 1, AsnTag.L);
+                    return new AsnImplicitTaggedValue(crls, 1, AsnTag.SetOf);
                 case 3:		return signerInfos;
                 default:	break;
             }
@@ -460,14 +460,14 @@ namespace Quatezo
             elements.Add(encapsulatedContent);
 
             if (certificates != null && certificates.Count > 0)
-                elements.Add(new AsnImplicitTaggedValue(certificates, 0, AsnTag.L));
+                elements.Add(new AsnImplicitTaggedValue(certificates, 0, AsnTag.SetOf));
 
             if (crls != null && crls.Count > 0)
-                elements.Add(new AsnImplicitTaggedValue(crls, 1, AsnTag.L));
+                elements.Add(new AsnImplicitTaggedValue(crls, 1, AsnTag.SetOf));
 
             elements.Add(signerInfos);
 
-            writer.EncodeValues(AsnTag.M, elements);
+            writer.EncodeValues(AsnTag.Sequence, elements);
         }
 
         System.IO.Stream CreateDecodingStream()
@@ -545,14 +545,14 @@ namespace Quatezo
                     throw new System.Security.Cryptography.CryptographicException("Some of the signers don't have a signature. Please call the Sign method prior to encoding the data.");
             }
 
-            // With option A the certificate collection is left untouched. Any other option first
-            // calls Clear on the collection. Option B goes no further, while every other
+            // With option Unchanged the certificate collection is left untouched. Any other option first
+            // calls Clear on the collection. Option None goes no further, while every other
             // option then has each signer add its own certificates and CRLs.
-            if (includeOption != CertificateIncludeOption.A && signerInfos.Count > 0)
+            if (includeOption != CertificateIncludeOption.Unchanged && signerInfos.Count > 0)
             {
                 certificates.Clear();
 
-                if (includeOption != CertificateIncludeOption.B)
+                if (includeOption != CertificateIncludeOption.None)
                 {
                     // include the certificates and CRLs of each signer
 
@@ -725,7 +725,7 @@ namespace Quatezo
         /// </summary>
         public SignedData(ContentInfo contentInfo, bool detached)
         {
-            includeOption = CertificateIncludeOption.E;
+            includeOption = CertificateIncludeOption.ExcludeRoot;
             verifier = CertificateResolverFactory.Default;
 
             Reset();

@@ -3,7 +3,7 @@
 /// </summary>
 internal enum CompressorState
 {
-	A,
-	B,
-	C
+	NeedsInput,
+	OutputReady,
+	Finished
 }

@@ -6,7 +6,7 @@ using System;
 internal class CrlDistributionPoints : SetOf, IAsnSerializable
 {
     public CrlDistributionPoints()
-        : base(AsnTag.M)
+        : base(AsnTag.Sequence)
     {
     }
 

@@ -3,9 +3,7 @@
 /// </summary>
 internal enum DataProtectionLevel
 {
-	A = 0,
-	Clear = A,
-	B = 1,
-	Private = B,
-	C = 2
+	Clear = 0,
+	Private = 1,
+	Unknown = 2
 }

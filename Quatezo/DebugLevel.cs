@@ -3,12 +3,9 @@
 /// </summary>
 internal enum DebugLevel
 {
-	A = 0,
-	None = A,
-	Off = A,
-	B = 1,
-	Errors = B,
-	Info = B,
-	C = 2,
-	Verbose = C,
+	None = 0,
+	Off = None,
+	Errors = Info,
+	Info = 1,
+	Verbose = 2,
 }

@@ -32,8 +32,8 @@ internal class DeflateCompressor
 		get
 		{
 			if (outputCount > 0)
-				return CompressorState.B;
-			return (deflater != null ? deflater.IsFinished : inflater.IsFinished) ? CompressorState.C : CompressorState.A;
+				return CompressorState.OutputReady;
+			return (deflater != null ? deflater.IsFinished : inflater.IsFinished) ? CompressorState.Finished : CompressorState.NeedsInput;
 		}
 	}
 
@@ -43,9 +43,9 @@ internal class DeflateCompressor
 		if (deflater != null)
 		{
 			deflater.SetInput(buffer, offset, count);
-			if (flush == FlushMode.B)
+			if (flush == FlushMode.Sync)
 				deflater.Flush();
-			else if (flush == FlushMode.C)
+			else if (flush == FlushMode.Finish)
 				deflater.Finish();
 		}
 		else

@@ -6,7 +6,7 @@ using Quatezo.Security.Cryptography.Pkcs;
 internal class DigestAlgorithmIdentifiers : SetOf, IAsnSerializable
 {
     public DigestAlgorithmIdentifiers()
-        : base(AsnTag.L)
+        : base(AsnTag.SetOf)
     {
     }
 

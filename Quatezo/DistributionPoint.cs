@@ -36,7 +36,7 @@ internal class DistributionPoint : IAsnSerializable
 
     void IAsnSerializable.Parse(AsnTag tag, bool constructed, int tagNumber)
     {
-        AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+        AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ internal class DistributionPointName : IAsnSerializable
     IAsnSerializable current;
 
     /// <summary>
-    /// Returns the first value of kind C in the full name, or null when there is no full name or no
+    /// Returns the first value of kind Uri in the full name, or null when there is no full name or no
     /// such value.
     /// </summary>
     public string Uri
@@ -24,7 +24,7 @@ internal class DistributionPointName : IAsnSerializable
             if (fullName == null)
                 return null;
 
-            string[] uris = fullName.GetNames(GeneralNameType.C);
+            string[] uris = fullName.GetNames(GeneralNameType.Uri);
             if (uris.Length == 0)
                 return null;
             return uris[0];
@@ -34,13 +34,13 @@ internal class DistributionPointName : IAsnSerializable
             // Clearing the other choice makes the encoder write the full name.
             relativeName = null;
             fullName = new GeneralNames();
-            fullName.Add(value, GeneralNameType.C);
+            fullName.Add(value, GeneralNameType.Uri);
         }
     }
 
     void IAsnSerializable.Parse(AsnTag tag, bool constructed, int tagNumber)
     {
-        AsnSerializer.CheckTag(AsnTag.D, tag, constructed);
+        AsnSerializer.CheckTag(AsnTag.Any, tag, constructed);
         // The choice comes from the tag number; the tag passed on is replaced with the kind the
         // chosen child is built for.
         int choice = tagNumber;
@@ -48,12 +48,12 @@ internal class DistributionPointName : IAsnSerializable
         {
             case FullNameChoice:
                 current = fullName = new GeneralNames();
-                tag = AsnTag.M;
+                tag = AsnTag.Sequence;
                 break;
 
             case RelativeNameChoice:
                 current = relativeName = new AsnRawElement();
-                tag = AsnTag.L;
+                tag = AsnTag.SetOf;
                 break;
 
             default:

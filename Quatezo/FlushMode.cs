@@ -3,7 +3,7 @@
 /// </summary>
 internal enum FlushMode
 {
-	A,
-	B,
-	C
+	None,
+	Sync,
+	Finish
 }

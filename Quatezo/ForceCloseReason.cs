@@ -3,24 +3,14 @@
 /// </summary>
 internal enum ForceCloseReason
 {
-	A,
-	ControlConnectionClosed = A,
-	B,
-	ControlConnectionFailed = B,
-	C,
-	ControlConnectionReuse = C,
-	D,
-	UnableToAbort = D,
-	E,
-	LocalIntervention = E,
-	F,
-	ReadModeFinalGet = F,
-	J,
-	WriteModePrematureReply = J,
-	K,
-	WriteModeUnexpectedReply = K,
-	M,
-	WriteModeServerError = M,
-	N,
-	StreamClosed = N
+	ControlConnectionClosed = 0,
+	ControlConnectionFailed = 1,
+	ControlConnectionReuse = 2,
+	UnableToAbort = 3,
+	LocalIntervention = 4,
+	ReadModeFinalGet = 5,
+	WriteModePrematureReply = 6,
+	WriteModeUnexpectedReply = 7,
+	WriteModeServerError = 8,
+	StreamClosed = 9
 }

@@ -40,7 +40,7 @@ class FtpDownloadStream : FtpStreamBase
             if (m_clonedResponse.Group != 1) {
                 
                 m_clonedResponse = response;
-                ForceClose(ForceCloseReason.K);
+                ForceClose(ForceCloseReason.WriteModeUnexpectedReply);
                 throw new FtpException(m_clonedResponse);
             }
 
@@ -48,7 +48,7 @@ class FtpDownloadStream : FtpStreamBase
 	        
             if (m_clonedResponse.Group != 1 && m_clonedResponse.Group != 2) {
                 
-                ForceClose(ForceCloseReason.M);
+                ForceClose(ForceCloseReason.WriteModeServerError);
                 throw new FtpException(m_clonedResponse);
             }
 	    }

@@ -10,9 +10,9 @@ using System;
 internal enum FtpSessionOptions
 {
 	None = 0,
-	E = 1,
-	H = 2,
-	L = 4,
+	IgnoreMoreTlsErrorsOnReinitialize = 1,
+	CheckCommandTimeoutDuringTransfer = 2,
+	KeepPrivatePassiveAddress = 4,
 	ReadPendingResponses = 8,
 	DebugInterceptStream2 = 16
 }

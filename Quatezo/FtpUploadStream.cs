@@ -125,7 +125,7 @@ class FtpUploadStream : FtpStreamBase
             // before all data was sent.
             if (response != null) {
                 
-                ForceClose(ForceCloseReason.J);
+                ForceClose(ForceCloseReason.WriteModePrematureReply);
 
                 if (response.Group == 2)
                     throw new FtpException(FtpMessages.PrematureSuccessResponse, FtpExceptionStatus.OperationFailed);

@@ -4,7 +4,7 @@
 internal enum GeneralNameType
 {
 	/// <summary>dNSName</summary>
-	B = 2,
+	DnsName = 2,
 	/// <summary>uniformResourceIdentifier</summary>
-	C = 6,
+	Uri = 6,
 }

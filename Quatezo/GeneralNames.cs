@@ -3,7 +3,7 @@ using System.Text;
 
 internal class GeneralNames : SetOf, IAsnSerializable
 {
-    internal GeneralNames() : base(AsnTag.M) {
+    internal GeneralNames() : base(AsnTag.Sequence) {
     }
 
     /// <summary>
@@ -14,14 +14,14 @@ internal class GeneralNames : SetOf, IAsnSerializable
         if (index != 0x00010001 && index != 0x00010002 && index != 0x00010006)
             return null;
 
-        IAsnSerializable name = new AsnImplicitTaggedValue(new AsnCharacterString(), index - 0x00010000, AsnTag.P);
+        IAsnSerializable name = new AsnImplicitTaggedValue(new AsnCharacterString(), index - 0x00010000, AsnTag.IA5String);
         Add(name);
         return name;
     }
 
     public void Add(string name, GeneralNameType type) {
         // Characters outside ASCII become '?' under Encoding.ASCII.
-        Add(new AsnImplicitTaggedValue(new AsnCharacterString(AsnTag.P, Encoding.ASCII.GetBytes(name)), (int)type, AsnTag.P));
+        Add(new AsnImplicitTaggedValue(new AsnCharacterString(AsnTag.IA5String, Encoding.ASCII.GetBytes(name)), (int)type, AsnTag.IA5String));
     }
 
     /// <summary>

@@ -302,7 +302,7 @@ class ImapConnection
             #region Ensure there is data to read
 
             // Wait until data is available unless decompressed data is already pending.
-            if (_decompressor == null || _decompressor.State != CompressorState.B)
+            if (_decompressor == null || _decompressor.State != CompressorState.OutputReady)
             {
                 while (true)
                 {
@@ -341,7 +341,7 @@ class ImapConnection
 
             // Compressed input is fed until the decompressor has output or the socket returns zero
             // bytes.
-            if (_decompressor.State == CompressorState.A)
+            if (_decompressor.State == CompressorState.NeedsInput)
             {
                 while (true)
                 {
@@ -359,9 +359,9 @@ class ImapConnection
                         break;
                     }
 
-                    _decompressor.Feed(_compressedBuffer, 0, receivedBytes, FlushMode.A);
+                    _decompressor.Feed(_compressedBuffer, 0, receivedBytes, FlushMode.None);
 
-                    if (_decompressor.State != CompressorState.A)
+                    if (_decompressor.State != CompressorState.NeedsInput)
                     {
                         break;
                     }
@@ -372,10 +372,10 @@ class ImapConnection
 
             switch (_decompressor.State)
             {
-                case CompressorState.B:
+                case CompressorState.OutputReady:
                     receivedBytes = _decompressor.Drain(buffer, offset, count);
                     break;
-                case CompressorState.A:
+                case CompressorState.NeedsInput:
                     receivedBytes = 0;
                     break;
                 // Any other state ends compression for reading; the loop restarts and later reads
@@ -409,11 +409,11 @@ class ImapConnection
             return;
         }
 
-        _compressor.Feed(buffer, offset, count, FlushMode.B);
+        _compressor.Feed(buffer, offset, count, FlushMode.Sync);
 
         // Output is drained in chunks of BufferSize / 8 (4096 bytes) until the compressor stops
         // reporting pending data.
-        while (_compressor.State == CompressorState.B)
+        while (_compressor.State == CompressorState.OutputReady)
         {
             int length = _compressor.Drain(_compressOutputBuffer, 0, _compressOutputBuffer.Length);
             SendCore(_compressOutputBuffer, 0, length);

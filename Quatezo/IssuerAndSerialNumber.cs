@@ -29,7 +29,7 @@
 
                         void IAsnSerializable.Parse (AsnTag tag, bool constructed, int index)
         {
-            AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+            AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
         }
 
                         /// <summary>
@@ -82,6 +82,6 @@
                         void IAsnSerializable.Encode (AsnEncodingContext writer)
         {
             // write out the elements in the correct order.
-            writer.EncodeValues(AsnTag.M, issuer, serialNumber);
+            writer.EncodeValues(AsnTag.Sequence, issuer, serialNumber);
         }
     }

@@ -32,18 +32,18 @@
                         /// </summary>
                         void IAsnSerializable.Parse (AsnTag tag, bool constructed, int index)
         {
-            AsnSerializer.CheckTag(AsnTag.D, tag, constructed);
+            AsnSerializer.CheckTag(AsnTag.Any, tag, constructed);
             switch (index) {
                 case 0x00000000:
                     choice = issuerAndSerialNumber = new IssuerAndSerialNumber();
                     break;
                 case 0x00010000:
                     subjectKeyIdentifier = new AsnOctetString();
-                    choice = new AsnImplicitTaggedValue(subjectKeyIdentifier, 0, AsnTag.H);
+                    choice = new AsnImplicitTaggedValue(subjectKeyIdentifier, 0, AsnTag.OctetString);
                     break;
                 case 0x00010001:
                     originatorKey = new OriginatorPublicKey();
-                    choice = new AsnImplicitTaggedValue(originatorKey, 1, AsnTag.M);
+                    choice = new AsnImplicitTaggedValue(originatorKey, 1, AsnTag.Sequence);
                     break;
                 default:
                     choice = AsnIgnoredElement.Value;

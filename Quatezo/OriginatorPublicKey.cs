@@ -19,7 +19,7 @@ using Quatezo.Security.Cryptography.Pkcs;
 
                         void IAsnSerializable.Parse (AsnTag tag, bool constructed, int index)
         {
-            AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+            AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
         }
 
                         /// <summary>
@@ -62,6 +62,6 @@ using Quatezo.Security.Cryptography.Pkcs;
                         void IAsnSerializable.Encode (AsnEncodingContext writer)
         {
             // write out the elements in the correct order.
-            writer.EncodeValues(AsnTag.M, algorithm, publicKey);
+            writer.EncodeValues(AsnTag.Sequence, algorithm, publicKey);
         }
     }

@@ -28,7 +28,7 @@ internal class OuterContentInfo : IAsnSerializable
 
 	void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	{
-		AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+		AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 	}
 
 	/// <summary>

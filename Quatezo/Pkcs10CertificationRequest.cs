@@ -100,7 +100,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
 
         switch (signatureAlgorithm.GetKeyAlgorithm())
         {
-            case KeyAlgorithm.B:
+            case KeyAlgorithm.Rsa:
                 RSAParameters rsaParameters = reqInfo.PublicKeyInfo.GetRsaParameters();
                 if (!SecuritySettings.FipsAlgorithmsOnly)
                 {
@@ -122,7 +122,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
                 }
                 break;
 
-            case KeyAlgorithm.C:
+            case KeyAlgorithm.Dsa:
                 DSAParameters dsaParameters = reqInfo.PublicKeyInfo.GetDsaParameters();
                 if (!SecuritySettings.FipsAlgorithmsOnly)
                 {
@@ -207,7 +207,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
         GeneralNames altNames = new GeneralNames();
         AsnSerializer.Deserialize(altNames, extension.Value);
         System.Collections.ArrayList namesList = new System.Collections.ArrayList();
-        foreach (string str in altNames.GetNames(GeneralNameType.B))
+        foreach (string str in altNames.GetNames(GeneralNameType.DnsName))
         {
             namesList.Add(str);
         }
@@ -227,7 +227,7 @@ internal class Pkcs10CertificationRequest : IAsnSerializable
     }
     void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Decode
     {
-        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging);
+        AsnSerializer.CheckTag(AsnTag.Sequence, antecedent, explicitTagging);
     }
     IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Create child Element
     {

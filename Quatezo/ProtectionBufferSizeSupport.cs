@@ -4,6 +4,6 @@
 internal enum ProtectionBufferSizeSupport
 {
 	A,
-	B,
-	C
+	NotSupported,
+	Unknown
 }

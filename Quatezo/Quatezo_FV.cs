@@ -5,5 +5,5 @@ internal enum Quatezo_FV
 {
 	A,
 	B,
-	C
+	Unknown
 }

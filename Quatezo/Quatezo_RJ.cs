@@ -237,11 +237,11 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
         switch (message.Quatezo_JAA) {
             case Quatezo_KJ.A: // HelloRequest
-                _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
                 break;
             case Quatezo_KJ.B: { // ClientHello
                     _clientHello = (Quatezo_AJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     byte[] sessionId = null;
                     int sessionCipher = -1;
@@ -255,7 +255,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                             _resumed = true;
                             sessionId = _session.Quatezo_UTE;
                             sessionCipher = _session.Quatezo_SUE;
-                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, DebugLevel.B);
+                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, DebugLevel.Info);
                         }
                     }
 
@@ -278,7 +278,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     _serverHello = new Quatezo_BJ(Quatezo_WOD, _clientHello, sessionCipher, sessionId);
                     SendProtocolMessage(_serverHello);
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.B, DebugLevel.C, _serverHello);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.B, DebugLevel.Verbose, _serverHello);
                     Quatezo_WRE();
 
                     // An abbreviated handshake sends ChangeCipherSpec and Finished at once, with
@@ -297,7 +297,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         Quatezo_WI resumedChangeCipherSpec = new Quatezo_WI();
                         SendProtocolMessage(resumedChangeCipherSpec);
-                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, resumedChangeCipherSpec);
+                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.Verbose, resumedChangeCipherSpec);
                         Quatezo_WRE();
 
                         // The hash is spent once it is used for Finished. Its field is set to
@@ -307,7 +307,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         _localFinishedHash = null;
 
                         Quatezo_IJ resumedFinished = new Quatezo_IJ(resumedVerifyData);
-                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, resumedFinished);
+                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.Verbose, resumedFinished);
                         SendProtocolMessage(resumedFinished);
                         Quatezo_WRE();
                         break;
@@ -317,7 +317,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                     if (_serverHello.Quatezo_A7A.Quatezo_XSE != Quatezo_DK.E) {
                         _serverCertificate = new Quatezo_CJ(Quatezo_WOD.Quatezo_XB);
                         SendProtocolMessage(_serverCertificate);
-                        _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, DebugLevel.C, _serverCertificate);
+                        _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, DebugLevel.Verbose, _serverCertificate);
                         Quatezo_WRE();
                     }
 
@@ -356,30 +356,30 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     if (_serverKeyExchange != null) {
                         SendProtocolMessage(_serverKeyExchange);
-                        _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.B, DebugLevel.C, _serverKeyExchange);
+                        _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.B, DebugLevel.Verbose, _serverKeyExchange);
                         Quatezo_WRE();
                     }
 
                     if (Quatezo_WOD.Quatezo_VUE != Quatezo_GK.A) {
                         Quatezo_EJ certificateRequest = new Quatezo_EJ(Quatezo_WOD.Quatezo_WUE);
                         SendProtocolMessage(certificateRequest);
-                        _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.B, DebugLevel.C, certificateRequest);
+                        _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.B, DebugLevel.Verbose, certificateRequest);
                         Quatezo_WRE();
                     }
 
                     _serverHelloDone = new Quatezo_GJ();
                     SendProtocolMessage(_serverHelloDone);
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.B, DebugLevel.C, _serverHelloDone);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.B, DebugLevel.Verbose, _serverHelloDone);
                     Quatezo_WRE();
                 }
                 break;
             case Quatezo_KJ.C: { // ServerHello
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a client.", "ServerHello"));
                 }
             case Quatezo_KJ.D: { // Certificate
                     _clientCertificate = (Quatezo_CJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     if (Quatezo_WOD.Quatezo_VUE == Quatezo_GK.A) {
                         throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage);
@@ -394,7 +394,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                 break;
             case Quatezo_KJ.I: { // ClientKeyExchange
                     _clientKeyExchange = (Quatezo_HJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     // Quatezo_GK.C requires a client certificate; a client that sent none is
                     // refused here.
@@ -471,7 +471,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                 }
                 break;
             case Quatezo_KJ.H: { // CertificateVerify
-                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     Quatezo_DJ certificateVerify = (Quatezo_DJ)message;
 
@@ -493,7 +493,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
             case Quatezo_KJ.J: { // Finished
                     Quatezo_IJ finished = (Quatezo_IJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     // A receive cipher that is still waiting means the peer's ChangeCipherSpec has
                     // not been applied, so this Finished arrived without encryption.
@@ -523,7 +523,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         Quatezo_WI changeCipherSpec = new Quatezo_WI();
                         SendProtocolMessage(changeCipherSpec);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, changeCipherSpec);
+                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.Verbose, changeCipherSpec);
                         Quatezo_WRE();
 
                         UpdateHandshakeHashes(buffer, offset, count);
@@ -535,7 +535,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         finished = new Quatezo_IJ(verifyData);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, finished);
+                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.Verbose, finished);
                         SendProtocolMessage(finished);
 
                         Quatezo_WRE();
@@ -558,7 +558,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                 }
                 break;
             default: {
-                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, DebugLevel.B, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, DebugLevel.Info, buffer, offset, count);
                 }
                 break;
         }
@@ -580,18 +580,18 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
         switch (message.Quatezo_JAA) {
             case Quatezo_KJ.A: { // HelloRequest
-                    _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.HelloRequest, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
                     Quatezo_YQE();
                 }
                 break;
             case Quatezo_KJ.B: { // ClientHello
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a server.", "ClientHello"));
                 }
             case Quatezo_KJ.C: { // ServerHello
                     _serverHello = (Quatezo_BJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHello, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     // A server version different from the one offered must still be allowed by the
                     // local settings; any unknown value is fatal.
@@ -627,7 +627,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         // client then derives keys from the cached master secret, and the server
                         // sends Finished first.
                         if (Quatezo_XH.Quatezo_E3C(_clientHello.Quatezo_ALE, _serverHello.Quatezo_ALE)) { // We can have resumed the session
-                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, DebugLevel.B); // Resuming cached session....
+                            _owner.Quatezo_BRE(Quatezo_HI.ResumingCachedSession, Quatezo_II.A, DebugLevel.Info); // Resuming cached session....
 
                             // Server used cached session (client session|connection was freed)
                             _serverCertificate = _session.Quatezo_XTE;
@@ -653,23 +653,23 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, "Received unexpected Certificate while negotiating anonymous cipher.");
                     }
 
-                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
                 }
                 break;
             case Quatezo_KJ.E: { // ServerKeyExchange
                     _serverKeyExchange = (Quatezo_FJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerKeyExchange, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
                 }
                 break;
             case Quatezo_KJ.F: { // CertificateRequest
                     _certificateRequest = (Quatezo_EJ)message;
-                    _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.CertificateRequest, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
                 }
                 break;
             case Quatezo_KJ.G: { // ServerHello done
                     _serverHelloDone = (Quatezo_GJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ServerHelloDone, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     Quatezo_DK keyExchangeAlgorithm = _serverHello.Quatezo_A7A.Quatezo_XSE;
 
@@ -781,11 +781,11 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         // list.
                         if (_clientCertificate.Quatezo_HAD.Quatezo_Z9C > 0 || _serverHello.Quatezo_ZME >= Tls10Version) {
                             SendProtocolMessage(_clientCertificate);
-                            _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, DebugLevel.C, _clientCertificate);
+                            _owner.Quatezo_BRE(Quatezo_HI.Certificate, Quatezo_II.B, DebugLevel.Verbose, _clientCertificate);
                         } else {
                             Quatezo_VI noCertificateAlert = new Quatezo_VI(Quatezo_MJ.Warning, Quatezo_LJ.NoCertificate);
                             SendProtocolMessage(noCertificateAlert);
-                            _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.B, DebugLevel.C, (Quatezo_UI)noCertificateAlert);
+                            _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.B, DebugLevel.Verbose, (Quatezo_UI)noCertificateAlert);
                         }
 
                         Quatezo_WRE();
@@ -801,7 +801,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         _clientKeyExchange = new Quatezo_HJ(_serverHello.Quatezo_ZME, dhPublicValue, dhSharedSecret);
                     }
                     SendProtocolMessage(_clientKeyExchange);
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.B, DebugLevel.C, _clientKeyExchange);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.B, DebugLevel.Verbose, _clientKeyExchange);
 
                     _keyMaterial = new Quatezo_NJ(_serverHello.Quatezo_A7A, Quatezo_ZJ.C, _clientHello.Quatezo_OSD, _serverHello.Quatezo_OSD);
                     _keyMaterial.Quatezo_IOE(_clientKeyExchange.Quatezo_OSD);
@@ -819,7 +819,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         var certificateVerify = new Quatezo_DJ(signature);
                         SendProtocolMessage(certificateVerify);
-                        _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.B, DebugLevel.C, certificateVerify);
+                        _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.B, DebugLevel.Verbose, certificateVerify);
                     }
 
                     // The new keys are staged only after ClientKeyExchange and CertificateVerify
@@ -829,32 +829,32 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                     var changeCipherSpec = new Quatezo_WI();
                     SendProtocolMessage(changeCipherSpec);
-                    _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, (Quatezo_UI)changeCipherSpec);
+                    _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.Verbose, (Quatezo_UI)changeCipherSpec);
 
                     var verifyData = _keyMaterial.Quatezo_LPE(_localFinishedHash, Quatezo_ZJ.C);
                     _localFinishedHash.Clear();
                     _localFinishedHash = null;
 
                     var finished = new Quatezo_IJ(verifyData);
-                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, finished);
+                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.Verbose, finished);
                     SendProtocolMessage(finished);
                     Quatezo_WRE();
                 }
                 break;
             case Quatezo_KJ.H: { // CertificateVerify
-                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.CertificateVerify, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a server.", "CertificateVerify"));
                 }
             case Quatezo_KJ.I: { // ClientKeyExchange
-                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.ClientKeyExchange, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, string.Format("Received {0} from a server.", "ClientKeyExchange"));
                 }
             case Quatezo_KJ.J: { // Finished
                     Quatezo_IJ finished = (Quatezo_IJ)message;
 
-                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, DebugLevel.C, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.C, DebugLevel.Verbose, buffer, offset, count);
 
                     if (Quatezo_RQE != null || Quatezo_GOE == Quatezo_AI.Quatezo_AKE) {
                         throw new Quatezo.Net.TlsSslException(Quatezo_LJ.UnexpectedMessage, "Received Finished, but the preceeding ChangeCipherSpec was missing.");
@@ -876,7 +876,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                         var changeCipherSpec = new Quatezo_WI();
                         SendProtocolMessage(changeCipherSpec);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.C, changeCipherSpec);
+                        _owner.Quatezo_BRE(Quatezo_HI.ChangeCipherSpec, Quatezo_II.B, DebugLevel.Verbose, changeCipherSpec);
                         Quatezo_WRE();
 
                         verifyData = _keyMaterial.Quatezo_LPE(_localFinishedHash, Quatezo_ZJ.C);
@@ -886,7 +886,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
 
                         finished = new Quatezo_IJ(verifyData);
 
-                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.C, finished);
+                        _owner.Quatezo_BRE(Quatezo_HI.Finished, Quatezo_II.B, DebugLevel.Verbose, finished);
                         SendProtocolMessage(finished);
 
                         Quatezo_WRE();
@@ -899,7 +899,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
                 }
                 break;
             default: {
-                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, DebugLevel.B, buffer, offset, count);
+                    _owner.Quatezo_BRE(Quatezo_HI.UnknownHandshakeMessage, Quatezo_II.C, DebugLevel.Info, buffer, offset, count);
                 }
                 break;
         }
@@ -908,7 +908,7 @@ internal class Quatezo_RJ : Quatezo_PJ {
     protected override void Quatezo_XQE(byte[] buffer, int offset, int count) {
         // Alerts are two bytes: the level, then the description.
         Quatezo_VI alert = new Quatezo_VI(buffer[offset], buffer[offset + 1]);
-        _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.C, DebugLevel.B, buffer, offset, count);
+        _owner.Quatezo_BRE(Quatezo_HI.Alert, Quatezo_II.C, DebugLevel.Info, buffer, offset, count);
 
         // Every fatal alert ends the connection. Among warnings, only CloseNotify is acted on.
         if (alert.Quatezo_RKE == (byte)Quatezo_MJ.Fatal) {
@@ -1004,10 +1004,10 @@ internal class Quatezo_RJ : Quatezo_PJ {
             clientHelloSent = true;
         }
 
-        _owner.Quatezo_BRE(Quatezo_HI.Negotiating, Quatezo_II.A, DebugLevel.B);
+        _owner.Quatezo_BRE(Quatezo_HI.Negotiating, Quatezo_II.A, DebugLevel.Info);
 
         if (clientHelloSent) {
-            _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.B, DebugLevel.C, _clientHello);
+            _owner.Quatezo_BRE(Quatezo_HI.ClientHello, Quatezo_II.B, DebugLevel.Verbose, _clientHello);
         }
 
         Quatezo_WRE();

@@ -77,7 +77,7 @@ internal class Rc2CbcParameter : IAsnSerializable
 
     void IAsnSerializable.Parse(AsnTag tag, bool constructed, int tagNumber)
     {
-        AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+        AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
     }
 
     /// <summary>

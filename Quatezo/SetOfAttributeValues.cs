@@ -4,7 +4,7 @@
 internal class SetOfAttributeValues : SetOf, IAsnSerializable
 {
     internal SetOfAttributeValues()
-        : base(AsnTag.L)
+        : base(AsnTag.SetOf)
     {
     }
 

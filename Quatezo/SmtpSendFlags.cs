@@ -4,9 +4,9 @@
 [System.Flags]
 internal enum SmtpSendFlags
 {
-	A = 0,
+	None = 0,
 	/// <summary>AllowNullSender: an empty sender goes as MAIL FROM:&lt;&gt;.</summary>
-	B = 1,
+	AllowNullSender = 1,
 	/// <summary>SendWithNoBuffer.</summary>
-	C = 2
+	SendWithNoBuffer = 2
 }

@@ -3,7 +3,6 @@
 /// </summary>
 internal enum SocketStatus
 {
-	A = 0,
-	B = 1,
-	Connected = B
+	NotConnected = 0,
+	Connected = 1
 }

@@ -13,19 +13,19 @@ internal class SubjectIdentifier
 
 	public SubjectIdentifier(IssuerAndSerialNumber issuerAndSerial)
 	{
-		kind = SubjectIdentifierType.B;
+		kind = SubjectIdentifierType.IssuerAndSerialNumber;
 		issuerAndSerialNumber = issuerAndSerial;
 	}
 
 	public SubjectIdentifier(AsnOctetString keyIdentifier)
 	{
-		kind = SubjectIdentifierType.C;
+		kind = SubjectIdentifierType.SubjectKeyIdentifier;
 		subjectKeyIdentifier = keyIdentifier;
 	}
 
 	public SubjectIdentifier(OriginatorPublicKey originatorPublicKey)
 	{
-		kind = SubjectIdentifierType.A;
+		kind = SubjectIdentifierType.OriginatorPublicKey;
 		originatorKey = originatorPublicKey;
 	}
 
@@ -37,10 +37,10 @@ internal class SubjectIdentifier
 		this.kind = kind;
 		switch (kind)
 		{
-			case SubjectIdentifierType.B:
+			case SubjectIdentifierType.IssuerAndSerialNumber:
 				issuerAndSerialNumber = new IssuerAndSerialNumber();
 				break;
-			case SubjectIdentifierType.C:
+			case SubjectIdentifierType.SubjectKeyIdentifier:
 				subjectKeyIdentifier = new AsnOctetString();
 				break;
 			default:
@@ -55,12 +55,12 @@ internal class SubjectIdentifier
 	{
 		switch (kind)
 		{
-			case SubjectIdentifierType.B:
+			case SubjectIdentifierType.IssuerAndSerialNumber:
 				return issuerAndSerialNumber;
-			case SubjectIdentifierType.C:
-				return new AsnImplicitTaggedValue(subjectKeyIdentifier, 0, AsnTag.H);
+			case SubjectIdentifierType.SubjectKeyIdentifier:
+				return new AsnImplicitTaggedValue(subjectKeyIdentifier, 0, AsnTag.OctetString);
 			default:
-				return new AsnImplicitTaggedValue(originatorKey, 1, AsnTag.M);
+				return new AsnImplicitTaggedValue(originatorKey, 1, AsnTag.Sequence);
 		}
 	}
 

@@ -4,9 +4,9 @@
 internal enum SubjectIdentifierType
 {
 	/// <summary>Another kind (an originator public key).</summary>
-	A,
+	OriginatorPublicKey,
 	/// <summary>Issuer and serial number.</summary>
-	B,
+	IssuerAndSerialNumber,
 	/// <summary>Subject key identifier.</summary>
-	C,
+	SubjectKeyIdentifier,
 }

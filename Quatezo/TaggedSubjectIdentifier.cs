@@ -10,12 +10,12 @@
 
                         public TaggedSubjectIdentifier(IssuerAndSerialNumber issuerAndSerial) {
             issuerAndSerialNumber = issuerAndSerial;
-            choice = new AsnImplicitTaggedValue(issuerAndSerialNumber, 0, AsnTag.M);
+            choice = new AsnImplicitTaggedValue(issuerAndSerialNumber, 0, AsnTag.Sequence);
         }
 
                         public TaggedSubjectIdentifier(AsnOctetString keyIdentifier) {
             subjectKeyIdentifier = keyIdentifier;
-            choice = new AsnImplicitTaggedValue(subjectKeyIdentifier, 2, AsnTag.H);
+            choice = new AsnImplicitTaggedValue(subjectKeyIdentifier, 2, AsnTag.OctetString);
         }
 
                         /// <summary>
@@ -39,11 +39,11 @@
             switch (tag) {
                 case 0x00010000:
                     issuerAndSerialNumber = new IssuerAndSerialNumber();
-                    choice = new AsnImplicitTaggedValue(issuerAndSerialNumber, 0, AsnTag.M);
+                    choice = new AsnImplicitTaggedValue(issuerAndSerialNumber, 0, AsnTag.Sequence);
                     break;
                 case 0x00010002:
                     subjectKeyIdentifier = new AsnOctetString();
-                    choice = new AsnImplicitTaggedValue(subjectKeyIdentifier, 2, AsnTag.H);
+                    choice = new AsnImplicitTaggedValue(subjectKeyIdentifier, 2, AsnTag.OctetString);
                     break;
                 default:
                     choice = AsnIgnoredElement.Value;

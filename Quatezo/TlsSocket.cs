@@ -71,12 +71,12 @@ internal class TlsSocket : BaseSocket
 			host = remote == null ? "" : remote.Address.ToString();
 		}
 
-		OnDebug(DebugLevel.B, "Negotiating TLS with " + host + ".");
+		OnDebug(DebugLevel.Info, "Negotiating TLS with " + host + ".");
 		ssl = new SslStream(new SocketStream(this), false, (sender, certificate, chain, errors) => {
 			bool accepted = parameters.ValidateCertificate != null
 				? parameters.ValidateCertificate(sender, certificate, chain, errors)
 				: errors == SslPolicyErrors.None;
-			OnDebug(DebugLevel.B, string.Format("Server certificate {0}: {1}, {2}.", certificate == null ? "(none)" : certificate.Subject, errors, accepted ? "accepted" : "rejected"));
+			OnDebug(DebugLevel.Info, string.Format("Server certificate {0}: {1}, {2}.", certificate == null ? "(none)" : certificate.Subject, errors, accepted ? "accepted" : "rejected"));
 			return accepted;
 		});
 		IAsyncResult handshake = ssl.BeginAuthenticateAsClient(host, parameters.ClientCertificates, parameters.Protocols, false, null, null);
@@ -88,7 +88,7 @@ internal class TlsSocket : BaseSocket
 			throw new TimeoutException("The TLS handshake timed out.");
 		}
 		ssl.EndAuthenticateAsClient(handshake);
-		OnDebug(DebugLevel.B, string.Format("TLS negotiated: {0}, {1}.", ssl.SslProtocol, ssl.CipherAlgorithm));
+		OnDebug(DebugLevel.Info, string.Format("TLS negotiated: {0}, {1}.", ssl.SslProtocol, ssl.CipherAlgorithm));
 	}
 
 	bool ReadCompleted(int microSeconds)
@@ -140,7 +140,7 @@ internal class TlsSocket : BaseSocket
 	/// <summary>Sends the TLS close alert and leaves the socket under it open, for the plain protocol to go on.</summary>
 	public void StopSecure()
 	{
-		OnDebug(DebugLevel.B, "Closing TLS.");
+		OnDebug(DebugLevel.Info, "Closing TLS.");
 		ssl.ShutdownAsync().Wait(Timeout > 0 ? Timeout : -1);
 	}
 
@@ -149,7 +149,7 @@ internal class TlsSocket : BaseSocket
 	{
 		try
 		{
-			if (ssl != null && ssl.IsAuthenticated && inner.GetState() == SocketStatus.B)
+			if (ssl != null && ssl.IsAuthenticated && inner.GetState() == SocketStatus.Connected)
 				StopSecure();
 		}
 		catch (Exception)

@@ -1,5 +1,5 @@
 internal class X509AttributeSet : SetOf, IAsnSerializable {
-    internal X509AttributeSet() : base(AsnTag.M) {
+    internal X509AttributeSet() : base(AsnTag.Sequence) {
     }
 
     IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) {

@@ -16,7 +16,7 @@ namespace Quatezo.Net
     public partial class Ftp : FileSystem, IRemoteFileSystem
     {
         private Encoding commandEncoding = Encoding.Default;
-        internal global::FtpSessionOptions sessionOptions = global::FtpSessionOptions.H;
+        internal global::FtpSessionOptions sessionOptions = global::FtpSessionOptions.CheckCommandTimeoutDuringTransfer;
 
         public Ftp()
         {
@@ -259,7 +259,7 @@ namespace Quatezo.Net
                     Monitor.Exit(syncRoot);
             }
             if (disposing)
-                ForceClose(global::ForceCloseReason.A);
+                ForceClose(global::ForceCloseReason.ControlConnectionClosed);
             else
                 ResetSession();
             base.Dispose(disposing);
@@ -312,17 +312,17 @@ namespace Quatezo.Net
                 pendingNoopCount = 0;
                 detectedServerType = FtpServerType.GenericFtp;
                 sslTestTimeout = 0;
-                Quatezo_IRI = global::Quatezo_FV.C;
-                Quatezo_JRI = global::Quatezo_FV.C;
-                Quatezo_ORI = global::Quatezo_FV.C;
+                Quatezo_IRI = global::Quatezo_FV.Unknown;
+                Quatezo_JRI = global::Quatezo_FV.Unknown;
+                Quatezo_ORI = global::Quatezo_FV.Unknown;
                 preTransferAllowed = true;
                 Quatezo_QOC = null;
                 connectedPort = 0;
                 loggedInUser = null;
                 controlConnectionSecured = false;
-                dataProtectionLevel = global::DataProtectionLevel.C;
+                dataProtectionLevel = global::DataProtectionLevel.Unknown;
                 Quatezo_P2D = null;
-                protectionBufferSizeSupport = global::ProtectionBufferSizeSupport.C;
+                protectionBufferSizeSupport = global::ProtectionBufferSizeSupport.Unknown;
                 Quatezo_ITE = null;
                 sessionSecurityMode = SecurityMode.None;
                 responseDecryptor = null;
@@ -357,7 +357,7 @@ namespace Quatezo.Net
                 i = Environment.TickCount - lastActivityTick;
                 // The command timeout is checked while no transfer is running, or always when this
                 // flag bit is set. A value of 0 or less disables it.
-                if ((object)runningTransfer == null || ((sessionOptions & global::FtpSessionOptions.H) != 0))
+                if ((object)runningTransfer == null || ((sessionOptions & global::FtpSessionOptions.CheckCommandTimeoutDuringTransfer) != 0))
                 {
                     if (commandTimeout > 0 && i > commandTimeout)
                     {
@@ -479,12 +479,12 @@ namespace Quatezo.Net
                 // Only a closed connection tears down the session here. Other FTP errors leave the
                 // control connection usable.
                 if (fex.Status == FtpExceptionStatus.ConnectionClosed)
-                    ForceClose(global::ForceCloseReason.B);
+                    ForceClose(global::ForceCloseReason.ControlConnectionFailed);
                 throw;
             }
             catch (SocketException sex)
             {
-                ForceClose(global::ForceCloseReason.C);
+                ForceClose(global::ForceCloseReason.ControlConnectionReuse);
                 throw new FtpException(sex, FtpExceptionStatus.SendFailure);
             }
         }
@@ -554,12 +554,12 @@ namespace Quatezo.Net
                     catch (FtpException fex)
                     {
                         if (fex.Status == FtpExceptionStatus.ConnectionClosed)
-                            ForceClose(global::ForceCloseReason.B);
+                            ForceClose(global::ForceCloseReason.ControlConnectionFailed);
                         throw;
                     }
                     catch (SocketException sex)
                     {
-                        ForceClose(global::ForceCloseReason.C);
+                        ForceClose(global::ForceCloseReason.ControlConnectionReuse);
                         throw new FtpException(sex, FtpExceptionStatus.SocketError);
                     }
                     // A keep-alive reply is reported as "no response", just like the case where
@@ -653,12 +653,12 @@ namespace Quatezo.Net
             catch (FtpException fex)
             {
                 if (fex.Status == FtpExceptionStatus.ConnectionClosed)
-                    ForceClose(global::ForceCloseReason.B);
+                    ForceClose(global::ForceCloseReason.ControlConnectionFailed);
                 throw;
             }
             catch (SocketException sex)
             {
-                ForceClose(global::ForceCloseReason.C);
+                ForceClose(global::ForceCloseReason.ControlConnectionReuse);
                 throw new FtpException(sex, FtpExceptionStatus.SocketError);
             }
         }
@@ -811,7 +811,7 @@ namespace Quatezo.Net
             // A reply naming a private or loopback address from a server reached at a public
             // address usually comes from a server behind NAT. In that case the control
             // connection's address is used with the received port.
-            if (!useServerAddress && (sessionOptions & global::FtpSessionOptions.L) == 0)
+            if (!useServerAddress && (sessionOptions & global::FtpSessionOptions.KeepPrivatePassiveAddress) == 0)
                 useServerAddress = !IsPrivateAddress(serverEndPoint.Address) && IsPrivateAddress(rEP.Address);
             if (useServerAddress)
             {
@@ -833,7 +833,7 @@ namespace Quatezo.Net
                 // changed.
                 WriteCommand("PBSZ 0");
                 var response = ReadResponse(0);
-                if (protectionBufferSizeSupport != global::ProtectionBufferSizeSupport.B && sessionSecurityMode != SecurityMode.Explicit && response.Group != 2)
+                if (protectionBufferSizeSupport != global::ProtectionBufferSizeSupport.NotSupported && sessionSecurityMode != SecurityMode.Explicit && response.Group != 2)
                     throw new FtpException(response);
                 if (protect)
                     WriteCommand("PROT P");

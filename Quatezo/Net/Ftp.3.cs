@@ -230,7 +230,7 @@ namespace Quatezo.Net
             // through to flush what remains.
             switch (stream.State)
             {
-              case global::CompressorState.A:
+              case global::CompressorState.NeedsInput:
                 bytesRead = inputBuffer.Length;
 
                 if (length >= 0L)
@@ -251,16 +251,16 @@ namespace Quatezo.Net
 
                 if (bytesRead == 0)
                 {
-                  stream.Feed(inputBuffer, 0, 0, global::FlushMode.C);
+                  stream.Feed(inputBuffer, 0, 0, global::FlushMode.Finish);
                 }
                 else
                 {
-                  stream.Feed(inputBuffer, 0, bytesRead, global::FlushMode.A);
+                  stream.Feed(inputBuffer, 0, bytesRead, global::FlushMode.None);
                 }
 
                 continue;
 
-              case global::CompressorState.B:
+              case global::CompressorState.OutputReady:
                 inputBufferUsed += stream.Drain(transferBuffer, inputBufferUsed, uploadChunkSize - inputBufferUsed);
 
                 if (inputBufferUsed < uploadChunkSize)
@@ -271,7 +271,7 @@ namespace Quatezo.Net
                 }
                 break;
 
-              case global::CompressorState.C:
+              case global::CompressorState.Finished:
                 break;
             }
 
@@ -719,7 +719,7 @@ namespace Quatezo.Net
 
         global::BaseSocket connection = controlClient.CoreSocket;
         if (!(connection is global::TcpSocket)) {
-          if (connection.GetState() != global::SocketStatus.B) {
+          if (connection.GetState() != global::SocketStatus.Connected) {
             // For connections other than the socket-backed type, any state other than the expected
             // one is reported as a connection reset (10054) rather than thrown.
             return new SocketException(10054);
@@ -741,7 +741,7 @@ namespace Quatezo.Net
           int errorCode = socketException.NativeErrorCode;
           // WSAEWOULDBLOCK
           if (errorCode != 10035) {
-            ForceClose(global::ForceCloseReason.B);
+            ForceClose(global::ForceCloseReason.ControlConnectionFailed);
 
             return socketException;
           }

@@ -642,7 +642,7 @@ namespace Quatezo.Net
 
 					tlsAdapter.Parameters.Options |= TlsOptions.Quatezo_TG;
 
-					if ((sessionOptions & FtpSessionOptions.E) != 0)
+					if ((sessionOptions & FtpSessionOptions.IgnoreMoreTlsErrorsOnReinitialize) != 0)
 					{
 						tlsAdapter.Parameters.Options |= TlsOptions.Quatezo_S3;
 					}

@@ -151,7 +151,7 @@ namespace Quatezo.Net
 			catch (Exception ex)
 			{
 				if (sessionState != RemoteFileSystemState.Disconnected && sessionState != RemoteFileSystemState.Disposed)
-					ForceClose(ForceCloseReason.B);
+					ForceClose(ForceCloseReason.ControlConnectionFailed);
 				HandleException(ex);
 				throw;
 			}
@@ -207,7 +207,7 @@ namespace Quatezo.Net
 				{
 					ReportDebugInformation(TraceEventType.Verbose, FtpTraceType.Info, "QUIT failed: {0}", ex.Message);
 				}
-				ForceClose(ForceCloseReason.A);
+				ForceClose(ForceCloseReason.ControlConnectionClosed);
 			}
 			finally
 			{

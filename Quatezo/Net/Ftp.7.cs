@@ -52,14 +52,14 @@ namespace Quatezo.Net
 				if (listening != null)
 					stream.EndListen(listening, false);
 				listening = null;
-				if (!reused && dataProtectionLevel == DataProtectionLevel.B)
+				if (!reused && dataProtectionLevel == DataProtectionLevel.Private)
 					stream.SecureDataConnection(tlsParameters.Clone(), tlsParameters.ValidateCertificate, state, true);
 			}
 			catch
 			{
 				if (listening != null)
 					stream.EndListen(listening, true);
-				stream.ForceClose(ForceCloseReason.E);
+				stream.ForceClose(ForceCloseReason.LocalIntervention);
 				throw;
 			}
 
@@ -121,7 +121,7 @@ namespace Quatezo.Net
 			try
 			{
 				SendAbort();
-				stream.ForceClose(ForceCloseReason.D);
+				stream.ForceClose(ForceCloseReason.UnableToAbort);
 				ReadResponse(0);
 				// The transfer's own reply (426, or 226 when it had ended) comes first, then the reply to ABOR.
 				if (controlClient.PollRead(abortTimeout * 1000))

@@ -5,8 +5,7 @@ namespace Quatezo.NetworkSecure
 	/// </summary>
 	internal enum NetworkSecureTunnelMode
 	{
-		A = 0,
-		B = 1,
-		DataConnection = B
+		ControlConnection = 0,
+		DataConnection = 1
 	}
 }

@@ -42,20 +42,20 @@ namespace Quatezo.Tests
 			var attached = new SignedData();
 			attached.Decode(Read("bob.p7s"));
 			Assert.Equal(CmsCertificates.Body, attached.ContentInfo.Content);
-			Assert.True(attached.Validate(true, CertificateVerificationOptions.A).IsValid);
+			Assert.True(attached.Validate(true, CertificateVerificationOptions.Default).IsValid);
 			SignatureValidationResult full = attached.Validate();
 			Assert.Equal(SignatureValidationStatus.CertificateNotValid, full.Status);
 			Assert.Equal(CertificateVerificationStatus.UntrustedRoot, full.CertificateStatus);
 
 			var separate = new SignedData(new ContentInfo(CmsCertificates.Body), true);
 			separate.Decode(Read("bob-detached.p7s"));
-			Assert.True(separate.Validate(true, CertificateVerificationOptions.A).IsValid);
+			Assert.True(separate.Validate(true, CertificateVerificationOptions.Default).IsValid);
 
 			byte[] changed = (byte[])CmsCertificates.Body.Clone();
 			changed[changed.Length - 3] ^= 1;
 			var forged = new SignedData(new ContentInfo(changed), true);
 			forged.Decode(Read("bob-detached.p7s"));
-			Assert.Equal(SignatureValidationStatus.SignatureNotValid, forged.Validate(true, CertificateVerificationOptions.A).Status);
+			Assert.Equal(SignatureValidationStatus.SignatureNotValid, forged.Validate(true, CertificateVerificationOptions.Default).Status);
 		}
 
 		[Theory]

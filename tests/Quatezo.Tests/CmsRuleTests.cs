@@ -141,12 +141,12 @@ namespace Quatezo.Tests
 		}
 
 		[Theory]
-		[InlineData("1.2.840.113549.2.5", HashAlgorithmType.MD5, "A")]
-		[InlineData("1.3.14.3.2.26", HashAlgorithmType.SHA1, "A")]
-		[InlineData("2.16.840.1.101.3.4.2.3", HashAlgorithmType.SHA512, "A")]
-		[InlineData("1.2.840.113549.1.1.11", HashAlgorithmType.SHA256, "B")]
-		[InlineData("1.2.840.113549.1.1.12", HashAlgorithmType.SHA384, "B")]
-		[InlineData("1.2.840.10040.4.3", HashAlgorithmType.SHA1, "C")]
+		[InlineData("1.2.840.113549.2.5", HashAlgorithmType.MD5, "Unknown")]
+		[InlineData("1.3.14.3.2.26", HashAlgorithmType.SHA1, "Unknown")]
+		[InlineData("2.16.840.1.101.3.4.2.3", HashAlgorithmType.SHA512, "Unknown")]
+		[InlineData("1.2.840.113549.1.1.11", HashAlgorithmType.SHA256, "Rsa")]
+		[InlineData("1.2.840.113549.1.1.12", HashAlgorithmType.SHA384, "Rsa")]
+		[InlineData("1.2.840.10040.4.3", HashAlgorithmType.SHA1, "Dsa")]
 		public void AlgorithmIdentifiersNameTheirHashAndKey(string oid, HashAlgorithmType hash, string key)
 		{
 			var identifier = new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier(oid));
@@ -170,14 +170,14 @@ namespace Quatezo.Tests
 				Assert.Same(alice, store.FindCertificates(alice.GetIssuerName(), new byte[] { 0x00, 0x8A, 0x01 }, 0).Single());
 				Assert.Empty(store.FindCertificates(alice.GetIssuerName(), new byte[] { 0x8A, 0x01 }, 0));
 				Assert.Empty(store.FindCertificates(bob.GetIssuerName(), alice.GetSerialNumber(), 0));
-				Assert.Same(bob, store.FindCertificates(CertificateFindType.A, bob.GetSubjectKeyIdentifier(), 0).Single());
+				Assert.Same(bob, store.FindCertificates(CertificateFindType.SubjectKeyIdentifier, bob.GetSubjectKeyIdentifier(), 0).Single());
 			}
 
 			// openssl names the recipient by key identifier: the store search by key identifier finds alice's key.
 			_peer.OpenSsl("cms -encrypt -binary -keyid -in body.txt -outform DER -out keyid.p7m -aes128 alice.pem");
 			var opened = new EnvelopedData();
 			opened.Decode(File.ReadAllBytes(_peer.PathOf("keyid.p7m")));
-			Assert.Equal(SubjectIdentifierType.C, ((RecipientInfo)opened.RecipientInfos[0]).RecipientIdentifier.Type);
+			Assert.Equal(SubjectIdentifierType.SubjectKeyIdentifier, ((RecipientInfo)opened.RecipientInfos[0]).RecipientIdentifier.Type);
 			opened.Decrypt();
 			Assert.Equal(CmsCertificates.Body, opened.ContentInfo.Content);
 		}

@@ -164,7 +164,7 @@ epilogue
 			Assert.Equal(new byte[] { 0, 1, 2, 3, 4, 5, 255 }, Content(message.Attachments[0]));
 
 			// Headers only, as IMAP hands them over: the body is not split.
-			var headers = new MimeMessage { LoadOptions = MimeLoadOptions.D };
+			var headers = new MimeMessage { LoadOptions = MimeLoadOptions.DoNotSplitParts };
 			headers.Load(new MemoryStream(Encoding.ASCII.GetBytes(Foreign.Substring(0, Foreign.IndexOf("\n\n", StringComparison.Ordinal) + 1))));
 			Assert.Equal("Grüße aus Köln and more", headers.Subject);
 			Assert.Null(headers.BodyText);

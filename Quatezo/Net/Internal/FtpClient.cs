@@ -249,11 +249,11 @@ namespace Quatezo.Net.Internal
 			// Events that carry no payload are forwarded without a buffer copy.
 			if (tempBuffer == null)
 			{
-				arguments = new FtpTraceStreamEventArgs(NetworkSecureTunnelMode.A, e);
+				arguments = new FtpTraceStreamEventArgs(NetworkSecureTunnelMode.ControlConnection, e);
 			}
 			else
 			{
-				arguments = new FtpTraceStreamEventArgs(NetworkSecureTunnelMode.A, e, tempBuffer);
+				arguments = new FtpTraceStreamEventArgs(NetworkSecureTunnelMode.ControlConnection, e, tempBuffer);
 			}
 
 			handler(_ultimateFtp, arguments);

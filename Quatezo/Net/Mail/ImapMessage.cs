@@ -189,7 +189,7 @@ namespace Quatezo.Net.Mail
 			try
 			{
 				MimeMessage _Data = new MimeMessage();
-				_Data.LoadOptions = MimeLoadOptions.D;
+				_Data.LoadOptions = MimeLoadOptions.DoNotSplitParts;
 				_Data.Load(stream);
 				_Body = _Data.BodyText;
 			}
@@ -224,7 +224,7 @@ namespace Quatezo.Net.Mail
 			{
 				MemoryStream _Stream = new MemoryStream(headers, false);
 				MimeMessage _Data = new MimeMessage();
-				_Data.LoadOptions = MimeLoadOptions.D;
+				_Data.LoadOptions = MimeLoadOptions.DoNotSplitParts;
 				_Data.Load(_Stream);
 				messageData = _Data;
 			}

@@ -6,11 +6,11 @@ namespace Quatezo.Net.Mail
 	internal enum MimeLoadOptions
 	{
 		/// <summary>The whole MIME tree is read.</summary>
-		A = 0,
+		Default = 0,
 		/// <summary>
 		/// Multipart bodies are not split into parts: enough for header blocks and single body
 		/// parts.
 		/// </summary>
-		D = 1
+		DoNotSplitParts = 1
 	}
 }

@@ -23,7 +23,7 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public void Load(Stream stream)
 		{
-			Load(stream, options != MimeLoadOptions.D);
+			Load(stream, options != MimeLoadOptions.DoNotSplitParts);
 		}
 
 		/// <summary>

@@ -650,7 +650,7 @@ namespace Quatezo.Net.Mail
 			MemoryStream data = new MemoryStream();
 			Download("TOP " + Number(sequenceNumber) + " 0", data);
 			data.Position = 0;
-			MimeMessage envelope = new MimeMessage { LoadOptions = MimeLoadOptions.D };
+			MimeMessage envelope = new MimeMessage { LoadOptions = MimeLoadOptions.DoNotSplitParts };
 			try
 			{
 				envelope.Load(data);

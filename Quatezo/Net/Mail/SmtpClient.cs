@@ -338,7 +338,7 @@ namespace Quatezo.Net.Mail
 			if (message == null) throw new ArgumentNullException("message");
 			MemoryStream data = new MemoryStream();
 			message.CopyTo(data);
-			MimeMessage header = new MimeMessage { LoadOptions = MimeLoadOptions.D };
+			MimeMessage header = new MimeMessage { LoadOptions = MimeLoadOptions.DoNotSplitParts };
 			header.Load(new MemoryStream(data.GetBuffer(), 0, (int) data.Length));
 			MailAddress sender = header.Sender ?? (header.From.Count > 0 ? header.From[0] : null);
 			data.Position = 0;
@@ -391,7 +391,7 @@ namespace Quatezo.Net.Mail
 
 		private void Send(Stream data, string sender, List<string> recipients)
 		{
-			if (string.IsNullOrEmpty(sender) && (sendFlags & SmtpSendFlags.B) == 0) throw new ArgumentException("The sender is not specified.", "sender");
+			if (string.IsNullOrEmpty(sender) && (sendFlags & SmtpSendFlags.AllowNullSender) == 0) throw new ArgumentException("The sender is not specified.", "sender");
 			if (recipients.Count == 0) throw new ArgumentException("No recipient is specified.", "recipients");
 			Run(true, delegate
 			{
@@ -435,7 +435,7 @@ namespace Quatezo.Net.Mail
 			long length = data.Length - data.Position;
 			DotStuffingReader reader = new DotStuffingReader(data, true);
 			// Dot-stuffing adds at most one byte to each line of at least two.
-			byte[] buffer = new byte[(sendFlags & SmtpSendFlags.C) != 0 ? length * 2 + 1 : 4096];
+			byte[] buffer = new byte[(sendFlags & SmtpSendFlags.SendWithNoBuffer) != 0 ? length * 2 + 1 : 4096];
 			long sent = 0;
 			int count;
 			while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)

@@ -170,11 +170,11 @@ namespace Quatezo.Net.Mail
 		{
 			// Each flag property sets or clears only its own bit in SendFlags and leaves the other
 			// bits as they are.
-			get { return (SendFlags & SmtpSendFlags.B) != 0; }
+			get { return (SendFlags & SmtpSendFlags.AllowNullSender) != 0; }
 			set
 				{
-					if (value) SendFlags |= SmtpSendFlags.B;
-					else SendFlags &= ~SmtpSendFlags.B;
+					if (value) SendFlags |= SmtpSendFlags.AllowNullSender;
+					else SendFlags &= ~SmtpSendFlags.AllowNullSender;
 				}
 		}
 
@@ -184,11 +184,11 @@ namespace Quatezo.Net.Mail
 		/// </summary>
 		public bool SendWithNoBuffer
 		{
-			get { return (SendFlags & SmtpSendFlags.C) != 0; }
+			get { return (SendFlags & SmtpSendFlags.SendWithNoBuffer) != 0; }
 			set
 				{
-					if (value) SendFlags |= SmtpSendFlags.C;
-					else SendFlags &= ~SmtpSendFlags.C;
+					if (value) SendFlags |= SmtpSendFlags.SendWithNoBuffer;
+					else SendFlags &= ~SmtpSendFlags.SendWithNoBuffer;
 				}
 		}
 

@@ -7,13 +7,13 @@ namespace Quatezo.Security.Certificates
 	internal class CertificateCollection : SetOf, IAsnSerializable
 	{
 		public CertificateCollection()
-			: base(AsnTag.L)
+			: base(AsnTag.SetOf)
 		{
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			if (tag != AsnTag.M)
+			if (tag != AsnTag.Sequence)
 			{
 				return null;
 			}

@@ -30,7 +30,7 @@ namespace Quatezo.Security.Certificates
 
 		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
@@ -40,12 +40,12 @@ namespace Quatezo.Security.Certificates
 				oid = new AsnObjectIdentifier();
 				return oid;
 			}
-			if (tag == AsnTag.B)
+			if (tag == AsnTag.Boolean)
 			{
 				critical = new AsnRawElement();
 				return critical;
 			}
-			if (tag == AsnTag.H)
+			if (tag == AsnTag.OctetString)
 			{
 				value = new AsnOctetString();
 				return value;

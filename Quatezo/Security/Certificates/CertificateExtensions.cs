@@ -6,7 +6,7 @@ namespace Quatezo.Security.Certificates
 	internal class CertificateExtensions : SetOf, IAsnSerializable
 	{
 		public CertificateExtensions()
-			: base(AsnTag.M)
+			: base(AsnTag.Sequence)
 		{
 		}
 

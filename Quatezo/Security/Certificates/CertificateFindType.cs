@@ -6,6 +6,6 @@ namespace Quatezo.Security.Certificates
 	internal enum CertificateFindType
 	{
 		/// <summary>The subject key identifier.</summary>
-		A,
+		SubjectKeyIdentifier,
 	}
 }

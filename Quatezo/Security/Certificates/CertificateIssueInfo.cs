@@ -100,7 +100,7 @@ namespace Quatezo.Security.Certificates
 
 		#region ========== 证书内容 ==========
 
-		private KeyUsageFlags usage = KeyUsageFlags.A | KeyUsageFlags.C;
+		private KeyUsageFlags usage = KeyUsageFlags.DigitalSignature | KeyUsageFlags.KeyEncipherment;
 
 		/// <summary>
 		/// Gets or sets the certificate usage flags for the X.509 certificate being issued.

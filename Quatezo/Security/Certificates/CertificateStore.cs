@@ -63,13 +63,13 @@ namespace Quatezo.Security.Certificates
 			X509Store opened;
 			switch (location)
 			{
-				case CertificateStoreLocation.B:
+				case CertificateStoreLocation.CurrentUserAddressBook:
 					opened = new X509Store(StoreName.AddressBook, StoreLocation.CurrentUser);
 					break;
-				case CertificateStoreLocation.F:
+				case CertificateStoreLocation.CurrentUserPersonal:
 					opened = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 					break;
-				case CertificateStoreLocation.H:
+				case CertificateStoreLocation.LocalMachinePersonal:
 					opened = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 					break;
 				default:

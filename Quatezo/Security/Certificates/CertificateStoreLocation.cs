@@ -6,10 +6,10 @@ namespace Quatezo.Security.Certificates
 	internal enum CertificateStoreLocation
 	{
 		/// <summary>The current user's other people (AddressBook).</summary>
-		B = 1,
+		CurrentUserAddressBook = 1,
 		/// <summary>The current user's personal store (My).</summary>
-		F = 5,
+		CurrentUserPersonal = 5,
 		/// <summary>The machine's personal store (My).</summary>
-		H = 7,
+		LocalMachinePersonal = 7,
 	}
 }

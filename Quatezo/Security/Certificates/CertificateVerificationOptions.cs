@@ -7,6 +7,6 @@ namespace Quatezo.Security.Certificates
 	internal enum CertificateVerificationOptions
 	{
 		/// <summary>The certificate and its chain are checked.</summary>
-		A = 0,
+		Default = 0,
 	}
 }

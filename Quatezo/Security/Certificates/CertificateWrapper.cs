@@ -148,9 +148,9 @@ namespace Quatezo.Security.Certificates
 		{
 			switch (KeyAlgorithm)
 			{
-				case KeyAlgorithm.B:
+				case KeyAlgorithm.Rsa:
 					return GetRsa(false).VerifyHash(hash, signature, GetHashName(hashAlgorithm), RSASignaturePadding.Pkcs1);
-				case KeyAlgorithm.C:
+				case KeyAlgorithm.Dsa:
 					return ((DSA)certificate.PublicKey.Key).VerifySignature(hash, signature);
 				default:
 					throw new CryptographicException("Unsupported public key algorithm.");
@@ -164,9 +164,9 @@ namespace Quatezo.Security.Certificates
 		{
 			switch (KeyAlgorithm)
 			{
-				case KeyAlgorithm.B:
+				case KeyAlgorithm.Rsa:
 					return GetRsa(true).SignHash(hash, GetHashName(hashAlgorithm), RSASignaturePadding.Pkcs1);
-				case KeyAlgorithm.C:
+				case KeyAlgorithm.Dsa:
 					DSA dsa = certificate.HasPrivateKey ? certificate.PrivateKey as DSA : null;
 					if (dsa == null)
 					{

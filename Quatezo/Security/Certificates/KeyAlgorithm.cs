@@ -6,12 +6,12 @@ namespace Quatezo.Security.Certificates
 	internal enum KeyAlgorithm
 	{
 		/// <summary>Unknown.</summary>
-		A,
+		Unknown,
 		/// <summary>RSA</summary>
-		B,
+		Rsa,
 		/// <summary>DSA</summary>
-		C,
+		Dsa,
 		/// <summary>GOST R 34.10-2001</summary>
-		D,
+		Gost,
 	}
 }

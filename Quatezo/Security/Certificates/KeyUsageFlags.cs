@@ -7,8 +7,8 @@ namespace Quatezo.Security.Certificates
 	internal enum KeyUsageFlags
 	{
 		/// <summary>digitalSignature</summary>
-		A = 0x80,
+		DigitalSignature = 0x80,
 		/// <summary>keyEncipherment</summary>
-		C = 0x20,
+		KeyEncipherment = 0x20,
 	}
 }

@@ -37,7 +37,7 @@ namespace Quatezo.Security.Certificates
 		{
 			// The tag number is not checked here; only the tag class and constructed flag are
 			// passed on for validation.
-			AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tagClass, constructed);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)

@@ -6,13 +6,13 @@ namespace Quatezo.Security.Certificates
 	internal class RevocationListCollection : SetOf, IAsnSerializable
 	{
 		public RevocationListCollection()
-			: base(AsnTag.L)
+			: base(AsnTag.SetOf)
 		{
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			if (tag != AsnTag.M)
+			if (tag != AsnTag.Sequence)
 			{
 				return null;
 			}

@@ -63,7 +63,7 @@ namespace Quatezo.Security.Certificates
 			// Verify signature.
 			switch (signatureAlgorithm.GetKeyAlgorithm())
 			{
-				case KeyAlgorithm.B:
+				case KeyAlgorithm.Rsa:
 					// RSA
 					System.Security.Cryptography.RSAParameters rsaParameters;
 					rsaParameters = publicKeyAndChallenge.PublicKeyInfo.GetRsaParameters();
@@ -98,7 +98,7 @@ namespace Quatezo.Security.Certificates
 						}
 					}
 					break;
-				case KeyAlgorithm.C:
+				case KeyAlgorithm.Dsa:
 					{
 						// DSA
 						System.Security.Cryptography.DSAParameters dsaParameters;
@@ -155,7 +155,7 @@ namespace Quatezo.Security.Certificates
 
 		void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tagClass, constructed);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)

@@ -47,7 +47,7 @@ namespace Quatezo.Security.Certificates
 
 		void IAsnSerializable.Parse(AsnTag tagClass, bool constructed, int tag)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tagClass, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tagClass, constructed);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tagClass, bool constructed, int tag)
@@ -68,10 +68,10 @@ namespace Quatezo.Security.Certificates
 					return publicKeyInfo;
 
 				// Tag 65536 routes the attributes through an AsnImplicitTaggedValue wrapper with 0 and
-				// AsnTag.L. The encoder builds the same wrapper, so decoding and encoding
+				// AsnTag.SetOf. The encoder builds the same wrapper, so decoding and encoding
 				// match.
 				case 65536:
-					return new AsnImplicitTaggedValue(attributes, 0, AsnTag.L);
+					return new AsnImplicitTaggedValue(attributes, 0, AsnTag.SetOf);
 
 				default:
 					return null;
@@ -103,7 +103,7 @@ namespace Quatezo.Security.Certificates
 
 		void IAsnSerializable.Encode(AsnEncodingContext writer)
 		{
-			writer.EncodeValues(version, subject, publicKeyInfo, new AsnImplicitTaggedValue(attributes, 0, AsnTag.L));
+			writer.EncodeValues(version, subject, publicKeyInfo, new AsnImplicitTaggedValue(attributes, 0, AsnTag.SetOf));
 		}
 	}
 }

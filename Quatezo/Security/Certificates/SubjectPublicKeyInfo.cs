@@ -78,13 +78,13 @@ namespace Quatezo.Security.Certificates
 		{
 			switch (algorithm.GetKeyAlgorithm())
 			{
-				case KeyAlgorithm.B:
+				case KeyAlgorithm.Rsa:
 					GetRsaParameters();
 					break;
-				case KeyAlgorithm.C:
+				case KeyAlgorithm.Dsa:
 					GetDsaParameters();
 					break;
-				case KeyAlgorithm.D:
+				case KeyAlgorithm.Gost:
 					break;
 				default:
 					throw new CryptographicException("Unsupported public key algorithm (" + algorithm.Oid + ").");
@@ -120,7 +120,7 @@ namespace Quatezo.Security.Certificates
 
 		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
@@ -161,7 +161,7 @@ namespace Quatezo.Security.Certificates
 		private class Integers : SetOf, IAsnSerializable
 		{
 			public Integers()
-				: base(AsnTag.M)
+				: base(AsnTag.Sequence)
 			{
 			}
 

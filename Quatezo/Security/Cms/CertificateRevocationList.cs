@@ -20,7 +20,7 @@ namespace Quatezo.Security.Cms
 
         void IAsnSerializable.Parse(AsnTag tag, bool popTagValue, int parsingMetaID)
         {
-            AsnSerializer.CheckTag(AsnTag.M, tag, popTagValue);
+            AsnSerializer.CheckTag(AsnTag.Sequence, tag, popTagValue);
         }
 
         IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool popTagValue, int parsingMetaID)
@@ -29,7 +29,7 @@ namespace Quatezo.Security.Cms
             if (parsingMetaID == 65536)
             {
                 _value = new AsnRawElement();
-                return new AsnImplicitTaggedValue(_value, 0, AsnTag.D);
+                return new AsnImplicitTaggedValue(_value, 0, AsnTag.Any);
             }
 
             return null;
@@ -47,7 +47,7 @@ namespace Quatezo.Security.Cms
         {
             AsnEncodingContext context = encodingContext;
             // Same wrapper as in GetElementToParse, so encoding mirrors parsing.
-            context.EncodeValues(new AsnImplicitTaggedValue(_value, 0, AsnTag.D));
+            context.EncodeValues(new AsnImplicitTaggedValue(_value, 0, AsnTag.Any));
         }
     }
 }

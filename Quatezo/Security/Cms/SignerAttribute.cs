@@ -120,7 +120,7 @@ namespace Quatezo.Security.Cms
 			bool	popTagValue,
 			int		parsingMetaID)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tag, popTagValue);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, popTagValue);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(

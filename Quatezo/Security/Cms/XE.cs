@@ -10,7 +10,7 @@ namespace Quatezo.Security.Cms
 		, IAsnSerializable
 	{
 		internal SetOfSignerAttributes()
-			: base(AsnTag.L)
+			: base(AsnTag.SetOf)
 		{
 		}
 

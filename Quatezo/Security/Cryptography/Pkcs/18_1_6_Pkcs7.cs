@@ -119,7 +119,7 @@ internal class ContentInfoContainer : IAsnSerializable
     }
     void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Decode
     {
-        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging);
+        AsnSerializer.CheckTag(AsnTag.Sequence, antecedent, explicitTagging);
     }
     IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Create child Element
     {
@@ -258,7 +258,7 @@ internal class EncryptedContentInfo : IAsnSerializable
 
     void IAsnSerializable.Parse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Decode
     {
-        AsnSerializer.CheckTag(AsnTag.M, antecedent, explicitTagging);
+        AsnSerializer.CheckTag(AsnTag.Sequence, antecedent, explicitTagging);
     }
     IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag antecedent, bool explicitTagging, int tagNumber) // Create child Element
     {
@@ -274,7 +274,7 @@ internal class EncryptedContentInfo : IAsnSerializable
 
             case 65536:
                 encryptedContent = new AsnOctetString();
-                return new AsnImplicitTaggedValue(encryptedContent, 0, AsnTag.H);
+                return new AsnImplicitTaggedValue(encryptedContent, 0, AsnTag.OctetString);
 
             default:
                 return null;
@@ -301,7 +301,7 @@ internal class EncryptedContentInfo : IAsnSerializable
             writer.EncodeValues(contentType, contentEncryptionAlgorithm);
             return;
         }
-        writer.EncodeValues(contentType, contentEncryptionAlgorithm, new AsnImplicitTaggedValue(new SignatureAlgorithmIdentifierContainer(encryptedContent), 0, AsnTag.M));
+        writer.EncodeValues(contentType, contentEncryptionAlgorithm, new AsnImplicitTaggedValue(new SignatureAlgorithmIdentifierContainer(encryptedContent), 0, AsnTag.Sequence));
     }
 
     internal SymmetricAlgorithm CreateSymmetricAlgorithm(byte[] cek)

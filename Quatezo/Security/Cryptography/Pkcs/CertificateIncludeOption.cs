@@ -6,10 +6,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	internal enum CertificateIncludeOption
 	{
 		/// <summary>The certificates as they were set.</summary>
-		A = 0,
+		Unchanged = 0,
 		/// <summary>None.</summary>
-		B = 1,
+		None = 1,
 		/// <summary>Each signer's certificate chain without its root.</summary>
-		E = 4,
+		ExcludeRoot = 4,
 	}
 }

@@ -31,13 +31,13 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 						for (int i = 0; i < certificates.Length; i++) {
 							for (int j = 0; j < certificates[i].Count; j++) {
 								switch (recipientId.Type) {
-									case SubjectIdentifierType.B:
+									case SubjectIdentifierType.IssuerAndSerialNumber:
 										if (recipientId.Issuer.ToString() == certificates[i][j].GetIssuerName().ToString() &&
 											AsnInteger.AreEqual(recipientId.SerialNumber, certificates[i][j].GetSerialNumber())) {
 											return certificates[i];
 										}
 										break;
-									case SubjectIdentifierType.C: {
+									case SubjectIdentifierType.SubjectKeyIdentifier: {
 										byte[] keyId = certificates[i][j].GetSubjectKeyIdentifier();
 										byte[] wantedKeyId = recipientId.SubjectKeyIdentifier;
 										if (AsnInteger.AreEqual(wantedKeyId, keyId)) {
@@ -91,9 +91,9 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 					return null;
 				}
 				CertificateStoreLocation[] locations = {
-			 	    CertificateStoreLocation.F,
-					CertificateStoreLocation.H,
-					CertificateStoreLocation.B
+			 	    CertificateStoreLocation.CurrentUserPersonal,
+					CertificateStoreLocation.LocalMachinePersonal,
+					CertificateStoreLocation.CurrentUserAddressBook
 				};
 				for (int i = 0; i < locations.Length; ++i) {
 					// Locations that do not exist are skipped, and each opened store is disposed
@@ -115,10 +115,10 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 				byte[] serialNumber = recipientId.SerialNumber;
 				byte[] subjectKeyId = recipientId.SubjectKeyIdentifier;
 				CertificateWrapper[] matches;
-				if (recipientId.Type == SubjectIdentifierType.B) {
+				if (recipientId.Type == SubjectIdentifierType.IssuerAndSerialNumber) {
 					matches = store.FindCertificates(issuer, serialNumber, flags);
 				} else {
-					matches = store.FindCertificates(CertificateFindType.A, subjectKeyId, flags);
+					matches = store.FindCertificates(CertificateFindType.SubjectKeyIdentifier, subjectKeyId, flags);
 				}
 				// When there are several matches, the first one wins.
 				if (matches.Length == 0) {

@@ -333,7 +333,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			for (int i = 0; i < recipientInfos.Count; i++) {
 				RecipientInfo recipient = (RecipientInfo)recipientInfos[i];
 				Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Certificate;
-				if (certificate != null && certificate.KeyAlgorithm == Quatezo.Security.Certificates.KeyAlgorithm.D) {
+				if (certificate != null && certificate.KeyAlgorithm == Quatezo.Security.Certificates.KeyAlgorithm.Gost) {
 					throw new System.Security.Cryptography.CryptographicException("Cannot use the selected content encryption algorithm with GOST certificates.");
 				}
 			}
@@ -360,7 +360,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 				if (certificate == null) {
 throw new System.Security.Cryptography.CryptographicException("The selected content encryption algorithm requires all recipient certificates to be present.");
 				}
-				if (certificate.KeyAlgorithm != Quatezo.Security.Certificates.KeyAlgorithm.D) {
+				if (certificate.KeyAlgorithm != Quatezo.Security.Certificates.KeyAlgorithm.Gost) {
 throw new System.Security.Cryptography.CryptographicException("The selected content encryption algorithm can only be used with GOST certificates.");
 				}
 				certificateHandles[i] = certificate.Handle;
@@ -420,7 +420,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Certificate;
 					if (certificate != null) {
 						Quatezo.Security.Certificates.KeyAlgorithm keyType = certificate.KeyAlgorithm;
-						if (KeyAlgorithm.D == keyType) {
+						if (KeyAlgorithm.Gost == keyType) {
 							CertificateStore store = certificate.Store;
 							if (store != null) {
 								if (store.Name != null && store.Handle != IntPtr.Zero) {
@@ -445,7 +445,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 					Quatezo.Security.Certificates.CertificateWrapper certificate = recipient.Certificate;
 					if (certificate != null) {
 						Quatezo.Security.Certificates.KeyAlgorithm keyType = certificate.KeyAlgorithm;
-						if (KeyAlgorithm.D == keyType) {
+						if (KeyAlgorithm.Gost == keyType) {
 							CertificateStore store = certificate.Store;
 							if (store != null) {
 								if (store.Name != null && store.Handle != IntPtr.Zero) {
@@ -524,7 +524,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 
 	    void /* AsnEncodedData */ IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 	    {
-			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 	    }
 
 	    /// <summary>
@@ -545,7 +545,7 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 			    encryptedContentInfo = new Quatezo.Security.Cryptography.Pkcs.EncryptedContentInfo();
 			    return encryptedContentInfo;
 		    case 0x10001:
-			    return new AsnImplicitTaggedValue(unprotectedAttributes, 1, AsnTag.L);
+			    return new AsnImplicitTaggedValue(unprotectedAttributes, 1, AsnTag.SetOf);
 			default:
 				return null;
 			}
@@ -606,14 +606,14 @@ throw new System.Security.Cryptography.CryptographicException("Encrypted message
 			ArrayList elements = new ArrayList();
 			elements.Add(version);
 			if (!originatorInfo.IsEmpty) {
-				elements.Add(new AsnImplicitTaggedValue(originatorInfo, 0, AsnTag.M));
+				elements.Add(new AsnImplicitTaggedValue(originatorInfo, 0, AsnTag.Sequence));
 			}
 			elements.Add(recipientInfos);
 			elements.Add(encryptedContentInfo);
 			if (unprotectedAttributes.Count > 0) {
-				elements.Add(new AsnImplicitTaggedValue(unprotectedAttributes, 1, AsnTag.L));
+				elements.Add(new AsnImplicitTaggedValue(unprotectedAttributes, 1, AsnTag.SetOf));
 			}
-			writer.EncodeValues(AsnTag.M, elements);
+			writer.EncodeValues(AsnTag.Sequence, elements);
 	    }
 
 		/// <summary>

@@ -45,7 +45,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
                         void IAsnSerializable.Parse (AsnTag tag, bool constructed, int index)
         {
-            AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+            AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
         }
 
                         /// <summary>

@@ -38,7 +38,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		public override int Version
 		{
-			get { return recipientId.Type == SubjectIdentifierType.C ? 2 : 0; }
+			get { return recipientId.Type == SubjectIdentifierType.SubjectKeyIdentifier ? 2 : 0; }
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 		}
 
 		/// <summary>
@@ -119,16 +119,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				switch (index)
 				{
 					case 1:
-						recipientId = new SubjectIdentifier(SubjectIdentifierType.B);
+						recipientId = new SubjectIdentifier(SubjectIdentifierType.IssuerAndSerialNumber);
 						return recipientId.GetElement();
 					case 0x10000:
-						recipientId = new SubjectIdentifier(SubjectIdentifierType.C);
+						recipientId = new SubjectIdentifier(SubjectIdentifierType.SubjectKeyIdentifier);
 						return recipientId.GetElement();
 					default:
 						return null;
 				}
 			}
-			switch (index - (recipientId.Type == SubjectIdentifierType.B ? 2 : 1))
+			switch (index - (recipientId.Type == SubjectIdentifierType.IssuerAndSerialNumber ? 2 : 1))
 			{
 				case 0:
 					keyEncryptionAlgorithm = new PkcsAlgorithmIdentifier();

@@ -30,15 +30,15 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		}
 
 		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index) {
-			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 		}
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index) {
 			switch (index) {
 			case 0x10000:
-				return new AsnImplicitTaggedValue(certificates, 0, AsnTag.L);
+				return new AsnImplicitTaggedValue(certificates, 0, AsnTag.SetOf);
 			case 0x10001:
-				return new AsnImplicitTaggedValue(crls, 1, AsnTag.L);
+				return new AsnImplicitTaggedValue(crls, 1, AsnTag.SetOf);
 			}
 			return null;
 		}
@@ -56,14 +56,14 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			System.Collections.ArrayList elements = new System.Collections.ArrayList();
 
 			if (certificates != null && certificates.Count > 0) {
-				elements.Add(new AsnImplicitTaggedValue(certificates, 0, AsnTag.L));
+				elements.Add(new AsnImplicitTaggedValue(certificates, 0, AsnTag.SetOf));
 			}
 
 			if (crls != null && crls.Count > 0) {
-				elements.Add(new AsnImplicitTaggedValue(crls, 1, AsnTag.L));
+				elements.Add(new AsnImplicitTaggedValue(crls, 1, AsnTag.SetOf));
 			}
 
-			writer.EncodeValues(AsnTag.M, elements);
+			writer.EncodeValues(AsnTag.Sequence, elements);
 		}
 	}
 }

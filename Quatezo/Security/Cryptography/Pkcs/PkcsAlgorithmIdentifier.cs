@@ -99,16 +99,16 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				case "1.2.840.113549.1.1.11":
 				case "1.2.840.113549.1.1.12":
 				case "1.2.840.113549.1.1.13":
-					return KeyAlgorithm.B;
+					return KeyAlgorithm.Rsa;
 				case "1.2.840.10040.4.1":
 				case "1.2.840.10040.4.3":
 				case "2.16.840.1.101.3.4.3.2":
-					return KeyAlgorithm.C;
+					return KeyAlgorithm.Dsa;
 				case "1.2.643.2.2.19":
 				case "1.2.643.2.2.3":
-					return KeyAlgorithm.D;
+					return KeyAlgorithm.Gost;
 				default:
-					return KeyAlgorithm.A;
+					return KeyAlgorithm.Unknown;
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 		}
 
 		/// <summary>

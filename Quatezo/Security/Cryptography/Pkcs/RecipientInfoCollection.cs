@@ -9,7 +9,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private readonly EnvelopedData owner;
 
 		public RecipientInfoCollection(EnvelopedData owner)
-			: base(AsnTag.L)
+			: base(AsnTag.SetOf)
 		{
 			this.owner = owner;
 		}
@@ -44,7 +44,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		IAsnSerializable IAsnSerializable.GetElementToParse(AsnTag tag, bool constructed, int index)
 		{
-			if (tag != AsnTag.M)
+			if (tag != AsnTag.Sequence)
 			{
 				return null;
 			}

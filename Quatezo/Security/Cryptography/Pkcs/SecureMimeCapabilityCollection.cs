@@ -6,7 +6,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
     /// </summary>
     internal class SecureMimeCapabilityCollection : SetOf, IAsnSerializable
     {
-        internal SecureMimeCapabilityCollection() : base(AsnTag.M) {
+        internal SecureMimeCapabilityCollection() : base(AsnTag.Sequence) {
         }
 
         /// <summary>

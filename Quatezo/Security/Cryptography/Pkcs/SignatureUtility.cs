@@ -11,10 +11,10 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue sequence;
 			Quatezo.Security.Certificates.KeyAlgorithm keyType = algorithm;
 			switch (keyType) {
-				case KeyAlgorithm.B:
-				case KeyAlgorithm.D:
+				case KeyAlgorithm.Rsa:
+				case KeyAlgorithm.Gost:
 					return encoded;
-				case KeyAlgorithm.C:
+				case KeyAlgorithm.Dsa:
 					sequence = new Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue();
 					AsnSerializer.Deserialize(sequence, encoded);
 					return sequence.ToRawSignature();
@@ -30,10 +30,10 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 			Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue sequence;
 			Quatezo.Security.Certificates.KeyAlgorithm keyType = algorithm;
 			switch (keyType) {
-				case KeyAlgorithm.B:
-				case KeyAlgorithm.D:
+				case KeyAlgorithm.Rsa:
+				case KeyAlgorithm.Gost:
 					return raw;
-				case KeyAlgorithm.C:
+				case KeyAlgorithm.Dsa:
 					sequence = new Quatezo.Security.Cryptography.Pkcs.DsaSignatureValue(raw);
 					return AsnEncodingContext.GetEncoded(sequence);
 				default:

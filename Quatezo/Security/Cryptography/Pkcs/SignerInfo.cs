@@ -70,7 +70,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		public int Version
 		{
-			get { return signerId.Type == SubjectIdentifierType.C ? 3 : 1; }
+			get { return signerId.Type == SubjectIdentifierType.SubjectKeyIdentifier ? 3 : 1; }
 		}
 
 		public void SetOwner(SignedData message)
@@ -141,8 +141,8 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			AddAttribute(ContentTypeAttribute, new AsnObjectIdentifier(owner.ContentType));
 			DateTime now = DateTime.UtcNow;
 			AddAttribute(SigningTimeAttribute, now.Year < 2050
-				? new AsnCharacterString(AsnTag.Q, Encoding.ASCII.GetBytes(now.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z"))
-				: new AsnCharacterString(AsnTag.R, Encoding.ASCII.GetBytes(now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "Z")));
+				? new AsnCharacterString(AsnTag.UtcTime, Encoding.ASCII.GetBytes(now.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z"))
+				: new AsnCharacterString(AsnTag.GeneralizedTime, Encoding.ASCII.GetBytes(now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "Z")));
 			AddAttribute(MessageDigestAttribute, new AsnOctetString(digest, false));
 			AddAttribute(CapabilitiesAttribute, Capabilities());
 			signedAttributesEncoding = AsnEncodingContext.GetEncoded(signedAttributes);
@@ -150,7 +150,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			byte[] hash = digestAlgorithm.CreateHashAlgorithm().ComputeHash(signedAttributesEncoding);
 			KeyAlgorithm keyAlgorithm = signer.KeyAlgorithm;
 			byte[] value = SignatureUtility.FormatSignature(signer.SignHash(hash, hashAlgorithm, owner.Silent), keyAlgorithm);
-			if (keyAlgorithm == KeyAlgorithm.C)
+			if (keyAlgorithm == KeyAlgorithm.Dsa)
 			{
 				signatureAlgorithm = new PkcsAlgorithmIdentifier(new PkcsObjectIdentifier(hashAlgorithm == HashAlgorithmType.SHA256 ? "2.16.840.1.101.3.4.3.2" : "1.2.840.10040.4.3"));
 			}
@@ -318,7 +318,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 
 		void IAsnSerializable.Parse(AsnTag tag, bool constructed, int index)
 		{
-			AsnSerializer.CheckTag(AsnTag.M, tag, constructed);
+			AsnSerializer.CheckTag(AsnTag.Sequence, tag, constructed);
 		}
 
 		/// <summary>
@@ -336,10 +336,10 @@ namespace Quatezo.Security.Cryptography.Pkcs
 				switch (index)
 				{
 					case 1:
-						signerId = new SubjectIdentifier(SubjectIdentifierType.B);
+						signerId = new SubjectIdentifier(SubjectIdentifierType.IssuerAndSerialNumber);
 						return signerId.GetElement();
 					case 0x10000:
-						signerId = new SubjectIdentifier(SubjectIdentifierType.C);
+						signerId = new SubjectIdentifier(SubjectIdentifierType.SubjectKeyIdentifier);
 						return signerId.GetElement();
 					default:
 						return null;
@@ -351,9 +351,9 @@ namespace Quatezo.Security.Cryptography.Pkcs
 					signedAttributesRead = new AsnRawElement();
 					return signedAttributesRead;
 				case 0x10001:
-					return new AsnImplicitTaggedValue(unsignedAttributes, 1, AsnTag.L);
+					return new AsnImplicitTaggedValue(unsignedAttributes, 1, AsnTag.SetOf);
 			}
-			switch (index - (signerId.Type == SubjectIdentifierType.B ? 2 : 1))
+			switch (index - (signerId.Type == SubjectIdentifierType.IssuerAndSerialNumber ? 2 : 1))
 			{
 				case 0:
 					digestAlgorithm = new PkcsAlgorithmIdentifier();
@@ -401,15 +401,15 @@ namespace Quatezo.Security.Cryptography.Pkcs
 			elements.Add(digestAlgorithm);
 			if (signedAttributesEncoding != null)
 			{
-				elements.Add(new AsnImplicitTaggedValue(new AsnRawElement(signedAttributesEncoding), 0, AsnTag.L));
+				elements.Add(new AsnImplicitTaggedValue(new AsnRawElement(signedAttributesEncoding), 0, AsnTag.SetOf));
 			}
 			elements.Add(signatureAlgorithm);
 			elements.Add(signature);
 			if (unsignedAttributes.Count > 0)
 			{
-				elements.Add(new AsnImplicitTaggedValue(unsignedAttributes, 1, AsnTag.L));
+				elements.Add(new AsnImplicitTaggedValue(unsignedAttributes, 1, AsnTag.SetOf));
 			}
-			writer.EncodeValues(AsnTag.M, elements);
+			writer.EncodeValues(AsnTag.Sequence, elements);
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace Quatezo.Security.Cryptography.Pkcs
 		private readonly SignedData owner;
 
 		public SignerInfoCollection(SignedData owner)
-			: base(AsnTag.L)
+			: base(AsnTag.SetOf)
 		{
 			this.owner = owner;
 		}

@@ -7,6 +7,6 @@ namespace Quatezo.Security.Cryptography.Pkcs
 	{
 		/// <summary>Signs the content with the signed attributes content type, signing time,
 		/// message digest and S/MIME capabilities.</summary>
-		A,
+		Default,
 	}
 }
