@@ -26,7 +26,7 @@ namespace Quatezo {
             {
                 if (emptyAddress == null)
                 {
-                    emptyAddress = new AddressSpecification("", (String)null);
+                    emptyAddress = new AddressSpecification("", null);
                 }
                 return emptyAddress;
             }
@@ -292,14 +292,14 @@ namespace Quatezo {
                 if (localPart.Length == 0) {
                     return null;
                 }
-                return new AddressSpecification(localPart, (String)null);
+                return new AddressSpecification(localPart, null);
             }
             if (reader.Current == '>') {
                 reader.ReadCharacter();
                 if (localPart.Length == 0) {
                     return null;
                 }
-                return new AddressSpecification(localPart, (String)null);
+                return new AddressSpecification(localPart, null);
             }
             reader.Expect('@');
             string domain = ReadDomain(reader, inAngleBrackets);

@@ -60,7 +60,7 @@ internal static class FtpProtocolHelper
 		Match m = Regex.Match(response.Description ?? "", @"\botp-(md5|sha1) (\d+) (\S+)", RegexOptions.IgnoreCase);
 		if (!m.Success)
 			return null;
-		hash = m.Groups[1].Value.ToLowerInvariant() == "md5" ? (HashAlgorithm)MD5.Create() : SHA1.Create();
+		hash = m.Groups[1].Value.ToLowerInvariant() == "md5" ? MD5.Create() : SHA1.Create();
 		count = int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 		return m.Groups[3].Value;
 	}

@@ -545,7 +545,7 @@ namespace Quatezo.IO {
 		}
 
 		public void DeleteDirectory(string path, bool recursive) {
-			DeleteDirectory(path, (recursive ? RecursionMode.ProcessFilesInCurrentDirectory : RecursionMode.None), true, (SearchCondition) null);
+			DeleteDirectory(path, (recursive ? RecursionMode.ProcessFilesInCurrentDirectory : RecursionMode.None), true, null);
 		}
 
 		public void DeleteDirectory(string path, RecursionMode recursive, SearchCondition searchCondition) {
@@ -2015,7 +2015,7 @@ namespace Quatezo.IO {
         /// <param name="state">An object that contains any additional user-defined data. This object will be passed to the user-defined callback specified on BeginListDirectory method.</param>
         /// <returns>An <see cref="System.IAsyncResult"/> object that can be used to keep track of the asynchronous operation's progress.</returns>
         public IAsyncResult BeginListDirectory(AsyncCallback callback, object state) {
-			return BeginListDirectory((string) null, callback, state);
+			return BeginListDirectory(null, callback, state);
 		}
 
 		/// <summary>
@@ -2024,7 +2024,7 @@ namespace Quatezo.IO {
         /// <param name="state">An object that contains any additional user-defined data. This object will be passed to the user-defined callback specified on BeginListDirectory method.</param>
         /// <returns>An <see cref="System.IAsyncResult"/> object that can be used to keep track of the asynchronous operation's progress.</returns>
         public IAsyncResult BeginListDirectory(object state) {
-			return BeginListDirectory((string) null, new AsyncCallback(OnListDirectoryCompleted), state);
+			return BeginListDirectory(null, new AsyncCallback(OnListDirectoryCompleted), state);
 		}
 
 		/// <summary>
@@ -2032,7 +2032,7 @@ namespace Quatezo.IO {
 		/// </summary>
         /// <returns>An <see cref="System.IAsyncResult"/> object that can be used to keep track of the asynchronous operation's progress.</returns>
         public IAsyncResult BeginListDirectory() {
-			return BeginListDirectory((string) null, new AsyncCallback(OnListDirectoryCompleted), null);
+			return BeginListDirectory(null, new AsyncCallback(OnListDirectoryCompleted), null);
 		}
 
 		/// <summary>
@@ -2523,7 +2523,7 @@ namespace Quatezo.IO {
 		/// Specifies the object used to marshal event-handler calls when they are rised.
 		/// </summary>
 		[Category("Behavior")]
-		[DefaultValue((string) null)]
+		[DefaultValue(null)]
 		[Description("Specifies the object used to marshal event-handler calls when they are rised.")]
 		public System.ComponentModel.ISynchronizeInvoke SynchronizingObject {
 			get {

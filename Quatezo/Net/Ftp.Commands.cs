@@ -357,7 +357,7 @@ namespace Quatezo.Net
                 i = Environment.TickCount - lastActivityTick;
                 // The command timeout is checked while no transfer is running, or always when this
                 // flag bit is set. A value of 0 or less disables it.
-                if ((object)runningTransfer == null || ((sessionOptions & global::FtpSessionOptions.CheckCommandTimeoutDuringTransfer) != 0))
+                if (runningTransfer == null || ((sessionOptions & global::FtpSessionOptions.CheckCommandTimeoutDuringTransfer) != 0))
                 {
                     if (commandTimeout > 0 && i > commandTimeout)
                     {

@@ -94,7 +94,7 @@ namespace Quatezo.Net
                 // A new value is rejected if its name is already present on an item other than
                 // the one at the same index.
                 Quatezo.IO.IFileInfo old = (Quatezo.IO.IFileInfo)_items[index];
-                if (_itemsByName.ContainsKey(value.Name) && _itemsByName[value.Name] != (object)old)
+                if (_itemsByName.ContainsKey(value.Name) && _itemsByName[value.Name] != old)
                 {
                     throw new ArgumentException(string.Format(
                         "SftpFileInfoCollection already contains file '{0}'.",
@@ -277,7 +277,7 @@ namespace Quatezo.Net
         {
             if (!_itemsByName.Contains(item.Name))
             {
-                _items.Add((FtpFileInfo)item);
+                _items.Add(item);
                 _itemsByName.Add(item.Name, item);
             }
         }
@@ -433,7 +433,7 @@ namespace Quatezo.Net
                     throw new ArgumentNullException("value");
                 }
                 Quatezo.IO.IFileInfo old = (Quatezo.IO.IFileInfo)_items[index];
-                if (_itemsByName.ContainsKey(value.Name) && _itemsByName[value.Name] != (object)old)
+                if (_itemsByName.ContainsKey(value.Name) && _itemsByName[value.Name] != old)
                 {
                     throw new ArgumentException(string.Format(
                         "SftpFileInfoCollection already contains file '{0}'.",
@@ -619,7 +619,7 @@ namespace Quatezo.Net
                         "SftpFileInfoCollection already contains file '{0}'.",
                         item.Name));
                 }
-                _items.Insert(index, (FtpFileInfo)item);
+                _items.Insert(index, item);
                 _itemsByName.Add(item.Name, item);
             }
         }

@@ -38,7 +38,7 @@ namespace Quatezo.Net
 			ThreadPool.QueueUserWorkItem(delegate {
 				try
 				{
-					result = operation == Event.BeginGetRequestStream ? (object)request.GetRequestStream() : request.GetResponse();
+					result = operation == Event.BeginGetRequestStream ? request.GetRequestStream() : request.GetResponse();
 				}
 				catch (Exception ex)
 				{

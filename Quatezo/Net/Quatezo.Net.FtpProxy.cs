@@ -122,7 +122,7 @@ namespace Quatezo.Net
 			{
 				// Written explicitly so the deserializing constructor always finds the "userName"
 				// key and can tell "no credentials" from a missing entry.
-				info.AddValue("userName", (string)null);
+				info.AddValue("userName", null);
 			}
 
 			info.AddValue("type", m_proxyType);

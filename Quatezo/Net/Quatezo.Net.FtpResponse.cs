@@ -48,7 +48,7 @@ namespace Quatezo.Net
 		public int Group
 		{
 			// The first digit of the code, for example 550 gives 5.
-			get {return ((int)m_code / 100);}
+			get {return (m_code / 100);}
 		}
 
 		internal void AssignResponseLineInternal(string responseLine, int dashIndex)

@@ -85,7 +85,7 @@ namespace Quatezo.Tests
 			Write("src/f.txt", "0123456789", new DateTime(2021, 1, 1));
 			Write("dst/f.txt", existing, new DateTime(year, 1, 1));
 			var options = new TransferOptions((SearchCondition) null, action, false) { Comparer = FileSystem.FileSizeComparer };
-			FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Dst, P("dst"), options);
+			FileSystem.TransferFiles(Src, P("src"), null, Dst, P("dst"), options);
 			Assert.Equal(result, Read("dst/f.txt"));
 			Assert.Equal(result == existing ? 1 : 0, Src.LastTransferStatistics.FilesSkipped);
 		}
@@ -122,7 +122,7 @@ namespace Quatezo.Tests
 		{
 			Write("src/f.txt", "new");
 			Write("dst/f.txt", "old");
-			var ex = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Dst, P("dst"), new TransferOptions((SearchCondition) null, FileExistsResolveAction.Confirm, false)));
+			var ex = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(Src, P("src"), null, Dst, P("dst"), new TransferOptions((SearchCondition) null, FileExistsResolveAction.Confirm, false)));
 			Assert.Equal(FileOperationExceptionStatus.FileAlreadyExists, ex.Status);
 
 			IAsyncResult missing = Src.BeginGetFileLength(P("missing.txt"));

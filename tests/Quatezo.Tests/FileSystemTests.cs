@@ -122,14 +122,14 @@ namespace Quatezo.Tests
 		{
 			MakeTree();
 			var options = new TransferOptions { MoveFiles = true, CreateEmptyDirectories = true };
-			FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Dst, P("dst"), options);
+			FileSystem.TransferFiles(Src, P("src"), null, Dst, P("dst"), options);
 			Assert.Equal(new[] { "/a.txt", "/b.bin", "/empty", "/sub", "/sub/c.txt", "/sub/deep", "/sub/deep/d.txt" }, Tree(P("dst")));
 			Assert.Empty(Directory.GetFiles(P("src"), "*", SearchOption.AllDirectories));
 
 			// Within one file system a move is a rename.
 			var renamed = new List<string>();
 			Dst.Progress += (s, e) => { if (e.State == TransferState.ItemMoved) renamed.Add(Path.GetFileName(e.SourcePath)); };
-			FileSystem.TransferFiles(Dst, P("dst"), (IFileInfo[]) null, Dst, P("moved"), new TransferOptions { MoveFiles = true });
+			FileSystem.TransferFiles(Dst, P("dst"), null, Dst, P("moved"), new TransferOptions { MoveFiles = true });
 			Assert.Equal("delta", Read("moved/sub/deep/d.txt"));
 			Assert.False(File.Exists(P("dst", "a.txt")));
 			Assert.Contains("sub", renamed);
@@ -141,7 +141,7 @@ namespace Quatezo.Tests
 		public void OneInstanceOnBothSidesTransfersSynchronizesAndLeavesItsLoop()
 		{
 			MakeTree();
-			FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Src, P("copy"), new TransferOptions());
+			FileSystem.TransferFiles(Src, P("src"), null, Src, P("copy"), new TransferOptions());
 			Assert.Equal(Tree(P("src")), Tree(P("copy")));
 			Write("src/more/m.txt", "more");
 			Src.Synchronize(Src, P("src"), P("copy"), true, new SyncOptions());
@@ -179,7 +179,7 @@ namespace Quatezo.Tests
 				}
 			};
 			var options = new TransferOptions((SearchCondition) null, FileExistsResolveAction.Confirm, false);
-			FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Dst, P("dst"), options);
+			FileSystem.TransferFiles(Src, P("src"), null, Dst, P("dst"), options);
 
 			Assert.Equal("new", Read("dst/over.txt"));
 			Assert.Equal("old", Read("dst/skip.txt"));
@@ -211,7 +211,7 @@ namespace Quatezo.Tests
 			Write("src/changed.txt", kind == "size" ? "longer text" : "source");
 			Write("dst/same.txt", "same");
 			Write("dst/extra.txt", "extra");
-			Write("dst/changed.txt", "target", kind == "time" ? new DateTime(2019, 1, 1) : (DateTime?) null);
+			Write("dst/changed.txt", "target", kind == "time" ? new DateTime(2019, 1, 1) : null);
 			if (kind == "attributes")
 				File.SetAttributes(P("src/changed.txt"), FileAttributes.ReadOnly);
 			var applied = new List<string>();
@@ -304,7 +304,7 @@ namespace Quatezo.Tests
 
 			// Cancel from a progress handler, in the middle of the big file.
 			Src.Progress += (s, e) => { if (e.State == TransferState.Downloading && e.SourcePath.EndsWith("b.bin")) Src.Cancel(); };
-			var ex = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(Src, P("src"), (IFileInfo[]) null, Dst, P("dst"), new TransferOptions()));
+			var ex = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(Src, P("src"), null, Dst, P("dst"), new TransferOptions()));
 			Assert.Equal(FileOperationExceptionStatus.OperationCancelled, ex.Status);
 			Assert.True(new FileInfo(P("dst", "b.bin")).Length < 300000);
 			Assert.False(File.Exists(P("dst", "sub", "c.txt")));

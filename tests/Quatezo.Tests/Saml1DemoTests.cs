@@ -104,7 +104,7 @@ namespace Quatezo.Tests
 
 		private static void SignableSamlObjectCheck(int type, XmlElement signed)
 		{
-			Quatezo.Saml.SignableSamlObject parsed = type == 0 ? new Assertion(signed) : type == 1 ? (Quatezo.Saml.SignableSamlObject)new Request(signed) : new Response(signed);
+			Quatezo.Saml.SignableSamlObject parsed = type == 0 ? new Assertion(signed) : type == 1 ? new Request(signed) : new Response(signed);
 			Assert.True(parsed.Validate(TestCertificate.Public));
 			Assert.False(parsed.Validate(new X509Certificate2(Data("SamlVerify/selfcert.cer"))));
 		}

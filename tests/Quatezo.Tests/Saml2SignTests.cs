@@ -63,7 +63,7 @@ namespace Quatezo.Tests
 			foreach (string file in new[] { assertion, metadata })
 			{
 				XmlElement root = Saml2DemoForm.Load(file);
-				SignableSamlObject signable = file == assertion ? (SignableSamlObject)new Assertion(root) : new MetadataMessage(root);
+				SignableSamlObject signable = file == assertion ? new Assertion(root) : new MetadataMessage(root);
 				signable.Sign(Key);
 				signable.ExportSignature(root);
 				root.OwnerDocument.Save(file);

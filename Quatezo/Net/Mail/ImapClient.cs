@@ -515,7 +515,7 @@ namespace Quatezo.Net.Mail
 			object previous = null;
 			foreach (object part in parts)
 			{
-				if (previous != (object) ImapCommandPart.Begin && part != (object) ImapCommandPart.End) line.Append(' ');
+				if (previous != ImapCommandPart.Begin && part != ImapCommandPart.End) line.Append(' ');
 				previous = part;
 				byte[] literal = part as byte[];
 				if (literal == null)

@@ -343,7 +343,7 @@ namespace Quatezo.Net.Mail
 				// print as (A B) rather than ( A B ). The parts are compared by reference.
 				if (i > 0)
 				{
-					if (buffer[i-1] != (object)ImapCommandPart.Begin && buffer[i] != (object)ImapCommandPart.End)
+					if (buffer[i-1] != ImapCommandPart.Begin && buffer[i] != ImapCommandPart.End)
 					{
 						resutlBuffer.Append(' ');
 					}

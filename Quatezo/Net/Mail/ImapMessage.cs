@@ -482,9 +482,9 @@ namespace Quatezo.Net.Mail
 					if (_Name != null && _Name.Length > 0)
 					{
 						if (_Host != null && _Host.Length > 0) 	_Address = new MailAddress(_Name + "@" + _Host, _DisplayName);
-						else 									_Address = new MailAddress((string)null, _Name);
+						else 									_Address = new MailAddress(null, _Name);
 					}
-					else 										_Address = new MailAddress((string)null, _DisplayName);
+					else 										_Address = new MailAddress(null, _DisplayName);
 
 					_Result._Add_(_Address);
 				}

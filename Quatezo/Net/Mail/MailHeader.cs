@@ -63,7 +63,7 @@ namespace Quatezo.Net.Mail
 					case "sender":
 					case "resent-sender":
 						MailAddressCollection addresses = MailAddressCollection.Parse(text);
-						return addresses.Count > 0 ? (object) addresses[0] : text;
+						return addresses.Count > 0 ? addresses[0] : text;
 					case "message-id":
 					case "resent-message-id":
 					case "content-id":

@@ -42,7 +42,7 @@ namespace Quatezo.Net.Mail
                 {
                     // Float math so the result is fractional, e.g. 3 of 8 gives 37.5; values past
                     // 100 are capped below.
-                    float a = (this.downloaded * 100f) / ((float) this.total);
+                    float a = (this.downloaded * 100f) / this.total;
                     if (a <= 100f)
                     {
                         return a;

@@ -33,7 +33,7 @@ namespace Quatezo.Net.Mail
             {
                 return 0f;
             }
-            float a = (((float) this.bytesTransferred) * 100f) / ((float) messageSize);
+            float a = (this.bytesTransferred * 100f) / messageSize;
             if (a > 100f)
             {
                 return 100f;

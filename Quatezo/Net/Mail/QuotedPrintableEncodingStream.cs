@@ -102,7 +102,7 @@ namespace Quatezo.Net.Mail
 				// When enabled, 'F', '.' and '-' are escaped at the start of a line. For example,
 				// '.' (46 = 2 * 16 + 14) becomes "=2E".
 				if (_escapeLineStart &&
-					_lineLength == (int)1)
+					_lineLength == 1)
 					if (value == (byte)'F' ||
 						value == (byte)'.' ||
 						value == (byte)'-')
@@ -145,7 +145,7 @@ namespace Quatezo.Net.Mail
 
 		static byte ToHexDigit(int digit)
 		{
-			return (byte)(digit < 10 ? (int)'0' + digit : (int)'A' + digit - 10);
+			return (byte)(digit < 10 ? '0' + digit : 'A' + digit - 10);
 		}
 	}
 }

@@ -36,7 +36,7 @@ namespace Quatezo.Saml2.Metadata
                 if (childNode is XmlElement)
                 {
                     SamlObject child = ReadChild((XmlElement)childNode);
-                    _children.Add(child != null ? (object)child : childNode);
+                    _children.Add(child != null ? child : childNode);
                 }
             }
         }

@@ -102,7 +102,7 @@ namespace Quatezo.Security.Cms
 
 			for (int index = 0; index < this.Count; index++)
 			{
-				if (((SignerAttribute)this[index]).Oid.Value == oid)
+				if (this[index].Oid.Value == oid)
 				{
 					this.RemoveAt(index);
 					// Step back so the element that slid into the removed slot is checked as well.

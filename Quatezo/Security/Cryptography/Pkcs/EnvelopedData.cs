@@ -34,7 +34,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 		private bool silent;
 
 	    public EnvelopedData()
-	        : this((ContentInfo)null, (PkcsObjectIdentifier)null) {
+	        : this(null, null) {
 	    }
 
 	    public EnvelopedData(ContentInfo content)
