@@ -40,8 +40,7 @@ internal class CrlDistributionPoints : SetOf, IAsnSerializable
     {
         get
         {
-            DistributionPoint poi = (DistributionPoint)base[index];
-            return poi;
+            return (DistributionPoint)base[index];
         }
     }
 

@@ -696,8 +696,7 @@ namespace Quatezo.Net
           var response = ReadResponse(2);
           // The reply is lowercased with the invariant culture so it compares equal to the locally
           // computed hex checksum.
-          var checksum = response.Description.ToLower(CultureInfo.InvariantCulture);
-          return checksum;
+          return response.Description.ToLower(CultureInfo.InvariantCulture);
         }
 
         throw new FtpException("The requested operation is not supported.", FtpExceptionStatus.OperationFailed);

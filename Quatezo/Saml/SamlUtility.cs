@@ -308,8 +308,7 @@ namespace Quatezo.Saml
                             }
 
                             XmlDocument document = CreateXmlDocument(stringValue);
-                            XmlElement result = document.DocumentElement;
-                            return result;
+                            return document.DocumentElement;
                         }
                     case EncryptedXml.XmlEncRSAOAEPUrl:
                         {
@@ -336,8 +335,7 @@ namespace Quatezo.Saml
                             }
 
                             XmlDocument document = CreateXmlDocument(stringValue);
-                            XmlElement result = document.DocumentElement;
-                            return result;
+                            return document.DocumentElement;
                         }
                         default:
                         throw new SamlException("Unsupported key encryption method " + keyEncryptionMethod.KeyAlgorithm);
@@ -630,8 +628,7 @@ namespace Quatezo.Saml
                     return null;
                 }
 
-                X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(certificateElementValue));
-                return certificate;
+                return new X509Certificate2(Convert.FromBase64String(certificateElementValue));
             }
             catch (Exception ex)
             {
@@ -668,8 +665,7 @@ namespace Quatezo.Saml
                 document.PreserveWhitespace = true;
                 document.XmlResolver = null;
                 document.LoadXml(encoding.GetString(Convert.FromBase64String(base64String)));
-                XmlElement result = document.DocumentElement;
-                return result;
+                return document.DocumentElement;
             }
             catch (Exception ex)
             {

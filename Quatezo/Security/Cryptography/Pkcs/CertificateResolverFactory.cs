@@ -124,8 +124,7 @@ namespace Quatezo.Security.Cryptography.Pkcs {
 				if (matches.Length == 0) {
 					return null;
 				}
-				CertificateChain certificate = CertificateChain.BuildFrom(matches[0], extraStore);
-				return certificate;
+				return CertificateChain.BuildFrom(matches[0], extraStore);
 			}
 		}
 	}
