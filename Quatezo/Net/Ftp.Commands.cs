@@ -45,9 +45,9 @@ namespace Quatezo.Net
         internal global::Quatezo_KA Quatezo_OQI = global::Quatezo_KA.Quatezo_BRC;
         private int abortTimeout = 3000;
         private IPAddress activeModeAddress = IPAddress.None;
-        private byte[] transferBuffer = new byte[0x10000];
+        private byte[] transferBuffer = new byte[DefaultBufferSize];
         private bool Quatezo_TQI = true;
-        private global::DebugLevel tlsDebugLevel = (global::DebugLevel)2;
+        private global::DebugLevel tlsDebugLevel = global::DebugLevel.Verbose;
         private bool Quatezo_P4I = true;
         private bool sendBreakOnAbort = true;
         private bool Quatezo_KTI = true;
