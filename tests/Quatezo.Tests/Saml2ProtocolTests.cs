@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -153,10 +154,17 @@ namespace Quatezo.Tests
 
 		private static X509Certificate2 Make()
 		{
-			string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "saml-" + Guid.NewGuid().ToString("N"))).FullName;
-			Run("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=saml-test -keyout key.pem -out cert.pem", dir);
-			Run("pkcs12 -export -legacy -in cert.pem -inkey key.pem -out key.pfx -passout pass:password", dir);
-			return new X509Certificate2(Path.Combine(dir, "key.pfx"), "password", X509KeyStorageFlags.Exportable);
+			// Mono loses a private key whose private exponent is shorter than the modulus when it reads it back from
+			// a PKCS#12 it exported (the demos' signing tests do so): such a key is made again.
+			while (true)
+			{
+				string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "saml-" + Guid.NewGuid().ToString("N"))).FullName;
+				Run("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=saml-test -keyout key.pem -out cert.pem", dir);
+				Run("pkcs12 -export -legacy -in cert.pem -inkey key.pem -out key.pfx -passout pass:password", dir);
+				var certificate = new X509Certificate2(Path.Combine(dir, "key.pfx"), "password", X509KeyStorageFlags.Exportable);
+				if (((RSA)certificate.PrivateKey).ExportParameters(true).D[0] != 0)
+					return certificate;
+			}
 		}
 
 		private static void Run(string arguments, string dir)
