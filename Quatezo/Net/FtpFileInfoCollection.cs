@@ -273,6 +273,10 @@ namespace Quatezo.Net
             }
         }
 
+        /// <summary>
+        /// Used while filling from a listing: duplicate names are skipped silently instead of
+        /// throwing as Add does. It takes no lock.
+        /// </summary>
         internal void AddIfNew(FtpFileInfo item)
         {
             if (!_itemsByName.Contains(item.Name))
