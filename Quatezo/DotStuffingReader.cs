@@ -120,12 +120,12 @@ class DotStuffingReader
 			count -= pos;
 		}
 
-		// Peeks one byte so IsEndOfStream turns true as soon as the source is exhausted. The
-		// peeked byte is returned by the next Read after the pushback data and goes through dot
-		// stuffing; one still waiting is kept.
+		// Peeks one byte so IsEndOfStream turns true as soon as the source is exhausted and no
+		// pushed-back byte waits. The peeked byte is returned by the next Read after the pushback
+		// data and goes through dot stuffing; one still waiting is kept.
 		if (peekedByte < 0)
 			peekedByte = Source.ReadByte();
-		if (peekedByte < 0)
+		if (peekedByte < 0 && bufferPosition == pushbackBuffer.Length)
 			endOfStream = true; // if peeking in stream for another character fails -> mark end of stream
 
 		return total;

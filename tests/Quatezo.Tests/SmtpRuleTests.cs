@@ -78,8 +78,14 @@ namespace Quatezo.Tests
 				var output = new MemoryStream();
 				byte[] buffer = new byte[size];
 				int count;
+				bool endReported = false;
 				while ((count = reader.Read(buffer, 0, size)) > 0)
+				{
+					// Once the reader says it has ended, nothing may follow.
+					Assert.False(endReported);
 					output.Write(buffer, 0, count);
+					endReported = reader.IsEndOfStream;
+				}
 				Assert.Equal(stuffed, Encoding.ASCII.GetString(output.ToArray()));
 				Assert.Equal(missingLineBreak, reader.MissingFinalLineBreak);
 			}
