@@ -109,7 +109,7 @@ namespace Quatezo.Security.Cms
 		/// </summary>
 		public byte[] Signature
 		{
-			get { return _parseInfo.Signature; }
+			get { return _signatureValue.Value; }
 		}
 
 		/// <summary>
