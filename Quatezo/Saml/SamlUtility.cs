@@ -509,8 +509,8 @@ namespace Quatezo.Saml
                 }
                 else
                 {
-                    RSAPKCS1KeyExchangeDeformatter deformatter = new RSAPKCS1KeyExchangeDeformatter(key);
-                    sessionKey = deformatter.DecryptKeyExchange(encryptedKey.CipherData.CipherValue);
+                    sessionKey = EncryptedXml.DecryptKey(encryptedKey.CipherData.CipherValue, (RSA) key,
+                        encryptedKey.EncryptionMethod != null && encryptedKey.EncryptionMethod.KeyAlgorithm == EncryptedXml.XmlEncRSAOAEPUrl);
                 }
 
                 if (encryptionMethod == null)
@@ -559,7 +559,7 @@ namespace Quatezo.Saml
                 return null;
             }
 
-            return (XmlElement) signature.SelectSingleNode("//*[local-name(.) = 'KeyInfo' and namespace-uri(.) = 'http://www.w3.org/2000/09/xmldsig#']");
+            return (XmlElement) signature.SelectSingleNode("*[local-name(.) = 'KeyInfo' and namespace-uri(.) = 'http://www.w3.org/2000/09/xmldsig#']");
         }
 
         /// <summary>
@@ -579,7 +579,7 @@ namespace Quatezo.Saml
         /// <returns>The X.509 certificate element or null if not found.</returns>
         public static XmlElement GetX509CertificateElement(XmlElement xmlRoot)
         {
-            return (XmlElement) xmlRoot.SelectSingleNode("//*[local-name(.) = 'X509Certificate' and namespace-uri(.) = 'http://www.w3.org/2000/09/xmldsig#']");
+            return (XmlElement) xmlRoot.SelectSingleNode(".//*[local-name(.) = 'X509Certificate' and namespace-uri(.) = 'http://www.w3.org/2000/09/xmldsig#']");
         }
 
         /// <summary>

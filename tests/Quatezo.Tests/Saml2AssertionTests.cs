@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -62,6 +63,25 @@ namespace Quatezo.Tests
 			Assert.Equal(Cert.Thumbprint, EncryptedElementType.GetCertificate(encrypted.GetXml()).Thumbprint);
 			Assert.Throws<SamlException>(() => parsed.Decrypt(OtherKey, null));
 			Assert.Throws<SamlException>(() => parsed.DecryptToXmlElement(Cert.PrivateKey, new EncryptionMethod(EncryptedXml.XmlEncAES256Url)));
+
+			// An RSA-OAEP key beside the data, not in its key info, is unwrapped with OAEP.
+			XmlElement data = SamlUtility.EncryptXmlUsingCertificate(SignedAssertion().GetXml(), Cert,
+				new EncryptionMethod(EncryptedXml.XmlEncRSAOAEPUrl), new EncryptionMethod(EncryptedXml.XmlEncAES128Url));
+			encrypted.EncryptedData = data;
+			encrypted.EncryptedKeys = data.SelectNodes("//*[local-name(.) = 'EncryptedKey']");
+			Assert.Equal("Alex", encrypted.Decrypt(Cert.PrivateKey, null).GetAttributeValue("FirstName"));
+		}
+
+		[Fact]
+		public void KeyInfoAndCertificateAreTheElementsOwnNotAnEarlierOnes()
+		{
+			var document = new XmlDocument();
+			document.LoadXml("<root xmlns:ds='http://www.w3.org/2000/09/xmldsig#'><ds:KeyInfo><ds:KeyName>other</ds:KeyName><ds:X509Data><ds:X509Certificate/></ds:X509Data></ds:KeyInfo>"
+				+ "<x><ds:Signature><ds:KeyInfo><ds:KeyName>own</ds:KeyName><ds:X509Data><ds:X509Certificate>" + Convert.ToBase64String(Cert.RawData)
+				+ "</ds:X509Certificate></ds:X509Data></ds:KeyInfo></ds:Signature></x></root>");
+			XmlElement x = document.DocumentElement["x"];
+			Assert.Equal("own", EncryptedElementType.GetKeyInfo(x).OfType<KeyInfoName>().Single().Value);
+			Assert.Equal(Cert.Thumbprint, EncryptedElementType.GetCertificate(x).Thumbprint);
 		}
 
 		[Fact]
